@@ -1,0 +1,52 @@
+using SolsaVia.Core.Entities;
+using SolsaVia.Core.Entities.Friends;
+
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace SolsaVia.Services
+{
+  /// <summary>
+  /// In-app messages, friend requests, read state and push registration.
+  /// </summary>
+  public interface IMessageService
+  {
+    Task<IList<MessageCategoryInfo>> GetMessageCategoriesAsync(CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Pages from startMessageId, null meaning the start; isRefreshRequired tells the caller to
+    /// reload instead of appending.
+    /// </summary>
+    Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool isRefreshRequired)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken);
+
+    Task<int> GetUnreadMessageCountAsync(CancellationToken cancellationToken);
+
+    Task MarkAsReadAsync(CancellationToken cancellationToken);
+
+    Task MarkAsReadAsync(int messageId, CancellationToken cancellationToken);
+
+    Task MarkAsUnreadAsync(int messageId, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Registers the device token for push notifications; UnregisterAsync reverses it.
+    /// </summary>
+    Task RegisterAsync(string deviceToken, CancellationToken cancellationToken);
+
+    Task SetMessageCategoryEnabledAsync(bool enabled, int categoryId, CancellationToken cancellationToken);
+
+    Task UnregisterAsync(CancellationToken cancellationToken);
+    /// <summary>
+    /// Deletion can be reversed with UndoMarkAsDeleted.
+    /// </summary>
+    Task MarkAsDeleted(int messageId, CancellationToken cancellationToken);
+
+    Task UndoMarkAsDeleted(int messageId, CancellationToken cancellationToken);
+
+    Task<ViewMessageDetail> GetMessageDetails(int messageId, CancellationToken cancellationToken);
+    /// <summary>
+    /// Email views need both an ID and a code.
+    /// </summary>
+    Task<ViewMessageDetail> GetEmailViewDetails(int emailId, int emailCode, CancellationToken cancellationToken);
+  }
+}
