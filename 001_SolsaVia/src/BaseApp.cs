@@ -2,7 +2,6 @@ using SolsaVia.Core;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.Environment.Configuration;
-using SolsaVia.Environment.Constants;
 
 namespace SolsaVia
 {

@@ -64,7 +64,7 @@ namespace SolsaVia.Core.Entities
 	/// </summary>
 	public enum LengthUnit
 	{
-		Metres,
+		Meters,
 
 		Yards
 	}
@@ -86,7 +86,9 @@ namespace SolsaVia.Core.Entities.Friends
 		Friend,
 		NotFriend,
 		FriendRequestSent,
-		WaitingConfirmation
+		WaitingConfirmation,
+		Blocked,
+		Unblocked
 
 	}
 }

@@ -8,6 +8,7 @@ namespace SolsaVia.Security
     Success,
     InvalidCredentials,
     Unaffiliated,
-    ApiServiceError
+    ApiServiceError,
+    Forbidden
   }
 }

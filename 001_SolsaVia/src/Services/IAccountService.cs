@@ -1,3 +1,4 @@
+using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.MemberAccounts;
 
 using System;

@@ -22,11 +22,11 @@ namespace SolsaVia.Services
 
     Task<int> GetUnreadMessageCountAsync(CancellationToken cancellationToken);
 
-    Task MarkAsReadAsync(CancellationToken cancellationToken);
+    Task MarkAsReadAsync(CancellationToken cancellationToken = default);
 
-    Task MarkAsReadAsync(int messageId, CancellationToken cancellationToken);
+    Task MarkAsReadAsync(int messageId, CancellationToken cancellationToken = default);
 
-    Task MarkAsUnreadAsync(int messageId, CancellationToken cancellationToken);
+    Task MarkAsUnreadAsync(int messageId, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Registers the device token for push notifications; UnregisterAsync reverses it.
@@ -39,11 +39,11 @@ namespace SolsaVia.Services
     /// <summary>
     /// Deletion can be reversed with UndoMarkAsDeleted.
     /// </summary>
-    Task MarkAsDeleted(int messageId, CancellationToken cancellationToken);
+    Task MarkAsDeleted(int messageId, CancellationToken cancellationToken = default);
 
-    Task UndoMarkAsDeleted(int messageId, CancellationToken cancellationToken);
+    Task UndoMarkAsDeleted(int messageId, CancellationToken cancellationToken = default);
 
-    Task<ViewMessageDetail> GetMessageDetails(int messageId, CancellationToken cancellationToken);
+    Task<ViewMessageDetail> GetMessageDetails(int messageId, CancellationToken cancellationToken = default);
     /// <summary>
     /// Email views need both an ID and a code.
     /// </summary>

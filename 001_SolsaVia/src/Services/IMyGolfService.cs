@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
-using static SolsaVia.Services.MyGolfService;
-
 namespace SolsaVia.Services
 {
   /// <summary>
@@ -36,12 +34,12 @@ namespace SolsaVia.Services
     /// </summary>
     Task<FindPlayersResponse> FindPlayersAsync(SearchParameters parameters, CancellationToken cancellationToken);
 
-    Task FriendAsync(int userId, CancellationToken cancellationToken);
+    Task FriendAsync(int userId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// retryAfter tells the caller when to ask for ads again.
+    /// expiry is the time until which the ads stay valid.
     /// </summary>
-    Task<(IList<AdInfo> ads, DateTime retryAfter)> GetAdsAsync(int screenWidth, int screenHeight, int screenDensity,
+    Task<(IList<AdInfo> ads, DateTime expiry)> GetAdsAsync(int screenWidth, int screenHeight, int screenDensity,
                                                                CancellationToken cancellationToken);
 
     /// <summary>
@@ -57,9 +55,9 @@ namespace SolsaVia.Services
     Task<PlayerProfile> GetPlayerProfileAsync(int userId, int screenDensity, CancellationToken cancellationToken);
 
     /// <summary>
-    /// Returns the score together with the previous score for comparison.
+    /// Returns the score together with its parent score, if any.
     /// </summary>
-    Task<(Score score, Score previousScore)> GetScoreAsync(int scoreId, CancellationToken cancellationToken);
+    Task<(Score score, Score parent)> GetScoreAsync(int scoreId, CancellationToken cancellationToken);
 
     /// <summary>
     /// forceRefresh bypasses any cached result; casualScoresOnly limits results to casual rounds.
@@ -71,20 +69,20 @@ namespace SolsaVia.Services
     /// </summary>
     /// <param name="facilityTypeId">The facility type identifier. Pass null to return scores from 9-hole and 18-hole courses. Pass 0 for all scores regardless of facility type.</param>
     /// <param name="numberOfHoles">The number of holes. Pass null to return scores from 9-hole and 18-hole courses. Pass 0 for all scores regardless of number of holes.</param>
-    Task<(IList<Score> scores, int? competitionHandicapIndex)> GetTopScoresAsync(int? facilityTypeId, int? numberOfHoles, bool forceRefresh, CancellationToken cancellationToken);
+    Task<(IList<Score> scores, int? average)> GetTopScoresAsync(int? facilityTypeId, int? numberOfHoles, bool forceRefresh, CancellationToken cancellationToken);
 
     /// <summary>
     /// Gets the 10 latest submitted scores of the user.
     /// </summary>
-    Task<(IList<Score> scores, int? competitionHandicapIndex)> GetTopScoresAsync(int userId, bool forceRefresh, CancellationToken cancellationToken);
+    Task<(IList<Score> scores, int? average)> GetTopScoresAsync(int userId, bool forceRefresh, CancellationToken cancellationToken);
     /// <summary>
     /// General form of the other overloads: a null userId leaves the user unspecified, and null or
     /// 0 filters follow the rules above.
     /// </summary>
-    Task<(IList<Score> scores, int? competitionHandicapIndex)> GetTopScoresAsync(int? userId, int? facilityTypeId, int? numberOfHoles, bool casualScoresOnly, bool forceRefresh,
+    Task<(IList<Score> scores, int? average)> GetTopScoresAsync(int? userId, int? facilityTypeId, int? numberOfHoles, bool casualScoresOnly, bool forceRefresh,
                                                                                  CancellationToken cancellationToken);
 
-    Task UnfriendAsync(int userId, CancellationToken cancellationToken);
+    Task UnfriendAsync(int userId, CancellationToken cancellationToken = default);
 
     Task UpdateCommentAsync(string text, int commentId, int scoreId, CancellationToken cancellationToken);
 
@@ -125,13 +123,13 @@ namespace SolsaVia.Services
     Task<IList<MarkerPlayingHandicap>> LoadMarkersAndPlayingHandicap(int courseId, Gender gender, bool? nineHole,
        decimal? handicapIndex, Guid? courseUid,string countryCode, CancellationToken cancellationToken);
 
-    Task UpdateFriendRequestAsync(int friendRequestId, FriendRequestAction action, CancellationToken cancellationToken);
+    Task UpdateFriendRequestAsync(int friendRequestId, FriendRequestAction action, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Pages friend requests from startRequestId, null meaning the start; isRefreshRequired means
-    /// reload rather than append.
+    /// Pages friend requests from startRequestId, null meaning the start; moreAvailable means
+    /// another page follows.
     /// </summary>
-    Task<(IList<FriendRequest> friendRequests, bool isRefreshRequired)> GetFriendRequestsAsync(int? startRequestId, int count, CancellationToken cancellationToken);
+    Task<(IList<FriendRequest> friendRequests, bool moreAvailable)> GetFriendRequestsAsync(int? startRequestId, int count, CancellationToken cancellationToken);
 
     Task<IList<Club>> FindClubAsync(string searchKeyword, double? latitude, double? longitude, CancellationToken cancellationToken);
 

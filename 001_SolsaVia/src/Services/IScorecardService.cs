@@ -75,15 +75,15 @@ namespace SolsaVia.Services
     /// </summary>
     Task<SaveScoreResponse> SaveScorecard(Scorecard scorecard, int? holeNo, CancellationToken cancellationToken);
     /// <summary>
-    /// Returns a success flag plus message text to show the user.
+    /// Returns a success flag plus, on failure, the reason to show the user.
     /// </summary>
-    Task<(bool isSuccess, string messages)> SubmitScores(Scorecard scorecrd, CancellationToken cancellationToken);
+    Task<(bool Successful, string FailedReason)> SubmitScores(Scorecard scorecrd, CancellationToken cancellationToken);
 
     /// <summary>
     /// Adds attester details, each optional, identifying the attester by number, name, passport or
     /// player ID.
     /// </summary>
-    Task<(bool isSuccess, string messages)> SubmitScores(Scorecard scorecrd, string attesterMemberNoOrName, int? attesterPassportId,
+    Task<(bool Successful, string FailedReason)> SubmitScores(Scorecard scorecrd, string attesterMemberNoOrName, int? attesterPassportId,
                                                           int? attesterMemberOrNonAffiliateId, bool? attesterIsInternationalGolfer,
                                                           CancellationToken cancellationToken);
 

@@ -59,7 +59,7 @@ namespace SolsaVia.Services
         /// <summary>
         /// Gets a list of dates that could be booked as well as a list of suggested dates. The suggested dates are weekends that could become available depending on how many of the selected team players can also be available
         /// </summary>
-        Task<(IList<BookingDateInfo> Dates, IList<SuggestedBookingDateInfo> SuggestedDates)> GetBookingDatesAsync(int? clubId, int? courseId, DateTime? startDate, DateTime? endDate, int? suggestionCount, CancellationToken cancellationToken);
+        Task<(IList<BookingDateInfo> Dates, IList<SuggestedBookingDateInfo> SuggestedDates)> GetBookingDatesAsync(int? clubId, int? courseId, DateTime? startDate, DateTime? endDate, int? suggestionCount = null, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Retrieve the booking and auto-booking requests including timeslot booking suggestions and auto-booking request suggestions
@@ -72,9 +72,9 @@ namespace SolsaVia.Services
         Task<ClubAddress> GetClubAddressAsync(int clubId, double? latitude, double? longitude, CancellationToken cancellationToken);
 
         /// <summary>
-        /// Retrieve the list of a club's golf courses and a flag whether an auto-booking has been made for the selected club
+        /// Retrieve the list of a club's golf courses and a flag whether courses can be chosen for auto-bookings at the selected club
         /// </summary>
-        Task<(IList<Course> Courses, bool UserAlreadyHasAutoBooking)> GetCoursesAsync(int clubId, CancellationToken cancellationToken);
+        Task<(IList<Course> courses, bool isCourseSelectionAllowed)> GetCoursesAsync(int clubId, CancellationToken cancellationToken);
 
         /// <summary>
         /// Retrieve the list of friends who have tee booking, or auto-booking, for a specific timeslot

@@ -10,5 +10,9 @@ namespace SolsaVia.Core.Entities
         /// </summary>
         public int TotalCount { get; set; }
         public IList<int> HolesFilter { get; set; }
+        /// <summary>
+        /// True while pages after the one read (pages count from 1) hold more scores.
+        /// </summary>
+        public bool CanLoadMoreScores { get; set; }
     }
 }

@@ -1,5 +1,3 @@
-using SolsaVia.Core.EntityExtensions;
-using SolsaVia.Core.Resources.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

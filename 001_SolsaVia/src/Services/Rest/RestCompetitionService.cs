@@ -1,10 +1,8 @@
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Entities.Bookings;
 using SolsaVia.Core.Entities.Competitions;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.Resources;
 using SolsaVia.Security;
-using MonkeyCache.SQLite;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -362,6 +362,7 @@ namespace SolsaVia.Services.Rest
             {
                 Scores = result["Scores"]?.ToObject<IList<Score>>(),
                 TotalCount = result["TotalScoreCount"]?.ToObject<int>() ?? 0,
+                CanLoadMoreScores = (result["TotalScoreCount"]?.ToObject<int>() ?? 0) > pageIndex * pageSize,
                 HolesFilter = result["HolesFilter"]?.ToObject<IList<int>>()
             };
         }

@@ -141,12 +141,12 @@ namespace SolsaVia.Services.Rest
             }
         }
 
-        public async Task<(IList<Scorecard> Scorecards, CheckInAtClub CheckInAtClub)> GetActiveScorecardsAndCheckInRecord(CancellationToken cancellationToken)
+        public async Task<(IList<Scorecard> cards, CheckInAtClub checkInRecord)> GetActiveScorecardsAndCheckInRecord(CancellationToken cancellationToken)
         {
             return await GetActiveScorecardsAndCheckInRecord(null, cancellationToken);
         }
 
-        public async Task<(IList<Scorecard> Scorecards, CheckInAtClub CheckInAtClub)> GetActiveScorecardsAndCheckInRecord(int? clubId, CancellationToken cancellationToken)
+        public async Task<(IList<Scorecard> cards, CheckInAtClub checkInRecord)> GetActiveScorecardsAndCheckInRecord(int? clubId, CancellationToken cancellationToken)
         {
             // Location is never sent from here. Only the scorecards and check-in record are kept
             // from the response.

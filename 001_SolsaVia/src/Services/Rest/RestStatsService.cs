@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SolsaVia.Core;
 using SolsaVia.Core.Entities.Stats;
-using SolsaVia.Entities;
 using SolsaVia.Security;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -357,7 +357,7 @@ namespace SolsaVia.Services.Rest
             }
         }
 
-        public async Task<(IList<BookingDateInfo> bookingDates, IList<SuggestedBookingDateInfo> suggestedDates)> GetBookingDatesAsync(int? clubId, int? courseId, DateTime? startDate, DateTime? endDate, int? suggestionCount, CancellationToken cancellationToken)
+        public async Task<(IList<BookingDateInfo> Dates, IList<SuggestedBookingDateInfo> SuggestedDates)> GetBookingDatesAsync(int? clubId, int? courseId, DateTime? startDate, DateTime? endDate, int? suggestionCount, CancellationToken cancellationToken)
         {
             if (clubId < 0)
                 throw new ArgumentOutOfRangeException("clubId", Strings.ArgNonNegativeNumberRequired);
@@ -399,7 +399,7 @@ namespace SolsaVia.Services.Rest
             }
         }
         
-        public async Task<(IList<Booking> bookings, IList<AutoBooking> autoBookings, IList<BookingSuggestion> playerSuggestions, IList<AutoBookingSuggestion> autoSuggestions)> GetBookingsAndSuggestionsAsync(int? clubId, int? suggestionCount, CancellationToken cancellationToken)
+        public async Task<(IList<Booking> Bookings, IList<AutoBooking> AutoBookings, IList<BookingSuggestion> BookingSuggestions, IList<AutoBookingSuggestion> AutoBookingSuggestions)> GetBookingsAndSuggestionsAsync(int? clubId, int? suggestionCount, CancellationToken cancellationToken)
         {
             if (clubId < 0)
                 throw new ArgumentOutOfRangeException("clubId", Strings.ArgNonNegativeNumberRequired);

@@ -10,9 +10,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SolsaVia.Security;
-using MonkeyCache;
 
-using MonkeyCache.SQLite;
 using System.Collections;
 using System.Net.Http.Headers;
 
@@ -221,7 +219,7 @@ namespace SolsaVia.Services.Rest
             }
         }
 
-        public async Task<(IList<FeePaymentReceipt> payments, bool hasMore)> ListGreenFeePayments(int? rangeFromPaymentId, int pageSize, CancellationToken cancellationToken)
+        public async Task<(IList<FeePaymentReceipt> Result, bool IsMoreAvailable)> ListGreenFeePayments(int? rangeFromPaymentId, int pageSize, CancellationToken cancellationToken)
         {
             // A null rangeFromPaymentId passes, because a lifted comparison with null is false.
             if (rangeFromPaymentId < 0)

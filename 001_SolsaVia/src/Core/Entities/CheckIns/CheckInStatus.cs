@@ -1,0 +1,4 @@
+namespace SolsaVia.Core.Entities.CheckIns {
+    public class CheckInStatus {
+    }
+}

@@ -1,0 +1,4 @@
+namespace SolsaVia.Core.Entities.Competitions {
+    public class GetEligiblePlayerResponse {
+    }
+}

@@ -1,0 +1,4 @@
+namespace SolsaVia.Core.Entities.Interop {
+    public class GetInteropPlayerResponse {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SolsaVia.Core.Entities.Interop {
+    public class InteropUserLocation {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+    }
+}

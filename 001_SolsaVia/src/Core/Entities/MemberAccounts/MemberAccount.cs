@@ -1,0 +1,10 @@
+namespace SolsaVia.Core.Entities.MemberAccounts {
+    /// <summary>
+    /// A member's account at a club, which can pay fees and be topped up.
+    /// </summary>
+    public class MemberAccount {
+        public string DisplayName { get; set; }
+        public string AccountTypeDescription { get; set; }
+        public decimal AccountBalance { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace SolsaVia.Core.Entities.MemberAccounts {
+    public class MemberAccountTransaction {
+    }
+}

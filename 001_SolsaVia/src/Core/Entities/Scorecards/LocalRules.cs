@@ -1,0 +1,5 @@
+namespace SolsaVia.Core.Entities.Scorecards {
+    public class LocalRules {
+        public string RulesHtml { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace SolsaVia.Core.Entities.Scorecards {
+    public class ScoreVerificationResponse {
+        public bool Processed { get; set; }
+    }
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace SolsaVia.Environment.Configuration.Profiles
+{
+    /// <summary>
+    /// Region profile for New Zealand. Every environment-dependent value comes from the Location given
+    /// to the constructor.
+    /// </summary>
+    public class NewZealand : IConfigurationProfile
+    {
+        /// <summary>
+        /// Built once per profile instance. Player statistics and score entry are on; outside the home
+        /// club, players are searched by country.
+        /// </summary>
+        public Features Features { get; } = new MyGolfAppFeatures
+        {
+            Dashboard = true,
+            Friends = true,
+            Messages = true,
+            TeeBooking = false,
+            EnableScoreEntry = true,
+            PlayerStats = true,
+            MemberSearchRules = new PublicMemberSearchRules
+            {
+                SearchWithinHomeClubRestriction = SearchRestriction.ByMemberNameOnly,
+                SearchOutsideHomeClubRestriction = SearchRestriction.ByCountry
+            }
+        };
+        /// <summary>
+        /// Location is only ever set here, so a profile keeps one environment for its whole life.
+        /// </summary>
+        public NewZealand(Location location)
+        {
+            Location = location;
+        }
+
+        public string AppName => "Sample Union";
+        public string ApiHost => ApiHosts.GetApiHost(Country, Location);
+        public string ApiClientId => "YOUR_API_CLIENT_ID";
+        /// <summary>
+        /// Only Stage gets the stage key. Production, Development and any other Location get the
+        /// production key.
+        /// </summary>
+        public string ApiKey =>
+            Location == Location.Stage
+                ? "YOUR_STAGE_API_KEY"
+                : "YOUR_PRODUCTION_API_KEY";
+
+        public Country Country => Country.NewZealand;
+        public string CountryCode => "NZL";
+        public string DefaultAppStoreCountryCode => "nz";
+        public string AppDefaultTimeZone => "Pacific/Auckland";
+        public string TermCasualGolfer => "Casual Golfer";
+        public string SignupCasualGolferLink => ResolveLinkUrl(UrlName.SignUpCasualGolferLink);
+        public string MyStatsLink => ResolveLinkUrl(UrlName.MyStats);
+        public string AboutLink => ResolveLinkUrl(UrlName.AboutUs);
+        public string ForgotPasswordLink => ResolveLinkUrl(UrlName.ForgotPassword);
+        public string SignupLink => ResolveLinkUrl(UrlName.SignUpLink);
+        public string SignupFlexiLink => ResolveLinkUrl(UrlName.SignUpFlexiLink);
+        public string PublicSiteUrl => ResolveLinkUrl(UrlName.PublicSiteUrl);
+        public string TermFlexiMembership => "";
+        public string TermUnionName => "Sample Union";
+        public Location Location { get; private set; }
+        public string CurrencySymbol => "$";
+        /// <summary>
+        /// A new culture object is created on every read.
+        /// </summary>
+        public CultureInfo CultureInfo => CultureInfo.CreateSpecificCulture("en-NZ");
+
+        /// <summary>
+        /// Returns null when no URL is registered for this name and Location, as happens for
+        /// AboutUs under Development.
+        /// </summary>
+        public string ResolveLinkUrl(UrlName urlName)
+        {
+            _appUrls.TryGetValue((urlName, Location), out var url);
+            return url;
+        }
+
+        /// <summary>
+        /// Static and shared by all instances. A duplicate key here throws when the type is first
+        /// used, which breaks the whole profile.
+        /// </summary>
+        private static readonly Dictionary<(UrlName, Location), string> _appUrls =
+            new Dictionary<(UrlName, Location), string>
+            {
+                {
+                    (UrlName.PublicSiteUrl, Location.Production), "https://members.newzealand.union.example"
+                },
+                {
+                    (UrlName.PublicSiteUrl, Location.Stage), "https://members.newzealand.union.example"
+                },
+                {
+                    (UrlName.AboutUs, Location.Production), "https://www.newzealand.union.example/about"
+                },
+                {
+                    (UrlName.AboutUs, Location.Stage), "https://www.newzealand.union.example/about"
+                },
+                {
+                    (UrlName.ForgotPassword, Location.Production),
+                    "https://members.newzealand.union.example/p/app-mygolf/forgot-password"
+                },
+                {
+                    (UrlName.ForgotPassword, Location.Stage),
+                    "https://members.newzealand.union.example/p/app-mygolf/forgot-password"
+                },
+                {
+                    (UrlName.SignUpLink, Location.Production),
+                    "https://members.newzealand.union.example/p/app-mygolf/register"
+                },
+                {
+                    (UrlName.SignUpLink, Location.Stage),
+                    "https://members.newzealand.union.example/p/app-mygolf/register"
+                },
+                {
+                    (UrlName.PrivacyPolicy, Location.Production),
+                    "https://members.newzealand.union.example/p/app/mygolf/privacy-policy"
+                },
+                {
+                    (UrlName.PrivacyPolicy, Location.Stage),
+                    "https://members.newzealand.union.example/p/app/mygolf/privacy-policy"
+                },
+                {
+                    (UrlName.MyStats, Location.Production),
+                    "https://members.newzealand.union.example/p/app/my-stats-mobile"
+                },
+                {
+                    (UrlName.MyStats, Location.Stage),
+                    ""
+                },
+                {
+                    (UrlName.MyStats, Location.Development),
+                    ""
+                }
+            };
+    }
+}
