@@ -22,7 +22,7 @@ public static class AccountEndpoints
         auth.On("POST", "renew-access-token", r =>
         {
             var old = r.Body.S("AccessToken");
-            var m = ReadToken(old, allowExpired: true) is { } p && p.S("iss") == "union" ? MemberOrNull(p.In("sub")) : null;
+            var m = ReadToken(old, allowExpired: true) is { } p && p.S("iss") == "union" ? MemberOrNull(p.In("passportId")) : null;
             if (m == null || m.B("Deactivated")) throw new ApiError(401, "The access token cannot be renewed.", "UnauthorizedAccessException");
             Revoke(old);
             return new { AccessToken = IssueToken(m) };
@@ -102,7 +102,7 @@ public static class AccountEndpoints
             return new
             {
                 AccountUID = a.S("AccountUID"), Amount = amount, TopupPriceId = price?.S("TopupPriceId"), UseStoredCard = r.Body.B("UseStoredCard"), SaveNewCard = r.Body.B("SaveNewCard"),
-                PaymentGatewayUri = pay.S("Url"), Signature = pay.S("Signature"), Card = Card(r),
+                RedirectToPaymentGatewayURL = pay.S("Url"), SignatureText = pay.S("Signature"), Card = Card(r),
             };
         });
         acc.On("POST", "complete-account-topup", r =>
@@ -156,7 +156,8 @@ public static class AccountEndpoints
     {
         var url = m.S("Url");
         var view = new JsonObject { ["Message"] = MessageView(m), ["Title"] = m.S("Title"), ["Url"] = url, ["RequiresAuthorizationToken"] = m.B("RequiresAuthorizationToken") };
-        if (url != null) { view["ViewAction"] = "Webpage"; view["BaseUrl"] = new Uri(url).GetLeftPart(UriPartial.Authority); }
+        view["ViewAction"] = url == null ? "None" : "Webpage";
+        view["BaseUrl"] = url == null ? null : new Uri(url).GetLeftPart(UriPartial.Authority);
         return view;
     }
 

@@ -57,7 +57,7 @@ public static class EventEndpoints
             {
                 IsMultiCourseClub = club.Objects("Courses").Count() > 1,
                 Markers = courses.SelectMany(c => c.Objects("Markers").Select(m => new { MarkerId = m.I("MarkerId"), Name = m.S("Name"), Gender = m.S("Gender"), CourseId = c.I("CourseId"), CourseName = c.S("CourseName") })),
-                EligibleCompetitionRounds = rounds.Select(x => new { CompetitionId = x.c.I("CompetitionId"), CompetitionRoundId = x.round.I("CompetitionRoundId"), Name = x.c.S("Name"), RoundNo = x.round.I("RoundNo"), RoundDate = x.round.S("RoundDate"), CourseId = x.round.I("CourseId"), RegistrationId = x.reg.I("RegistrationId") }),
+                EligibleCompetitionRounds = rounds.Select(x => new { CompetitionId = x.c.I("CompetitionId"), CompetitionRoundId = x.round.I("CompetitionRoundId"), Name = x.c.S("Name"), RoundNo = x.round.I("RoundNo"), RoundDate = x.round.S("RoundDate"), CourseId = x.round.I("CourseId"), RegistrationId = x.reg.I("RegistrationId"), PlayerEntryFee = x.c.M("EntryFee") }),
             };
         });
         g.On("POST", "search-slots", r =>
@@ -106,7 +106,7 @@ public static class EventEndpoints
         var main = reg?.Objects("Entries").FirstOrDefault(e => e.In("PassportId") == r.MyId);
         object Rec(JsonObject e) => new
         {
-            PassportId = e.In("PassportId"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Email = e.S("Email"), Gender = e.S("Gender"), HandicapIndex = e.Mn("HandicapIndex"),
+            PassportId = e.I("PassportId"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Email = e.S("Email"), Gender = e.S("Gender") ?? "Unknown", HandicapIndex = e.Mn("HandicapIndex"),
             MemberCode = MemberOrNull(e.In("PassportId")) is { } m ? m.S("CentralMemberCode") : null, RegistrationId = reg?.I("RegistrationId"), IsBooked = e.In("TimeSlotEntryId") != null,
         };
         return new
@@ -119,7 +119,7 @@ public static class EventEndpoints
             },
             MainPlayer = Rec(main ?? Entry(me, null)), AdditionalPlayers = reg?.Objects("Entries").Where(e => e != main).Select(Rec) ?? [],
             MaxNumberOfPlayers = c.I("MaxNumberOfPlayers"), RegistrationId = reg?.In("RegistrationId"), TermsAndServicesUrl = c.S("TermsAndServicesUrl"),
-            TimeSlot = reg?.In("TimeSlotId") is { } slot ? new { Id = slot, SlotDateTime = TeeBookingEndpoints.SlotById(slot).S("SlotDateTime") } : null,
+            TimeSlot = reg?.In("TimeSlotId") is { } slot ? TeeBookingEndpoints.SlotView(TeeBookingEndpoints.SlotById(slot), r.User) : null,
             TimeSlotRequiredToRegister = c.B("TimeSlotRequiredToRegister"), CompetitionZoneRequiredToRegister = c.B("CompetitionZoneRequiredToRegister"),
             CompetitionZone = c.Objects("Zones").FirstOrDefault(z => z.I("CompetitionZoneId") == reg?.I("CompetitionZoneId")),
         };
@@ -140,11 +140,11 @@ public static class EventEndpoints
         var list = reg?.Objects("Entries").Select(e => (JsonObject)e.Copy()).ToList() ?? [];
         foreach (var e in entries)
         {
-            var existing = list.FirstOrDefault(x => e.In("PassportId") != null ? x.In("PassportId") == e.In("PassportId") : x.S("FirstName") == e.S("FirstName") && x.S("LastName") == e.S("LastName"));
-            if (e.S("Operation") == "Delete") { if (existing != null) list.Remove(existing); }
+            var existing = list.FirstOrDefault(x => e.In("PassportId") is > 0 ? x.In("PassportId") == e.In("PassportId") : x.S("FirstName") == e.S("FirstName") && x.S("LastName") == e.S("LastName"));
+            if (e.S("Operation") is "Delete" or "1") { if (existing != null) list.Remove(existing); }
             else if (existing == null)
             {
-                if (e.In("PassportId") is { } pid && c.Objects("Registrations").Any(x => x != reg && x.Objects("Entries").Any(y => y.In("PassportId") == pid)))
+                if (e.In("PassportId") is > 0 and var pid && c.Objects("Registrations").Any(x => x != reg && x.Objects("Entries").Any(y => y.In("PassportId") == pid)))
                     return (null, $"{Name(Member(pid))} is already registered for this event.");
                 list.Add(Entry(MemberOrNull(e.In("PassportId")), e));
             }
@@ -221,16 +221,16 @@ public static class EventEndpoints
         var account = All("Accounts").FirstOrDefault(a => a.I("PassportId") == r.MyId && a.I("ClubId") == c.I("ClubId"));
         JsonArray Entries(JsonObject x) => Arr(x.Objects("Entries").Select(e => new
         {
-            PassportId = e.In("PassportId"), FirstName = e.S("FirstName"), LastName = e.S("LastName"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Gender = e.S("Gender"), HandicapIndex = e.Mn("HandicapIndex"),
-            RegistrationId = e.In("RegistrationId"), TimeSlotId = e.In("TimeSlotId"), TimeSlotEntryId = e.In("TimeSlotEntryId"), Amount = e.M("Amount"), GreenFee = 0, IsBooked = e.In("TimeSlotEntryId") != null,
+            PassportId = e.I("PassportId"), FirstName = e.S("FirstName"), LastName = e.S("LastName"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Gender = e.S("Gender"), HandicapIndex = e.Mn("HandicapIndex"),
+            RegistrationId = e.In("RegistrationId"), TimeSlotId = e.In("TimeSlotId"), TimeSlotEntryId = e.In("TimeSlotEntryId"), Amount = e.M("Amount"), GreenFee = (object)null, IsBooked = e.In("TimeSlotEntryId") != null,
         }));
         return new JsonObject
         {
-            ["CompetitionId"] = c.I("CompetitionId"), ["CompetitionRoundId"] = reg?.In("CompetitionRoundId"), ["RegistrationId"] = reg?.In("RegistrationId"), ["TimeSlotId"] = reg?.In("TimeSlotId"),
+            ["CompetitionId"] = c.I("CompetitionId"), ["CompetitionRoundId"] = reg?.I("CompetitionRoundId") ?? Round(c, r.Body.In("CompetitionRoundId")).I("CompetitionRoundId"), ["RegistrationId"] = reg?.In("RegistrationId"), ["TimeSlotId"] = reg?.In("TimeSlotId"),
             ["Entries"] = reg == null ? new JsonArray() : Entries(reg),
             ["CompetitionRegistrations"] = reg == null ? null : Arr(Group(reg).Select(t => new { CompetitionId = t.c.I("CompetitionId"), CompetitionRoundId = t.reg.In("CompetitionRoundId"), MasterRegistrationId = reg.I("RegistrationId"), CompetitionZoneId = t.reg.In("CompetitionZoneId"), Entries = Entries(t.reg) })),
             ["IsSuccessful"] = ok, ["RegistrationMessage"] = message, ["Message"] = message, ["PaymentRequired"] = ok && due > 0, ["TotalCharges"] = due, ["BookingFee"] = due,
-            ["AllowOnlinePayment"] = true, ["Card"] = Card(r), ["PaymentGatewayUri"] = pay?.S("Url"), ["Signature"] = pay?.S("Signature"),
+            ["AllowOnlinePayment"] = true, ["Card"] = Card(r), ["RedirectToPaymentGatewayURL"] = pay?.S("Url"), ["SignatureText"] = pay?.S("Signature"),
             ["Account"] = account == null ? null : new JsonObject { ["AccountUID"] = account.S("AccountUID"), ["DisplayName"] = account.S("DisplayName"), ["AccountTypeDescription"] = account.S("AccountTypeDescription"), ["AccountBalance"] = account.M("AccountBalance") },
         };
     }

@@ -153,25 +153,19 @@ public static class MyGolfEndpoints
                 Results = page.Select(c => new
                 {
                     CompetitionId = c.I("CompetitionId"), Name = c.S("Name"), ClubId = c.I("ClubId"), ClubName = Club(c.I("ClubId")).S("Name"), CompetitionType = c.S("CompetitionType"),
-                    RoundDate = FirstRound(c).S("RoundDate"), NumberOfEntries = c.Objects("Registrations").Sum(x => x.Objects("Entries").Count()), LeaderboardURL = $"{r.BaseUrl}leaderboard/{c.I("CompetitionId")}",
+                    RoundDate = FirstRound(c).S("RoundDate"), RoundNo = FirstRound(c).I("RoundNo"), NumberOfHoles = Course(FirstRound(c).I("CourseId")).Ints("Pars").Count(), Gender = (string)null, NumberOfEntries = c.Objects("Registrations").Sum(x => x.Objects("Entries").Count()), LeaderboardURL = $"{r.BaseUrl}leaderboard/{c.I("CompetitionId")}",
                 }),
                 HasMore = all.Count > page.Count + (Math.Max(1, r.Body.I("PageNumber")) - 1) * size, TotalCount = all.Count,
             };
         });
 
         var survey = api.MapGroup("cust-satisfaction");
-        survey.On("GET", "get-questions", r =>
-        {
-            var uid = Guid.NewGuid().ToString();
-            Add("SurveyInteractions", new JsonObject { ["InteractionUid"] = uid, ["PassportId"] = r.MyId, ["ClubId"] = r.QI("clubId"), ["ScoreId"] = r.QI("scoreId"), ["Answers"] = new JsonArray(), ["Completed"] = false });
-            return new { InteractionUid = uid, ClubId = r.QI("clubId"), ScoreId = r.QI("scoreId"), Questions = A("SurveyQuestions") };
-        });
+        survey.On("GET", "get-questions", r => new { ClubId = r.QI("clubId"), ScoreId = r.QI("scoreId"), Questions = A("SurveyQuestions") });
         survey.On("POST", "log-answer", r =>
         {
-            var i = Interaction(r);
             var q = All("SurveyQuestions").Find("SVQuestionId", r.Body.I("QuestionId"), "Question");
             if (r.Body.In("StokedPercentage") is < 0 or > 100) throw new ApiError(400, "The answer must be between 0 and 100.");
-            i["Answers"].AsArray().Add(new JsonObject { ["QuestionId"] = q.I("SVQuestionId"), ["StokedPercentage"] = r.Body.In("StokedPercentage"), ["PresentedAtUTC"] = r.Body.S("PresentedAtUTC") });
+            Interaction(r, create: true)["Answers"].AsArray().Add(new JsonObject { ["QuestionId"] = q.I("SVQuestionId"), ["StokedPercentage"] = r.Body.In("StokedPercentage"), ["PresentedAtUTC"] = r.Body.S("PresentedAtUTC") });
             return new { Answer = new { Success = true, QuestionId = q.I("SVQuestionId") } };
         });
         survey.On("POST", "complete-survey", r => { Interaction(r)["Completed"] = true; return null; });
@@ -367,7 +361,7 @@ public static class MyGolfEndpoints
     public static JsonArray FriendRequests(int pid) => Arr(All("FriendRequests").Where(x => x.I("To") == pid).OrderByDescending(x => x.I("FriendRequestId")).Select(x =>
     {
         var m = Member(x.I("From"));
-        return new { FriendRequestId = x.I("FriendRequestId"), FirstName = m.S("FirstName"), LastName = m.S("LastName"), Gender = m.S("Gender"), ProfilePictureUrl = m.S("ThumbnailUrl"), SenderOrRecipientPassportId = m.I("PassportId") };
+        return new { FriendRequestId = x.I("FriendRequestId"), FirstName = m.S("FirstName"), LastName = m.S("LastName"), Gender = m.S("Gender"), ThumbnailUrl = m.S("ThumbnailUrl"), SenderOrRecipientPassportId = m.I("PassportId") };
     }));
 
     static object Answer(Req r, JsonObject request, string action)
@@ -407,9 +401,12 @@ public static class MyGolfEndpoints
 
     public static JsonObject FirstRound(JsonObject competition) => competition.Objects("Rounds").First();
 
-    static JsonObject Interaction(Req r)
+    /// <summary>The app names each survey it shows with a new InteractionUid; answers gather under it until it is completed.</summary>
+    static JsonObject Interaction(Req r, bool create = false)
     {
-        var i = All("SurveyInteractions").FirstOrDefault(x => x.S("InteractionUid") == r.Body.S("InteractionUid") && x.I("PassportId") == r.MyId) ?? throw new ApiError(404, "The survey was not found.");
+        var uid = r.Body.S("InteractionUid") is { Length: > 0 } u ? u : throw new ApiError(400, "The survey has no interaction id.");
+        var i = All("SurveyInteractions").FirstOrDefault(x => x.S("InteractionUid") == uid && x.I("PassportId") == r.MyId)
+            ?? (create ? Add("SurveyInteractions", new JsonObject { ["InteractionUid"] = uid, ["PassportId"] = r.MyId, ["Answers"] = new JsonArray(), ["Completed"] = false }) : throw new ApiError(404, "The survey was not found."));
         return i.B("Completed") ? throw new ApiError(400, "This survey has already been completed.") : i;
     }
 }

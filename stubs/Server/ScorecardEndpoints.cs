@@ -37,7 +37,7 @@ public static class ScorecardEndpoints
                 Results = All("Members").Where(m => !on.Contains(m.I("PassportId")) && !m.B("Deactivated") && (AreFriends(m.I("PassportId"), r.MyId) || IsMemberAt(m, card.I("ClubId"))))
                     .OrderBy(Name).Select(m => new
                     {
-                        ScorecardId = TodaysCard(m.I("PassportId"), card.I("CourseId"))?.In("Id"), PassportId = m.I("PassportId"), MemberOrNonAffiliateId = m.I("PassportId"), Name = Name(m),
+                        ScorecardId = TodaysCard(m.I("PassportId"), card.I("CourseId"))?.I("Id") ?? 0, PassportId = m.I("PassportId"), MemberOrNonAffiliateId = m.I("PassportId"), Name = Name(m),
                         Gender = m.S("Gender"), HandicapIndex = m.Mn("HandicapIndex"), IsGuest = false, IsInternationalGolfer = m.S("CountryCode") is { } cc && cc != Db.S("CountryCode"), GolferID = m.S("GolferID"),
                     }),
             };
@@ -285,7 +285,7 @@ public static class ScorecardEndpoints
         primary["MarkerId"] = markerId;
         card["Entries"].AsArray().Add(primary);
         Add("Scorecards", card);
-        return new { ScoreCardId = card.I("Id"), ErrorMessage = (string)null };
+        return new { ScoreCardId = card.I("Id") };
     }
 
     static void SaveScores(JsonObject card, JsonObject body)
@@ -345,7 +345,7 @@ public static class ScorecardEndpoints
             foreach (var (h, s) in holes.Zip(Scores(e))) h["HoleScore"] = s;
             var view = (JsonObject)e.Copy();
             view.Remove("Scores");
-            view["MemberOrNonAffiliateId"] = e.In("PassportId");
+            view["MemberOrNonAffiliateId"] = e.In("PassportId") ?? 0;
             view["CourseHandicap"] = ch;
             view["CourseHandicapText"] = ch.ToString();
             view["MarkerName"] = m.S("Name");

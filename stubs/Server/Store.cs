@@ -140,7 +140,7 @@ public static class Store
     public static string IssueToken(JsonObject member)
     {
         var key = new SymmetricSecurityKey(_tokenKey);
-        var claims = new[] { new Claim("sub", member.S("PassportId")), new Claim("unique_name", member.S("UserName")), new Claim("name", Name(member)), new Claim("jti", Guid.NewGuid().ToString("N")) };
+        var claims = new[] { new Claim("passportId", member.S("PassportId")), new Claim("unique_name", member.S("UserName")), new Claim("name", Name(member)), new Claim("jti", Guid.NewGuid().ToString("N")) };
         var token = new JwtSecurityToken("union", "mygolf", claims, DateTime.UtcNow, DateTime.UtcNow.AddMinutes(Db.I("TokenMinutes")), new SigningCredentials(key, SecurityAlgorithms.HmacSha256));
         return new JwtSecurityTokenHandler().WriteToken(token);
     }
@@ -165,7 +165,7 @@ public static class Store
         var payload = header?.StartsWith("Bearer ") == true ? ReadToken(header[7..]) : null;
         if (payload == null) throw new ApiError(401, "Authorization has been denied for this request.", "UnauthorizedAccessException");
         if (payload.S("iss") != "union") return null;
-        var member = MemberOrNull(payload.In("sub"));
+        var member = MemberOrNull(payload.In("passportId"));
         return member != null && !member.B("Deactivated") ? member : throw new ApiError(401, "The account is no longer active.", "UnauthorizedAccessException");
     }
 
@@ -179,14 +179,16 @@ public static class Store
         return Add("Payments", new JsonObject { ["Id"] = id, ["Kind"] = kind, ["Amount"] = amount, ["PassportId"] = r.User?.I("PassportId"), ["Signature"] = signature, ["Url"] = $"{r.BaseUrl}payment/{id}", ["Order"] = order, ["Paid"] = false });
     }
 
-    /// <summary>The confirm step: the signature names the pending payment; with no gateway address the stored card pays.</summary>
+    /// <summary>The confirm step: the gateway's return address (or else the signature) names the pending payment; with no address the stored card pays.</summary>
     public static JsonObject ConfirmPayment(Req r, string kind)
     {
-        var p = All("Payments").FirstOrDefault(x => x.S("Signature") == r.Body.S("Signature") && x.S("Kind") == kind)
+        var uri = r.Body.S("PaymentUri");
+        var signature = r.Body.S("Signature");
+        var p = All("Payments").FirstOrDefault(x => x.S("Kind") == kind && (string.IsNullOrEmpty(uri) ? x.S("Signature") == signature : uri.Contains(x.S("Id"))))
             ?? throw new ApiError(400, "The payment could not be matched to an order.");
         if (p.B("Paid")) throw new ApiError(400, "This order has already been paid.");
-        var uri = r.Body.S("PaymentUri");
-        if (string.IsNullOrEmpty(uri) ? r.User?["Card"] == null : !uri.Contains(p.S("Id"))) throw new ApiError(402, "The payment was not completed.", "PaymentFailedException");
+        if (!string.IsNullOrEmpty(signature) && signature != p.S("Signature")) throw new ApiError(400, "The payment signature does not match the order.");
+        if (string.IsNullOrEmpty(uri) && r.User?["Card"] == null) throw new ApiError(402, "There is no stored card to pay with.", "PaymentFailedException");
         p["Paid"] = true;
         return p;
     }

@@ -179,7 +179,8 @@ public static class TeeBookingEndpoints
     static int Free(JsonObject slot) => slot.I("NumberOfTimeSlots") - slot.Objects("Entries").Count();
     static bool MemberOnly(JsonObject slot) => slot.D("SlotDateTime").TimeOfDay < TimeSpan.Parse(Club(slot.I("ClubId"))["TeeTimes"].S("MemberOnlyBefore") ?? "00:00");
     static bool Twilight(JsonObject slot) => slot.D("SlotDateTime").TimeOfDay >= TimeSpan.Parse(Club(slot.I("ClubId"))["TeeTimes"].S("TwilightFrom") ?? "23:59");
-    static string LockOwner(Req r, int? lockId) => lockId is null or 0 && r.User != null ? $"u{r.MyId}" : $"g{lockId}";
+    /// <summary>A signed-in member holds locks as themself, whatever lock id the app sends; a guest by the lock id.</summary>
+    static string LockOwner(Req r, int? lockId) => r.User != null ? $"u{r.MyId}" : $"g{lockId}";
     static bool LockedByOther(JsonObject slot, string owner) => slot.S("LockOwner") is { } o && o != owner && slot.D("LockedUntil") > DateTime.Now;
 
     static void Unlock(string owner, int clubId)
