@@ -56,7 +56,7 @@ public static class AccountEndpoints
         msg.On("DELETE", "mark-as-deleted/{id}", r => { Message(r)["Deleted"] = true; return null; });
         msg.On("PUT", "undo-mark-as-deleted/{id}", r => { Message(r, deleted: true)["Deleted"] = false; return null; });
         msg.On("GET", "message-details/{id}", r => Detail(Message(r)));
-        msg.On("GET", "email-view-details/{emailId}/{emailCode}", r => Detail(Mine(r, true).FirstOrDefault(m => m.I("MessageId") == r.R("emailId") && m.I("EmailCode") == r.R("emailCode"))
+        msg.On("GET", "email-view-details/{emailId}/{emailCode}", r => Detail(Mine(r, false).FirstOrDefault(m => m.I("MessageId") == r.R("emailId") && m.I("EmailCode") == r.R("emailCode"))
             ?? throw new ApiError(404, "The email was not found.")));
         msg.On("PUT", "message-category-enabled", r =>
         {

@@ -394,7 +394,7 @@ public static class ScorecardEndpoints
         ErrorMessage = (string)null,
         Markers = courses.SelectMany(c => c.Objects("Markers").Select(m => new
         {
-            ClubId = ClubOfCourse(c.I("CourseId")).I("ClubId"), CourseId = c.I("CourseId"), MarkerId = m.I("MarkerId"), MarkerUID = Uid(m.I("MarkerId")), MarkerWHSUID = Uid(m.I("MarkerId")), Name = m.S("Name"),
+            ClubId = ClubOfCourse(c.I("CourseId")).I("ClubId"), CourseId = c.I("CourseId"), CourseName = c.S("CourseName"), TotalPar = c.Ints("Pars").Sum(), MarkerId = m.I("MarkerId"), MarkerUID = Uid(m.I("MarkerId")), MarkerWHSUID = Uid(m.I("MarkerId")), Name = m.S("Name"),
             Gender = m.S("Gender"), CourseRating = m.M("CourseRating"), SlopeRating = m.I("SlopeRating"), Holes = c.Ints("Pars").Count(), IsNineHole = c.Ints("Pars").Count() == 9,
             IsCourseWHSRated = c.B("IsWHSRated"), InEligibleForHandicappingReason = c.B("IsWHSRated") ? null : "This course is not rated.", LengthUnit = 0,
         })),
