@@ -18,6 +18,19 @@ namespace SolsaVia
         }
 
         /// <summary>
+        /// Moves a UTC or local time to the wall clock of the profile's AppDefaultTimeZone (the
+        /// device's zone without a profile). A time of unspecified kind is already app time.
+        /// </summary>
+        public static DateTime ToAppTime(this DateTime dateTime)
+        {
+            if (dateTime.Kind == DateTimeKind.Unspecified) return dateTime;
+
+            var timeZoneId = BaseApp.Profile?.AppDefaultTimeZone;
+            var timeZone = timeZoneId == null ? TimeZoneInfo.Local : TimeZoneInfo.FindSystemTimeZoneById(timeZoneId);
+            return DateTime.SpecifyKind(TimeZoneInfo.ConvertTime(dateTime, timeZone), DateTimeKind.Unspecified);
+        }
+
+        /// <summary>
         /// Invariant culture keeps output the same whatever the device culture: 14:05 prints as
         /// "2:05 PM" under TimeFormat.
         /// </summary>

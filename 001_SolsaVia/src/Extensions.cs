@@ -68,6 +68,11 @@ namespace SolsaVia
             return scorecard.Entries?.Any(e => e.PlayerNum == playerNum && !e.Delete) ?? false;  // Checks whether the entry details exist
         }
 
+        // Extension forms of ScorecardUtils members that other callers name as plain statics
+        public static SideMatch GetSideMatch(this Scorecard scorecard) => Utils.ScorecardUtils.GetSideMatch(scorecard);
+
+        public static bool ShouldUseAdjustedGrossScoreFormat(this Scorecard scorecard, int scoreEntryStageId) => Utils.ScorecardUtils.ShouldUseAdjustedGrossScoreFormat(scorecard, scoreEntryStageId);
+
         // Stats
         public static int GetPlayerCount(this Scorecard scorecard) => scorecard?.Entries?.Count ?? 0;
 
