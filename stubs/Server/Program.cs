@@ -62,8 +62,8 @@ public static class ServerHost
                         req.Body = o;
                 }
                 await next();
-                if (c.Response.StatusCode == 404 && !c.Response.HasStarted)
-                    throw new ApiError(404, $"No such resource: {c.Request.Method} {c.Request.Path}");
+                if (c.Response.StatusCode is 404 or 405 && !c.Response.HasStarted)
+                    throw new ApiError(c.Response.StatusCode, $"No such resource: {c.Request.Method} {c.Request.Path}");
             }
             catch (Exception e)
             {
