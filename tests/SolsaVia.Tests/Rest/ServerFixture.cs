@@ -32,16 +32,13 @@ public class ServerCollection : ICollectionFixture<ServerFixture>
 /// </summary>
 public class Session : SecurityManager, IAppContext
 {
-    // The profile's placeholder API key is shorter than HS256 allows, so the app token is signed
-    // with the development key the stand-in's seed lists for this client.
-    public const string DevelopmentApiKey = "YOUR_DEVELOPMENT_API_KEY_FOR_LOCALHOST";
     readonly Dictionary<string, string> _config;
     string _password;
 
     public Session(string apiHost = null) : base(null)
     {
         var profile = new Wales(Location.Development);
-        _config = new Dictionary<string, string> { { "ApiHost", apiHost ?? profile.ApiHost }, { "ApiKey", DevelopmentApiKey }, { "ThirdPartyCode", profile.ApiClientId } };
+        _config = new Dictionary<string, string> { { "ApiHost", apiHost ?? profile.ApiHost }, { "ApiKey", profile.ApiKey }, { "ThirdPartyCode", profile.ApiClientId } };
     }
 
     public int Renewals { get; private set; }

@@ -45,8 +45,8 @@ namespace SolsaVia.Environment.Configuration.Profiles
         /// </summary>
         public string ApiKey =>
             Location == Location.Stage
-                ? "YOUR_STAGE_API_KEY"
-                : "YOUR_PRODUCTION_API_KEY";
+                ? "YOUR_STAGE_API_KEY_PLACEHOLDER_VALUE"
+                : "YOUR_PRODUCTION_API_KEY_PLACEHOLDER";
 
         public Country Country => Country.NewZealand;
         public string CountryCode => "NZL";

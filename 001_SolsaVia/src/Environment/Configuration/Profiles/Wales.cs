@@ -44,8 +44,8 @@ namespace SolsaVia.Environment.Configuration.Profiles
         /// </summary>
         public string ApiKey =>
             Location == Location.Stage
-                ? "YOUR_STAGE_API_KEY"
-                : "YOUR_PRODUCTION_API_KEY";
+                ? "YOUR_STAGE_API_KEY_PLACEHOLDER_VALUE"
+                : "YOUR_PRODUCTION_API_KEY_PLACEHOLDER";
 
         public Country Country => Country.Wales;
         public string CountryCode => "WAL";
