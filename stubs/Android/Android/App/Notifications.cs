@@ -1,0 +1,47 @@
+// Stands in for android.app's notification service (NotificationManager, NotificationChannel): channels are kept; what they look like is cosmetic.
+using System.Collections.Generic;
+using Android.Content;
+
+namespace Android.App
+{
+    public enum NotificationImportance
+    {
+        None = 0,
+        Min = 1,
+        Low = 2,
+        Default = 3,
+        High = 4
+    }
+
+    public partial class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+            Name = name;
+            Importance = importance;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public NotificationImportance Importance { get; }
+        public int LightColor { get; set; }
+
+        public void EnableLights(bool lights) { }
+
+        public void EnableVibration(bool vibration) { }
+    }
+
+    public partial class NotificationManager : Java.Lang.Object
+    {
+        private static readonly NotificationManager Instance = new NotificationManager();
+        private readonly Dictionary<string, NotificationChannel> _channels = new Dictionary<string, NotificationChannel>();
+
+        public static NotificationManager FromContext(Context context) => Instance;
+
+        /// <summary>Creating a channel with an existing id keeps the first one, as Android does.</summary>
+        public void CreateNotificationChannel(NotificationChannel channel) => _channels.TryAdd(channel.Id, channel);
+
+        public NotificationChannel GetNotificationChannel(string channelId) => _channels.GetValueOrDefault(channelId);
+    }
+}

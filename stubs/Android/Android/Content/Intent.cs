@@ -1,0 +1,120 @@
+// Stands in for android.content.Intent (target activity class, action, data, flags, extras) and its flags.
+using System;
+using System.Collections.Generic;
+using Android.OS;
+
+namespace Android.Content
+{
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTask = 0x8000,
+        ReorderToFront = 0x20000,
+        NoAnimation = 0x10000,
+        ClearTop = 0x4000000,
+        NewTask = 0x10000000,
+        SingleTop = 0x20000000,
+        NoHistory = 0x40000000
+    }
+
+    public partial class Intent : Java.Lang.Object, IParcelable
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+
+        private Bundle _extras;
+
+        public Intent() { }
+
+        public Intent(string action) { Action = action; }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        public Intent(Context packageContext, Type type) { ComponentType = type; }
+
+        public Intent(Intent other)
+        {
+            ComponentType = other.ComponentType;
+            Action = other.Action;
+            Data = other.Data;
+            Flags = other.Flags;
+            if (other._extras != null)
+                _extras = new Bundle(other._extras);
+        }
+
+        /// <summary>The activity class an explicit intent names.</summary>
+        public Type ComponentType { get; set; }
+
+        public string Action { get; set; }
+
+        public Android.Net.Uri Data { get; set; }
+
+        public ActivityFlags Flags { get; set; }
+
+        public Bundle Extras => _extras;
+
+        private Bundle Store => _extras ??= new Bundle();
+
+        public Intent SetFlags(ActivityFlags flags)
+        {
+            Flags = flags;
+            return this;
+        }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public Intent SetData(Android.Net.Uri data)
+        {
+            Data = data;
+            return this;
+        }
+
+        private Intent Put(string key, object value)
+        {
+            Store.Values[key] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value) => Put(name, value);
+        public Intent PutExtra(string name, bool value) => Put(name, value);
+        public Intent PutExtra(string name, int value) => Put(name, value);
+        public Intent PutExtra(string name, long value) => Put(name, value);
+        public Intent PutExtra(string name, double value) => Put(name, value);
+        public Intent PutExtra(string name, Bundle value) => Put(name, value);
+        public Intent PutExtra(string name, IParcelable value) => Put(name, value);
+        public Intent PutExtra(string name, string[] value) => Put(name, value);
+        public Intent PutStringArrayListExtra(string name, IList<string> value) => Put(name, value);
+
+        public Intent PutExtras(Bundle extras)
+        {
+            Store.PutAll(extras);
+            return this;
+        }
+
+        public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
+        public string GetStringExtra(string name) => _extras?.Get<string>(name);
+        public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
+        public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
+        public long GetLongExtra(string name, long defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
+        public double GetDoubleExtra(string name, double defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
+        public Bundle GetBundleExtra(string name) => _extras?.Get<Bundle>(name);
+        public string[] GetStringArrayExtra(string name) => _extras?.Get<string[]>(name);
+        public IList<string> GetStringArrayListExtra(string name) => _extras?.Get<IList<string>>(name);
+        public Java.Lang.Object GetParcelableExtra(string name) => _extras?.Get<Java.Lang.Object>(name);
+
+        public override string ToString() => ComponentType?.Name ?? $"{Action} {Data}";
+    }
+}

@@ -1,0 +1,92 @@
+// Stands in for android.os.Bundle: a typed key-value map (saved state, intent extras, meta-data).
+using System.Collections.Generic;
+
+namespace Android.OS
+{
+    public partial class Bundle : Java.Lang.Object, IParcelable
+    {
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+        public Bundle() { }
+
+        public Bundle(Bundle source)
+        {
+            if (source != null)
+                PutAll(source);
+        }
+
+        public bool IsEmpty => Values.Count == 0;
+
+        public ICollection<string> KeySet() => Values.Keys;
+
+        public bool ContainsKey(string key) => Values.ContainsKey(key);
+
+        public void Remove(string key) => Values.Remove(key);
+
+        public void Clear() => Values.Clear();
+
+        public void PutAll(Bundle bundle)
+        {
+            foreach (var pair in bundle.Values)
+                Values[pair.Key] = pair.Value;
+        }
+
+        /// <summary>The value under the key converted to T, or the default when missing or of another type.</summary>
+        internal T Get<T>(string key, T defaultValue = default) =>
+            key != null && Values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;
+
+        internal object Get(string key) => key != null && Values.TryGetValue(key, out var value) ? value : null;
+
+        public void PutString(string key, string value) => Values[key] = value;
+        public string GetString(string key) => Get<string>(key);
+        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
+
+        public void PutBoolean(string key, bool value) => Values[key] = value;
+        public bool GetBoolean(string key) => Get<bool>(key);
+        public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
+
+        public void PutInt(string key, int value) => Values[key] = value;
+        public int GetInt(string key) => Get<int>(key);
+        public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
+
+        public void PutLong(string key, long value) => Values[key] = value;
+        public long GetLong(string key) => Get<long>(key);
+        public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
+
+        public void PutDouble(string key, double value) => Values[key] = value;
+        public double GetDouble(string key) => Get<double>(key);
+
+        public void PutBundle(string key, Bundle value) => Values[key] = value;
+        public Bundle GetBundle(string key) => Get<Bundle>(key);
+
+        public void PutParcelable(string key, IParcelable value) => Values[key] = value;
+        public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key);
+
+        public void PutStringArrayList(string key, IList<string> value) => Values[key] = value;
+        public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key);
+    }
+
+    public partial interface IParcelable { }
+
+    public enum BuildVersionCodes
+    {
+        O = 26,
+        P = 28,
+        Q = 29,
+        R = 30,
+        S = 31,
+        Tiramisu = 33
+    }
+
+    public static partial class Build
+    {
+        public static string Manufacturer => "StandIn";
+        public static string Model => "Device";
+
+        public static partial class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
+            public static string Release => "13";
+        }
+    }
+}

@@ -1,0 +1,280 @@
+// Stands in for android.view.View and ViewGroup: a view tree that keeps its state (id, visibility, enabled, selection, tag, children) and raises the app's handlers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Util;
+
+namespace Android.Views
+{
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8
+    }
+
+    public partial interface IViewParent { }
+
+    public partial class View : Java.Lang.Object
+    {
+        private bool _focused;
+
+        protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public View(Context context) { Context = context; }
+
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
+
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
+
+        public Context Context { get; }
+
+        public Android.Content.Res.Resources Resources => Context.Resources;
+
+        public int Id { get; set; } = -1;
+
+        public IViewParent Parent { get; internal set; }
+
+        public ViewStates Visibility { get; set; }
+
+        public bool Enabled { get; set; } = true;
+
+        public bool Selected { get; set; }
+
+        public bool Activated { get; set; }
+
+        public bool Clickable { get; set; }
+
+        public Java.Lang.Object Tag { get; set; }
+
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
+
+        public int Width => 0;
+
+        public int Height => 0;
+
+        public bool IsFocused => _focused;
+
+        /// <summary>True when this view and all its parents are visible.</summary>
+        public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || (Parent as View)?.IsShown != false);
+
+        public event EventHandler Click;
+
+        public event EventHandler<LongClickEventArgs> LongClick;
+
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public virtual bool PerformClick()
+        {
+            if (Click == null)
+                return false;
+            Click(this, EventArgs.Empty);
+            return true;
+        }
+
+        public bool PerformLongClick()
+        {
+            if (LongClick == null)
+                return false;
+            var args = new LongClickEventArgs(true);
+            LongClick(this, args);
+            return args.Handled;
+        }
+
+        /// <summary>Moves the focus here from the view that held it in the same window.</summary>
+        public bool RequestFocus()
+        {
+            var root = this;
+            while (root.Parent is View parent)
+                root = parent;
+            foreach (var view in root.Descendants().Where(v => v._focused && v != this))
+                view.SetFocused(false);
+            SetFocused(true);
+            return true;
+        }
+
+        public void ClearFocus() => SetFocused(false);
+
+        private void SetFocused(bool focused)
+        {
+            if (_focused == focused)
+                return;
+            _focused = focused;
+            FocusChange?.Invoke(this, new FocusChangeEventArgs(true, focused));
+        }
+
+        /// <summary>This view and every view below it, in tree order.</summary>
+        internal virtual IEnumerable<View> Descendants()
+        {
+            yield return this;
+        }
+
+        public virtual View FindViewById(int id) => Id == id ? this : null;
+
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
+
+        public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
+
+        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
+
+        public bool Post(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
+
+        public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
+
+        // Drawing and styling are cosmetic: accepted and ignored.
+        public virtual void Invalidate() { }
+
+        public void RequestLayout() { }
+
+        public virtual void SetBackgroundColor(Color color) { }
+
+        public void SetBackgroundResource(int resid) { }
+
+        protected virtual void OnDraw(Canvas canvas) { }
+
+        protected virtual void OnFinishInflate() { }
+
+        internal void FinishInflate() => OnFinishInflate();
+
+        public partial class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled) { Handled = handled; }
+
+            public bool Handled { get; set; }
+        }
+
+        public partial class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool handled, bool hasFocus)
+            {
+                Handled = handled;
+                HasFocus = hasFocus;
+            }
+
+            public bool Handled { get; set; }
+
+            public bool HasFocus { get; }
+        }
+    }
+
+    public partial class ViewGroup : View, IViewParent
+    {
+        private readonly List<View> _children = new List<View>();
+
+        protected ViewGroup(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public ViewGroup(Context context) : base(context) { }
+
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+
+        public int ChildCount => _children.Count;
+
+        public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
+
+        public int IndexOfChild(View child) => _children.IndexOf(child);
+
+        public virtual void AddView(View child) => AddView(child, -1);
+
+        public void AddView(View child, LayoutParams layoutParams)
+        {
+            child.LayoutParameters = layoutParams;
+            AddView(child, -1);
+        }
+
+        public virtual void AddView(View child, int index)
+        {
+            if (child.Parent != null)
+                throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            _children.Insert(index < 0 ? _children.Count : index, child);
+            child.Parent = this;
+        }
+
+        public virtual void RemoveView(View view)
+        {
+            if (_children.Remove(view))
+                view.Parent = null;
+        }
+
+        public void RemoveViewAt(int index) => RemoveView(_children[index]);
+
+        public virtual void RemoveAllViews()
+        {
+            foreach (var child in _children)
+                child.Parent = null;
+            _children.Clear();
+        }
+
+        internal override IEnumerable<View> Descendants() => base.Descendants().Concat(_children.ToArray().SelectMany(c => c.Descendants()));
+
+        public override View FindViewById(int id) => Id == id ? this : _children.Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
+
+        public partial class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int FillParent = -1;
+            public const int WrapContent = -2;
+
+            public LayoutParams(int width, int height)
+            {
+                Width = width;
+                Height = height;
+            }
+
+            public int Width { get; set; }
+
+            public int Height { get; set; }
+        }
+
+        public partial class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+        }
+    }
+
+    public partial class ContextThemeWrapper : ContextWrapper
+    {
+        public ContextThemeWrapper() { }
+
+        public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext) { }
+
+        public ContextThemeWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    [Flags]
+    public enum SoftInput
+    {
+        StateUnspecified = 0,
+        StateHidden = 2,
+        StateAlwaysHidden = 3,
+        StateVisible = 4,
+        StateAlwaysVisible = 5,
+        AdjustResize = 16,
+        AdjustPan = 32
+    }
+
+    /// <summary>An activity's or dialog's window: a decor view holding the content frame.</summary>
+    public partial class Window : Java.Lang.Object
+    {
+        internal Window(Context context)
+        {
+            var decor = new Android.Widget.FrameLayout(context);
+            Content = new Android.Widget.FrameLayout(context) { Id = Android.Resource.Id.Content };
+            decor.AddView(Content);
+            DecorView = decor;
+        }
+
+        public View DecorView { get; }
+
+        internal ViewGroup Content { get; }
+
+        public void SetSoftInputMode(SoftInput mode) { }
+    }
+}

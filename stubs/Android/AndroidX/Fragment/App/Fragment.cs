@@ -1,0 +1,150 @@
+// Stands in for androidx.fragment.app.Fragment: the fragment lifecycle its FragmentManager drives, views, arguments, results, menus.
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.StandIn;
+using Android.Views;
+
+namespace AndroidX.Fragment.App
+{
+    public partial class Fragment : Java.Lang.Object
+    {
+        // 0 none, 1 created, 2 view created, 3 started, 4 resumed (as the FragmentManager moves it).
+        internal int State;
+        internal FragmentManager Manager;
+        internal int ContainerId;
+        internal ViewGroup Container;
+        private FragmentManager _childManager;
+
+        public Fragment() { }
+
+        public Fragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public Bundle Arguments { get; set; }
+
+        public string Tag { get; internal set; }
+
+        public int Id => ContainerId;
+
+        public FragmentActivity Activity => Manager?.HostActivity;
+
+        public Context Context => Activity;
+
+        public View View { get; internal set; }
+
+        public bool RetainInstance { get; set; }
+
+        public bool HasOptionsMenu { get; private set; }
+
+        public bool IsAdded => Manager != null && !IsRemoving;
+
+        public bool IsRemoving { get; internal set; }
+
+        public bool IsHidden { get; internal set; }
+
+        public bool IsDetached => Manager == null;
+
+        public bool IsResumed => State == 4;
+
+        public bool IsVisible => IsAdded && !IsHidden && View != null && View.Parent != null && View.Visibility == ViewStates.Visible;
+
+        public FragmentManager FragmentManager => Manager;
+
+        public FragmentManager ParentFragmentManager => Manager ?? throw new InvalidOperationException($"Fragment {this} not associated with a fragment manager.");
+
+        public FragmentManager ChildFragmentManager => _childManager ??= new FragmentManager(this);
+
+        internal FragmentManager ChildManagerIfAny => _childManager;
+
+        public Fragment ParentFragment => Manager?.ParentFragment;
+
+        public Fragment TargetFragment { get; private set; }
+
+        public int TargetRequestCode { get; private set; }
+
+        public Android.Content.Res.Resources Resources => Context.Resources;
+
+        public LayoutInflater LayoutInflater => new LayoutInflater(Context, this);
+
+        public void SetTargetFragment(Fragment fragment, int requestCode)
+        {
+            TargetFragment = fragment;
+            TargetRequestCode = requestCode;
+        }
+
+        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
+
+        public string GetString(int resId) => Context.GetString(resId);
+
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Context.GetString(resId, formatArgs);
+
+        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
+
+        public Context RequireContext() => RequireActivity();
+
+        public void StartActivity(Intent intent) => Activity.StartActivity(intent);
+
+        public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(intent, Activity, requestCode, this);
+
+        public virtual void OnAttach(Context context) { }
+
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
+
+        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
+
+        public virtual void OnStart() { }
+
+        public virtual void OnResume() { }
+
+        public virtual void OnPause() { }
+
+        public virtual void OnStop() { }
+
+        public virtual void OnDestroyView() { }
+
+        public virtual void OnDestroy() { }
+
+        public virtual void OnDetach() { }
+
+        public virtual void OnSaveInstanceState(Bundle outState) { }
+
+        public virtual void OnHiddenChanged(bool hidden) { }
+
+        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
+
+        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        internal virtual void CreateView(Bundle saved)
+        {
+            var view = OnCreateView(LayoutInflater, Container, saved);
+            if (view != null)
+            {
+                View = view;
+                Container?.AddView(view);
+                if (IsHidden)
+                    view.Visibility = ViewStates.Gone;
+                OnViewCreated(view, saved);
+            }
+            OnActivityCreated(saved);
+        }
+
+        internal virtual void StartStep() => OnStart();
+
+        internal virtual void StopStep() => OnStop();
+
+        internal virtual void DestroyView()
+        {
+            OnDestroyView();
+            if (View != null)
+                (View.Parent as ViewGroup)?.RemoveView(View);
+            View = null;
+        }
+    }
+}
