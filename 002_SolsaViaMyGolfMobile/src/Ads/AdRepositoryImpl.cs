@@ -12,7 +12,6 @@ using Android.Widget;
 using Xamarin.Google.UserMesssagingPlatform;
 using SolsaVia.Ads;
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Session;
 using SolsaVia.Environment.Configuration;
 using SolsaVia.MyGolf.Mobile.Utils;
 using SolsaVia.Services;

@@ -7,20 +7,12 @@ using Autofac;
 using Autofac.Builder;
 using Autofac.Features.ResolveAnything;
 using SolsaVia.Ads;
-using SolsaVia.Core.Cache;
-using SolsaVia.Core.Services;
-using SolsaVia.Data;
 using SolsaVia.Environment.Configuration;
-using SolsaVia.IO;
 using SolsaVia.MyGolf.Mobile.Ads;
 using SolsaVia.MyGolf.Mobile.DroidConfiguration;
-using SolsaVia.MyGolf.Mobile.Notifications;
 using SolsaVia.MyGolf.Mobile.UI;
-using SolsaVia.MyGolf.Mobile.UI.Scorecards;
 using SolsaVia.MyGolf.Mobile.Utils;
-using SolsaVia.Scoring;
 using SolsaVia.Services;
-using SolsaVia.TokenStore;
 using SolsaVia.Utils;
 
 

@@ -1,4 +1,3 @@
-using Const.SolsaVia.Mobile.Resources;
 using AndroidX.Fragment.App;
 using Autofac;
 using SolsaVia.MobileAnalytics;

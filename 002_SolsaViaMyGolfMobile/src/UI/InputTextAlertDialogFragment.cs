@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using SolsaVia.MyGolf.Mobile.UI.Common;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace SolsaVia.MyGolf.Mobile.UI

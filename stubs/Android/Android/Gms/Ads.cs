@@ -1,4 +1,4 @@
-// Stands in for Google Mobile Ads (Android.Gms.Ads, .Interstitial): requests are accepted and always answered with no ad.
+// Stands in for Google Mobile Ads (Android.Gms.Ads, .Interstitial; like the binding, without a typed interstitial load callback): requests are accepted and always answered with no ad.
 using System;
 using Android.Content;
 using Android.OS;
@@ -88,8 +88,6 @@ namespace Android.Gms.Ads
 
 namespace Android.Gms.Ads.Interstitial
 {
-    public abstract partial class InterstitialAdLoadCallback : AdLoadCallback { }
-
     /// <summary>No interstitial is ever loaded: every load is answered "no fill".</summary>
     public abstract partial class InterstitialAd : Java.Lang.Object
     {
@@ -97,7 +95,7 @@ namespace Android.Gms.Ads.Interstitial
 
         public abstract void Show(Android.App.Activity activity);
 
-        public static void Load(Context context, string adUnitId, AdRequest request, InterstitialAdLoadCallback callback) =>
+        public static void Load(Context context, string adUnitId, AdRequest request, AdLoadCallback callback) =>
             new Handler(Looper.MainLooper).Post(() => callback.OnAdFailedToLoad(new LoadAdError(LoadAdError.ErrorCodeNoFill, "No fill.")));
     }
 }

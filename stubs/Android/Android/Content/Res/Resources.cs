@@ -90,7 +90,7 @@ namespace Android.Content.Res
 
         public string GetString(int index) => _values[index] == null ? null : Host.Resources.Table.ResolveText(_values[index]);
 
-        public int GetColor(int index, int defValue) => _values[index] == null ? defValue : Host.Resources.Table.ResolveColor(_values[index]);
+        public Android.Graphics.Color GetColor(int index, Android.Graphics.Color defValue) => _values[index] == null ? defValue : new Android.Graphics.Color(Host.Resources.Table.ResolveColor(_values[index]));
 
         public bool GetBoolean(int index, bool defValue) => _values[index] == null ? defValue : bool.Parse(Host.Resources.Table.ResolveText(_values[index]));
 
