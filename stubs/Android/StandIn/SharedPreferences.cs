@@ -110,7 +110,7 @@ namespace Android.StandIn
 
 namespace Android.Content
 {
-    public partial interface ISharedPreferences
+    public partial interface ISharedPreferences : IDisposable
     {
         IDictionary<string, object> All { get; }
         bool Contains(string key);
@@ -122,7 +122,7 @@ namespace Android.Content
         ISharedPreferencesEditor Edit();
     }
 
-    public partial interface ISharedPreferencesEditor
+    public partial interface ISharedPreferencesEditor : IDisposable
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
