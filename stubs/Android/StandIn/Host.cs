@@ -18,6 +18,9 @@ namespace Android.StandIn
         public static Android.Content.Res.Resources Resources { get; private set; }
         public static string DataDir { get; private set; }
 
+        /// <summary>The app's resource names and values.</summary>
+        public static ResourceTable ResourceTable => Resources.Table;
+
         /// <summary>The activity back stack, bottom first.</summary>
         public static List<Activity> Activities { get; } = new List<Activity>();
 
@@ -60,6 +63,13 @@ namespace Android.StandIn
 
         /// <summary>Waits until the UI thread and the app's async work are quiet.</summary>
         public static bool WaitIdle(TimeSpan timeout) => Looper.MainLooper.WaitIdle(TimeSpan.FromMilliseconds(100), timeout);
+
+        /// <summary>The activity's options menu (built on first use, as when the action bar appears).</summary>
+        public static Android.Views.IMenu OptionsMenu(Activity activity) => activity.OptionsMenu;
+
+        /// <summary>A tap on an options menu item, or on the action bar's home button (item null).</summary>
+        public static void SelectOptionsItem(Activity activity, Android.Views.IMenuItem item) =>
+            activity.PerformOptionsItemSelected(item ?? new Android.Views.MenuItem(activity, Android.Resource.Id.Home, null));
 
         internal static ISharedPreferences GetSharedPreferences(string name)
         {

@@ -125,7 +125,7 @@ namespace Android.App
         /// <summary>The button of a DialogButtonType (Positive -1, Negative -2, Neutral -3), or null.</summary>
         public Button GetButton(int whichButton) => _buttons.TryGetValue(whichButton, out var button) ? button.View : null;
 
-        internal IEnumerable<int> ButtonTypes => _buttons.Keys;
+        public IEnumerable<int> ButtonTypes => _buttons.Keys;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {

@@ -1,0 +1,276 @@
+// Stand-in for the phone: boots the app as Android does (manifest, [Application] class, MainLauncher activity), runs the device commands and prints the screen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace Device
+{
+    public sealed class Phone
+    {
+        private readonly string _appDir = AppContext.BaseDirectory;
+        private readonly string _manifestPath;
+        private readonly string _dataDir;
+
+        /// <summary>A phone with the app installed: its manifest (the built one unless given) and its data folder.</summary>
+        public Phone(string dataDir = null, string manifestPath = null)
+        {
+            _manifestPath = manifestPath ?? Path.Combine(_appDir, "Properties", "AndroidManifest.xml");
+            _dataDir = dataDir;
+        }
+
+        public Application Application => Host.Application;
+
+        public Activity Activity => Host.TopActivity;
+
+        /// <summary>How long a command waits for the app to settle.</summary>
+        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
+
+        /// <summary>Starts the app's process: the [Application] class with the binding constructor, OnCreate, then the launcher activity.</summary>
+        public string Boot()
+        {
+            var app = Assembly.Load("SolsaVia.MyGolf.Mobile");
+            var manifest = Manifest.Load(_manifestPath);
+            Host.Start(_manifestPath, Path.Combine(_appDir, "Resources"), _dataDir ?? Path.Combine(_appDir, "data", manifest.Package),
+                app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.DeclaringType == null));
+            Host.Run(() =>
+            {
+                var applicationType = app.GetTypes().SingleOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
+                var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+                Host.Attach(application);
+                application.OnCreate();
+                var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+                if (launcher != null)
+                    application.StartActivity(new Intent(application, launcher).SetFlags(ActivityFlags.NewTask));
+            });
+            return Settle();
+        }
+
+        /// <summary>Runs one command line and returns the screen after it.</summary>
+        public string Execute(string line)
+        {
+            var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            string Arg(int i) => words.Length > i ? words[i] : throw new ArgumentException($"{words[0]}: missing argument");
+            switch (words[0])
+            {
+                case "screen":
+                case "wait":
+                    break;
+                case "tap":
+                    Host.Run(() => Find<View>(Arg(1)).PerformClick());
+                    break;
+                case "type":
+                    Host.Run(() =>
+                    {
+                        var field = Find<TextView>(Arg(1));
+                        field.RequestFocus();
+                        field.Text = words.Length > 2 ? words[2] : "";
+                    });
+                    break;
+                case "row":
+                    Host.Run(() => List(Arg(1)).PerformRowClick(Position(Arg(1), Arg(2))));
+                    break;
+                case "tap-row":
+                    Host.Run(() =>
+                    {
+                        var row = List(Arg(1)).Rows[Position(Arg(1), Arg(2).Split(' ')[0])];
+                        var id = Arg(2).Split(' ').ElementAtOrDefault(1) ?? throw new ArgumentException("tap-row: missing id in row");
+                        var view = row.FindViewById(IdOf(id));
+                        if (view == null || !view.IsShown || !view.Enabled)
+                            throw new InvalidOperationException($"no enabled {id} in that row");
+                        view.PerformClick();
+                    });
+                    break;
+                case "menu":
+                    Host.Run(() => SelectMenu(Arg(1)));
+                    break;
+                case "back":
+                    Host.Run(Host.Back);
+                    break;
+                case "dialog":
+                    Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
+                    break;
+                default:
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, tap-row, menu, back, dialog, wait)");
+            }
+            return Settle();
+        }
+
+        /// <summary>Lets the UI loop and the app's pending work finish; a crash on the UI thread is thrown here.</summary>
+        private string Settle()
+        {
+            Host.WaitIdle(Timeout);
+            Exception crash;
+            lock (Host.Crashes)
+            {
+                crash = Host.Crashes.FirstOrDefault();
+                Host.Crashes.Clear();
+            }
+            if (crash != null)
+                throw new InvalidOperationException("the app crashed: " + crash, crash);
+            return Screen();
+        }
+
+        private static int IdOf(string name) =>
+            name == "home" ? Android.Resource.Id.Home : Host.ResourceTable.IdOf("id", name) is var id && id != 0 ? id : throw new ArgumentException($"no id named {name}");
+
+        /// <summary>The view of that id in the top dialog, else in the top activity; it must be on screen and enabled.</summary>
+        private static T Find<T>(string name) where T : View
+        {
+            var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
+            var view = root.FindViewById(IdOf(name)) as T;
+            if (view == null || !view.IsShown)
+                throw new InvalidOperationException($"no {name} on screen");
+            if (!view.Enabled)
+                throw new InvalidOperationException($"{name} is disabled");
+            return view;
+        }
+
+        private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");
+
+        private static int Position(string list, string text)
+        {
+            var position = int.Parse(text);
+            var rows = List(list).Rows.Count;
+            return position >= 0 && position < rows ? position : throw new ArgumentException($"{list} has {rows} rows");
+        }
+
+        private static void SelectMenu(string name)
+        {
+            var activity = Host.TopActivity ?? throw new InvalidOperationException("no screen");
+            if (name == "home")
+            {
+                Host.SelectOptionsItem(activity, null);
+                return;
+            }
+            var id = IdOf(name);
+            foreach (var menuView in activity.Window.DecorView.FindViewById(Android.Resource.Id.Content) is ViewGroup content ? Menus(content) : Enumerable.Empty<IMenuView>())
+            {
+                var item = menuView.Menu.FindItem(id);
+                if (item != null && item.IsVisible && ((View)menuView).IsShown)
+                {
+                    menuView.Select(item);
+                    return;
+                }
+            }
+            var option = Host.OptionsMenu(activity).FindItem(id);
+            if (option == null || !option.IsVisible)
+                throw new InvalidOperationException($"no menu item {name}");
+            Host.SelectOptionsItem(activity, option);
+        }
+
+        private static IEnumerable<IMenuView> Menus(View view)
+        {
+            if (view is IMenuView menuView)
+                yield return menuView;
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var inner in Menus(group.GetChildAt(i)))
+                        yield return inner;
+        }
+
+        /// <summary>A dialog button by kind (positive, negative, neutral) or text, or a list item by text.</summary>
+        private static void PressDialog(string button)
+        {
+            var dialog = Host.Dialogs.LastOrDefault() as AlertDialog ?? throw new InvalidOperationException("no dialog with buttons");
+            var kinds = new Dictionary<string, int> { ["positive"] = -1, ["negative"] = -2, ["neutral"] = -3 };
+            var which = kinds.TryGetValue(button.ToLowerInvariant(), out var kind) ? kind
+                : dialog.ButtonTypes.Cast<int?>().FirstOrDefault(b => string.Equals(dialog.GetButton(b.Value).Text, button, StringComparison.OrdinalIgnoreCase));
+            if (which != null && dialog.GetButton(which.Value) is Button view)
+            {
+                if (!view.Enabled)
+                    throw new InvalidOperationException($"{button} is disabled");
+                dialog.Click(which.Value);
+                return;
+            }
+            var item = Array.FindIndex(dialog.Items ?? new string[0], i => string.Equals(i, button, StringComparison.OrdinalIgnoreCase));
+            if (item < 0)
+                throw new InvalidOperationException($"the dialog has no {button}");
+            dialog.ClickItem(item);
+        }
+
+        /// <summary>The current activity and its visible views (ids, texts, states, list rows), the options menu, the open dialog, the last toast and snackbar.</summary>
+        public string Screen()
+        {
+            var text = new StringBuilder();
+            Host.Run(() =>
+            {
+                var activity = Host.TopActivity;
+                if (activity == null)
+                    text.AppendLine("[no activity]");
+                else
+                {
+                    text.AppendLine($"[{activity.GetType().Name}]{(activity.Title != null ? " " + activity.Title : "")}");
+                    Print(activity.Window.DecorView, text, 1);
+                    var items = Host.OptionsMenu(activity);
+                    var visible = Enumerable.Range(0, items.Size()).Select(items.GetItem).Where(i => i.IsVisible).ToList();
+                    if (visible.Count > 0)
+                        text.AppendLine("  menu: " + string.Join(", ", visible.Select(i => $"{Name(i.ItemId)} \"{i.Title}\"")));
+                }
+                foreach (var dialog in Host.Dialogs)
+                {
+                    var alert = dialog as AlertDialog;
+                    text.AppendLine($"dialog: {dialog.Title}{(alert?.Message != null ? " | " + alert.Message : "")}");
+                    Print(dialog.Window.DecorView, text, 1);
+                    if (alert != null)
+                    {
+                        foreach (var item in alert.Items ?? new string[0])
+                            text.AppendLine($"  item \"{item}\"");
+                        foreach (var which in alert.ButtonTypes)
+                        {
+                            var button = alert.GetButton(which);
+                            text.AppendLine($"  [{(which == -1 ? "positive" : which == -2 ? "negative" : "neutral")}] \"{button.Text}\"{(button.Enabled ? "" : " (disabled)")}");
+                        }
+                    }
+                }
+                if (Host.Toast != null)
+                    text.AppendLine("toast: " + Host.Toast);
+                if (Host.Snackbar != null)
+                    text.AppendLine("snackbar: " + Host.Snackbar);
+                if (Host.ExternalIntents.Count > 0)
+                    text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
+            });
+            return text.ToString().TrimEnd();
+        }
+
+        private static string Name(int id) => id == Android.Resource.Id.Home ? "home" : Host.ResourceTable.NameOf(id) ?? id.ToString();
+
+        /// <summary>Visible views with an id or a text, indented by depth; list rows under their list.</summary>
+        private static void Print(View view, StringBuilder text, int depth)
+        {
+            if (view.Visibility != ViewStates.Visible)
+                return;
+            var name = view.Id > 0 ? Host.ResourceTable.NameOf(view.Id) : null;
+            var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\"" : "";
+            if (name != null || content.Length > 0)
+            {
+                var states = new List<string>();
+                if (!view.Enabled) states.Add("disabled");
+                if (view is CompoundButton { Checked: true }) states.Add("checked");
+                if (view.Selected) states.Add("selected");
+                if (view is TextView { Text.Length: 0, Hint: not null } hinted) states.Add($"hint \"{hinted.Hint}\"");
+                text.AppendLine($"{new string(' ', depth * 2)}{name ?? "-"} ({view.GetType().Name}){content}{(states.Count > 0 ? " [" + string.Join(", ", states) + "]" : "")}");
+                depth++;
+            }
+            if (view is IRows list)
+            {
+                for (var i = 0; i < list.Rows.Count; i++)
+                {
+                    text.AppendLine($"{new string(' ', depth * 2)}row {i}:");
+                    Print(list.Rows[i], text, depth + 1);
+                }
+                return;
+            }
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    Print(group.GetChildAt(i), text, depth);
+        }
+    }
+}
