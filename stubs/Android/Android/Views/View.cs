@@ -117,6 +117,11 @@ namespace Android.Views
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
+        private static int _nextGeneratedId = 1;
+
+        /// <summary>An id for views made in code (below the range of resource ids).</summary>
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref _nextGeneratedId);
+
         public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
 
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);

@@ -1,0 +1,193 @@
+// Stands in for androidx.recyclerview.widget: a RecyclerView that asks its adapter for every row (view type, create, bind) whenever the adapter is set or notifies a change.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.OS;
+using Android.StandIn;
+using Android.Util;
+using Android.Views;
+
+namespace AndroidX.RecyclerView.Widget
+{
+    public partial class RecyclerView : ViewGroup, IRows
+    {
+        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
+        private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
+        private Adapter _adapter;
+        private LayoutManager _layoutManager;
+        private bool _layoutPending;
+
+        public RecyclerView(Context context) : base(context) { }
+
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public Adapter GetAdapter() => _adapter;
+
+        public void SetAdapter(Adapter adapter)
+        {
+            if (_adapter != null)
+                _adapter.Owners.Remove(this);
+            _adapter = adapter;
+            adapter?.Owners.Add(this);
+            Layout();
+        }
+
+        public LayoutManager GetLayoutManager() => _layoutManager;
+
+        public void SetLayoutManager(LayoutManager layout)
+        {
+            _layoutManager = layout;
+            if (layout != null)
+                layout.Owner = this;
+        }
+
+        public bool HasFixedSize { get; set; }
+
+        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
+
+        // Decorations only draw.
+        public void AddItemDecoration(ItemDecoration decor) { }
+
+        public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
+
+        public void RemoveOnScrollListener(OnScrollListener listener) => _scrollListeners.Remove(listener);
+
+        public void ScrollToPosition(int position) { }
+
+        public void SmoothScrollToPosition(int position) { }
+
+        IReadOnlyList<View> IRows.Rows => _holders.Select(h => h.ItemView).ToList();
+
+        void IRows.PerformRowClick(int position) => _holders[position].ItemView.PerformClick();
+
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.AdapterPosition == position);
+
+        public int GetChildAdapterPosition(View child) => _holders.FirstOrDefault(h => h.ItemView == child)?.AdapterPosition ?? -1;
+
+        public ViewHolder GetChildViewHolder(View child) => _holders.FirstOrDefault(h => h.ItemView == child);
+
+        /// <summary>Lays the rows out again on the UI loop, once however many changes were notified.</summary>
+        internal void Layout()
+        {
+            if (_layoutPending)
+                return;
+            _layoutPending = true;
+            Looper.MainLooper.Post(() =>
+            {
+                _layoutPending = false;
+                Rebind();
+            });
+        }
+
+        /// <summary>Every row is on screen here: each position gets a holder of its view type, bound to it.</summary>
+        private void Rebind()
+        {
+            RemoveAllViews();
+            foreach (var old in _holders)
+                old.AdapterPosition = -1;
+            _holders.Clear();
+            if (_adapter == null)
+                return;
+            for (var position = 0; position < _adapter.ItemCount; position++)
+            {
+                var type = _adapter.GetItemViewType(position);
+                var holder = _adapter.OnCreateViewHolder(this, type);
+                holder.ItemViewType = type;
+                holder.AdapterPosition = position;
+                _holders.Add(holder);
+                AddView(holder.ItemView);
+                _adapter.OnBindViewHolder(holder, position);
+            }
+            // Android tells scroll listeners of a layout that changed the visible range, with no scroll.
+            foreach (var listener in _scrollListeners.ToArray())
+                listener.OnScrolled(this, 0, 0);
+        }
+
+        public abstract partial class Adapter : Java.Lang.Object
+        {
+            internal readonly List<RecyclerView> Owners = new List<RecyclerView>();
+
+            public abstract int ItemCount { get; }
+
+            public virtual int GetItemViewType(int position) => 0;
+
+            public virtual long GetItemId(int position) => -1;
+
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+
+            private void Changed()
+            {
+                foreach (var owner in Owners)
+                    owner.Layout();
+            }
+
+            public void NotifyDataSetChanged() => Changed();
+            public void NotifyItemChanged(int position) => Changed();
+            public void NotifyItemInserted(int position) => Changed();
+            public void NotifyItemRemoved(int position) => Changed();
+            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
+            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
+            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
+        }
+
+        public abstract partial class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(View itemView) { ItemView = itemView; }
+
+            public View ItemView { get; }
+
+            public int AdapterPosition { get; internal set; } = -1;
+
+            public int LayoutPosition => AdapterPosition;
+
+            public int BindingAdapterPosition => AdapterPosition;
+
+            public int AbsoluteAdapterPosition => AdapterPosition;
+
+            public int ItemViewType { get; internal set; }
+        }
+
+        public abstract partial class LayoutManager : Java.Lang.Object
+        {
+            internal RecyclerView Owner { get; set; }
+
+            public int ItemCount => Owner?.GetAdapter()?.ItemCount ?? 0;
+
+            public int ChildCount => Owner?.ChildCount ?? 0;
+        }
+
+        public abstract partial class ItemDecoration : Java.Lang.Object { }
+
+        public abstract partial class OnScrollListener : Java.Lang.Object
+        {
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
+
+            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
+        }
+    }
+
+    /// <summary>All rows are laid out, so all are visible.</summary>
+    public partial class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+
+        public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
+
+        public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
+
+        public int Orientation { get; set; }
+
+        public int FindFirstVisibleItemPosition() => ItemCount > 0 ? 0 : -1;
+
+        public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
+
+        public int FindLastVisibleItemPosition() => ItemCount - 1;
+
+        public int FindLastCompletelyVisibleItemPosition() => ItemCount - 1;
+    }
+}
