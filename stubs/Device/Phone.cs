@@ -217,7 +217,7 @@ namespace Device
                 foreach (var dialog in Host.Dialogs)
                 {
                     var alert = dialog as AlertDialog;
-                    text.AppendLine($"dialog: {dialog.Title}{(alert?.Message != null ? " | " + alert.Message : "")}");
+                    text.AppendLine("dialog:" + string.Concat(new[] { dialog.Title, alert?.Message }.Where(t => t != null).Select(t => $" \"{t}\"")));
                     Print(dialog.Window.DecorView, text, 1);
                     if (alert != null)
                     {
@@ -248,6 +248,8 @@ namespace Device
             if (view.Visibility != ViewStates.Visible)
                 return;
             var name = view.Id > 0 ? Host.ResourceTable.NameOf(view.Id) : null;
+            if (name?.StartsWith("android:") == true)
+                name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\"" : "";
             if (name != null || content.Length > 0)
             {
