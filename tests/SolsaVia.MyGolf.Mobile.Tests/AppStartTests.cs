@@ -43,7 +43,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         [Fact]
         public void AManifestNamingAnotherCountryGetsThatCountrysConfigurator()
         {
-            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
+            var manifest = XDocument.Load(Path.Combine(System.AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
             XNamespace android = "http://schemas.android.com/apk/res/android";
             manifest.Descendants("meta-data").Single(m => ((string)m.Attribute(android + "name")).EndsWith(".country")).SetAttributeValue(android + "value", "Scotland");
             var path = Path.Combine(DataDir(), "AndroidManifest.xml");
