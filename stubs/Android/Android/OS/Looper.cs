@@ -109,6 +109,7 @@ namespace Android.OS
 
         private bool _running;
 
+        /// <summary>Stops the loop (what is still queued is dropped) and waits for the running message to end.</summary>
         internal void Quit()
         {
             lock (_queue)
@@ -116,6 +117,8 @@ namespace Android.OS
                 _quit = true;
                 Monitor.Pulse(_queue);
             }
+            if (!IsCurrentThread)
+                _thread.Join();
         }
 
         private void Loop()
