@@ -16,8 +16,6 @@ using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.MobileAnalytics;
-using SolsaVia.MyGolf.Mobile.Scorecards;
-using SolsaVia.MyGolf.Mobile.UI.Booking;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
 using Microsoft.AppCenter.Analytics;

@@ -15,8 +15,6 @@ using Autofac;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.MobileAnalytics;
-using SolsaVia.MyGolf.Mobile.Scorecards;
-using SolsaVia.MyGolf.Mobile.UI.Booking;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
 using Newtonsoft.Json;

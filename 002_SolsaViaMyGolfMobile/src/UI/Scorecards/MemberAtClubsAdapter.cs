@@ -9,7 +9,6 @@ using AndroidX.RecyclerView.Widget;
 using Bumptech.Glide;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Scorecards;
-using SolsaVia.MyGolf.Mobile.UI.Booking;
 using Macaron.Widgets;
 using static Android.Views.View;
 using Debug = System.Diagnostics.Debug;

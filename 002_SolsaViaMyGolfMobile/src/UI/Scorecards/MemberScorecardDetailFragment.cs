@@ -17,7 +17,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Util;
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Entities.Clubs;
 using SolsaVia.Core.Entities.Competitions;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.Services;
@@ -28,7 +27,6 @@ using Newtonsoft.Json;
 using PermissionChecker = AndroidX.Core.Content.PermissionChecker;
 using Permission = Android.Content.PM.Permission;
 using AndroidX.LocalBroadcastManager.Content;
-using SolsaVia.CoreAndroidFramework;
 using Microsoft.AppCenter.Crashes;
 using SolsaVia.BusinessLogic;
 using AndroidX.DrawerLayout.Widget;
@@ -340,6 +338,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
         private void OnItemClicked(object sender, CompetitionAdapter.ItemClickedEventArgs args)
         {
+            ProcessSelectedCompetitionRound(args.CompetitionRound);
         }
 
         private void ProcessSelectedCompetitionRound(GetEligibleCompetitionRoundsResponse.EligibleCompetitionRoundRec competitionRound)

@@ -8,15 +8,8 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Graphics.Drawable;
 using AndroidX.RecyclerView.Widget;
-using SolsaVia.App.Configuration;
 using SolsaVia.Core.Entities.Scorecards;
-using SolsaVia.MyGolf.Mobile.Activities;
-using SolsaVia.MyGolf.Mobile.UI.Adapters;
-using SolsaVia.MyGolf.Mobile.UI.Courses;
-using SolsaVia.MyGolf.Mobile.UI.Views;
-using SolsaVia.MyGolf.Mobile.UI.Widgets;
 using SolsaVia.MyGolf.Mobile.Utils;
-using SolsaVia.Providers.DataAccess.Models;
 using SolsaVia.Utils;
 using MacaronDateTimeExtensions = Macaron.Utilities.DateTimeExtensions;
 
@@ -194,7 +187,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                         startIndex = startIndex + 9;
                         endIndex = endIndex + 9;
                     }
-                    var holes = scoreRec.Holes.Where(h => h.HoleIndex >= startIndex && h.HoleIndex < endIndex).ToList();
+                    var holes = scoreRec.Holes.Where(h => h.HoleIndex >= startIndex && h.HoleIndex <= endIndex).ToList();
                     var useAdjustedGrossScoreFormat = ScorecardUtils.ShouldUseAdjustedGrossScoreFormat(_scorecard, scoreRec.ScoreEntryStageId, startIndex, endIndex);
                     var (totalGross, totalAdjGross) = ScorecardSummaryAdapter.GetTotalGrossAndAdjGross(_scorecard, scoreRec.ScoreEntryStageId, startIndex, endIndex);
 
@@ -359,7 +352,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // The delegate is copied first so a handler removed during the call cannot cause a
             // null invocation.
             var eventHandler = ItemClicked;
-            var (viewType, _, holeIndex) = GetViewTypeAndIndexedScore(position);
+            var (viewType, _, holeIndex) = GetViewTypeAndIndexedScore(position - GetItemCountInSection(0));
 
             if (viewType != ScoreHoleViewType)
             {

@@ -5,10 +5,8 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities.Scorecards;
-using SolsaVia.Core.Models.Competitions;
 using SolsaVia.Utils;
 using Macaron.Widgets;
-using MyGolf.Mobile.R;
 using Scorecard = SolsaVia.Core.Entities.Scorecards.Scorecard;
 
 

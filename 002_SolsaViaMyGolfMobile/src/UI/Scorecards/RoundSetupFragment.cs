@@ -15,13 +15,11 @@ using SolsaVia.Core.Entities.Interop;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.Core.Entities.Stats;
 using SolsaVia.MyGolf.Mobile.Utils;
-using SolsaVia.MyGolf.Mobile.Utils.ProgressBarExtensions;
 using SolsaVia.MyGolf.Mobile.UI.Bookings;
 using SolsaVia.Security;
 using SolsaVia.Services;
 using SolsaVia.Utils;
 using Newtonsoft.Json;
-using Extensions = SolsaVia.MyGolf.Mobile.Utils.Extensions;
 using UnauthorizedAccessException = SolsaVia.Services.UnauthorizedAccessException;
 using AndroidX.ConstraintLayout.Widget;
 using AndroidX.Core.Content;
@@ -706,7 +704,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     Scorecard = await _getScorecardTask;
 
                     _getScoreHoleStatsTask = StatsService.GetRoundStats(_intentScorecard.Id, getScoreHoleStatsTaskCancellation.Token);
-                    var stats = await _getScoreHoleStatsTask;
+                    var stats = await _getScoreHoleStatsTask ?? new RoundStats();
                     stats.ScoreHoleStats = stats?.ScoreHoleStats ?? new List<ScoreHoleStat>();
                     Scorecard.Stats = stats;
                     Scorecard.ClubTypes = stats?.ClubTypes ?? Enumerable.Empty<GolfClubType>().ToList();

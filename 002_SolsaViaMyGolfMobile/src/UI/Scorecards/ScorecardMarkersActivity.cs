@@ -20,7 +20,6 @@ using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Interop;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.Environment.Configuration;
-using SolsaVia.MyGolf.Mobile.Interactivity;
 using SolsaVia.MyGolf.Mobile.Utils;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
@@ -212,7 +211,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     FilteredMarkers =
                         MarkersResponse?.Markers.Where(m =>
                             (!filterByNineHoles.HasValue || filterByNineHoles.Value && m.IsNineHole || !filterByNineHoles.Value && !m.IsNineHole) &&
-                            (!filterByCourseId.HasValue || filterByCourseId.GetValueOrDefault(-1) == m.CourseId)
+                            (!filterByCourseId.HasValue || filterByCourseId.GetValueOrDefault(-1) == m.CourseId) && (FilterByMarkerIds == null || FilterByMarkerIds.Count == 0 || FilterByMarkerIds.Contains(m.MarkerId.Value))
                         ).ToList();
                 }
                 finally

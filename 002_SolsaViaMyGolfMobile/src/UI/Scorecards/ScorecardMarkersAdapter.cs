@@ -4,7 +4,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Autofac;
-using SolsaVia.Core.Entities.Scorecards.GetMarkersResponse;
+using static SolsaVia.Core.Entities.Scorecards.GetMarkersResponse;
 using SolsaVia.MyGolf.Mobile.DroidConfiguration;
 using SolsaVia.Security;
 using SolsaVia.Utils;

@@ -15,6 +15,7 @@ namespace SolsaVia.Core.Entities.Competitions {
 
         public class EligibleCompetitionRoundRec {
             public int CompetitionRoundId { get; set; }
+            public string Name { get; set; }
             public int? MarkerId { get; set; }
             public decimal PlayerEntryFee { get; set; }
         }

@@ -14,15 +14,12 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.Snackbar;
 using SolsaVia.Core.Entities.Competitions;
-using SolsaVia.Models;
-using SolsaVia.RallaRex.Mobile.Models;
-using SolsaVia.RallaRex.Mobile.Utils;
 using SolsaVia.Services;
 using SolsaVia.Utils;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 
-namespace SolsaVia.RallaRex.Mobile.UI.Scorecards
+namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 {
     /// <summary>
     /// Screen for choosing team partners from a scorecard's players. Long-running service calls
@@ -414,7 +411,7 @@ namespace SolsaVia.RallaRex.Mobile.UI.Scorecards
             // service or no network.
             if (ex is ServiceUnreachableException)
             {
-                message = Context.GetString(ConnectivityHelper.IsConnected
+                message = Context.GetString(((BaseActivity)Activity).IsConnected
                     ? Resource.String.serviceError_serviceIsOffline
                     : Resource.String.error_network);
             }

@@ -1,0 +1,100 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using Newtonsoft.Json;
+using SolsaVia.Core.Entities.Scorecards;
+using SolsaVia.MyGolf.Mobile.Utils;
+using SolsaVia.Services;
+using UnauthorizedAccessException = SolsaVia.Services.UnauthorizedAccessException;
+
+namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
+{
+    /// <summary>
+    /// The whole card hole by hole, or the round's statistics. Tapping a hole sends score entry
+    /// back to that hole.
+    /// </summary>
+    [Activity(Theme = "@style/Theme.MyGolf")]
+    public class ScorecardSummaryActivity : SubActivity
+    {
+        private int _scorecardId;
+        private Scorecard _scorecard;
+        private ScorecardSummaryAdapter _adapter;
+        private RadioGroup _tabRadioGroup;
+
+        public IScorecardService ScorecardService { get; set; }
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.activity_scorecard_summary);
+            InitializeToolbar();
+            SetTitle(Resource.String.title_scorecard_summary);
+
+            _scorecardId = Intent.GetIntExtra(IntentConstants.ScorecardId, 0);
+            if (Intent.HasExtra(IntentConstants.Scorecard) && !Intent.GetBooleanExtra(IntentConstants.ForceRefresh, false))
+            {
+                _scorecard = JsonConvert.DeserializeObject<Scorecard>(Intent.GetStringExtra(IntentConstants.Scorecard));
+            }
+
+            _adapter = new ScorecardSummaryAdapter();
+            _adapter.ItemClicked += OnHoleClicked;
+            var recyclerView = FindViewById<RecyclerView>(Resource.Id.summaryRecyclerView);
+            recyclerView.SetLayoutManager(new LinearLayoutManager(this));
+            recyclerView.SetAdapter(_adapter);
+
+            _tabRadioGroup = FindViewById<RadioGroup>(Resource.Id.summaryTabRadioGroup);
+            _tabRadioGroup.CheckedChange += (s, e) => ShowScorecard();
+        }
+
+        protected override async void OnStart()
+        {
+            base.OnStart();
+            if (_scorecard == null)
+            {
+                await LoadScorecardAsync();
+            }
+            ShowScorecard();
+        }
+
+        private async Task LoadScorecardAsync()
+        {
+            try
+            {
+                _scorecard = await ScorecardService.GetPlayerScorecard(_scorecardId, true, CancellationToken.None);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                SecurityManager.RequireLogin(async () => { await LoadScorecardAsync(); ShowScorecard(); });
+            }
+            catch (Exception ex)
+            {
+                this.ShowError(ex);
+            }
+        }
+
+        private void ShowScorecard()
+        {
+            if (_scorecard == null)
+            {
+                return;
+            }
+            var statsShown = _tabRadioGroup.CheckedRadioButtonId == Resource.Id.summaryStatsTab && _scorecard.Stats != null;
+            _adapter.SetScorecard(_scorecard, 0, statsShown ? ScorecardSummaryAdapter.ViewMode.Stats : ScorecardSummaryAdapter.ViewMode.ScoreEntry);
+        }
+
+        private void OnHoleClicked(object sender, ScorecardSummaryAdapter.ItemClickedEventArgs e)
+        {
+            var data = new Intent()
+                .PutExtra(IntentConstants.NavigateToScoreEntry, true)
+                .PutExtra(IntentConstants.HoleIndex, e.HoleIndex)
+                .PutExtra(IntentConstants.ScorecardId, _scorecardId);
+            SetResult(Result.Ok, data);
+            Finish();
+        }
+    }
+}
