@@ -173,7 +173,7 @@ namespace SolsaVia.MyGolf.Mobile
                 // registration is skipped.
                 if (firebaseToken == null)
                 {
-                    Crashes.TrackError(new System.Exception($"FirebaseInstance token is null for device Id {(Context as IAppContext)?.UniqueId}"));
+                    Crashes.TrackError(new System.Exception($"FirebaseInstance token is null for device Id {this.ComponentContext.Resolve<IAppContext>().UniqueId}"));
                     return;
                 }
 
@@ -188,7 +188,7 @@ namespace SolsaVia.MyGolf.Mobile
             }
             catch(System.Exception exception)
             {
-                Crashes.TrackError(new System.Exception($"Failed to register device Id {(Context as IAppContext)?.UniqueId} for push notifications. Error: {exception.Message}", exception));
+                Crashes.TrackError(new System.Exception($"Failed to register device Id {this.ComponentContext.Resolve<IAppContext>().UniqueId} for push notifications. Error: {exception.Message}", exception));
             }
         }
 

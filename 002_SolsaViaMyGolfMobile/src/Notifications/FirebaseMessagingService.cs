@@ -58,7 +58,7 @@ namespace SolsaVia.MyGolf.Mobile.Notifications
             var receivedNotificationId = 0;
             // The channel id must match a channel already registered on Android 8+, or the
             // notification is not shown there.
-            var notificationBuilder = new NotificationCompat.Builder(this, GetString(Resource.String.default_notification_channel_id))
+            var notificationBuilder = new NotificationCompat.Builder(this, GetString(Resource.String.channel_id))
                 .SetAutoCancel(true)
                 .SetColor(ContextCompat.GetColor(this, Resource.Color.colorPrimary))
                 .SetSmallIcon(platformConfigurationInstance.Drawables.NotificationSmallIcon);

@@ -9,7 +9,6 @@ namespace SolsaVia.MyGolf.Mobile.UI
     using SolsaVia.Core;
     using SolsaVia.MobileAnalytics;
     using SolsaVia.MyGolf.Mobile.DroidConfiguration;
-    using SolsaVia.UI;
     using System;
 
     [Activity(Theme = "@style/Theme.MyGolf")]

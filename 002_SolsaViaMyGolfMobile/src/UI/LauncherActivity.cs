@@ -9,7 +9,6 @@ using SolsaVia.MyGolf.Mobile.UI.Friends;
 using Uri = Android.Net.Uri;
 using SolsaVia.MyGolf.Mobile.UI.Notifications;
 using SolsaVia.MyGolf.Mobile.UI.Dashboard;
-using SolsaVia.MyGolf.Mobile.UI.Bookings.Courses;
 
 namespace SolsaVia.MyGolf.Mobile.UI {
     /// <summary>

@@ -200,7 +200,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     Crashes.TrackError(new Exception("ERROR_GetPlayerProfile", ex),
                         new Dictionary<string, string>
                         {
-                            { "AppUniqueId", (Android.App.Application.Context as SolsaVia.Core.IAppContext)?.UniqueId ?? "" },
+                            { "AppUniqueId", ((App) Android.App.Application.Context).ComponentContext.Resolve<SolsaVia.Core.IAppContext>().UniqueId ?? "" },
                             { "AppCurrentTimeUtc", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") },
                         });
                     SecurityManager.RequireLogin(async () => { await GetPlayerProfileAsync(); });
@@ -425,7 +425,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
                 try
                 {
-                    var result = await Task.Run(() => CompetitionService.GetBookings(userId: null, includeEventRegistrations: true,  cancellationToken: bookingsTaskCancellation.Token));
+                    var result = await Task.Run(() => CompetitionService.GetBookings(clubId: null, includeBookings: true, suggestionCount: null, cancellationToken: bookingsTaskCancellation.Token));
                     Bookings = result.Bookings;
                     AutoBookings = result.AutoBookings;
                     EventRegistrations = result.EventRegistrations;
@@ -661,6 +661,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 
 
                 _fusedLocationProviderClient = LocationServices.GetFusedLocationProviderClient(Activity);
+                _geocoder = new Geocoder(Context);
                 
             }
             else
@@ -1136,7 +1137,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             {
                 NavigateToEventDetailScreen(args.EventRegistration);
             }
-            else if (args.SelectedOption == ManageBookingDialogFragment.DialogOptions.AddScorecard)
+            else if (args.SelectedOption == ManageBookingDialogFragment.DialogOptions.CreateScorecard)
             {
                 await NavigateToCreateScorecard(args.EventRegistration);
             }
@@ -1528,8 +1529,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             var errorResourceId = (ex is ServiceUnreachableException)
                 ? view
                 : _isFriend
-                    ? Resource.String.dashboard_add_friend_error
-                    : Resource.String.dashboard_unfriend_error;
+                    ? Resource.String.dashboard_unfriend_error
+                    : Resource.String.dashboard_add_friend_error;
 
             _errorSnackbar = Snackbar.Make(View, errorResourceId, -1);
             _errorSnackbar.Show();
@@ -1822,7 +1823,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             _errorSnackbar = Snackbar.Make(View, view, 0)
                 .SetAction(Resource.String.button_retry, ActionForRetry)
                 .SetActionTextColor(ContextCompat.GetColor(
-                    Context, Core.Resource.Color.cream_color));
+                    Context, Resource.Color.cream_color));
             _errorSnackbar.Show();
         }
 

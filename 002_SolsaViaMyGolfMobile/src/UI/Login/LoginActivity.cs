@@ -27,7 +27,6 @@ using SolsaVia.Core.Entities;
 using SolsaVia.Environment.Configuration;
 using SolsaVia.MobileAnalytics;
 using SolsaVia.MyGolf.Mobile.DroidConfiguration;
-using SolsaVia.MyGolf.Mobile.UI.Dialogs;
 using SolsaVia.MyGolf.Mobile.UI.GoogleAds;
 using SolsaVia.MyGolf.Mobile.Utils;
 using SolsaVia.Security;
@@ -526,7 +525,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
                 ShowDialog(dialog, AlertDialogTag);
             }
 
-            var ctx = Application.Context as IAppContext;
+            var ctx = _workerFragment.AppContext;
             Crashes.TrackError(ex, new Dictionary<string, string>
             {
                 { "solsavia:membernumber", SecurityManager?.User?.UserName },
@@ -586,7 +585,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
             }
             
 
-            var ctx = Application.Context as IAppContext;
+            var ctx = _workerFragment.AppContext;
             Crashes.TrackError(ex, new Dictionary<string, string>
             {
                 { "solsavia:membernumber", SecurityManager?.User?.UserName },
@@ -679,7 +678,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
                 await LogoutAsync();
                 SetProgressBarVisibilityInternal(false);
 
-                var ctx = Application.Context as IAppContext;
+                var ctx = _workerFragment.AppContext;
                 Crashes.TrackError(ex, new Dictionary<string, string>
                 {
                     { "solsavia:membernumber", SecurityManager?.User?.UserName },

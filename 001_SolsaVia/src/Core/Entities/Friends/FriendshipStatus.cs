@@ -4,5 +4,9 @@ namespace SolsaVia.Core.Entities.Friends {
     /// </summary>
     public class FriendshipStatus {
         public StatusCode StatusCode { get; set; }
+        /// <summary>
+        /// The pending request between the two, which the player shown can accept or ignore.
+        /// </summary>
+        public int? FriendRequestId { get; set; }
     }
 }
