@@ -35,7 +35,8 @@ namespace SolsaVia.Core.Entities
     /// </summary>
     public enum ViewMessageAction
     {
-        Webpage
+        Webpage,
+        None
     }
 
     /// <summary>

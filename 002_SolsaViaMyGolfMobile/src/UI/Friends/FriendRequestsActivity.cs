@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using SolsaVia.MyGolf.Mobile.UI.Friends.Fragments;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Friends {
     [Activity(Theme = "@style/Theme.MyGolf")]

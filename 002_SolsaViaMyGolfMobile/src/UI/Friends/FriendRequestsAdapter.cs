@@ -109,7 +109,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                 // list gives an empty list even if ads are set.
                 var adCount = _adIndices?.Count ?? 0;
                 var itemCount = HasFriendRequests ? _friendRequests.Count : 0;
-                return itemCount > 0 ? itemCount + adCount : 0;  
+                return itemCount > 0 ? itemCount + adCount + (_hasMore ? 1 : 0) : 0;  
             }
         }
 

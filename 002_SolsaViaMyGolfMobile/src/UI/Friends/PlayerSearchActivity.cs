@@ -21,17 +21,11 @@ using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Interop;
 using SolsaVia.Core.Entities.Scorecards;
-using SolsaVia.Core.Entities.UserProfile;
-using SolsaVia.Core.Helpers;
 using SolsaVia.Environment.Configuration;
 using SolsaVia.MobileAnalytics;
 using SolsaVia.MyGolf.Mobile.DroidConfiguration;
 using SolsaVia.MyGolf.Mobile.UI.Dashboard;
-using SolsaVia.MyGolf.Mobile.UI.Index;
-using SolsaVia.MyGolf.Mobile.UI.Menu;
 using SolsaVia.MyGolf.Mobile.Utils;
-using SolsaVia.MyGolf.Mobile.ViewModels.MainActivityTypes;
-using SolsaVia.MyGolf.Mobile.ViewModels.Menu;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
 using Macaron.Widgets;
@@ -362,7 +356,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             base.OnCreate(savedInstanceState);
             _disableFriends = Intent.GetBooleanExtra("solsavia.disableFriends", false);
 
-            _enableCountryFilter = Intent.GetBooleanExtra("solsavia.disableCountryFilter", true);
+            _enableCountryFilter = !Intent.GetBooleanExtra("solsavia.disableCountryFilter", false);
 
             // A retained worker is reused after recreation. A new one is added only on the first
             // creation.

@@ -12,8 +12,6 @@ using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.MyGolf;
-using SolsaVia.Core.Helpers;
-using SolsaVia.MyGolf.Mobile.Services;
 using SolsaVia.MyGolf.Mobile.UI.Clubs;
 using SolsaVia.Services;
 using Square.Picasso;
@@ -56,7 +54,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             _swipeRefreshLayout.SetColorSchemeColors(Resources.GetIntArray(Resource.Array.refresh_scheme_colors));
             _swipeRefreshLayout.Refresh += async (sender, e) =>
             {
-                await _workerFragment.GetCompetitionsAsync(reload: true);
+                await LoadCompetitionList();
+                _swipeRefreshLayout.Refreshing = false;
             };
 
             _recyclerView = FindViewById<RecyclerView>(Resource.Id.recyclerView);
@@ -93,11 +92,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             // Paging starts once the final adapter row is visible.
             if (layoutManager.FindLastVisibleItemPosition() == layoutManager.ItemCount - 1)
             {
-                // The next page is loaded off the UI thread and not awaited, and the adapter is
-                // not given the new results here.
+                // The next page is loaded off the UI thread and not awaited; the adapter is given
+                // the list again when it arrives.
                 var __ = Task.Run(async () =>
                 {
                     await _workerFragment.GetCompetitionsAsync(reload: false);
+                    RunOnUiThread(() => _adapter.SetResults(_workerFragment.Competitions));
                 });
             }
         }

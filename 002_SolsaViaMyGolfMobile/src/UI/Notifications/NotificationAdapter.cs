@@ -15,6 +15,7 @@ using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Friends;
 using SolsaVia.MyGolf.Mobile.Utils;
 using Macaron.Widgets;
+using Message = SolsaVia.Core.Entities.Message;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Notifications
 {
@@ -30,7 +31,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private const int                          ProgressViewType       = 2;
         private const int                          FriendRequestViewType  = 3;
         private const int                          FriendRequestViewAllViewType = 4;
-        private       IList<int>                   _adIndices;
+        private       IList<int>                   _adMessageIds;
         private       IList<AdInfo>                _ads;
         private       Color?                       _colorControlActivated;
         private       bool                         _hasMore;
@@ -51,7 +52,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 return position == FriendRequestCount - 1
                     ? FriendRequestViewAllViewType
                     : FriendRequestViewType;
-            if (position == ItemCount - FriendRequestCount - 1 && _hasMore)
+            if (position == ItemCount - 1 && _hasMore)
                 return ProgressViewType;
             if ((_adIndices?.Count ?? 0) == 0)
                 return NotificationViewType;
@@ -241,12 +242,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         }
 
         /// <summary>
-        /// The indices are stored as given. They must be adapter positions that already include the
-        /// friend request block.
+        /// The indices are the ids of the messages the ads go before; the rows follow the messages
+        /// through reloads and changes to the friend request block.
         /// </summary>
         public void SetAds(IList<AdInfo> ads, IList<int> indices)
         {
-            _adIndices = indices;
+            _adMessageIds = indices;
             _ads       = ads;
 
             // A full refresh is used because ads shift the positions of every later message.
@@ -309,15 +310,29 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         {
             base.OnItemSelected(position);
 
-            // Long presses on message rows and on the "view all" row both reach this handler.
+            // Long presses on message rows and on the "view all" row both reach this handler; only a
+            // message row raises the event.
             var handler = NotificationSelected;
+            var notification = _notifications.ElementAtOrDefault(GetNotificationIndex(position));
 
-            handler?.Invoke(this,
-                new NotificationClickedEventArgs(
-                    _notifications[position - (_adIndices?.Count(i => i < position) ?? 0)]));
+            if (notification != null)
+                handler?.Invoke(this, new NotificationClickedEventArgs(notification));
         }
 
         private bool HasFriendRequests => (_friendRequests?.Count ?? 0) != 0;
+
+        /// <summary>
+        /// The adapter positions of the ad rows: each ad goes before its message, after the friend
+        /// request block and the ads before it. Ads before messages not loaded get no row.
+        /// </summary>
+        private IList<int> _adIndices => _adMessageIds?
+            .Select(id => _notifications?.ToList().FindIndex(m => m.Id == id) ?? -1).Where(i => i >= 0).OrderBy(i => i)
+            .Select((index, adsBefore) => FriendRequestCount + index + adsBefore).ToList();
+
+        /// <summary>
+        /// The message index of an adapter position; negative for the friend request block.
+        /// </summary>
+        public int GetNotificationIndex(int position) => position - (_adIndices?.Count(i => i < position) ?? 0) - FriendRequestCount;
 
         /// <summary>
         /// This counts the "view all" row as well as the requests, so 2 requests give 3. It is 0
@@ -414,7 +429,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 IgnoreButton = itemView.FindViewById<Button>(Resource.Id.button_notification_friend_request_ignore);
 
                 // Accept and ignore share one handler and differ only in the action they pass.
-                AcceptButton.Click += (sender, e) => friendAddIgnoreHandler(AdapterPosition, FriendRequestAction.Add);
+                AcceptButton.Click += (sender, e) => friendAddIgnoreHandler(AdapterPosition, FriendRequestAction.Accept);
                 IgnoreButton.Click += (sender, e) => friendAddIgnoreHandler(AdapterPosition, FriendRequestAction.Ignore);
             }
 

@@ -32,6 +32,7 @@ using AndroidTaskCompletionSource = System.Threading.Tasks.TaskCompletionSource<
 using Button = Android.Widget.TextView;
 using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 using ListView = Android.Widget.ListView;
+using Message = SolsaVia.Core.Entities.Message;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Notifications
 {
@@ -323,7 +324,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                     InteractionUid = question.InteractionUid,
                     QuestionId = question.SVQuestionId,
                     StokedPercentage = answer
-                });
+                }, null);
 
                 // The local answer is set only after the service call returns without throwing.
                 question.Answer = answer;
@@ -334,7 +335,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 await this.CustomerSatisfactionService.CompleteAnswer(new CompleteSurveyRequest
                 {
                     InteractionUid = question.InteractionUid
-                });
+                }, null);
             }
 
             #endregion
@@ -386,6 +387,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private SwipeRefreshLayout _swipeRefreshLayout;
         private WorkerFragment _workerFragment;
         private Snackbar _undoSnackbar;
+        private ItemTouchHelper _itemTouchHelper;
         /// <summary>
         /// -1 in both fields means no deletion is waiting for undo.
         /// </summary>
@@ -561,8 +563,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             // point.
             var simpleItemTouchCallback = new NotificationItemTouchHelperCallback(_workerFragment.Notifications, 0, ItemTouchHelper.Start | ItemTouchHelper.End);
             simpleItemTouchCallback.NotificationItemSwiped += OnNotificationItemSwiped;
-            var itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
-            itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
+            // The helper of an earlier start is detached, so one swipe deletes one message.
+            _itemTouchHelper?.AttachToRecyclerView(null);
+            _itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
+            _itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
         }
 
         public override void OnViewStateRestored(Bundle savedInstanceState)
@@ -897,15 +901,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 return;
 
             var adapter = (NotificationAdapter)_notificationRecyclerView.GetAdapter();
-            // The adapter position is used directly as the index into Notifications.
-            var item = _workerFragment.Notifications?.ElementAtOrDefault(args.AdapterPosition);
+            // The friend request block and the ad rows above the row are not messages.
+            var index = adapter.GetNotificationIndex(args.AdapterPosition);
+            var item = _workerFragment.Notifications?.ElementAtOrDefault(index);
             if (item != null)
             {
                 //element deleted
                 _workerFragment.Notifications.Remove(item);
                 _workerFragment.LastRemovedNotificationItem = item;
                 _removedMessageId = item.Id;
-                _removedMessageIndex = args.AdapterPosition;
+                _removedMessageIndex = index;
                 await _workerFragment.DeleteOrRestoreNotification(item, true);
             }
             // The row is removed after the delete call finishes, whatever its result. The undo
@@ -940,7 +945,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 // Reinserted at its old index, then restored on the server.
                 _workerFragment.Notifications.Insert(_removedMessageIndex, _workerFragment.LastRemovedNotificationItem);
                 var adapter = (NotificationAdapter)_notificationRecyclerView.GetAdapter();
-                adapter.NotifyItemInserted(_removedMessageIndex);
+                adapter.NotifyDataSetChanged();
                 await _workerFragment.DeleteOrRestoreNotification(_workerFragment.LastRemovedNotificationItem, false);
             }
             // The undo state is cleared in every case, so one deletion can be undone at most once.

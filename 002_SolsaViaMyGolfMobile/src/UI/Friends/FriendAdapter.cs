@@ -8,8 +8,8 @@ using Bumptech.Glide.Load;
 using Bumptech.Glide.Load.Resource.Bitmap;
 using Bumptech.Glide.Request;
 using SolsaVia.Core.Entities;
-using SolsaVia.RallaRex.Mobile.UI.GoogleAds;
-using SolsaVia.RallaRex.Mobile.Utils;
+using SolsaVia.MyGolf.Mobile.UI.GoogleAds;
+using SolsaVia.MyGolf.Mobile.Utils;
 using Macaron.Utilities;
 using Macaron.Widgets;
 using System;
@@ -18,7 +18,7 @@ using System.Linq;
 using Xamarin.Essentials;
 using AdViewGoogle = Android.Gms.Ads.AdView;
 
-namespace SolsaVia.RallaRex.Mobile.UI.Friends
+namespace SolsaVia.MyGolf.Mobile.UI.Friends
 {
     /// <summary>
     /// List adapter that mixes friend rows, ad rows and one trailing progress row; ad indices are
