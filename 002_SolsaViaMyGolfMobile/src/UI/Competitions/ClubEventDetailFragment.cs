@@ -538,7 +538,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == Resource.Id.action_save)
+            if (item.ItemId == Resource.Id.menu_save)
             {
                 Activity?.RunOnUiThread(async () => {
                     await _workerFragment!.RegistrationApplyChanges();
@@ -861,7 +861,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         {
             // The booking state is passed serialized, with the card fee type.
             var intent = new Intent(Context, typeof(NewPaymentMethodActivity))
-                .PutExtra("solsavia.feePaymentType", (int)PaymentType.Card)
+                .PutExtra("solsavia.feePaymentType", (int)FeePaymentType.EventRegistration)
                 .PutExtra("solsavia.bookingState", JsonConvert.SerializeObject(_workerFragment!.BookingState));
             
             StartActivityForResult(intent, NewPaymentMethodRequest);

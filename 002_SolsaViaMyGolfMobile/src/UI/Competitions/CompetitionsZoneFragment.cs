@@ -19,7 +19,6 @@ using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Competitions;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
-using MyGolf.Mobile.UI.Common;
 using Newtonsoft.Json;
 using Square.Picasso;
 using OxyPlot;

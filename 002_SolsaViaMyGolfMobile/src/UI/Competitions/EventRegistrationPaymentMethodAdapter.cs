@@ -15,6 +15,8 @@ using Android.Widget;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 {
+    using MemberAccount = SolsaVia.Core.Entities.MemberAccounts.MemberAccount;
+
     /// <summary>
     /// Lists the saved cards first, followed by the member account as the last row when one is
     /// given. ItemCount is the card count plus one if the account is present.

@@ -4,8 +4,6 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Competitions;
-using SolsaVia.Core.Extensions;
-using SolsaVia.MyGolf.Mobile.Core;
 using Newtonsoft.Json;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using EventHandler = System.EventHandler;

@@ -3,7 +3,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities.Competitions;
-using SolsaVia.MyGolf.Mobile.Core;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Competitions {
     /// <summary>

@@ -16,7 +16,6 @@ using Bumptech.Glide.Load;
 using Bumptech.Glide.Load.Resource.Bitmap;
 using Bumptech.Glide.Request;
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Helpers;
 using SolsaVia.MyGolf.Mobile.DroidConfiguration;
 using SolsaVia.MyGolf.Mobile.Utils;
 using Macaron.Utilities;
