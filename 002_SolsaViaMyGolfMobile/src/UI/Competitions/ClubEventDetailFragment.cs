@@ -222,14 +222,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             var removeView = _addPlayerViews[index];
             _addPlayerView.RemoveView(removeView);
             var playerView = AddPlayerContentView(GetString(Resource.String.label_add_player_button), false, index);
+            playerView.Click += AddPlayerBtn_Click;
             // Replace in the list at the same index before inserting into the container at that
             // index, so list position and on-screen order stay the same.
             _addPlayerViews.RemoveAt(index);
             _addPlayerViews.Insert(index, playerView);
             _addPlayerView.AddView(playerView, index);
-            // A partner added from this screen has PlayerNum equal to its slot index, so that
-            // entry is found and dropped from the registration players.
-            var player = _workerFragment!.Players.FirstOrDefault(x => x.PlayerNum == index);
+            // A partner added from this screen has PlayerNum 2 more than its slot index (the
+            // signed-in player is 1), so that entry is found and dropped from the registration
+            // players.
+            var player = _workerFragment!.Players.FirstOrDefault(x => x.PlayerNum == index + 2);
             if(player != null) {
                 _workerFragment!.Players.Remove(player);
             }            
@@ -440,7 +442,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             // and falls through to the else branch.
             if (p?.MemberId > 0)
             {
-                // PlayerNum records the slot index, which RemoveLabel_Click later uses to find
+                // PlayerNum records the slot index after the signed-in player's 1, which
+                // RemoveLabel_Click later uses to find
                 // this entry.
                 _workerFragment!.Players.Add(new PlayerEntry()
                 {
@@ -449,7 +452,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                     Gender = p?.Gender,
                     HandicapIndex = p?.HandicapIndex,
                     Operation = Core.Operation.Create,
-                    PlayerNum= _selectedIndex
+                    PlayerNum= _selectedIndex + 2
                 });
 
                 var removeView = this._addPlayerViews[_selectedIndex];
@@ -841,11 +844,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 var fragment = EventRegistrationPaymentMethodDialogFragment.Create(_workerFragment.BookingState);
                 fragment.SetHandler(StartNewPaymentMethodActivity);
-                // Choosing an existing method completes the booking by account; adding a new one
-                // opens the card screen and completes through OnPaymentCompletedResult.
-                fragment.SetSelectionHandler(async () =>
+                // Choosing an existing method completes the booking on account or with the stored
+                // card; adding a new one opens the card screen and completes through
+                // OnPaymentCompletedResult.
+                fragment.SetSelectionHandler(async payByAccount =>
                 {
-                    await _workerFragment.CompleteBookingAsync(null, true, _workerFragment.BookingState.Signature);
+                    await _workerFragment.CompleteBookingAsync(null, payByAccount, _workerFragment.BookingState.Signature);
                 });
                                 
                 fragment.Show(FragmentManager!, PaymentOptionsDialogTag);
@@ -896,10 +900,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             {
                 try
                 {
-                    // Lock only when nothing is locked yet and no earlier lock task is still
-                    // running; a null task counts as completed. After one successful lock, later
-                    // calls skip the service call.
-                    if (_isTimeslotLocked == false && _lockTimeslotsTask?.IsCompleted != false)
+                    // Lock only a slot other than the one held and when no earlier lock task is
+                    // still running; a null task counts as completed.
+                    if (TimeSlot?.Id != timeslot.Id && _lockTimeslotsTask?.IsCompleted != false)
                     {
                         // Ask the service to hold the single chosen timeslot, with 300 as the hold
                         // value. CancellationToken.None means this request cannot be cancelled.
@@ -949,7 +952,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                 try
                 {
                     _clubEventDetailTask = Task.Run(()
-                        => CompetitionService.GetEventDetail(ParentFragment!.CompetitionId, ParentFragment!.CompetitionRoundId, taskCancellation.Token));
+                        => CompetitionService.GetEventDetail(ParentFragment!.CompetitionId, ParentFragment!.CompetitionRoundId is 0 ? null : ParentFragment!.CompetitionRoundId, taskCancellation.Token));
                     GetClubEventDetailResponse? response = await _clubEventDetailTask;
 
                     ClubEvent = response?.ClubEvent;

@@ -79,9 +79,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
         public override int GetItemViewType(int position)
         {
-            // Every row except the last is a card when cards exist. For example, 2 cards plus an
-            // account makes 3 rows: positions 0 and 1 are cards, and 2 is the account.
-            if (position < ItemCount - 1 && _paymentMethods != null && _paymentMethods.Count > 0)
+            // The cards come first, then the account. For example, 2 cards plus an account makes
+            // 3 rows: positions 0 and 1 are cards, and 2 is the account.
+            if (position < (_paymentMethods?.Count ?? 0))
             {
                 return PaymentCardViewType;
             }

@@ -22,7 +22,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         private const string BookingStateKey = "solsavia.paymentMethodMemberAccount";
 
         private Action _handler;
-        private Action _selectionHandler;
+        private Action<bool> _selectionHandler;
 
         /// <summary>
         /// The state is stored as JSON in the arguments so the dialog can be rebuilt from them. A
@@ -109,7 +109,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             return this;
         }
 
-        public EventRegistrationPaymentMethodDialogFragment SetSelectionHandler(Action handler)
+        public EventRegistrationPaymentMethodDialogFragment SetSelectionHandler(Action<bool> handler)
         {
             _selectionHandler = handler;
 
@@ -117,13 +117,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         }
 
         /// <summary>
-        /// The dialog closes before the caller is notified. Which option was picked is not passed
-        /// on.
+        /// The dialog closes before the caller is notified whether the member account was picked.
         /// </summary>
         private void OnPaymentMethodAdapterItemClicked(object sender, EventRegistrationPaymentMethodAdapter.ItemClickedEventArgs e)
         {
             Dismiss();
-            _selectionHandler?.Invoke();
+            _selectionHandler?.Invoke(e.MemberAccount != null);
         }
 
     }
