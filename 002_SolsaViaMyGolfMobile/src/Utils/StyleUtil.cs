@@ -1,5 +1,7 @@
 using Android.Content;
 using Android.Graphics;
+using Android.Text;
+using Android.Widget;
 
 namespace SolsaVia.MyGolf.Mobile.Utils
 {
@@ -17,6 +19,16 @@ namespace SolsaVia.MyGolf.Mobile.Utils
             {
                 return attributes.GetColor(0, Color.Transparent);
             }
+        }
+
+        /// <summary>
+        /// Shows the text after an icon of the Material Icons font.
+        /// </summary>
+        public static void SetTextMaterialFontIcon(Context context, TextView textView, string text, char icon)
+        {
+            var spannable = new SpannableString(string.IsNullOrEmpty(text) || text == icon.ToString() ? icon.ToString() : $"{icon} {text}");
+            spannable.SetSpan(new MaterialIconsTypefaceSpan(context), 0, 1, SpanTypes.ExclusiveExclusive);
+            textView.SetText(spannable, TextView.BufferType.Spannable);
         }
     }
 }

@@ -354,16 +354,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             public int Index { get; }
         }
 
-        private class HeaderViewHolder : RecyclerView.ViewHolder
-        {
-            public HeaderViewHolder(View itemView) : base(itemView)
-            {
-                HeaderText = (TextView) itemView;
-            }
-
-            public TextView HeaderText { get; }
-        }
-
         private class ItemViewHolder : RecyclerView.ViewHolder
         {
             public ItemViewHolder(View itemView, Action<int> itemClickHandler) : base(itemView)
