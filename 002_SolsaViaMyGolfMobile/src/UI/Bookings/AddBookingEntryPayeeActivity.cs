@@ -4,7 +4,6 @@ using Android.App;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Extensions;
 using AndroidX.Fragment.App;
 using Google.Android.Material.Snackbar;
 using Android.Content;

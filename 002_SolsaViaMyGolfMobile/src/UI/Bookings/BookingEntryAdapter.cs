@@ -196,6 +196,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
             {
                 var hasBooking = _autoBookingEntries?.Any(e => e.Index == section + 1 && !e.Deleted) == true;
 
+                if (positionInSection == 2) return ViewType.FooterItem;
+
                 return hasBooking ? ViewType.AutoBookingEntryItem : ViewType.EmptyItem;
             }
         }

@@ -12,12 +12,12 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using AndroidX.Transitions;
 using SolsaVia.Core.Entities;
-using SolsaVia.Core.Entities.Competitions.GetClubEventDetailResponse;
+using static SolsaVia.Core.Entities.Competitions.GetClubEventDetailResponse;
 using SolsaVia.Services;
 using Google.Android.Material.Snackbar;
 using Newtonsoft.Json;
 using OS = Android.OS;
-using SolsaVia.Core.Extensions;
+using SolsaVia.TeeBooking.Mobile.UI.Adapters;
 using System.Timers;
 using Xamarin.Essentials;
 

@@ -264,7 +264,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
 		private async void OnHoleSpinnerItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			_workerFragment.Booking.IsNineHole = e.Position == 0;
+			// A slot of fixed length offers its one length only, which it keeps.
+			if (_holeSpinner.Adapter.Count > 1)
+				_workerFragment.Booking.IsNineHole = e.Position == 0;
 			foreach (var entry in _workerFragment.Booking.Entries)
 				entry.IsNineHole = _workerFragment.Booking.IsNineHole;
 

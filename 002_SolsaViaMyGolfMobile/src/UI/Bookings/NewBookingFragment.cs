@@ -8,7 +8,6 @@ using AndroidX.Core.Graphics.Drawable;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using SolsaVia.Core.Entities;
-using SolsaVia.Mobile.Connectivity;
 using SolsaVia.MyGolf.Mobile.Security;
 using SolsaVia.MyGolf.Mobile.UI.Adapters;
 using SolsaVia.Services;
@@ -451,7 +450,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 {
                     // The 27-day offset plus today gives 28 days, matching four rows of the
                     // seven-column calendar grid.
-                    _bookingDatesTask = Task.Run(() => TeeBookingService.GetBookingDatesAsync(SelectedClub.Id, SelectedClub.CourseId, DateTime.UtcNow, DateTime.UtcNow.AddDays(27), cancellationToken: bookingDatesTaskCancellation.Token));
+                    _bookingDatesTask = Task.Run(() => TeeBookingService.GetBookingDatesAsync(SelectedClub.Id, SelectedClub.CourseId, DateTime.UtcNow, DateTime.UtcNow.AddDays(27), null, cancellationToken: bookingDatesTaskCancellation.Token));
 
                     var (datesResult, suggestedDatesResult) = await _bookingDatesTask;
 

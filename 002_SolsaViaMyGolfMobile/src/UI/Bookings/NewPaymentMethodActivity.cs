@@ -142,7 +142,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 }
                 else if (_feePaymentType == FeePaymentType.ApplyAccountTopup)
                 {
-                    if (string.IsNullOrEmpty(_workerFragment.EventRegistrationBookingState?.PaymentGatewayUri))
+                    if (string.IsNullOrEmpty(_workerFragment.ApplyAccountTopupState?.PaymentGatewayUri))
                     {
                         await _workerFragment.ApplyAccountTopupAsync();
                     }
@@ -187,8 +187,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 case FeePaymentType.EventRegistration:
                     signature = _workerFragment.EventRegistrationBookingState.Signature;
                     break;
-                // A top-up result carries no signature extra here; the caller gets only the
-                // redirect address.
+                case FeePaymentType.ApplyAccountTopup:
+                    signature = _workerFragment.ApplyAccountTopupState.Signature;
+                    break;
                 default:
                     signature = null;
                     break;
@@ -464,16 +465,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                     finally
                     {
                         // Avoid auto-cancellation of this task when fragment gets detached.
-                        if (saveGreenFeePaymentTaskCancellation == _saveBookingTaskCancellation)
+                        if (saveGreenFeePaymentTaskCancellation == _saveGreenFeePaymentTaskCancellation)
                         {
-                            _saveBookingTaskCancellation = null;
+                            _saveGreenFeePaymentTaskCancellation = null;
                         }
 
                         saveGreenFeePaymentTaskCancellation.Dispose();
                         Activity?.OnSaveBookingTaskCompleted();
                     }
 
-                    if (GreenFeePaymentState != null)
+                    if (result != null)
                     {
                         GreenFeePaymentState.PaymentGatewayUri = result.PaymentGatewayUri;
                         GreenFeePaymentState.Signature = result.Signature;
@@ -496,7 +497,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
                     try
                     {
-                        _saveEventRegistrationPaymentTask = Task.Run(() => CompetitionService.ApplyRegistrationChangesAsync(EventRegistrationBookingState, false, _saveRegistrationPaymentTaskCancellation.Token));
+                        _saveEventRegistrationPaymentTask = Task.Run(() => CompetitionService.ApplyRegistrationChangesAsync(EventRegistrationBookingState, false, saveGreenFeePaymentTaskCancellation.Token));
 
                         result = await _saveEventRegistrationPaymentTask;
                     }
@@ -531,7 +532,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                         Activity?.OnSaveBookingTaskCompleted();
                     }
 
-                    if (EventRegistrationBookingState != null)
+                    if (result != null)
                     {
                         EventRegistrationBookingState.PaymentGatewayUri = result.PaymentGatewayUri;
                         EventRegistrationBookingState.Signature = result.Signature;

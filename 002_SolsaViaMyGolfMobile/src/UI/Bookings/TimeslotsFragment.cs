@@ -9,7 +9,6 @@ using AndroidX.SwipeRefreshLayout.Widget;
 using AndroidX.Transitions;
 using SolsaVia.Core.Entities;
 using SolsaVia.Services;
-using SolsaVia.Support;
 using SolsaVia.TeeBooking.Mobile.UI.Adapters;
 using Google.Android.Material.Snackbar;
 using Newtonsoft.Json;

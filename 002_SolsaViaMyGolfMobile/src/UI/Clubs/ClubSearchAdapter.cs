@@ -60,8 +60,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             var (clickedPosition, section) = GetPositionInSection(position);
 
             var viewType = GetItemViewType(section, clickedPosition);
-            // Without a query only the header row gets text here; the other rows keep whatever the
-            // created view holder shows.
+            // Without a query section 0 holds the current location and section 1 the regions.
             if (string.IsNullOrEmpty(_query))
             {
                 // レジストリベースのクラブリストの場合
@@ -70,6 +69,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
                     ((HeaderViewHolder) holder).HeaderText.Text = context.GetString(Resource.String.club_search_item_header_favorites);
                     return;
                 }
+                ((DefaultViewHolder) holder).PlaceText.Text = section == 0 ? _currentLocation : _regions[clickedPosition - 1].Name;
             }
             else
             {
@@ -99,10 +99,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
                 {
                     var place = _places[clickedPosition - 1];
                     var viewHolder = (PlaceViewHolder) holder;
-                    // Both text views are given the prediction's primary text, each with the
-                    // secondary text colour on the matched part.
+                    // The place's name and its details, each with the secondary text colour on the
+                    // matched part.
                     viewHolder.PlaceText.SetText(place.GetPrimaryText(new ForegroundColorSpan(viewHolder.TextColorSecondary)), TextView.BufferType.Spannable);
-                    viewHolder.DetailsText.SetText(place.GetPrimaryText(new ForegroundColorSpan(viewHolder.TextColorSecondary)), TextView.BufferType.Spannable);
+                    viewHolder.DetailsText.SetText(place.GetSecondaryText(new ForegroundColorSpan(viewHolder.TextColorSecondary)), TextView.BufferType.Spannable);
                 }
             }
         }
@@ -205,9 +205,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         {
             if (string.IsNullOrEmpty(_query))
             {
-                // Section 0 has only its header row, while the region section has a header plus
-                // one row per region, e.g. 3 regions give 4 rows.
-                return section == 0 ? 1 : _regions?.Count > 0 ? _regions.Count + 1 : 0;
+                // Section 0 has its header and the current location, while the region section has
+                // a header plus one row per region, e.g. 3 regions give 4 rows.
+                return section == 0 ? 2 : _regions?.Count > 0 ? _regions.Count + 1 : 0;
             }
 
             // _Clubs is read without a null check here; IsClubsSection already requires it to be

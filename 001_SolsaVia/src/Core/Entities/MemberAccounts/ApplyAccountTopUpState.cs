@@ -12,5 +12,7 @@ namespace SolsaVia.Core.Entities.MemberAccounts {
         public bool SaveNewCard { get; set; }
         [JsonProperty("RedirectToPaymentGatewayURL")]
         public string PaymentGatewayUri { get; set; }
+        [JsonProperty("SignatureText")]
+        public string Signature { get; set; }
     }
 }

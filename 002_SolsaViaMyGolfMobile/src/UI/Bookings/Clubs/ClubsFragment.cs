@@ -826,7 +826,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 return;
             }
 
-            var place = placeBuffer.FirstOrDefault();
+            var place = placeBuffer?.FirstOrDefault();
             _selectedCoords = place?.LatLng;
             await _workerFragment.FindClubsAsync(true);
         }
@@ -845,16 +845,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 .PutExtra("solsavia.club", JsonConvert.SerializeObject(club))
                 .PutExtra("solsavia.courseId", courseId ?? 0)
                 .PutExtra(DateKey, _date.Ticks)
+                .PutExtra("solsavia.isNineHole", isNineHole ?? false)
+                .PutExtra("solsavia.isSpecial", isSpecial ?? false)
                 .PutExtra("ContentFragment", typeof(TimeslotsFragment).FullName);
 
             // Members open timeslots without expecting a result. Non-members start it for a
             // result, so that BookingRequest can show its message.
             if (isMember)
             {
-                bookingIntent
-                    .PutExtra("solsavia.isNineHole", isNineHole ?? false)
-                    .PutExtra("solsavia.isSpecial", isSpecial ?? false);
-
                 StartActivity(bookingIntent);
                 return;
             }

@@ -3,13 +3,12 @@ using Android.OS;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using SolsaVia.RallaRex.Mobile.Controls;
 using Google.Android.Material.Snackbar;
 using System;
 
-namespace SolsaVia.RallaRex.Mobile.UI.Bookings
+namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 {
-    [Activity(Theme = "@style/Theme.RallaRex")]
+    [Activity(Theme = "@style/Theme.MyGolf")]
     public class ViewTermsConditionsActivity : SecondaryActivity
     {
         private const string ProgressBarVisibilityKey = "solsavia.progressBarVisibility";
@@ -109,7 +108,6 @@ namespace SolsaVia.RallaRex.Mobile.UI.Bookings
 
             public override bool ShouldOverrideUrlLoading(WebView view, string url)
             {
-                view.LoadUrl(url);
                 return ShouldOverrideUrlLoading(Android.Net.Uri.Parse(url));
             }
 
