@@ -5,17 +5,6 @@ using Xunit;
 
 namespace SolsaVia.MyGolf.Mobile.Tests
 {
-    /// <summary>Starts the server stand-in once for the tests that call it.</summary>
-    public sealed class ServerFixture : IDisposable
-    {
-        private readonly Microsoft.AspNetCore.Builder.WebApplication _server = SolsaVia.Server.ServerHost.Start();
-
-        public void Dispose() => _server.DisposeAsync().AsTask().Wait();
-    }
-
-    [CollectionDefinition("server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture> { }
-
     [Collection("server")]
     public class SecurityManagerTests
     {

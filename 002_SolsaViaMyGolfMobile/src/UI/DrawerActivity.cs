@@ -287,7 +287,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
 
                 case Resource.Id.nav_gameandscorecards:
                     var intentGameScorecards = new Intent(this, typeof(SecondaryActivity))
-                        .PutExtra("ContentFragment", typeof(FriendsFragment).FullName);
+                        .PutExtra("ContentFragment", typeof(ScorecardsDashboardFragment).FullName);
                     StartActivity(intentGameScorecards);
                     break;
 

@@ -579,7 +579,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
                 }
                 else
                 {
-                    dialog.SetMessage(ex.Message);
+                    dialog.SetMessage(messageResId);
                 }
                 ShowDialog(dialog, AlertDialogTag);
             }
