@@ -8,6 +8,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Macaron.Utilities;
 using AndroidX.RecyclerView.Widget;
 using Newtonsoft.Json;
 using SolsaVia.Core.Entities;
@@ -75,7 +76,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
         {
             base.OnStart();
 
-            _dateText.Text = GetString(Resource.String.booking_date, _booking.Date.ToString("dddd d MMMM HH:mm"));
+            _dateText.Text = GetString(Resource.String.booking_date, _booking.Date.ToJavaDate());
             _adapter.SetBookingEntries(_booking.Entries, _fee);
 
             if (IsFirstRun && _fee == null)

@@ -44,7 +44,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.GreenFeePayments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_green_fee_payment, container, false);
 
-            view.FindViewById<TextView>(Resource.Id.date_textView).Text = GetString(Resource.String.booking_date, _payment.Date.ToString("dddd d MMMM"));
+            view.FindViewById<TextView>(Resource.Id.date_textView).Text = _payment.Date.ToString("dddd d MMMM");
             _feeList = view.FindViewById<ListView>(Resource.Id.fee_list);
             _feeList.ItemClick += OnFeeItemClick;
             _playersText = view.FindViewById<TextView>(Resource.Id.players_text);
