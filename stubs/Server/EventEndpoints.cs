@@ -57,7 +57,8 @@ public static class EventEndpoints
             {
                 IsMultiCourseClub = club.Objects("Courses").Count() > 1,
                 Markers = courses.SelectMany(c => c.Objects("Markers").Select(m => new { MarkerId = m.I("MarkerId"), Name = m.S("Name"), Gender = m.S("Gender"), CourseId = c.I("CourseId"), CourseName = c.S("CourseName") })),
-                EligibleCompetitionRounds = rounds.Select(x => new { CompetitionId = x.c.I("CompetitionId"), CompetitionRoundId = x.round.I("CompetitionRoundId"), Name = x.c.S("Name"), RoundNo = x.round.I("RoundNo"), RoundDate = x.round.S("RoundDate"), CourseId = x.round.I("CourseId"), RegistrationId = x.reg.I("RegistrationId"), PlayerEntryFee = x.c.M("EntryFee") }),
+                // A round is listed once for each marker it can be played from.
+                EligibleCompetitionRounds = rounds.SelectMany(x => Course(x.round.I("CourseId")).Objects("Markers").Select(m => new { CompetitionId = x.c.I("CompetitionId"), CompetitionRoundId = x.round.I("CompetitionRoundId"), MarkerId = m.I("MarkerId"), Name = x.c.S("Name"), RoundNo = x.round.I("RoundNo"), RoundDate = x.round.S("RoundDate"), CourseId = x.round.I("CourseId"), RegistrationId = x.reg.I("RegistrationId"), PlayerEntryFee = x.c.M("EntryFee") })),
             };
         });
         g.On("POST", "search-slots", r =>

@@ -144,7 +144,7 @@ public static class ScorecardEndpoints
                     {
                         Id = c.I("Id"), DatePlayed = c.S("DatePlayed"), CourseName = Course(c.I("CourseId")).S("CourseName"), Marker = Marker(c.I("MarkerId")).S("Name"),
                         AdjustedGross = score == null ? (int?)null : MyGolfEndpoints.ScoreView(score, r.MyId).I("AdjustedGross"), AttesterName = c.S("AttesterName"), NineHole = c.B("NineHole"),
-                        PlayerCanEdit = false, ScoreIntentFulfilled = true, Verified = c.B("Verified"),
+                        PlayerCanEdit = c.In("AttesterPassportId") != null && c["Verified"] == null, ScoreIntentFulfilled = c.B("Verified"), Verified = c.B("Verified"),
                     };
                 }),
                 HasMore = more,

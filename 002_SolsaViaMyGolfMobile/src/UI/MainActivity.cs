@@ -58,6 +58,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
 
         SimpleBroadcastReceiver _dashboardNavigationReceiver;
         SimpleBroadcastReceiver _clubNavigationReceiver;
+        SimpleBroadcastReceiver _scorecardsNavigationReceiver;
 
         protected override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
@@ -85,6 +86,11 @@ namespace SolsaVia.MyGolf.Mobile.UI {
                     _bottomNavigation.Menu.FindItem(Resource.Id.navigation_dashboard).SetChecked(true);
                     SetFragment(typeof(DashboardFragment), intent);
                 });
+                _scorecardsNavigationReceiver = new SimpleBroadcastReceiver((intent) => {
+                    _selectedItemId = Resource.Id.navigation_scorecards;
+                    _bottomNavigation.Menu.FindItem(_selectedItemId).SetChecked(true);
+                    SetFragment(typeof(ScorecardsDashboardFragment), intent);
+                });
 
                 IMenuItem teeBookingMenuItem = _bottomNavigation.Menu.GetItem(1);
                 // The tee booking tab is recognised by its title text; if the second tab's title
@@ -102,6 +108,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
             // switch tabs while this activity exists, even in the background.
             localBroadcastManager.RegisterReceiver(_dashboardNavigationReceiver, new IntentFilter(SolsaViaConstants.BroadcastActions.NavigateToDashboard));
             localBroadcastManager.RegisterReceiver(_clubNavigationReceiver, new IntentFilter(SolsaViaConstants.BroadcastActions.NavigateToClubs));
+            localBroadcastManager.RegisterReceiver(_scorecardsNavigationReceiver, new IntentFilter(Utils.IntentConstants.NavigateToScorecards));
 
             InitializeBottomSheet();
 
@@ -168,6 +175,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
             var localBroadcastManager = AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.GetInstance(this);
             localBroadcastManager.UnregisterReceiver(_dashboardNavigationReceiver);
             localBroadcastManager.UnregisterReceiver(_clubNavigationReceiver);
+            localBroadcastManager.UnregisterReceiver(_scorecardsNavigationReceiver);
         }
 
         protected override void OnSaveInstanceState(Bundle outState) {

@@ -425,6 +425,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // value given through SetScorecard, and the back-9 offset below is added to this fresh
             // value each time rather than piling up.
             _holeIndex = Arguments.GetInt(CURRENT_HOLE_INDEX, 1);
+            _scorecard = _workerFragment.Scorecard;
             // holes index is based on their role as front 9 or back 9 course
             var isBack9Course = _workerFragment.Scorecard.Club.Course.Marker.IsBack9Course.GetValueOrDefault();
             if (isBack9Course)
