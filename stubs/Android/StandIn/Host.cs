@@ -81,9 +81,14 @@ namespace Android.StandIn
             }
         }
 
-        /// <summary>Back key: the top dialog is cancelled, else the top activity handles it.</summary>
+        /// <summary>Back key: the top dialog is cancelled, else a contextual action bar is closed, else the top activity handles it.</summary>
         public static void Back()
         {
+            if (Dialogs.Count == 0 && TopActivity?.CurrentActionMode != null)
+            {
+                TopActivity.CurrentActionMode.Finish();
+                return;
+            }
             var dialog = Dialogs.LastOrDefault();
             if (dialog != null)
             {

@@ -174,6 +174,15 @@ namespace Android.StandIn
 
         public int GetInteger(int id) => int.Parse(Value(id, "integer"));
 
+        public int[] GetIntArray(int id)
+        {
+            Value(id, "array");
+            return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, false))
+                .Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
+        }
+
+        internal bool HasValue(string type, int id) => NameOf(id) is string name && _values.ContainsKey((type, name));
+
         public string[] GetStringArray(int id)
         {
             Value(id, "array");
@@ -196,7 +205,7 @@ namespace Android.StandIn
     /// <summary>java.util.Formatter's conversions as Android's getString(id, args) uses them.</summary>
     public static class JavaFormatter
     {
-        private static readonly Regex Specifier = new Regex(@"%(?:(\d+)\$)?([-#+ 0,(]*)(\d+)?(?:\.(\d+))?([a-zA-Z%])");
+        private static readonly Regex Specifier = new Regex(@"%(?:(\d+)\$)?([-#+ 0,(]*)(\d+)?(?:\.(\d+))?([tT][a-zA-Z]|[a-zA-Z%])");
 
         public static string Format(string format, params Java.Lang.Object[] args)
         {
@@ -219,11 +228,12 @@ namespace Android.StandIn
                     "f" => Convert.ToDouble(value).ToString((flags.Contains(',') ? "#,0." : "0.") + new string('0', precision < 0 ? 6 : precision), culture).TrimEnd('.'),
                     "x" or "X" => Convert.ToInt64(value).ToString(conversion),
                     "b" => (value != null && !(value is bool b && !b)).ToString().ToLowerInvariant(),
+                    _ when conversion.Length == 2 => FormatTime((DateTime)value, conversion[1], culture),
                     _ => value?.ToString() ?? "null"
                 };
                 if (precision >= 0 && conversion == "s" && text.Length > precision)
                     text = text.Substring(0, precision);
-                if (conversion == "S")
+                if (conversion == "S" || conversion.StartsWith("T"))
                     text = text.ToUpperInvariant();
                 if (m.Groups[3].Success)
                 {
@@ -233,5 +243,31 @@ namespace Android.StandIn
                 return text;
             });
         }
+
+        /// <summary>The %t conversions (date and time fields) of java.util.Formatter.</summary>
+        private static string FormatTime(DateTime t, char field, System.Globalization.CultureInfo culture) => field switch
+        {
+            'A' => t.ToString("dddd", culture),
+            'a' => t.ToString("ddd", culture),
+            'B' => t.ToString("MMMM", culture),
+            'b' or 'h' => t.ToString("MMM", culture),
+            'd' => t.ToString("dd"),
+            'e' => t.Day.ToString(),
+            'm' => t.ToString("MM"),
+            'Y' => t.ToString("yyyy"),
+            'y' => t.ToString("yy"),
+            'H' => t.ToString("HH"),
+            'k' => t.Hour.ToString(),
+            'I' => t.ToString("hh"),
+            'l' => (t.Hour % 12 == 0 ? 12 : t.Hour % 12).ToString(),
+            'M' => t.ToString("mm"),
+            'S' => t.ToString("ss"),
+            'p' => t.Hour < 12 ? "am" : "pm",
+            'R' => t.ToString("HH:mm"),
+            'T' => t.ToString("HH:mm:ss"),
+            'D' => t.ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture),
+            'F' => t.ToString("yyyy-MM-dd"),
+            _ => throw new FormatException($"Unknown date/time conversion 't{field}'")
+        };
     }
 }

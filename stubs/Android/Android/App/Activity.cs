@@ -1,5 +1,6 @@
 // Stands in for android.app.Activity: lifecycle driven by the stand-in's activity stack, content view, results, options menu, UI thread.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.StandIn;
@@ -20,6 +21,9 @@ namespace Android.App
         internal Bundle SavedState;
         private Window _window;
         private Menu _optionsMenu;
+
+        /// <summary>The contextual action bar on show: its menu stands in the options menu's place.</summary>
+        internal AndroidX.AppCompat.View.ActionMode CurrentActionMode;
 
         public Activity() { }
 
@@ -103,6 +107,11 @@ namespace Android.App
             Window.Content.AddView(view);
         }
 
+        /// <summary>The view that has the focus in this window, or null.</summary>
+        public View CurrentFocus => Window.DecorView.Focused;
+
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
+
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
@@ -115,6 +124,11 @@ namespace Android.App
                 Looper.MainLooper.Post(action);
         }
 
+        public void RequestPermissions(string[] permissions, int requestCode) =>
+            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(CheckSelfPermission).ToArray()));
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
+
         public void InvalidateOptionsMenu() => _optionsMenu = null;
 
         /// <summary>The options menu, built when first needed after each invalidation.</summary>
@@ -122,23 +136,30 @@ namespace Android.App
         {
             get
             {
+                if (CurrentActionMode != null)
+                    return (Menu)CurrentActionMode.Menu;
                 if (_optionsMenu != null)
                     return _optionsMenu;
                 var menu = new Menu(this);
                 OnCreateOptionsMenu(menu);
                 OnCreateFragmentMenus(menu);
                 OnPrepareOptionsMenu(menu);
+                OnPrepareFragmentMenus(menu);
                 return _optionsMenu = menu;
             }
         }
 
         internal virtual void OnCreateFragmentMenus(IMenu menu) { }
 
+        internal virtual void OnPrepareFragmentMenus(IMenu menu) { }
+
         internal virtual bool OnFragmentItemSelected(IMenuItem item) => false;
 
         internal void PerformOptionsItemSelected(IMenuItem item)
         {
-            if (!OnOptionsItemSelected(item))
+            if (CurrentActionMode != null && item.ItemId != Android.Resource.Id.Home)
+                CurrentActionMode.Click(item);
+            else if (!OnOptionsItemSelected(item))
                 OnFragmentItemSelected(item);
         }
 

@@ -54,8 +54,8 @@ namespace Android.App
 
         public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 
-        /// <summary>Android keeps a message to send on dismissal; nothing here is sent by message.</summary>
-        public void SetDismissMessage(Message msg) { }
+        /// <summary>Android keeps a message to send on dismissal (the app clears it); nothing here is sent by message.</summary>
+        public void SetDismissMessage(Java.Lang.Object msg) { }
 
         public virtual void Show()
         {
@@ -154,16 +154,17 @@ namespace Android.App
         }
     }
 
+}
+
+namespace Android.Content
+{
     public enum DialogButtonType
     {
         Positive = -1,
         Negative = -2,
         Neutral = -3
     }
-}
 
-namespace Android.Content
-{
     public partial interface IDialogInterface
     {
         void Dismiss();
@@ -176,11 +177,6 @@ namespace Android.Content
 
         public int Which { get; }
     }
-}
-
-namespace Android.OS
-{
-    public partial class Message : Java.Lang.Object { }
 }
 
 namespace Android.StandIn

@@ -1,4 +1,4 @@
-// Stands in for android.app's notification service (NotificationManager, NotificationChannel): channels are kept; what they look like is cosmetic.
+// Stands in for android.app's notification service (NotificationManager, NotificationChannel, Notification): channels and posted notifications are kept; what they look like is cosmetic.
 using System.Collections.Generic;
 using Android.Content;
 
@@ -43,5 +43,35 @@ namespace Android.App
         public void CreateNotificationChannel(NotificationChannel channel) => _channels.TryAdd(channel.Id, channel);
 
         public NotificationChannel GetNotificationChannel(string channelId) => _channels.GetValueOrDefault(channelId);
+
+        /// <summary>The notifications on show, by id (a new one with the same id replaces it).</summary>
+        public IDictionary<int, Notification> Notifications { get; } = new Dictionary<int, Notification>();
+
+        public void Notify(int id, Notification notification) => Notifications[id] = notification;
+    }
+
+    public partial class Notification : Java.Lang.Object
+    {
+        public string ChannelId { get; internal set; }
+
+        public string Title { get; internal set; }
+
+        public string Text { get; internal set; }
+
+        public PendingIntent ContentIntent { get; internal set; }
+    }
+
+    [System.Flags]
+    public enum NotificationDefaults
+    {
+        Sound = 1,
+        Vibrate = 2,
+        Lights = 4
+    }
+
+    public enum NotificationPriority
+    {
+        Default = 0,
+        High = 1
     }
 }

@@ -31,6 +31,16 @@ namespace Android.Content
         /// <summary>Themes are cosmetic here: accepted and ignored.</summary>
         public virtual void SetTheme(int resid) { }
 
+        public const string InputMethodService = "input_method";
+
+        /// <summary>The system services this phone has: the input method manager.</summary>
+        public Java.Lang.Object GetSystemService(string name) =>
+            name == InputMethodService ? Android.Views.InputMethods.InputMethodManager.FromContext(this) : null;
+
+        public int GetColor(int id) => Resources.GetColor(id, Theme);
+
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
+
         public string GetString(int resId) => Resources.GetString(resId);
 
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
@@ -40,6 +50,9 @@ namespace Android.Content
         public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(null, attrs);
 
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray(set, attrs);
+
+        /// <summary>This phone grants the permissions the manifest requests.</summary>
+        public Permission CheckSelfPermission(string permission) => Host.Manifest.Permissions.Contains(permission) ? Permission.Granted : Permission.Denied;
 
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => Host.GetSharedPreferences(name);
 

@@ -104,6 +104,8 @@ namespace Android.Content
             return this;
         }
 
+        public void RemoveExtra(string name) => _extras?.Remove(name);
+
         public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => _extras?.Get<string>(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);

@@ -10,6 +10,7 @@ namespace Android.Gms.Ads
     {
         public static readonly AdSize SmartBanner = new AdSize();
         public static readonly AdSize Banner = new AdSize();
+        public static readonly AdSize Fluid = new AdSize();
     }
 
     public partial class AdRequest : Java.Lang.Object

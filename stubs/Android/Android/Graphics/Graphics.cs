@@ -18,11 +18,17 @@ namespace Android.Graphics
 
         public int ToArgb() => _argb;
 
-        public static explicit operator int(Color color) => color._argb;
+        public static implicit operator int(Color color) => color._argb;
 
         public static Color Transparent => new Color(0);
         public static Color Black => new Color(unchecked((int)0xff000000));
         public static Color White => new Color(unchecked((int)0xffffffff));
+        public static Color Blue => new Color(unchecked((int)0xff0000ff));
+        public static Color LightGray => new Color(unchecked((int)0xffd3d3d3));
+        public static Color DimGray => new Color(unchecked((int)0xff696969));
+        public static Color LightGreen => new Color(unchecked((int)0xff90ee90));
+        public static Color DarkGreen => new Color(unchecked((int)0xff006400));
+        public static Color LightYellow => new Color(unchecked((int)0xffffffe0));
 
         public static Color ParseColor(string colorString) => new Color(Android.StandIn.ResourceTable.ParseColor(colorString));
 
@@ -56,6 +62,9 @@ namespace Android.Graphics
         public Canvas() { }
         public Canvas(Bitmap bitmap) { }
 
+        public int Save() => 1;
+        public void Restore() { }
+        public bool ClipRect(int left, int top, int right, int bottom) => true;
         public void DrawCircle(float cx, float cy, float radius, Paint paint) { }
         public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
         public void DrawText(string text, float x, float y, Paint paint) { }
@@ -127,6 +136,16 @@ namespace Android.Graphics
         public int Top { get; set; }
         public int Right { get; set; }
         public int Bottom { get; set; }
+
+        public void Set(int left, int top, int right, int bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public void SetEmpty() => Set(0, 0, 0, 0);
 
         public int Width() => Right - Left;
         public int Height() => Bottom - Top;

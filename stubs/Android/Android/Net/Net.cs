@@ -11,6 +11,9 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString ?? throw new System.ArgumentNullException(nameof(uriString)));
 
+        /// <summary>The host of a hierarchical URI, or null.</summary>
+        public string Host => System.Uri.TryCreate(_text, System.UriKind.Absolute, out var uri) && uri.HostNameType != System.UriHostNameType.Unknown ? uri.Host : null;
+
         public override string ToString() => _text;
     }
 

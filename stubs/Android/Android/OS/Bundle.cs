@@ -62,6 +62,9 @@ namespace Android.OS
         public void PutParcelable(string key, IParcelable value) => Values[key] = value;
         public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key);
 
+        public void PutIntArray(string key, int[] value) => Values[key] = value;
+        public int[] GetIntArray(string key) => Get<int[]>(key);
+
         public void PutStringArrayList(string key, IList<string> value) => Values[key] = value;
         public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key);
     }
@@ -70,6 +73,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Lollipop = 21,
+        M = 23,
         O = 26,
         P = 28,
         Q = 29,

@@ -23,6 +23,8 @@ namespace Android.Views
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
+        public static LayoutInflater FromContext(Context context) => From(context);
+
         /// <summary>The fragment whose child fragment manager takes &lt;fragment&gt; elements (null: the activity's manager).</summary>
         internal AndroidX.Fragment.App.Fragment ParentFragment { get; set; }
 

@@ -24,12 +24,14 @@ namespace Android.Views
         bool IsVisible { get; }
         bool IsEnabled { get; }
         bool IsChecked { get; }
+        Java.Lang.ICharSequence TitleFormatted { get; }
         IMenuItem SetTitle(string title);
         IMenuItem SetTitle(int title);
         IMenuItem SetVisible(bool visible);
         IMenuItem SetEnabled(bool enabled);
         IMenuItem SetChecked(bool isChecked);
         IMenuItem SetIcon(int iconRes);
+        IMenuItem SetActionView(int resId);
     }
 
     internal sealed class Menu : Java.Lang.Object, IMenu
@@ -75,6 +77,7 @@ namespace Android.Views
         public bool IsVisible { get; private set; } = true;
         public bool IsEnabled { get; private set; } = true;
         public bool IsChecked { get; private set; }
+        public Java.Lang.ICharSequence TitleFormatted => Title == null ? null : new Java.Lang.String(Title);
 
         public IMenuItem SetTitle(string title) { Title = title; return this; }
         public IMenuItem SetTitle(int title) => SetTitle(_context.GetString(title));
@@ -82,6 +85,7 @@ namespace Android.Views
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
         public IMenuItem SetIcon(int iconRes) => this;
+        public IMenuItem SetActionView(int resId) => this;
     }
 
     public partial class MenuInflater : Java.Lang.Object

@@ -39,7 +39,7 @@ namespace Android.Views
 
         public IViewParent Parent { get; internal set; }
 
-        public ViewStates Visibility { get; set; }
+        public virtual ViewStates Visibility { get; set; }
 
         public bool Enabled { get; set; } = true;
 
@@ -53,9 +53,67 @@ namespace Android.Views
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
+        // Nothing is measured or laid out on this phone: positions and sizes stay 0.
         public int Width => 0;
 
         public int Height => 0;
+
+        public int Left => 0;
+
+        public int Top => 0;
+
+        public int Right => 0;
+
+        public int Bottom => 0;
+
+        public float TranslationY { get; set; }
+
+        public int PaddingLeft { get; private set; }
+
+        public int PaddingTop { get; private set; }
+
+        public int PaddingRight { get; private set; }
+
+        public int PaddingBottom { get; private set; }
+
+        public int PaddingStart => PaddingLeft;
+
+        public int PaddingEnd => PaddingRight;
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+            PaddingLeft = left;
+            PaddingTop = top;
+            PaddingRight = right;
+            PaddingBottom = bottom;
+        }
+
+        public bool NestedScrollingEnabled { get; set; } = true;
+
+        private Android.Graphics.Drawables.Drawable _background;
+
+        /// <summary>Backgrounds are cosmetic: a view always has a plain one unless the app sets one.</summary>
+        public Android.Graphics.Drawables.Drawable Background
+        {
+            get => _background ??= new Android.Graphics.Drawables.Drawable();
+            set => _background = value;
+        }
+
+        private readonly Dictionary<int, Java.Lang.Object> _keyedTags = new Dictionary<int, Java.Lang.Object>();
+
+        public void SetTag(int key, Java.Lang.Object tag) => _keyedTags[key] = tag;
+
+        public Java.Lang.Object GetTag(int key) => _keyedTags.GetValueOrDefault(key);
+
+        /// <summary>The token of the window the view is in (the soft keyboard is asked by it).</summary>
+        public Android.OS.IBinder WindowToken => WindowTokenOf.Instance;
+
+        private sealed class WindowTokenOf : Java.Lang.Object, Android.OS.IBinder
+        {
+            public static readonly WindowTokenOf Instance = new WindowTokenOf();
+        }
+
+        public virtual bool DispatchKeyEventPreIme(KeyEvent e) => false;
 
         public bool IsFocused => _focused;
 
@@ -98,6 +156,9 @@ namespace Android.Views
         }
 
         public void ClearFocus() => SetFocused(false);
+
+        /// <summary>The focused view at or below this one.</summary>
+        internal View Focused => Descendants().FirstOrDefault(v => v._focused);
 
         private void SetFocused(bool focused)
         {
@@ -179,6 +240,8 @@ namespace Android.Views
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+
+        public bool ClipToPadding { get; set; } = true;
 
         public int ChildCount => _children.Count;
 
@@ -262,7 +325,8 @@ namespace Android.Views
         StateVisible = 4,
         StateAlwaysVisible = 5,
         AdjustResize = 16,
-        AdjustPan = 32
+        AdjustPan = 32,
+        AdjustNothing = 48
     }
 
     /// <summary>An activity's or dialog's window: a decor view holding the content frame.</summary>
@@ -281,5 +345,10 @@ namespace Android.Views
         internal ViewGroup Content { get; }
 
         public void SetSoftInputMode(SoftInput mode) { }
+
+        // Window colours and backgrounds are cosmetic.
+        public void SetStatusBarColor(Color color) { }
+
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) { }
     }
 }

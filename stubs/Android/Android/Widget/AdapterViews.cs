@@ -32,6 +32,8 @@ namespace Android.Widget
 
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
 
+        public virtual bool IsEnabled(int position) => true;
+
         public void NotifyDataSetChanged()
         {
             foreach (var owner in Owners)
@@ -97,6 +99,13 @@ namespace Android.Widget
                 text.Text = _items[position]?.ToString();
             return view;
         }
+    }
+
+    /// <summary>Xamarin's untyped adapter: the items are wrapped as Java objects.</summary>
+    public partial class ArrayAdapter : ArrayAdapter<Java.Lang.Object>
+    {
+        public ArrayAdapter(Context context, int resource, System.Collections.IList objects)
+            : base(context, resource, objects.Cast<object>().Select(Java.Lang.Object.Box).ToList()) { }
     }
 
     public abstract partial class AdapterView : ViewGroup, IRows

@@ -38,6 +38,37 @@ namespace Android.Widget
 
         public void SetText(int resid) => Text = Context.GetString(resid);
 
+        /// <summary>Styled text keeps its characters; the styling is cosmetic.</summary>
+        public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString();
+
+        public enum BufferType
+        {
+            Normal = 0,
+            Spannable = 1,
+            Editable = 2
+        }
+
+        public GravityFlags Gravity { get; set; }
+
+        public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
+
+        public InputTypes InputType { get; set; }
+
+        public void SetRawInputType(InputTypes type) => InputType = type;
+
+        public void SetSingleLine(bool singleLine) { }
+
+        // Fonts and text appearances are cosmetic.
+        public Typeface Typeface { get; set; }
+
+        public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
+
+        public void SetTextAppearance(int resId) { }
+
+        public void SetTextAppearance(Context context, int resId) { }
+
+        public void SetTextColor(Android.Content.Res.ColorStateList colors) { }
+
         public string Hint { get; set; }
 
         public float TextSize { get; set; } = 14 * 2.625f;
@@ -77,6 +108,8 @@ namespace Android.Widget
 
     public partial class EditText : TextView
     {
+        protected EditText(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
         public EditText(Context context) : base(context) { }
 
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -115,7 +148,7 @@ namespace Android.Widget
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
-        public void Toggle() => Checked = !Checked;
+        public virtual void Toggle() => Checked = !Checked;
 
         /// <summary>A tap toggles the button, then runs its click handler.</summary>
         public override bool PerformClick()
@@ -182,6 +215,8 @@ namespace Android.Widget
         public int Max { get; set; } = 100;
 
         public bool Indeterminate { get; set; }
+
+        public void SetProgress(int progress, bool animate) => Progress = progress;
     }
 
     public partial class FrameLayout : ViewGroup
@@ -202,11 +237,19 @@ namespace Android.Widget
         }
     }
 
+    public enum Orientation
+    {
+        Horizontal = 0,
+        Vertical = 1
+    }
+
     public partial class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
 
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public Orientation Orientation { get; set; }
 
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
@@ -216,11 +259,26 @@ namespace Android.Widget
         }
     }
 
+    public enum LayoutRules
+    {
+        CenterVertical = 15,
+        AlignParentStart = 20,
+        AlignParentEnd = 21
+    }
+
     public partial class RelativeLayout : ViewGroup
     {
         public RelativeLayout(Context context) : base(context) { }
 
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public new partial class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+
+            /// <summary>Placement rules only place the view: accepted and ignored.</summary>
+            public void AddRule(LayoutRules verb) { }
+        }
     }
 
     public partial class ScrollView : FrameLayout
@@ -279,10 +337,6 @@ namespace Android.Text
     public partial interface IEditable { }
 }
 
-namespace Android.Views
-{
-    public partial class KeyEvent : Java.Lang.Object { }
-}
 
 namespace Android.Views.InputMethods
 {

@@ -22,6 +22,18 @@ namespace AndroidX.RecyclerView.Widget
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        public const int ScrollStateIdle = 0;
+        public const int ScrollStateDragging = 1;
+        public const int ScrollStateSettling = 2;
+
+        /// <summary>Nothing scrolls on this phone: every row is on screen.</summary>
+        public int ScrollState => ScrollStateIdle;
+
+        /// <summary>The ItemTouchHelper attached, which takes swipes on rows.</summary>
+        internal ItemTouchHelper TouchHelper { get; set; }
+
+        public void GetDecoratedBoundsWithMargins(View view, Android.Graphics.Rect outBounds) => outBounds.Set(view.Left, view.Top, view.Right, view.Bottom);
+
         public Adapter GetAdapter() => _adapter;
 
         public void SetAdapter(Adapter adapter)
@@ -126,6 +138,7 @@ namespace AndroidX.RecyclerView.Widget
 
             public void NotifyDataSetChanged() => Changed();
             public void NotifyItemChanged(int position) => Changed();
+            public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
             public void NotifyItemInserted(int position) => Changed();
             public void NotifyItemRemoved(int position) => Changed();
             public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
@@ -153,14 +166,45 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract partial class LayoutManager : Java.Lang.Object
         {
+            protected LayoutManager() { }
+
+            protected LayoutManager(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
             internal RecyclerView Owner { get; set; }
+
+            /// <summary>A row's layout parameters (RecyclerView.LayoutParams in Java; the app names them from its layout manager).</summary>
+            public partial class LayoutParams : ViewGroup.MarginLayoutParams
+            {
+                public LayoutParams(int width, int height) : base(width, height) { }
+            }
+
+            public int Width => Owner?.Width ?? 0;
+
+            public int PaddingStart => Owner?.PaddingStart ?? 0;
+
+            public int PaddingEnd => Owner?.PaddingEnd ?? 0;
+
+            public virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+
+            public virtual LayoutParams GenerateLayoutParams(Context c, IAttributeSet attrs) => GenerateDefaultLayoutParams();
+
+            public virtual LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams lp) => new LayoutParams(lp.Width, lp.Height);
 
             public int ItemCount => Owner?.GetAdapter()?.ItemCount ?? 0;
 
             public int ChildCount => Owner?.ChildCount ?? 0;
         }
 
-        public abstract partial class ItemDecoration : Java.Lang.Object { }
+        /// <summary>Decorations only draw and pad rows: asked nothing here.</summary>
+        public abstract partial class ItemDecoration : Java.Lang.Object
+        {
+            public virtual void GetItemOffsets(Android.Graphics.Rect outRect, View view, RecyclerView parent, State state) { }
+
+            public virtual void OnDraw(Android.Graphics.Canvas c, RecyclerView parent, State state) { }
+        }
+
+        public partial class State : Java.Lang.Object { }
+
 
         public abstract partial class OnScrollListener : Java.Lang.Object
         {
@@ -176,6 +220,8 @@ namespace AndroidX.RecyclerView.Widget
         public const int Horizontal = 0;
         public const int Vertical = 1;
 
+        protected LinearLayoutManager(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
         public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
 
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
@@ -189,5 +235,81 @@ namespace AndroidX.RecyclerView.Widget
         public int FindLastVisibleItemPosition() => ItemCount - 1;
 
         public int FindLastCompletelyVisibleItemPosition() => ItemCount - 1;
+    }
+
+    public partial class GridLayoutManager : LinearLayoutManager
+    {
+        public GridLayoutManager(Context context, int spanCount) : base(context) { SpanCount = spanCount; }
+
+        public int SpanCount { get; set; }
+    }
+
+    /// <summary>A divider between rows (drawing is cosmetic).</summary>
+    public partial class DividerItemDecoration : RecyclerView.ItemDecoration
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+
+        public DividerItemDecoration(Context context, int orientation) { }
+    }
+
+    /// <summary>Swipes and drags on rows: a swipe on a row asks the callback whether that direction is allowed, then tells it.</summary>
+    public partial class ItemTouchHelper : RecyclerView.ItemDecoration
+    {
+        public const int Up = 1;
+        public const int Down = 2;
+        public const int Left = 4;
+        public const int Right = 8;
+        public const int Start = 16;
+        public const int End = 32;
+
+        private readonly Callback _callback;
+
+        public ItemTouchHelper(Callback callback) { _callback = callback; }
+
+        public void AttachToRecyclerView(RecyclerView recyclerView) => recyclerView.TouchHelper = this;
+
+        /// <summary>A swipe on the row's holder in a direction (Start, End, Left or Right); false when the callback does not allow it.</summary>
+        internal bool Swipe(RecyclerView recyclerView, RecyclerView.ViewHolder holder, int direction)
+        {
+            var swipeFlags = (_callback.GetMovementFlags(recyclerView, holder) >> 8) & 0xff;
+            if ((swipeFlags & direction) == 0)
+                return false;
+            _callback.OnSwiped(holder, direction);
+            return true;
+        }
+
+        public abstract partial class Callback : Java.Lang.Object
+        {
+            public static int MakeMovementFlags(int dragFlags, int swipeFlags) => (swipeFlags << 8) | dragFlags;
+
+            public abstract int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder);
+
+            public abstract bool OnMove(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, RecyclerView.ViewHolder target);
+
+            public abstract void OnSwiped(RecyclerView.ViewHolder viewHolder, int direction);
+
+            // Drawing while a row moves is cosmetic.
+            public virtual void OnChildDraw(Android.Graphics.Canvas c, RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder, float dX, float dY, int actionState, bool isCurrentlyActive) { }
+        }
+
+        public abstract partial class SimpleCallback : Callback
+        {
+            private readonly int _dragDirs;
+            private readonly int _swipeDirs;
+
+            protected SimpleCallback(int dragDirs, int swipeDirs)
+            {
+                _dragDirs = dragDirs;
+                _swipeDirs = swipeDirs;
+            }
+
+            public virtual int GetSwipeDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => _swipeDirs;
+
+            public virtual int GetDragDirs(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) => _dragDirs;
+
+            public override int GetMovementFlags(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) =>
+                MakeMovementFlags(GetDragDirs(recyclerView, viewHolder), GetSwipeDirs(recyclerView, viewHolder));
+        }
     }
 }

@@ -52,6 +52,8 @@ namespace AndroidX.ViewPager.Widget
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
+        public void SetCurrentItem(int item, bool smoothScroll) => CurrentItem = item;
+
         IReadOnlyList<View> IRows.Rows => _pages;
 
         void IRows.PerformRowClick(int position) => CurrentItem = position;
@@ -109,6 +111,12 @@ namespace AndroidX.ViewPager.Widget
         public virtual void FinishUpdate(ViewGroup container) { }
 
         public virtual string GetPageTitle(int position) => null;
+
+        public const int PositionUnchanged = -1;
+        public const int PositionNone = -2;
+
+        /// <summary>Every page is made again when notified, so the answer changes nothing here.</summary>
+        public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
 
         public void NotifyDataSetChanged()
         {

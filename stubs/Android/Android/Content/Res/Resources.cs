@@ -41,6 +41,8 @@ namespace Android.Content.Res
 
         public string[] GetStringArray(int id) => _table.GetStringArray(id);
 
+        public int[] GetIntArray(int id) => _table.GetIntArray(id);
+
         public int GetColor(int id, Theme theme) => _table.GetColor(id);
 
         public bool GetBoolean(int id) => _table.GetBoolean(id);
@@ -49,7 +51,8 @@ namespace Android.Content.Res
 
         public string GetResourceEntryName(int id) => _table.Lookup(id)?.Name ?? throw new NotFoundException($"Resource ID #0x{id:x}");
 
-        public ColorStateList GetColorStateList(int id, Theme theme) => new ColorStateList(_table.GetColor(id));
+        /// <summary>A colour resource's colour; a selector (a drawable or colour file) keeps no colour, colours being cosmetic.</summary>
+        public ColorStateList GetColorStateList(int id, Theme theme) => new ColorStateList(_table.Lookup(id)?.Type == "color" && _table.HasValue("color", id) ? _table.GetColor(id) : 0);
 
         public partial class Theme : Java.Lang.Object
         {
@@ -95,6 +98,8 @@ namespace Android.Content.Res
         public bool GetBoolean(int index, bool defValue) => _values[index] == null ? defValue : bool.Parse(Host.Resources.Table.ResolveText(_values[index]));
 
         public int GetInt(int index, int defValue) => _values[index] == null ? defValue : int.Parse(Host.Resources.Table.ResolveText(_values[index]));
+
+        public Android.Graphics.Drawables.Drawable GetDrawable(int index) => _values[index] == null ? null : new Android.Graphics.Drawables.Drawable();
 
         public int GetResourceId(int index, int defValue) => _values[index] == null ? defValue : Host.Resources.Table.IdOfReference(_values[index]);
 

@@ -15,6 +15,16 @@ namespace AndroidX.AppCompat.App
         public ActionBar SupportActionBar { get; private set; }
 
         public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+
+        /// <summary>Starts the contextual action bar (the one running is finished first); null when the callback declines it.</summary>
+        public AndroidX.AppCompat.View.ActionMode StartSupportActionMode(AndroidX.AppCompat.View.ActionMode.ICallback callback)
+        {
+            CurrentActionMode?.Finish();
+            var mode = new AndroidX.AppCompat.View.ActionMode(this, callback);
+            if (!mode.Start())
+                return null;
+            return CurrentActionMode = mode;
+        }
     }
 
     /// <summary>The action bar a toolbar provides; its title and home button are what the screen shows.</summary>

@@ -115,6 +115,12 @@ namespace AndroidX.Fragment.App
                 fragment.OnCreateOptionsMenu(menu, MenuInflater);
         }
 
+        internal override void OnPrepareFragmentMenus(IMenu menu)
+        {
+            foreach (var fragment in SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu))
+                fragment.OnPrepareOptionsMenu(menu);
+        }
+
         internal override bool OnFragmentItemSelected(IMenuItem item) =>
             SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu).Any(f => f.OnOptionsItemSelected(item));
     }

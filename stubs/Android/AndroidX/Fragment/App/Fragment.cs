@@ -5,6 +5,7 @@ using Android.Content;
 using Android.OS;
 using Android.StandIn;
 using Android.Views;
+using Looper = Android.OS.Looper;
 
 namespace AndroidX.Fragment.App
 {
@@ -35,7 +36,12 @@ namespace AndroidX.Fragment.App
 
         public bool RetainInstance { get; set; }
 
-        public bool HasOptionsMenu { get; private set; }
+        public bool HasOptionsMenu { get; set; }
+
+        // Transitions are cosmetic.
+        public Java.Lang.Object EnterTransition { get; set; }
+
+        public Java.Lang.Object ExitTransition { get; set; }
 
         public bool IsAdded => Manager != null && !IsRemoving;
 
@@ -119,6 +125,18 @@ namespace AndroidX.Fragment.App
 
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
 
+        public virtual void OnPrepareOptionsMenu(IMenu menu) { }
+
+        public virtual void OnViewStateRestored(Bundle savedInstanceState) { }
+
+        /// <summary>This phone grants the permissions the manifest requests, and never asks twice.</summary>
+        public void RequestPermissions(string[] permissions, int requestCode) =>
+            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, System.Array.ConvertAll(permissions, p => Activity.CheckSelfPermission(p))));
+
+        public bool ShouldShowRequestPermissionRationale(string permission) => false;
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
+
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         internal virtual void CreateView(Bundle saved)
@@ -133,6 +151,8 @@ namespace AndroidX.Fragment.App
                 OnViewCreated(view, saved);
             }
             OnActivityCreated(saved);
+            if (view != null)
+                OnViewStateRestored(saved);
         }
 
         internal virtual void StartStep() => OnStart();

@@ -1,0 +1,210 @@
+// Stands in for Google Play services' location and places APIs: the fused location is the phone's fix (none unless a test sets one), updates deliver it, and place lookups find nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Gms.Common.Apis;
+using Android.OS;
+using Android.StandIn;
+
+namespace Android.Gms.Location
+{
+    public static partial class LocationServices
+    {
+        public static Api API { get; } = new Api();
+
+        public static IFusedLocationProviderApi FusedLocationApi { get; } = new FusedLocationProviderApi();
+
+        public static FusedLocationProviderClient GetFusedLocationProviderClient(Android.App.Activity activity) => new FusedLocationProviderClient();
+
+        private sealed class FusedLocationProviderApi : Java.Lang.Object, IFusedLocationProviderApi
+        {
+            public Android.Locations.Location GetLastLocation(GoogleApiClient client) => Host.Location;
+        }
+    }
+
+    public partial interface IFusedLocationProviderApi
+    {
+        Android.Locations.Location GetLastLocation(GoogleApiClient client);
+    }
+
+    public partial class LocationRequest : Java.Lang.Object
+    {
+        public static LocationRequest Create() => new LocationRequest();
+
+        public int Priority { get; private set; }
+
+        public long Interval { get; private set; }
+
+        public long FastestInterval { get; private set; }
+
+        public LocationRequest SetPriority(int priority)
+        {
+            Priority = priority;
+            return this;
+        }
+
+        public LocationRequest SetInterval(long millis)
+        {
+            Interval = millis;
+            return this;
+        }
+
+        public LocationRequest SetFastestInterval(long millis)
+        {
+            FastestInterval = millis;
+            return this;
+        }
+    }
+
+    public partial class LocationAvailability : Java.Lang.Object
+    {
+        internal LocationAvailability(bool available) { IsLocationAvailable = available; }
+
+        public bool IsLocationAvailable { get; }
+    }
+
+    public partial class LocationResult : Java.Lang.Object
+    {
+        internal LocationResult(IList<Android.Locations.Location> locations) { Locations = locations; }
+
+        public IList<Android.Locations.Location> Locations { get; }
+    }
+
+    /// <summary>Hears location updates: the binding's events are raised by the callbacks.</summary>
+    public partial class LocationCallback : Java.Lang.Object
+    {
+        public event EventHandler<LocationCallbackAvailabilityEventArgs> LocationAvailability;
+
+        public event EventHandler<LocationCallbackResultEventArgs> LocationResult;
+
+        public virtual void OnLocationAvailability(LocationAvailability locationAvailability) => LocationAvailability?.Invoke(this, new LocationCallbackAvailabilityEventArgs(locationAvailability));
+
+        public virtual void OnLocationResult(LocationResult result) => LocationResult?.Invoke(this, new LocationCallbackResultEventArgs(result));
+    }
+
+    public partial class LocationCallbackAvailabilityEventArgs : EventArgs
+    {
+        public LocationCallbackAvailabilityEventArgs(LocationAvailability availability) { Availability = availability; }
+
+        public LocationAvailability Availability { get; }
+    }
+
+    public partial class LocationCallbackResultEventArgs : EventArgs
+    {
+        public LocationCallbackResultEventArgs(LocationResult result) { Result = result; }
+
+        public LocationResult Result { get; }
+    }
+
+    /// <summary>Updates tell each callback whether there is a fix and, when there is, deliver it once.</summary>
+    public partial class FusedLocationProviderClient : Java.Lang.Object
+    {
+        private readonly List<LocationCallback> _callbacks = new List<LocationCallback>();
+
+        public Task<Android.Locations.Location> GetLastLocationAsync() => Task.FromResult(Host.Location);
+
+        public Task RequestLocationUpdatesAsync(LocationRequest request, LocationCallback callback, Looper looper)
+        {
+            _callbacks.Add(callback);
+            var location = Host.Location;
+            Looper.MainLooper.Post(() =>
+            {
+                if (!_callbacks.Contains(callback))
+                    return;
+                callback.OnLocationAvailability(new LocationAvailability(location != null));
+                if (location != null)
+                    callback.OnLocationResult(new LocationResult(new List<Android.Locations.Location> { location }));
+            });
+            return Task.CompletedTask;
+        }
+
+        public Task RemoveLocationUpdatesAsync(LocationCallback callback)
+        {
+            _callbacks.Remove(callback);
+            return Task.CompletedTask;
+        }
+    }
+}
+
+namespace Android.Gms.Location.Places
+{
+    public static partial class PlacesClass
+    {
+        public static Api GEO_DATA_API { get; } = new Api();
+
+        public static IGeoDataApi GeoDataApi { get; } = new GeoData();
+
+        private sealed class GeoData : Java.Lang.Object, IGeoDataApi
+        {
+            public Task<PlaceBuffer> GetPlaceByIdAsync(GoogleApiClient client, params string[] placeIds) => Task.FromResult(new PlaceBuffer());
+        }
+    }
+
+    public partial interface IGeoDataApi
+    {
+        Task<PlaceBuffer> GetPlaceByIdAsync(GoogleApiClient client, params string[] placeIds);
+    }
+
+    public partial interface IPlace
+    {
+        Android.Gms.Maps.Model.LatLng LatLng { get; }
+    }
+
+    /// <summary>No place service on this phone: lookups find no place.</summary>
+    public partial class PlaceBuffer : Java.Lang.Object, IEnumerable<IPlace>
+    {
+        private readonly List<IPlace> _places = new List<IPlace>();
+
+        public IEnumerator<IPlace> GetEnumerator() => _places.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace Android.Gms.Maps.Model
+{
+    public partial class LatLng : Java.Lang.Object, Android.OS.IParcelable
+    {
+        public LatLng(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+    }
+}
+
+namespace Android.Gms.Maps
+{
+    /// <summary>Google Maps (the app imports the namespace).</summary>
+    internal sealed class MapView { }
+}
+
+namespace Google.Places
+{
+    /// <summary>A place the autocomplete service predicts (no such service answers on this phone).</summary>
+    public partial class AutocompletePrediction : Java.Lang.Object
+    {
+        public Java.Lang.ICharSequence GetPrimaryText(global::Android.Text.Style.CharacterStyle matchStyle) => null;
+    }
+}
+
+namespace Com.Google.Android.Ump
+{
+    /// <summary>Google's consent platform (the app imports the namespace).</summary>
+    internal sealed class ConsentInformation { }
+}
+
+namespace Android.StandIn
+{
+    public static partial class Host
+    {
+        /// <summary>The phone's location fix: none unless a test sets one.</summary>
+        public static Android.Locations.Location Location { get; set; }
+    }
+}
