@@ -53,7 +53,8 @@ public static class ServerHost
             await Gate.WaitAsync();
             try
             {
-                req.User = Store.Authorize(c.Request.Headers.Authorization.FirstOrDefault());
+                // The payment gateway's pages are open to the browser; the API needs a token.
+                req.User = c.Request.Path.StartsWithSegments("/api") ? Store.Authorize(c.Request.Headers.Authorization.FirstOrDefault()) : null;
                 if (c.Request.HasJsonContentType())
                 {
                     using var reader = new StreamReader(c.Request.Body);
@@ -81,6 +82,7 @@ public static class ServerHost
         TeeBookingEndpoints.Map(api);
         EventEndpoints.Map(api);
         ScorecardEndpoints.Map(api);
+        PaymentGateway.Map(app);
         app.StartAsync().GetAwaiter().GetResult();
         return app;
     }

@@ -176,10 +176,14 @@ public static class Store
     {
         var id = Guid.NewGuid().ToString("N");
         var signature = Convert.ToHexString(HMACSHA256.HashData(_tokenKey, Encoding.UTF8.GetBytes(id)));
-        return Add("Payments", new JsonObject { ["Id"] = id, ["Kind"] = kind, ["Amount"] = amount, ["PassportId"] = r.User?.I("PassportId"), ["Signature"] = signature, ["Url"] = $"{r.BaseUrl}payment/{id}", ["Order"] = order, ["Paid"] = false });
+        return Add("Payments", new JsonObject
+        {
+            ["Id"] = id, ["Kind"] = kind, ["Amount"] = amount, ["PassportId"] = r.User?.I("PassportId"), ["Signature"] = signature, ["Url"] = PaymentGateway.Url(r, id),
+            ["ReturnUrl"] = $"{r.BaseUrl}payment-return/{id}", ["Order"] = order, ["Paid"] = false, ["Authorised"] = false,
+        });
     }
 
-    /// <summary>The confirm step: the gateway's return address (or else the signature) names the pending payment; with no address the stored card pays.</summary>
+    /// <summary>The confirm step: the gateway's return address (or else the signature) names the pending payment; it is paid if the gateway took the card, or with no address by the stored card.</summary>
     public static JsonObject ConfirmPayment(Req r, string kind)
     {
         var uri = r.Body.S("PaymentUri");
@@ -189,6 +193,7 @@ public static class Store
         if (p.B("Paid")) throw new ApiError(400, "This order has already been paid.");
         if (!string.IsNullOrEmpty(signature) && signature != p.S("Signature")) throw new ApiError(400, "The payment signature does not match the order.");
         if (string.IsNullOrEmpty(uri) && r.User?["Card"] == null) throw new ApiError(402, "There is no stored card to pay with.", "PaymentFailedException");
+        if (!string.IsNullOrEmpty(uri) && !p.B("Authorised")) throw new ApiError(402, "The card payment was not made.", "PaymentFailedException");
         p["Paid"] = true;
         return p;
     }

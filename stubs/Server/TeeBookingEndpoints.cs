@@ -11,7 +11,7 @@ public static class TeeBookingEndpoints
     {
         var g = api.MapGroup("teebooking");
         g.On("GET", "clubs", r => new { Clubs = All("Clubs").Where(c => c.B("HasTBP")).Select(c => ClubView(c)) });
-        g.On("POST", "club-name-match", r => new { Clubs = All("Clubs").Where(c => c.B("HasTBP") && c.S("Name").Contains(r.Body.S("Name") ?? "", StringComparison.OrdinalIgnoreCase)).Select(c => ClubView(c)) });
+        g.On("POST", "club-name-match", r => new { Clubs = All("Clubs").Where(c => (c.B("HasTBP") || c.B("HasUFP")) && c.S("Name").Contains(r.Body.S("Name") ?? "", StringComparison.OrdinalIgnoreCase)).Select(c => ClubView(c)) });
         g.On("GET", "regions", r => new { Regions = Regions(c => c.B("HasTBP")) });
         g.On("GET", "regions/all", r => new { Regions = Regions(c => true) });
         g.On("GET", "courses/{clubId}", r =>
@@ -82,8 +82,11 @@ public static class TeeBookingEndpoints
             var (lines, total, previous) = Charges(r, slot);
             return new
             {
-                Entries = lines, BookingFee = total - previous, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = false,
-                EligiblePayees = r.User == null ? [] : new[] { new { PlayerNo = 1, PayeeKey = "ME", PassportId = r.MyId, CentralMemberCode = r.Me.S("CentralMemberCode"), PlayerName = Name(r.Me), Email = r.Me.S("Email") } },
+                Entries = lines, BookingFee = total - previous, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = r.User != null && Club(slot.I("ClubId"))["TeeTimes"].B("AllowMultiplePayees"),
+                // The booker ("ME"), or a member playing in the booking (keyed by their place), may pay a player's fee.
+                EligiblePayees = r.User == null ? [] : Players(r.Body).Where(p => p.S("Name") != "Cancel" && p.B("PlayerChecked") && MemberOrNull(p.In("ChargePlayerId")) is { } m && m != r.User)
+                    .Select(p => (key: p.I("PlayerNum").ToString(), no: p.I("PlayerNum"), m: Member(p.I("ChargePlayerId")))).Prepend((key: "ME", no: 0, m: r.Me))
+                    .Select(x => new { PlayerNo = x.no, PayeeKey = x.key, PassportId = x.m.I("PassportId"), MemberId = x.key == "ME" ? (int?)null : x.m.I("PassportId"), CentralMemberCode = x.m.S("CentralMemberCode"), PlayerName = Name(x.m), Email = x.m.S("Email") }),
             };
         });
         g.On("POST", "save-booking-changes", r =>
@@ -99,7 +102,7 @@ public static class TeeBookingEndpoints
                 var pay = StartPayment(r, "booking", due, r.Body.Copy());
                 return BookingState(slot, r, false, true, "Payment is required to complete this booking.", pay);
             }
-            if (due > 0 && Card(r) == null) throw new ApiError(400, "There is no stored card to pay with.", "PaymentFailedException");
+            if (due > 0 && Card(r) == null) return BookingState(slot, r, false, true, "Payment is required to complete this booking.", null);
             Apply(slot, r.Body, r.User, owner);
             return BookingState(slot, r, true, false, due > 0 ? $"£{due:0.00} was charged to your card." : "Your booking is confirmed.", null);
         });
@@ -139,7 +142,7 @@ public static class TeeBookingEndpoints
                 var pay = StartPayment(r, "greenfee", total, r.Body.Copy());
                 return GreenFeeState(r, lines, total, null, pay);
             }
-            if (Card(r) == null) throw new ApiError(400, "There is no stored card to pay with.", "PaymentFailedException");
+            if (Card(r) == null) return GreenFeeState(r, lines, total, null, null);
             return GreenFeeState(r, lines, total, Receipt(r, r.Body, total), null);
         });
         g.On("POST", "greenfee-payments-confirm", r =>
@@ -272,7 +275,7 @@ public static class TeeBookingEndpoints
         ["HandicapIndex"] = entry.Mn("ChargePlayerHandicapIndex"), ["Email"] = entry.S("ChargePlayerEmail"), ["PhoneNumber"] = entry.S("ChargePlayerPhoneNumber"),
     };
 
-    /// <summary>The charge lines of a booking request: each kept player at their group's fee; fees already paid on kept entries count as previous payments.</summary>
+    /// <summary>The charge lines of a booking request: each kept player at their group's fee, charged to its payee; the total and the fees already paid on kept entries (previous payments) count the booker's ("ME") share.</summary>
     static (List<object> lines, decimal total, decimal previous) Charges(Req r, JsonObject slot)
     {
         var club = Club(slot.I("ClubId"));
@@ -282,12 +285,16 @@ public static class TeeBookingEndpoints
         {
             var player = PlayerOf(p);
             var (amount, row) = Fee(club, player.In("PassportId") == null ? null : player, p.B("IsNineHole"), slot);
-            total += amount;
-            previous += slot.Objects("Entries").FirstOrDefault(e => e.I("TimeSlotEntryId") == p.I("OccupiedSlotId"))?.M("Fee") ?? 0;
+            var payee = p.In("ChargePlayerNumber")?.ToString() ?? "ME";
+            if (payee == "ME")
+            {
+                total += amount;
+                previous += slot.Objects("Entries").FirstOrDefault(e => e.I("TimeSlotEntryId") == p.I("OccupiedSlotId"))?.M("Fee") ?? 0;
+            }
             lines.Add(new
             {
                 PlayerNo = p.I("PlayerNum"), LineNo = lines.Count + 1, ClubFeeDetailId_GreenFee = row.I("ClubFeeDetailId"), Amount = amount, Description = $"{row.S("Name")} - {player.S("FirstName")} {player.S("LastName")}", Quantity = 1,
-                Charge = new { PayeeKey = "ME", Type = player.In("PassportId") == null ? 2 : 1, MemberId = player.In("PassportId"), Paid = false },
+                Charge = new { PayeeKey = payee, Type = player.In("PassportId") == null ? 2 : 1, MemberId = player.In("PassportId"), Paid = false },
             });
         }
         return (lines, total, previous);
@@ -446,7 +453,7 @@ public static class TeeBookingEndpoints
 
     static object GreenFeeState(Req r, List<object> lines, decimal total, JsonObject receipt, JsonObject pay) => new
     {
-        ClubId = r.Body.I("ClubId"), PaymentId = receipt?.I("UnattendedFeePaymentId"), Entries = lines, Fee = total, IsSuccessful = receipt != null, PaymentRequired = pay != null,
+        ClubId = r.Body.I("ClubId"), PaymentId = receipt?.I("UnattendedFeePaymentId"), Entries = lines, Fee = total, IsSuccessful = receipt != null, PaymentRequired = receipt == null,
         PaymentResponseMessage = receipt != null ? $"£{total:0.00} was paid. Your activation code is {receipt.S("DigitalScorecardActivationCode")}." : "Payment is required.",
         Card = Card(r), RedirectToPaymentGatewayURL = pay?.S("Url"), SignatureText = pay?.S("Signature"),
     };
