@@ -15,6 +15,8 @@ using Android.Widget;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 {
+    using MemberAccount = SolsaVia.Core.Entities.MemberAccounts.MemberAccount;
+
     /// <summary>
     /// Lists the saved cards first, followed by the member account as the last row when one is
     /// given. ItemCount is the card count plus one if the account is present.
@@ -77,9 +79,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
         public override int GetItemViewType(int position)
         {
-            // Every row except the last is a card when cards exist. For example, 2 cards plus an
-            // account makes 3 rows: positions 0 and 1 are cards, and 2 is the account.
-            if (position < ItemCount - 1 && _paymentMethods != null && _paymentMethods.Count > 0)
+            // The cards come first, then the account. For example, 2 cards plus an account makes
+            // 3 rows: positions 0 and 1 are cards, and 2 is the account.
+            if (position < (_paymentMethods?.Count ?? 0))
             {
                 return PaymentCardViewType;
             }
