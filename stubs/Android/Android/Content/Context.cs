@@ -26,6 +26,8 @@ namespace Android.Content
 
         public virtual Resources Resources => Host.Resources;
 
+        public AssetManager Assets { get; } = new AssetManager();
+
         public virtual Resources.Theme Theme => Host.Resources.DefaultTheme;
 
         /// <summary>Themes are cosmetic here: accepted and ignored.</summary>

@@ -1,4 +1,4 @@
-// Stands in for Google Play services' location and places APIs: the fused location is the phone's fix (none unless a test sets one), updates deliver it, and place lookups find nothing.
+// Stands in for Google Play services' location, places and maps APIs: the fused location is the phone's fix (none unless a test sets one), updates deliver it, place lookups find nothing, a map keeps its markers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -181,16 +181,179 @@ namespace Android.Gms.Maps.Model
 
 namespace Android.Gms.Maps
 {
-    /// <summary>Google Maps (the app imports the namespace).</summary>
-    internal sealed class MapView { }
+    public partial interface IOnMapReadyCallback
+    {
+        void OnMapReady(GoogleMap googleMap);
+    }
+
+    /// <summary>A map fragment with no view of its own: the map is ready on the UI loop.</summary>
+    public partial class SupportMapFragment : AndroidX.Fragment.App.Fragment
+    {
+        private readonly GoogleMap _map = new GoogleMap();
+
+        public static SupportMapFragment NewInstance() => new SupportMapFragment();
+
+        public void GetMapAsync(IOnMapReadyCallback callback) => Looper.MainLooper.Post(() => callback.OnMapReady(_map));
+    }
+
+    /// <summary>A map keeps its markers and camera; nothing is drawn.</summary>
+    public partial class GoogleMap : Java.Lang.Object
+    {
+        public IList<Model.Marker> Markers { get; } = new List<Model.Marker>();
+
+        public CameraUpdate Camera { get; private set; }
+
+        public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
+
+        public Model.Marker AddMarker(Model.MarkerOptions options)
+        {
+            var marker = new Model.Marker("m" + Markers.Count, options);
+            Markers.Add(marker);
+            return marker;
+        }
+
+        public void MoveCamera(CameraUpdate update) => Camera = update;
+
+        /// <summary>A tap on a marker's info window.</summary>
+        public void PerformInfoWindowClick(Model.Marker marker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(marker));
+
+        public partial class InfoWindowClickEventArgs : EventArgs
+        {
+            public InfoWindowClickEventArgs(Model.Marker marker) { Marker = marker; }
+
+            public Model.Marker Marker { get; }
+        }
+    }
+
+    public partial class CameraUpdate : Java.Lang.Object
+    {
+        internal CameraUpdate(Model.LatLng target, float zoom)
+        {
+            Target = target;
+            Zoom = zoom;
+        }
+
+        public Model.LatLng Target { get; }
+
+        public float Zoom { get; }
+    }
+
+    public static partial class CameraUpdateFactory
+    {
+        public static CameraUpdate NewLatLngZoom(Model.LatLng latLng, float zoom) => new CameraUpdate(latLng, zoom);
+    }
+}
+
+namespace Android.Gms.Maps.Model
+{
+    public partial class MarkerOptions : Java.Lang.Object
+    {
+        public LatLng Position { get; private set; }
+
+        public string Title { get; private set; }
+
+        public string Snippet { get; private set; }
+
+        public MarkerOptions SetPosition(LatLng position)
+        {
+            Position = position;
+            return this;
+        }
+
+        public MarkerOptions SetTitle(string title)
+        {
+            Title = title;
+            return this;
+        }
+
+        public MarkerOptions SetSnippet(string snippet)
+        {
+            Snippet = snippet;
+            return this;
+        }
+    }
+
+    public partial class Marker : Java.Lang.Object
+    {
+        internal Marker(string id, MarkerOptions options)
+        {
+            Id = id;
+            Position = options.Position;
+            Title = options.Title;
+            Snippet = options.Snippet;
+        }
+
+        public string Id { get; }
+
+        public LatLng Position { get; }
+
+        public string Title { get; }
+
+        public string Snippet { get; }
+    }
 }
 
 namespace Google.Places
 {
-    /// <summary>A place the autocomplete service predicts (no such service answers on this phone).</summary>
+    /// <summary>A place the autocomplete service predicts.</summary>
     public partial class AutocompletePrediction : Java.Lang.Object
     {
-        public Java.Lang.ICharSequence GetPrimaryText(global::Android.Text.Style.CharacterStyle matchStyle) => null;
+        private readonly string _primaryText;
+        private readonly string _secondaryText;
+
+        public AutocompletePrediction(string placeId, string primaryText, string secondaryText)
+        {
+            PlaceId = placeId;
+            _primaryText = primaryText;
+            _secondaryText = secondaryText;
+        }
+
+        public string PlaceId { get; }
+
+        public Java.Lang.ICharSequence GetPrimaryText(global::Android.Text.Style.CharacterStyle matchStyle) => new Java.Lang.String(_primaryText);
+
+        public Java.Lang.ICharSequence GetSecondaryText(global::Android.Text.Style.CharacterStyle matchStyle) => new Java.Lang.String(_secondaryText);
+    }
+
+    public static partial class Places
+    {
+        public static PlacesClient CreateClient(global::Android.Content.Context context) => new PlacesClient();
+    }
+
+    /// <summary>No place service answers on this phone: searches predict no place.</summary>
+    public partial class PlacesClient : Java.Lang.Object
+    {
+        public global::Android.Gms.Tasks.Task FindAutocompletePredictions(FindAutocompletePredictionsRequest request) =>
+            global::Android.Gms.Tasks.Task.FromResult(new FindAutocompletePredictionsResponse(new List<AutocompletePrediction>()));
+    }
+
+    public partial class FindAutocompletePredictionsRequest : Java.Lang.Object
+    {
+        private FindAutocompletePredictionsRequest(string query) { Query = query; }
+
+        public string Query { get; }
+
+        public static RequestBuilder Builder() => new RequestBuilder();
+
+        public partial class RequestBuilder : Java.Lang.Object
+        {
+            private string _query;
+
+            public RequestBuilder SetQuery(string query)
+            {
+                _query = query;
+                return this;
+            }
+
+            public FindAutocompletePredictionsRequest Build() => new FindAutocompletePredictionsRequest(_query);
+        }
+    }
+
+    public partial class FindAutocompletePredictionsResponse : Java.Lang.Object
+    {
+        internal FindAutocompletePredictionsResponse(IList<AutocompletePrediction> predictions) { AutocompletePredictions = predictions; }
+
+        public IList<AutocompletePrediction> AutocompletePredictions { get; }
     }
 }
 

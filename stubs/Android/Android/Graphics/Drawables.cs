@@ -40,6 +40,12 @@ namespace Android.Graphics.Drawables
 
 namespace Android.Graphics
 {
+    public static partial class BitmapFactory
+    {
+        /// <summary>Images are cosmetic: any data gives a blank 1x1 bitmap (none for no data).</summary>
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => length > 0 ? Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888) : null;
+    }
+
     public enum TypefaceStyle
     {
         Normal = 0,
@@ -53,5 +59,8 @@ namespace Android.Graphics
         public static Typeface Default { get; } = new Typeface();
 
         public static Typeface DefaultBold { get; } = new Typeface();
+
+        /// <summary>The app ships no font files here; any asset gives a plain typeface.</summary>
+        public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path) => new Typeface();
     }
 }

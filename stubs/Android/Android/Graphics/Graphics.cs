@@ -79,6 +79,7 @@ namespace Android.Graphics
         public float TextSize { get; set; }
 
         public void SetStyle(Style style) { }
+        public Typeface SetTypeface(Typeface typeface) => typeface;
         public Shader SetShader(Shader shader) => shader;
         public Xfermode SetXfermode(Xfermode xfermode) => xfermode;
 

@@ -23,6 +23,8 @@ namespace Android.Locations
 
     public partial class Geocoder : Java.Lang.Object
     {
+        public Geocoder(Context context) { }
+
         public Geocoder(Context context, Java.Util.Locale locale) { }
 
         public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults) => Task.FromResult<IList<Address>>(new List<Address>());

@@ -155,4 +155,10 @@ namespace AndroidX.Fragment.App
             return page;
         }
     }
+
+    /// <summary>Pages like FragmentPagerAdapter's (pages that go are not saved here: every page stays).</summary>
+    public abstract partial class FragmentStatePagerAdapter : FragmentPagerAdapter
+    {
+        protected FragmentStatePagerAdapter(FragmentManager fm) : base(fm) { }
+    }
 }

@@ -78,6 +78,8 @@ namespace Bumptech.Glide.Request.Target
         public abstract void OnResourceReady(Java.Lang.Object resource, Bumptech.Glide.Request.Transition.ITransition transition);
 
         public abstract void OnLoadCleared(Android.Graphics.Drawables.Drawable placeholder);
+
+        public virtual void OnLoadFailed(Android.Graphics.Drawables.Drawable errorDrawable) { }
     }
 }
 

@@ -12,6 +12,9 @@ namespace Android.Content.Res
         Landscape = 2
     }
 
+    /// <summary>The app's assets (fonts): none are read here.</summary>
+    public partial class AssetManager : Java.Lang.Object { }
+
     public partial class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Portrait;
