@@ -88,6 +88,20 @@ namespace Device
                         view.PerformClick();
                     });
                     break;
+                case "swipe":
+                    Host.Run(() =>
+                    {
+                        var args = Arg(2).Split(' ');
+                        var directions = new Dictionary<string, int> { ["start"] = 16, ["end"] = 32, ["left"] = 4, ["right"] = 8 };
+                        if (args.Length < 2 || !directions.TryGetValue(args[1], out var direction))
+                            throw new ArgumentException("swipe: <list> <position> start|end|left|right");
+                        if (!Host.SwipeRow(Find<View>(Arg(1)), Position(Arg(1), args[0]), direction))
+                            throw new InvalidOperationException($"{Arg(1)} takes no swipe {args[1]} on that row");
+                    });
+                    break;
+                case "snackbar":
+                    Host.Run(Host.TapSnackbarAction);
+                    break;
                 case "menu":
                     Host.Run(() => SelectMenu(Arg(1)));
                     break;
@@ -98,7 +112,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, tap-row, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, tap-row, swipe, snackbar, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -233,7 +247,7 @@ namespace Device
                 if (Host.Toast != null)
                     text.AppendLine("toast: " + Host.Toast);
                 if (Host.Snackbar != null)
-                    text.AppendLine("snackbar: " + Host.Snackbar);
+                    text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
             });

@@ -49,6 +49,7 @@ namespace Android.StandIn
             Crashes.Clear();
             Preferences.Clear();
             Toast = Snackbar = null;
+            Google.Android.Material.Snackbar.Snackbar.Current = null;
             Manifest = Manifest.Load(manifestPath);
             Resources = new Android.Content.Res.Resources(new ResourceTable(resourceDir, resourceClass));
             DataDir = dataDir;
@@ -70,6 +71,19 @@ namespace Android.StandIn
         /// <summary>A tap on an options menu item, or on the action bar's home button (item null).</summary>
         public static void SelectOptionsItem(Activity activity, Android.Views.IMenuItem item) =>
             activity.PerformOptionsItemSelected(item ?? new Android.Views.MenuItem(activity, Android.Resource.Id.Home, null));
+
+        /// <summary>The action button of the snackbar on show ("Undo"), or null.</summary>
+        public static string SnackbarAction => Google.Android.Material.Snackbar.Snackbar.Current?.ActionText;
+
+        /// <summary>A tap on the snackbar's action button.</summary>
+        public static void TapSnackbarAction() =>
+            (Google.Android.Material.Snackbar.Snackbar.Current ?? throw new InvalidOperationException("no snackbar on screen")).PerformAction();
+
+        /// <summary>A swipe on a list row in a direction (ItemTouchHelper's Start, End, Left, Right); false when the list takes no such swipe.</summary>
+        public static bool SwipeRow(Android.Views.View list, int position, int direction) =>
+            list is AndroidX.RecyclerView.Widget.RecyclerView recycler && recycler.TouchHelper != null
+            && recycler.FindViewHolderForAdapterPosition(position) is var holder && holder != null
+            && recycler.TouchHelper.Swipe(recycler, holder, direction);
 
         internal static ISharedPreferences GetSharedPreferences(string name)
         {
