@@ -174,7 +174,7 @@ public static class AccountEndpoints
     {
         AccountUID = a.S("AccountUID"), ClubId = a.I("ClubId"), ClubName = Club(a.I("ClubId")).S("Name"), AccountTypeDescription = a.S("AccountTypeDescription"),
         DisplayName = a.S("DisplayName"), AccountBalance = a.M("AccountBalance"), AccountBalanceText = Money(a.M("AccountBalance")),
-        MinimumTopupAmount = a.M("MinimumTopupAmount"), TopupPrices = a["TopupPrices"],
+        MinimumTopupAmount = a.M("MinimumTopupAmount"), TopupPrices = a["TopupPrices"], Card = Member(a.I("PassportId"))["Card"].Copy(),
     };
 
     static object TransactionView(JsonObject a, JsonObject t) => new

@@ -43,6 +43,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.MemberAccount
                 var accounts = await AccountService.GetAccounts(null, CancellationToken.None);
                 var rows = accounts.Select(a => GetString(Resource.String.member_account_row, a.DisplayName, a.AccountTypeDescription, a.AccountBalance.ToString("0.00"))).ToList();
                 _accountsListView.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, rows);
+                _accountsListView.ItemClick += (sender, e) => StartActivity(new Android.Content.Intent(this, typeof(SecondaryActivity)).PutExtra("ContentFragment", typeof(TopUpFragment).FullName).PutExtra("solsavia.account", Newtonsoft.Json.JsonConvert.SerializeObject(accounts.ElementAt(e.Position))));
             }
             catch (SolsaVia.Services.UnauthorizedAccessException)
             {

@@ -1,4 +1,5 @@
 namespace SolsaVia.Core.Entities.MemberAccounts {
     public class CompleteTopupResponse {
+        public string Message { get; set; }
     }
 }
