@@ -52,6 +52,8 @@ namespace AndroidX.ViewPager.Widget
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
+        public void SetCurrentItem(int item, bool smoothScroll) => CurrentItem = item;
+
         IReadOnlyList<View> IRows.Rows => _pages;
 
         void IRows.PerformRowClick(int position) => CurrentItem = position;
@@ -110,6 +112,12 @@ namespace AndroidX.ViewPager.Widget
 
         public virtual string GetPageTitle(int position) => null;
 
+        public const int PositionUnchanged = -1;
+        public const int PositionNone = -2;
+
+        /// <summary>Every page is made again when notified, so the answer changes nothing here.</summary>
+        public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
+
         public void NotifyDataSetChanged()
         {
             foreach (var owner in Owners)
@@ -146,5 +154,11 @@ namespace AndroidX.Fragment.App
             _manager.BeginTransaction().Add(page.Id, GetItem(position), $"android:switcher:{container.Id}:{position}").CommitNow();
             return page;
         }
+    }
+
+    /// <summary>Pages like FragmentPagerAdapter's (pages that go are not saved here: every page stays).</summary>
+    public abstract partial class FragmentStatePagerAdapter : FragmentPagerAdapter
+    {
+        protected FragmentStatePagerAdapter(FragmentManager fm) : base(fm) { }
     }
 }
