@@ -22,6 +22,18 @@ namespace SolsaVia.MyGolf.Mobile.Utils
         }
 
         /// <summary>
+        /// The size in pixels a theme dimension attribute (such as listPreferredItemPaddingStart)
+        /// holds in the context's theme.
+        /// </summary>
+        public static int GetStyleAttributeDimensionPixelSize(this Context context, int attributeId)
+        {
+            using (var attributes = context.ObtainStyledAttributes(new[] { attributeId }))
+            {
+                return attributes.GetDimensionPixelSize(0, 0);
+            }
+        }
+
+        /// <summary>
         /// Shows the text after an icon of the Material Icons font.
         /// </summary>
         public static void SetTextMaterialFontIcon(Context context, TextView textView, string text, char icon)

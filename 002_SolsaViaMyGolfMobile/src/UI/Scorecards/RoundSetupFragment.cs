@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Util;
@@ -415,8 +416,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             var adapter = (RoundSetupAdapter)(_roundSetupRecyclerView.GetAdapter());
 
             var position = adapter.GetPositionInSection(e.AdapterPosition);
-            var playerNum = position.SectionNum;
-            var relativePosition = position.RelativePosition;
+            var playerNum = position.RelativePosition;
+            var relativePosition = position.SectionNum;
 
             //Existing Playing Partner
             if (relativePosition == 1)

@@ -47,7 +47,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // separator in the formatted text.
             itemHolder.MarkerText.Text = string.IsNullOrEmpty(marker.CourseName) ? marker.Name : itemContext.GetString(Resource.String.FORMAT_MARKER_NAME, marker.Name, marker.CourseName);
             itemHolder.HandicapLabelText.Text = itemContext.GetString(_droidConfigurator.Strings.PlayingHandicap);
-            itemHolder.CourseRatingText.Text = itemContext.GetString(Resource.String.course_rating_value, marker.CourseRating);
+            itemHolder.CourseRatingText.Text = itemContext.GetString(Resource.String.course_rating_value, marker.CourseRating?.ToString());
             itemHolder.SlopeRatingText.Text = itemContext.GetString(Resource.String.slope_rating_value, marker.SlopeRating.ToString());
             itemHolder.ParText.Text = itemContext.GetString(Resource.String.TEXT_PAR_TOTAL, marker.TotalPar);
             // Without a course handicap the text is cleared, since a recycled row may still show

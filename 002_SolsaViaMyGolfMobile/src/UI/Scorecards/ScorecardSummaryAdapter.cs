@@ -17,6 +17,7 @@ using Android.Content;
 using Android.Text;
 using Android.Graphics;
 using SolsaVia.Core.Entities.Stats;
+using SolsaVia.Enums;
 using static SolsaVia.Utils.ScorecardUtils;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
