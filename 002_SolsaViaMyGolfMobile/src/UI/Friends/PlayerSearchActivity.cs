@@ -18,6 +18,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
+using Autofac;
 using SolsaVia.Core.Entities;
 using SolsaVia.Core.Entities.Interop;
 using SolsaVia.Core.Entities.Scorecards;

@@ -15,6 +15,7 @@ using SolsaVia.Core.Entities.Friends;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.MobileAnalytics;
 using SolsaVia.MyGolf.Mobile.UI.Dashboard;
+using SolsaVia.MyGolf.Mobile.UI.Friends;
 using SolsaVia.MyGolf.Mobile.UI.Scorecards;
 using SolsaVia.MyGolf.Mobile.UI.Scores;
 using SolsaVia.MyGolf.Mobile.Utils;
