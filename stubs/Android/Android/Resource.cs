@@ -5,6 +5,7 @@ namespace Android
     {
         public partial class Attribute
         {
+            public const int ListDivider = 0x01010214;
             public const int TextColorPrimary = 0x01010036;
             public const int TextColorSecondary = 0x01010038;
             public const int TextColorPrimaryInverse = 0x01010039;

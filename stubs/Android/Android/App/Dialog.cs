@@ -67,6 +67,9 @@ namespace Android.App
             ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>Creates the dialog's content without showing it.</summary>
+        public void Create() => OnCreateOnce();
+
         private bool _created;
 
         private void OnCreateOnce()

@@ -106,6 +106,15 @@ namespace Android.Content
 
         public void RemoveExtra(string name) => _extras?.Remove(name);
 
+        /// <summary>The activity that would take the intent: the app's own, or the browser for a web link; null when nothing on this phone handles it.</summary>
+        public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm)
+        {
+            if (ComponentType != null)
+                return new ComponentName(Android.StandIn.Host.Manifest.Package, ComponentType.FullName);
+            var scheme = Data == null ? null : System.Uri.TryCreate(Data.ToString(), System.UriKind.Absolute, out var uri) ? uri.Scheme : null;
+            return Action == ActionView && (scheme == "http" || scheme == "https") ? new ComponentName("com.android.browser", "com.android.browser.BrowserActivity") : null;
+        }
+
         public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => _extras?.Get<string>(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
@@ -118,5 +127,18 @@ namespace Android.Content
         public Java.Lang.Object GetParcelableExtra(string name) => _extras?.Get<Java.Lang.Object>(name);
 
         public override string ToString() => ComponentType?.Name ?? $"{Action} {Data}";
+    }
+
+    public sealed partial class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(string package, string className)
+        {
+            PackageName = package;
+            ClassName = className;
+        }
+
+        public string PackageName { get; }
+
+        public string ClassName { get; }
     }
 }

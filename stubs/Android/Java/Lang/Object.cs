@@ -26,6 +26,7 @@ namespace Java.Lang
         public static implicit operator Object(bool value) => new Boolean(value);
         public static implicit operator Object(double value) => new Double(value);
         public static implicit operator Object(float value) => new Float(value);
+        public static implicit operator Object(string[] value) => Box(value);
 
         public static explicit operator string(Object value) => value?.ToString();
         public static explicit operator int(Object value) => global::System.Convert.ToInt32(value.BoxedValue);

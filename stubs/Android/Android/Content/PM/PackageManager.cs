@@ -1,4 +1,6 @@
 // Stands in for android.content.pm.PackageManager: the installed app's manifest (package, version, application meta-data).
+using System.Linq;
+using System.Reflection;
 using Android.OS;
 using Android.StandIn;
 
@@ -38,8 +40,14 @@ namespace Android.Content.PM
             return new PackageInfo { PackageName = manifest.Package, VersionName = manifest.VersionName, VersionCode = manifest.VersionCode };
         }
 
-        /// <summary>Other apps are not installed on this phone.</summary>
-        public Intent GetLaunchIntentForPackage(string packageName) => null;
+        /// <summary>The app's own launcher activity; other apps are not installed on this phone.</summary>
+        public Intent GetLaunchIntentForPackage(string packageName)
+        {
+            var launcher = packageName == Host.Manifest.Package
+                ? Host.Application?.GetType().Assembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true)
+                : null;
+            return launcher == null ? null : new Intent(Host.Application, launcher).SetAction("android.intent.action.MAIN");
+        }
 
         public partial class NameNotFoundException : System.Exception
         {

@@ -58,6 +58,8 @@ namespace Google.Android.Material.Snackbar
             return this;
         }
 
+        public Snackbar SetText(int resId) => SetText(_view.Context.GetString(resId));
+
         public Snackbar SetAction(string text, Action<View> clickHandler)
         {
             ActionText = text;

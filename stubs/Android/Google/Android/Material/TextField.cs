@@ -11,6 +11,8 @@ namespace Google.Android.Material.TextField
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Error { get; set; }
+
+        public string Hint { get; set; }
     }
 
     public partial class TextInputEditText : AndroidX.AppCompat.Widget.AppCompatEditText
