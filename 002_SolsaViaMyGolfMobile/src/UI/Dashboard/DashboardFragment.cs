@@ -15,6 +15,7 @@ using SolsaVia.Core.Entities.Friends;
 using SolsaVia.MobileAnalytics;
 using SolsaVia.MyGolf.Mobile.UI.Bookings;
 using SolsaVia.MyGolf.Mobile.UI.Competitions;
+using SolsaVia.MyGolf.Mobile.UI.Dashboard.Fragments;
 using SolsaVia.MyGolf.Mobile.UI.Friends;
 using SolsaVia.MyGolf.Mobile.UI.Scorecards;
 using SolsaVia.MyGolf.Mobile.UI.Scores;

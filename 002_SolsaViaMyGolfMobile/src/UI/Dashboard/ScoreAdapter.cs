@@ -58,7 +58,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             // the course name leaves just the name.
             var dateString = (score.IsCombined || !score.PlayDate.HasValue)
                 ? null
-                : context.GetString(Resource.String.scorecard_card_popup, score.PlayDate.Value.ToAppTime().ToJavaDate()) + Environment.NewLine;
+                : context.GetString(Resource.String.scorecard_card_popup, score.PlayDate.Value.ToAppTime().ToJavaDate()) + System.Environment.NewLine;
 
             if (score.IsCombined)
             { 

@@ -185,7 +185,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
             // In portrait the keyboard's full-screen extract editor is suppressed. In landscape
             // the flag is cleared again, because the fields keep their options when the activity
             // is re-created after a rotation.
-            if (Resources.Configuration.Orientation == Orientation.Landscape)
+            if (Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape)
             {
                 RemoveImeFlags(_userNameField, ImeFlags.NoExtractUi);
                 RemoveImeFlags(_passwordField, ImeFlags.NoExtractUi);
