@@ -77,6 +77,12 @@ namespace Device
                 case "row":
                     Host.Run(() => List(Arg(1)).PerformRowClick(Position(Arg(1), Arg(2))));
                     break;
+                case "hold":
+                    Host.Run(() => List(Arg(1)).Rows[Position(Arg(1), Arg(2))].PerformLongClick());
+                    break;
+                case "scroll":
+                    Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
+                    break;
                 case "tap-row":
                     Host.Run(() =>
                     {
@@ -112,7 +118,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
             }
             return Settle();
         }

@@ -388,7 +388,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private SwipeRefreshLayout _swipeRefreshLayout;
         private WorkerFragment _workerFragment;
         private Snackbar _undoSnackbar;
-        private ItemTouchHelper _itemTouchHelper;
         /// <summary>
         /// -1 in both fields means no deletion is waiting for undo.
         /// </summary>
@@ -564,10 +563,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             // point.
             var simpleItemTouchCallback = new NotificationItemTouchHelperCallback(_workerFragment.Notifications, 0, ItemTouchHelper.Start | ItemTouchHelper.End);
             simpleItemTouchCallback.NotificationItemSwiped += OnNotificationItemSwiped;
-            // The helper of an earlier start is detached, so one swipe deletes one message.
-            _itemTouchHelper?.AttachToRecyclerView(null);
-            _itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
-            _itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
+            var itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
+            itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
         }
 
         public override void OnViewStateRestored(Bundle savedInstanceState)
