@@ -80,6 +80,9 @@ namespace Device
                 case "hold":
                     Host.Run(() => List(Arg(1)).Rows[Position(Arg(1), Arg(2))].PerformLongClick());
                     break;
+                case "key":
+                    Host.Run(() => Find<TextView>(Arg(1)) is var field && field.OnEditorAction(field.ImeOptions));
+                    break;
                 case "scroll":
                     Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
                     break;
@@ -118,7 +121,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
             }
             return Settle();
         }
