@@ -81,7 +81,7 @@ namespace Device
                     Host.Run(() => List(Arg(1)).Rows[Position(Arg(1), Arg(2))].PerformLongClick());
                     break;
                 case "key":
-                    Host.Run(() => Find<TextView>(Arg(1)) is var field && field.OnEditorAction(field.ImeOptions));
+                    Host.Run(() => { var field = Find<TextView>(Arg(1)); field.OnEditorAction(field.ImeOptions); });
                     break;
                 case "scroll":
                     Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
