@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Gms.Extensions;
 using Android.Content;
 using Android.OS;
 using Android.Text;
