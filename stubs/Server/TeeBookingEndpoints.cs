@@ -82,7 +82,7 @@ public static class TeeBookingEndpoints
             var (lines, total, previous) = Charges(r, slot);
             return new
             {
-                Entries = lines, BookingFee = total - previous, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = r.User != null && Club(slot.I("ClubId"))["TeeTimes"].B("AllowMultiplePayees"),
+                Entries = lines, BookingFee = 0m, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = r.User != null && Club(slot.I("ClubId"))["TeeTimes"].B("AllowMultiplePayees"),
                 // The booker ("ME"), or a member playing in the booking (keyed by their place), may pay a player's fee.
                 EligiblePayees = r.User == null ? [] : Players(r.Body).Where(p => p.S("Name") != "Cancel" && p.B("PlayerChecked") && MemberOrNull(p.In("ChargePlayerId")) is { } m && m != r.User)
                     .Select(p => (key: p.I("PlayerNum").ToString(), no: p.I("PlayerNum"), m: Member(p.I("ChargePlayerId")))).Prepend((key: "ME", no: 0, m: r.Me))

@@ -173,7 +173,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 return;
 
             _adapter.SetBookingEntries(_booking.Entries, _fee);
-            _totalText.Text = ((_fee?.Fee ?? 0) + (_fee?.Entries?.Sum(e => e.Amount * e.Quantity) ?? 0) - (_fee?.PaidFee ?? 0)).ToString(GetString(Resource.String.booking_booking_fee_amount_format));
+            // The member pays the booking fee and the fees charged to them, less what is paid already.
+            var charged = _fee?.Entries?.Where(e => e.Charge == null || e.Charge.PayeeKey == BookingFeeEntry.CurrentUserPayeeKey).Sum(e => e.Amount * e.Quantity) ?? 0;
+            _totalText.Text = ((_fee?.Fee ?? 0) + charged - (_fee?.PaidFee ?? 0)).ToString(GetString(Resource.String.booking_booking_fee_amount_format));
         }
 
         private async void OnBookButtonClick(object sender, EventArgs e)

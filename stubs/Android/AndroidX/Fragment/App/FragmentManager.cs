@@ -107,6 +107,9 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
+            // As on Android, a fragment with options that comes or goes rebuilds the activity's menu.
+            if (transaction.Ops.Any(op => op.Fragment.HasOptionsMenu))
+                HostActivity?.InvalidateOptionsMenu();
         }
 
         private void Add(Fragment fragment, int containerId, string tag)
