@@ -37,15 +37,16 @@ public static class TeeBookingEndpoints
         {
             var club = Club(r.Body.I("ClubId"));
             var course = r.Body.In("CourseId") is { } id ? Course(id) : club.Objects("Courses").First();
+            // Days whose tee sheet is open list tee times (Normal); later days take auto-bookings (Open).
             var last = DateTime.Today.AddDays(club["TeeTimes"].I("DaysAhead"));
             var from = new[] { r.Body.Dn("FromDate")?.Date ?? DateTime.Today, DateTime.Today }.Max();
-            var to = new[] { r.Body.Dn("ToDate")?.Date ?? last, last }.Min();
+            var to = r.Body.Dn("ToDate")?.Date ?? last;
             var dates = Enumerable.Range(0, Math.Max(0, (to - from).Days + 1)).Select(d => from.AddDays(d))
-                .Select(d => new { Date = Date(d), Open = FindSlots(r, club, course, d, 1, false, false).Count > 0 }).ToList();
+                .Select(d => new { Day = d, Date = Date(d), Open = d > last }).ToList();
             return new
             {
                 BookingDates = dates.Select(d => new { d.Date, Status = d.Open ? "Open" : "Normal" }),
-                SuggestedDates = dates.Where(d => d.Open).Take(r.Body.In("RequiredSuggestionCount") ?? 3).Select(d => new { d.Date, Type = "Booking" }),
+                SuggestedDates = dates.Where(d => !d.Open && FindSlots(r, club, course, d.Day, 1, false, false).Count > 0).Take(r.Body.In("RequiredSuggestionCount") ?? 3).Select(d => new { d.Date, Type = "Booking" }),
             };
         });
         g.On("POST", "search-slots", r =>

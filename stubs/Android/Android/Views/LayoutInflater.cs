@@ -141,7 +141,7 @@ namespace Android.Views
         internal static Type FindViewType(string name)
         {
             if (!name.Contains('.'))
-                return FindType("android.widget." + name) ?? FindType("android.view." + name) ?? FindType("android.webkit." + name);
+                return FindType("android.widget." + name) ?? FindType("android.views." + name) ?? FindType("android.webkit." + name);
             return FindType(name) ?? FindType(StripPrefix(name, "com.")) ?? FindType(StripPrefix(name, "com.google."));
         }
 
