@@ -174,20 +174,21 @@ namespace Android.StandIn
 
         public int GetInteger(int id) => int.Parse(Value(id, "integer"));
 
-        public int[] GetIntArray(int id)
+        public int[] GetIntArray(int id) =>
+            ArrayItems(id).Select(item => Resolve(item.Value, false)).Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
+
+        /// <summary>The items of an array resource (string-array, integer-array or array).</summary>
+        private IEnumerable<XElement> ArrayItems(int id)
         {
-            Value(id, "array");
-            return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, false))
-                .Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
+            var entry = Lookup(id);
+            if (entry?.Type != "array" || !_values.TryGetValue(("array", entry.Value.Name), out var array))
+                throw new global::Android.Content.Res.Resources.NotFoundException($"array resource ID #0x{id:x}");
+            return array.Elements("item");
         }
 
         internal bool HasValue(string type, int id) => NameOf(id) is string name && _values.ContainsKey((type, name));
 
-        public string[] GetStringArray(int id)
-        {
-            Value(id, "array");
-            return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, true)).ToArray();
-        }
+        public string[] GetStringArray(int id) => ArrayItems(id).Select(item => Resolve(item.Value, true)).ToArray();
 
         /// <summary>The XML file of a layout or menu resource.</summary>
         public XElement LoadXml(int id, string type)
