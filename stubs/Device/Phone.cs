@@ -264,7 +264,8 @@ namespace Device
             var name = view.Id > 0 ? Host.ResourceTable.NameOf(view.Id) : null;
             if (name?.StartsWith("android:") == true)
                 name = null;
-            var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\"" : "";
+            var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
+                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();
@@ -274,6 +275,12 @@ namespace Device
                 if (view is TextView { Text.Length: 0, Hint: not null } hinted) states.Add($"hint \"{hinted.Hint}\"");
                 text.AppendLine($"{new string(' ', depth * 2)}{name ?? "-"} ({view.GetType().Name}){content}{(states.Count > 0 ? " [" + string.Join(", ", states) + "]" : "")}");
                 depth++;
+            }
+            if (view is IMenuView menuView)
+            {
+                var items = Enumerable.Range(0, menuView.Menu.Size()).Select(menuView.Menu.GetItem).Where(i => i.IsVisible).ToList();
+                if (items.Count > 0)
+                    text.AppendLine($"{new string(' ', depth * 2)}items: " + string.Join(", ", items.Select(i => $"{Name(i.ItemId)} \"{i.Title}\"{(i.IsChecked ? " [checked]" : "")}")));
             }
             if (view is IRows list)
             {

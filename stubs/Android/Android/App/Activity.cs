@@ -43,7 +43,20 @@ namespace Android.App
 
         public bool IsDestroyed => Destroyed;
 
-        public string Title { get; set; }
+        private string _title;
+
+        /// <summary>The window's title (an AppCompat action bar shows it).</summary>
+        public string Title
+        {
+            get => _title;
+            set
+            {
+                _title = value;
+                OnTitleChanged();
+            }
+        }
+
+        internal virtual void OnTitleChanged() { }
 
         public void SetTitle(int titleId) => Title = GetString(titleId);
 

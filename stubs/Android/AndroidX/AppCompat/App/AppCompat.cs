@@ -14,7 +14,19 @@ namespace AndroidX.AppCompat.App
 
         public ActionBar SupportActionBar { get; private set; }
 
-        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+        /// <summary>The toolbar becomes the action bar and shows the activity's title unless it has its own.</summary>
+        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar)
+        {
+            SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+            if (toolbar != null && toolbar.Title == null)
+                toolbar.Title = Title;
+        }
+
+        internal override void OnTitleChanged()
+        {
+            if (SupportActionBar != null)
+                SupportActionBar.Title = Title;
+        }
 
         /// <summary>Starts the contextual action bar (the one running is finished first); null when the callback declines it.</summary>
         public AndroidX.AppCompat.View.ActionMode StartSupportActionMode(AndroidX.AppCompat.View.ActionMode.ICallback callback)
