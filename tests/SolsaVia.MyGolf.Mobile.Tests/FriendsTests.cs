@@ -40,7 +40,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         {
             var phone = AppFixture.SignIn("alice");
             var screen = phone.Execute("menu navigation_friends");
-            Assert.Matches("row 0:\\s+[^\\n]*\\s+playerNameTextView \\(TextView\\) \"Bryn Davies\"", screen);
+            Assert.Contains("playerNameTextView (TextView) \"Bryn Davies\"", Row(screen, 0));
 
             phone.Execute("row friendRecyclerView 0");
             var dashboard = Assert.IsType<DashboardActivity>(phone.Activity);
@@ -59,19 +59,20 @@ namespace SolsaVia.MyGolf.Mobile.Tests
 
             phone.Execute("hold friendRecyclerView 0");
             var screen = phone.Execute("menu menu_removeFriend");
-            Assert.DoesNotContain("Gone Friend", screen);
+            Assert.Equal(1, Count(screen, "playerNameTextView"));
             Assert.Contains("snackbar: Gone Friend was removed from your friends. [Undo]", screen);
             screen = phone.Execute("snackbar");
-            Assert.Contains("Gone Friend", screen);
+            Assert.Contains("\"Gone Friend\"", Row(screen, 1));
 
-            phone.Execute("hold friendRecyclerView 0");
+            // Undo put the friend back at the end of the list.
+            phone.Execute("hold friendRecyclerView 1");
             phone.Execute("menu menu_removeFriend");
             Assert.True(Store.AreFriends(me, gone));
             Thread.Sleep(3500);
             screen = phone.Execute("wait");
             Assert.False(Store.AreFriends(me, gone));
             Assert.True(Store.AreFriends(me, kept));
-            Assert.DoesNotContain("Gone Friend", screen);
+            Assert.Equal(1, Count(screen, "playerNameTextView"));
         }
 
         [Fact]
@@ -96,7 +97,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             screen = Until(phone, "key player_search_edit_text", s => s.Contains("Zebedee Quillfeather"));
             Assert.Contains("player_search_result_friend (Button) \"Add friend\"", screen);
 
-            screen = Until(phone, "tap-row player_search_recycler_view 2 player_search_result_friend", s => s.Contains("snackbar"));
+            screen = Until(phone, "tap-row player_search_recycler_view 2 player_search_result_friend", s => s.Contains("friend request was sent"));
             Assert.IsType<MainActivity>(phone.Activity);
             Assert.Contains("snackbar: A friend request was sent to Zebedee Quillfeather.", screen);
             Assert.Contains(Store.All("FriendRequests"), r => r.I("From") == me && r.I("To") == player);
@@ -115,7 +116,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
 
             var screen = phone.Execute("row notificationRecyclerView 2");
             Assert.IsType<FriendRequestsActivity>(phone.Activity);
-            Assert.Matches("row 0:[^\\n]*\\n[^\\n]*\"Accepted Sender\"", screen);
+            Assert.Contains("\"Accepted Sender\"", Row(screen, 0));
 
             screen = Until(phone, "tap-row eulaMessageRecyclerView 0 acceptButton", s => s.Contains("snackbar"));
             Assert.Contains("snackbar: You and Accepted Sender are now friends.", screen);
@@ -140,7 +141,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var phone = AppFixture.SignIn(UserName(me));
 
             var screen = phone.Execute("menu nav_notifications");
-            Assert.Matches("row 2:\\s+[^\\n]*\\s+[^\\n]*\\s+textview_notification_message \\(TextView\\) \"Newer club news\"", screen);
+            Assert.Contains("\"Newer club news\"", Row(screen, 2));
             Assert.IsType<UI.AdView>(RowView(phone, "notificationRecyclerView", 3));
 
             phone.Execute("row notificationRecyclerView 2");
@@ -254,6 +255,15 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         private static JsonObject Inbox(int messageId) => Store.All("Messages").Single(m => m.I("MessageId") == messageId);
+
+        /// <summary>The lines of a list row on the screen.</summary>
+        private static string Row(string screen, int position)
+        {
+            var lines = screen.Split('\n');
+            var start = Array.FindIndex(lines, l => l.Trim() == $"row {position}:");
+            var indent = start < 0 ? 0 : lines[start].Length - lines[start].TrimStart().Length;
+            return start < 0 ? "" : string.Join("\n", lines.Skip(start + 1).TakeWhile(l => l.Length - l.TrimStart().Length > indent));
+        }
 
         private static int Count(string screen, string id) => Regex.Matches(screen, $"\\b{id} \\(").Count;
 

@@ -197,6 +197,9 @@ namespace Android.StandIn
             if (activity.State == 3)
                 activity.PerformPause();
             Activities.Remove(activity);
+            // As on Android, the caller is started again before it gets the result, and resumed after.
+            if (wasTop && resumeNext && TopActivity != null && TopActivity.State < 2)
+                TopActivity.PerformStart(true);
             if (activity.ResultTo != null && Activities.Contains(activity.ResultTo))
             {
                 if (activity.ResultFragment != null)

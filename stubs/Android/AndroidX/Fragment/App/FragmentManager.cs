@@ -107,6 +107,9 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
+            // As Android does, a fragment with a menu coming or going rebuilds the options menu.
+            if (transaction.Ops.Any(op => op.Fragment.HasOptionsMenu))
+                HostActivity?.InvalidateOptionsMenu();
         }
 
         private void Add(Fragment fragment, int containerId, string tag)
