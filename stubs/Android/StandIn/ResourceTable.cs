@@ -230,7 +230,7 @@ namespace Android.StandIn
                     "x" or "X" => Convert.ToInt64(value).ToString(conversion),
                     "b" => (value != null && !(value is bool b && !b)).ToString().ToLowerInvariant(),
                     _ when conversion.Length == 2 => FormatTime((DateTime)value, conversion[1], culture),
-                    _ => value?.ToString() ?? "null"
+                    _ => args[index]?.ToString() ?? "null"
                 };
                 if (precision >= 0 && conversion == "s" && text.Length > precision)
                     text = text.Substring(0, precision);

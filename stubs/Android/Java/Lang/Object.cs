@@ -62,7 +62,7 @@ namespace Java.Lang
         private readonly T _value;
         protected JavaValue(T value) { _value = value; }
         internal override object BoxedValue => _value;
-        public override string ToString() => global::System.Convert.ToString(_value, global::System.Globalization.CultureInfo.InvariantCulture);
+        public override string ToString() => _value is bool b ? (b ? "true" : "false") : global::System.Convert.ToString(_value, global::System.Globalization.CultureInfo.InvariantCulture);
         public override bool Equals(object obj) => obj is JavaValue<T> other && Equals(_value, other._value);
         public override int GetHashCode() => _value?.GetHashCode() ?? 0;
     }
