@@ -246,7 +246,7 @@ namespace Device
                 }
                 if (Host.Toast != null)
                     text.AppendLine("toast: " + Host.Toast);
-                if (Host.Snackbar != null)
+                if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
@@ -265,7 +265,8 @@ namespace Device
             if (name?.StartsWith("android:") == true)
                 name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
-                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
+                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\""
+                : view is Android.Webkit.WebView { Url: not null } web ? $" {web.Url}" : "";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();

@@ -72,6 +72,9 @@ namespace Android.StandIn
         public static void SelectOptionsItem(Activity activity, Android.Views.IMenuItem item) =>
             activity.PerformOptionsItemSelected(item ?? new Android.Views.MenuItem(activity, Android.Resource.Id.Home, null));
 
+        /// <summary>The activity whose window shows the snackbar on show, or null.</summary>
+        public static Activity SnackbarActivity => Google.Android.Material.Snackbar.Snackbar.Current?.ShownOn;
+
         /// <summary>The action button of the snackbar on show ("Undo"), or null.</summary>
         public static string SnackbarAction => Google.Android.Material.Snackbar.Snackbar.Current?.ActionText;
 

@@ -47,6 +47,9 @@ namespace Google.Android.Material.Snackbar
 
         public bool IsShown => Current == this;
 
+        /// <summary>The activity whose window shows the snackbar.</summary>
+        internal global::Android.App.Activity ShownOn { get; private set; }
+
         /// <summary>The action button's text, or null.</summary>
         public string ActionText { get; private set; }
 
@@ -82,6 +85,7 @@ namespace Google.Android.Material.Snackbar
         {
             Current?.Dismissed(BaseCallback.DismissEventConsecutive);
             Current = this;
+            ShownOn = Host.TopActivity;
             Host.Snackbar = _text;
             foreach (var callback in _callbacks.ToArray())
                 callback.OnShown(this);
