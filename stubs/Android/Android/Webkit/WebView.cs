@@ -1,4 +1,4 @@
-// Stands in for android.webkit: a WebView that fetches its pages over HTTP, asks its client about each redirect and keeps its history; script and drawing are not run.
+// Stands in for android.webkit: a WebView that fetches its pages over HTTP from this machine (other hosts are not reachable), asks its client about each redirect and keeps its history; script and drawing are not run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +50,9 @@ namespace Android.Webkit
                         string text = null, next = null;
                         try
                         {
+                            // This phone reaches only the servers on this machine.
+                            if (!System.Uri.TryCreate(current, System.UriKind.Absolute, out var target) || !target.IsLoopback)
+                                throw new HttpRequestException($"net::ERR_NAME_NOT_RESOLVED ({current})");
                             using var request = new HttpRequestMessage(HttpMethod.Get, current);
                             foreach (var header in additionalHttpHeaders ?? new Dictionary<string, string>())
                                 request.Headers.TryAddWithoutValidation(header.Key, header.Value);
