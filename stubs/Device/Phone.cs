@@ -265,6 +265,8 @@ namespace Device
             if (name?.StartsWith("android:") == true)
                 name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\"" : "";
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                content = $" {web.Url} \"{System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", @"(<[^>]*>|\s)+", " ").Trim()}\"";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();

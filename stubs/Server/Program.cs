@@ -83,6 +83,7 @@ public static class ServerHost
         EventEndpoints.Map(api);
         ScorecardEndpoints.Map(api);
         PaymentGateway.Map(app);
+        UnionSite.Map(app);
         app.StartAsync().GetAwaiter().GetResult();
         return app;
     }

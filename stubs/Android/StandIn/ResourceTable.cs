@@ -176,7 +176,8 @@ namespace Android.StandIn
 
         public int[] GetIntArray(int id)
         {
-            Value(id, "array");
+            if (Lookup(id)?.Type != "array")
+                throw new global::Android.Content.Res.Resources.NotFoundException($"array resource ID #0x{id:x}");
             return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, false))
                 .Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
         }
@@ -185,7 +186,8 @@ namespace Android.StandIn
 
         public string[] GetStringArray(int id)
         {
-            Value(id, "array");
+            if (Lookup(id)?.Type != "array")
+                throw new global::Android.Content.Res.Resources.NotFoundException($"array resource ID #0x{id:x}");
             return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, true)).ToArray();
         }
 

@@ -69,8 +69,7 @@ namespace SolsaVia.Environment.Configuration.Profiles
         public CultureInfo CultureInfo => CultureInfo.CreateSpecificCulture("en-GB");
 
         /// <summary>
-        /// Returns null when no URL is registered for this name and Location, as happens for
-        /// AboutUs under Development.
+        /// Returns null when no URL is registered for this name and Location.
         /// </summary>
         public string ResolveLinkUrl(UrlName urlName)
         {
@@ -96,6 +95,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                 },
                 {
                     (UrlName.AboutUs, Location.Stage), "https://www.union.example/about"
+                },
+                {
+                    (UrlName.AboutUs, Location.Development), "https://localhost:5001/about"
                 },
                 {
                     (UrlName.ForgotPassword, Location.Production),
