@@ -274,8 +274,9 @@ namespace Device
             if (name?.StartsWith("android:") == true)
                 name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
-                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\""
-                : view is Android.Webkit.WebView { Url: not null } web ? $" {web.Url}" : "";
+                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                content = $" {web.Url} \"{System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", @"(<[^>]*>|\s)+", " ").Trim()}\"";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();
