@@ -255,7 +255,7 @@ namespace Device
                 }
                 if (Host.Toast != null)
                     text.AppendLine("toast: " + Host.Toast);
-                if (Host.Snackbar != null)
+                if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
@@ -275,6 +275,8 @@ namespace Device
                 name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
                 : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                content = $" {web.Url} \"{System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", @"(<[^>]*>|\s)+", " ").Trim()}\"";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();
