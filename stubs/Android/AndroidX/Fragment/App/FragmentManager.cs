@@ -107,7 +107,7 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
-            // As Android does, a fragment with a menu coming or going rebuilds the options menu.
+            // As on Android, a fragment with options that comes or goes rebuilds the activity's menu.
             if (transaction.Ops.Any(op => op.Fragment.HasOptionsMenu))
                 HostActivity?.InvalidateOptionsMenu();
         }
