@@ -148,13 +148,17 @@ namespace Device
         private static T Find<T>(string name) where T : View
         {
             var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
-            var view = root.FindViewById(IdOf(name)) as T;
+            var view = (Shown(root, IdOf(name)) ?? root.FindViewById(IdOf(name))) as T;
             if (view == null || !view.IsShown)
                 throw new InvalidOperationException($"no {name} on screen");
             if (!view.Enabled)
                 throw new InvalidOperationException($"{name} is disabled");
             return view;
         }
+
+        /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
+        private static View Shown(View view, int id) =>
+            view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
 
         private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");
 

@@ -258,7 +258,7 @@ public static class ScorecardEndpoints
         ["ScoreEntryStageId"] = NextId(All("Scorecards").SelectMany(c => c.Objects("Entries")), "ScoreEntryStageId", 9001), ["PassportId"] = member?.I("PassportId"),
         ["PlayerName"] = member != null ? Name(member) : sent?.S("PlayerName") ?? "Guest", ["FirstName"] = member?.S("FirstName"), ["LastName"] = member?.S("LastName"),
         ["IsGuest"] = member == null, ["HandicapIndex"] = member?.Mn("HandicapIndex") ?? sent?.Mn("HandicapIndex"), ["Gender"] = member?.S("Gender") ?? sent?.S("Gender"),
-        ["PlayerNum"] = card.Objects("Entries").Select(e => e.I("PlayerNum")).DefaultIfEmpty(0).Max() + 1, ["IsPrimary"] = card.Objects("Entries").All(e => !e.B("IsPrimary")) && sent == null,
+        ["PlayerNum"] = sent?.In("PlayerNum") ?? card.Objects("Entries").Select(e => e.I("PlayerNum")).DefaultIfEmpty(-1).Max() + 1, ["IsPrimary"] = card.Objects("Entries").All(e => !e.B("IsPrimary")) && sent == null,
         ["GolferID"] = member?.S("GolferID") ?? sent?.S("GolferID"), ["GolferCountryCode"] = member?.S("CountryCode") ?? sent?.S("GolferCountryCode"), ["IsInternationalGolfer"] = sent?.B("IsInternationalGolfer") ?? false,
         ["Scores"] = Blank(card),
     };

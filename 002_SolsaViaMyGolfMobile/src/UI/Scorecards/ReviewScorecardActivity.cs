@@ -25,6 +25,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
         private int _scorecardId;
         private ReviewScorecardAdapter _adapter;
+        private RecyclerView _recyclerView;
 
         public IScorecardService ScorecardService { get; set; }
 
@@ -38,9 +39,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _scorecardId = Intent.GetIntExtra(IntentConstants.ScorecardId, 0);
             _adapter = new ReviewScorecardAdapter();
             _adapter.ScoreReviewed += OnScoreReviewed;
-            var recyclerView = FindViewById<RecyclerView>(Resource.Id.reviewRecyclerView);
-            recyclerView.SetLayoutManager(new LinearLayoutManager(this));
-            recyclerView.SetAdapter(_adapter);
+            _recyclerView = FindViewById<RecyclerView>(Resource.Id.reviewRecyclerView);
+            _recyclerView.SetLayoutManager(new LinearLayoutManager(this));
         }
 
         protected override async void OnStart()
@@ -55,6 +55,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 var scorecard = await ScorecardService.GetPlayerScorecard(_scorecardId, true, CancellationToken.None);
                 _adapter.SetScorecard(scorecard, 0, Intent.GetStringExtra(IntentConstants.Message));
+                // The rows need the card, so the list gets its adapter once the card is there.
+                _recyclerView.SetAdapter(_adapter);
             }
             catch (UnauthorizedAccessException)
             {

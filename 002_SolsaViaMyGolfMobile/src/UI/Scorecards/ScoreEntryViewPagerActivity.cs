@@ -46,7 +46,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _adapter = new ScoreEntryViewPagerAdapter(SupportFragmentManager, Scorecard, null, courseInfo);
             _viewPager = FindViewById<ViewPager>(Resource.Id.viewPager);
             _viewPager.Adapter = _adapter;
-            _viewPager.PageSelected += async (s, e) => await SaveScore();
+            _viewPager.PageSelected += async (s, e) =>
+            {
+                // The page shown gets the scores entered on the other holes.
+                ((ScoreEntryPageFragment)_adapter.GetItem(e.Position)).RefreshUI();
+                await SaveScore();
+            };
 
             // The round starts on the tee chosen in round setup.
             var startHole = Scorecard.StartTees?.FirstOrDefault(t => t.Id == Scorecard.StartTeeId)?.TeeNo ?? 1;

@@ -24,6 +24,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         private int _scorecardId;
         private Scorecard _scorecard;
         private ScorecardSummaryAdapter _adapter;
+        private RecyclerView _recyclerView;
         private RadioGroup _tabRadioGroup;
 
         public IScorecardService ScorecardService { get; set; }
@@ -43,9 +44,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             _adapter = new ScorecardSummaryAdapter();
             _adapter.ItemClicked += OnHoleClicked;
-            var recyclerView = FindViewById<RecyclerView>(Resource.Id.summaryRecyclerView);
-            recyclerView.SetLayoutManager(new LinearLayoutManager(this));
-            recyclerView.SetAdapter(_adapter);
+            _recyclerView = FindViewById<RecyclerView>(Resource.Id.summaryRecyclerView);
+            _recyclerView.SetLayoutManager(new LinearLayoutManager(this));
 
             _tabRadioGroup = FindViewById<RadioGroup>(Resource.Id.summaryTabRadioGroup);
             _tabRadioGroup.CheckedChange += (s, e) => ShowScorecard();
@@ -85,6 +85,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             }
             var statsShown = _tabRadioGroup.CheckedRadioButtonId == Resource.Id.summaryStatsTab && _scorecard.Stats != null;
             _adapter.SetScorecard(_scorecard, 0, statsShown ? ScorecardSummaryAdapter.ViewMode.Stats : ScorecardSummaryAdapter.ViewMode.ScoreEntry);
+            // The rows need the card, so the list gets its adapter once the card is there.
+            if (_recyclerView.GetAdapter() == null)
+            {
+                _recyclerView.SetAdapter(_adapter);
+            }
         }
 
         private void OnHoleClicked(object sender, ScorecardSummaryAdapter.ItemClickedEventArgs e)

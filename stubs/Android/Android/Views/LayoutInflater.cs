@@ -32,6 +32,9 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
+            // Framework row layouts (simple_list_item_1, simple_spinner_item, ...) hold just a text view.
+            if (Host.ResourceTable.Lookup(resource)?.Name.StartsWith("android:") == true)
+                return new Android.Widget.TextView(_context) { Id = Android.Resource.Id.Text1 };
             var xml = Host.Resources.Table.LoadXml(resource, "layout");
             if (xml.Name.LocalName == "merge")
             {

@@ -86,6 +86,8 @@ namespace AndroidX.ViewPager.Widget
         {
             for (var i = 0; i < _pages.Count; i++)
                 _pages[i].Visibility = i == _currentItem ? ViewStates.Visible : ViewStates.Gone;
+            if (_currentItem < _pages.Count)
+                _adapter?.SetPrimaryItem(this, _currentItem, _pages[_currentItem]);
         }
 
         public partial class PageSelectedEventArgs : EventArgs

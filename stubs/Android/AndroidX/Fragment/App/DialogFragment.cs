@@ -111,18 +111,18 @@ namespace AndroidX.Fragment.App
 
         internal override void OnCreateFragmentMenus(IMenu menu)
         {
-            foreach (var fragment in SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu))
+            foreach (var fragment in SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu && f.IsMenuVisible))
                 fragment.OnCreateOptionsMenu(menu, MenuInflater);
         }
 
         internal override void OnPrepareFragmentMenus(IMenu menu)
         {
-            foreach (var fragment in SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu))
+            foreach (var fragment in SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu && f.IsMenuVisible))
                 fragment.OnPrepareOptionsMenu(menu);
         }
 
         internal override bool OnFragmentItemSelected(IMenuItem item) =>
-            SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu).Any(f => f.OnOptionsItemSelected(item));
+            SupportFragmentManager.ActiveFragments.Where(f => f.HasOptionsMenu && f.IsMenuVisible).Any(f => f.OnOptionsItemSelected(item));
     }
 }
 
