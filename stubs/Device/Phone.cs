@@ -148,13 +148,17 @@ namespace Device
         private static T Find<T>(string name) where T : View
         {
             var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
-            var view = root.FindViewById(IdOf(name)) as T;
+            var view = (Shown(root, IdOf(name)) ?? root.FindViewById(IdOf(name))) as T;
             if (view == null || !view.IsShown)
                 throw new InvalidOperationException($"no {name} on screen");
             if (!view.Enabled)
                 throw new InvalidOperationException($"{name} is disabled");
             return view;
         }
+
+        /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
+        private static View Shown(View view, int id) =>
+            view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
 
         private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");
 
@@ -255,7 +259,7 @@ namespace Device
                 }
                 if (Host.Toast != null)
                     text.AppendLine("toast: " + Host.Toast);
-                if (Host.Snackbar != null)
+                if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
@@ -273,7 +277,10 @@ namespace Device
             var name = view.Id > 0 ? Host.ResourceTable.NameOf(view.Id) : null;
             if (name?.StartsWith("android:") == true)
                 name = null;
-            var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\"" : "";
+            var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
+                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                content = $" {web.Url} \"{System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", @"(<[^>]*>|\s)+", " ").Trim()}\"";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();
@@ -283,6 +290,12 @@ namespace Device
                 if (view is TextView { Text.Length: 0, Hint: not null } hinted) states.Add($"hint \"{hinted.Hint}\"");
                 text.AppendLine($"{new string(' ', depth * 2)}{name ?? "-"} ({view.GetType().Name}){content}{(states.Count > 0 ? " [" + string.Join(", ", states) + "]" : "")}");
                 depth++;
+            }
+            if (view is IMenuView menuView)
+            {
+                var items = Enumerable.Range(0, menuView.Menu.Size()).Select(menuView.Menu.GetItem).Where(i => i.IsVisible).ToList();
+                if (items.Count > 0)
+                    text.AppendLine($"{new string(' ', depth * 2)}items: " + string.Join(", ", items.Select(i => $"{Name(i.ItemId)} \"{i.Title}\"{(i.IsChecked ? " [checked]" : "")}")));
             }
             if (view is IRows list)
             {

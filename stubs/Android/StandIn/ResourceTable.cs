@@ -174,22 +174,21 @@ namespace Android.StandIn
 
         public int GetInteger(int id) => int.Parse(Value(id, "integer"));
 
-        public int[] GetIntArray(int id)
+        public int[] GetIntArray(int id) =>
+            ArrayItems(id).Select(item => Resolve(item.Value, false)).Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
+
+        /// <summary>The items of an array resource (string-array, integer-array or array).</summary>
+        private IEnumerable<XElement> ArrayItems(int id)
         {
-            if (!HasValue("array", id))
+            var entry = Lookup(id);
+            if (entry?.Type != "array" || !_values.TryGetValue(("array", entry.Value.Name), out var array))
                 throw new global::Android.Content.Res.Resources.NotFoundException($"array resource ID #0x{id:x}");
-            return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, false))
-                .Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();
+            return array.Elements("item");
         }
 
         internal bool HasValue(string type, int id) => NameOf(id) is string name && _values.ContainsKey((type, name));
 
-        public string[] GetStringArray(int id)
-        {
-            if (!HasValue("array", id))
-                throw new global::Android.Content.Res.Resources.NotFoundException($"array resource ID #0x{id:x}");
-            return _values[("array", NameOf(id))].Elements("item").Select(item => Resolve(item.Value, true)).ToArray();
-        }
+        public string[] GetStringArray(int id) => ArrayItems(id).Select(item => Resolve(item.Value, true)).ToArray();
 
         /// <summary>The XML file of a layout or menu resource.</summary>
         public XElement LoadXml(int id, string type)
@@ -231,7 +230,7 @@ namespace Android.StandIn
                     "x" or "X" => Convert.ToInt64(value).ToString(conversion),
                     "b" => (value != null && !(value is bool b && !b)).ToString().ToLowerInvariant(),
                     _ when conversion.Length == 2 => FormatTime((DateTime)value, conversion[1], culture),
-                    _ => value?.ToString() ?? "null"
+                    _ => args[index]?.ToString() ?? "null"
                 };
                 if (precision >= 0 && conversion == "s" && text.Length > precision)
                     text = text.Substring(0, precision);
