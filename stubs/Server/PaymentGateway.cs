@@ -1,4 +1,4 @@
-// Stand-in for the union's card payment gateway: the page the app shows in a web view. It takes a card only when its form is posted, then sends the browser to the return address.
+// Stand-in for the union's card payment gateway (the page the app shows in a web view: it takes a card only when its form is posted, then sends the browser to the return address) and its terms and conditions page.
 using System.Net;
 using System.Text.Json.Nodes;
 using static SolsaVia.Server.Store;
@@ -32,6 +32,7 @@ public static class PaymentGateway
                 member["Card"] = card;
             return Results.Redirect($"{p.S("ReturnUrl")}?result=authorised&order={id}");
         });
+        app.MapGet("/terms-and-conditions", () => Results.Content($"<html><head><title>Terms and conditions</title></head><body>{WebUtility.HtmlEncode(Db.S("TermsAndConditions"))}</body></html>", "text/html"));
         app.MapGet("/payment-return/{id}", (string id) => Results.Content("<html><body>Payment complete. You can return to the app.</body></html>", "text/html"));
     }
 

@@ -150,6 +150,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _competitionsRecycler.SetLayoutManager(new LinearLayoutManager(Context));
             _competitionsRecycler.AddItemDecoration(new SkippingLastDividerItemDecoration(Context, Orientation.Vertical));
             _payFeeLabel = rootView.FindViewById<TextView>(Resource.Id.payFeeLabel);
+            rootView.FindViewById<TextView>(Resource.Id.termsText).Click += (sender, e) => StartActivityForResult(new Intent(Context, typeof(Bookings.ViewTermsConditionsActivity)), ViewTermsConditionsRequest);
             _totalLabelText = rootView.FindViewById<TextView>(Resource.Id.totalLabel);
             _totalValueText = rootView.FindViewById<TextView>(Resource.Id.totalValue);
             return rootView;
