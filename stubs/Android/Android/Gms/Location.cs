@@ -1,4 +1,4 @@
-// Stands in for Google Play services' location, places and maps APIs: the fused location is the phone's fix (none unless a test sets one), updates deliver it, place lookups find nothing, a map keeps its markers.
+// Stands in for Google Play services' location, places and maps APIs: the fused location is the phone's fix (none unless a test sets one), updates deliver it, places are the ones a test sets, a map keeps its markers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -138,7 +138,7 @@ namespace Android.Gms.Location.Places
 
         private sealed class GeoData : Java.Lang.Object, IGeoDataApi
         {
-            public Task<PlaceBuffer> GetPlaceByIdAsync(GoogleApiClient client, params string[] placeIds) => Task.FromResult(new PlaceBuffer());
+            public Task<PlaceBuffer> GetPlaceByIdAsync(GoogleApiClient client, params string[] placeIds) => Task.FromResult(new PlaceBuffer(Host.Places.Where(p => placeIds.Contains(p.Id))));
         }
     }
 
@@ -152,7 +152,7 @@ namespace Android.Gms.Location.Places
         Android.Gms.Maps.Model.LatLng LatLng { get; }
     }
 
-    /// <summary>No place service on this phone: lookups find no place.</summary>
+    /// <summary>The places a lookup finds.</summary>
     public partial class PlaceBuffer : Java.Lang.Object, IEnumerable<IPlace>
     {
         private readonly List<IPlace> _places = new List<IPlace>();
@@ -320,11 +320,12 @@ namespace Google.Places
         public static PlacesClient CreateClient(global::Android.Content.Context context) => new PlacesClient();
     }
 
-    /// <summary>No place service answers on this phone: searches predict no place.</summary>
+    /// <summary>Searches predict the phone's places (Host.Places) whose name holds the query.</summary>
     public partial class PlacesClient : Java.Lang.Object
     {
         public global::Android.Gms.Tasks.Task FindAutocompletePredictions(FindAutocompletePredictionsRequest request) =>
-            global::Android.Gms.Tasks.Task.FromResult(new FindAutocompletePredictionsResponse(new List<AutocompletePrediction>()));
+            global::Android.Gms.Tasks.Task.FromResult(new FindAutocompletePredictionsResponse(Host.Places.Where(p => p.Name.Contains(request.Query ?? "", StringComparison.OrdinalIgnoreCase))
+                .Select(p => new AutocompletePrediction(p.Id, p.Name, p.Detail)).ToList()));
     }
 
     public partial class FindAutocompletePredictionsRequest : Java.Lang.Object

@@ -572,6 +572,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
             {
                 _selectedRegion = null;
                 var obj = (JObject)JsonConvert.DeserializeObject(data.GetStringExtra("solsavia.clubSearchResult"));
+                SetSearchMode(SearchMode.Location);
                 // A place result sets the label at once; the coordinates arrive later, through
                 // GetPlaceById and OnPlaceTaskResult.
                 SetLocation(obj["PlaceName"].ToString());
