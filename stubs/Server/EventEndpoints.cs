@@ -230,7 +230,7 @@ public static class EventEndpoints
             ["CompetitionId"] = c.I("CompetitionId"), ["CompetitionRoundId"] = reg?.I("CompetitionRoundId") ?? Round(c, r.Body.In("CompetitionRoundId")).I("CompetitionRoundId"), ["RegistrationId"] = reg?.In("RegistrationId"), ["TimeSlotId"] = reg?.In("TimeSlotId"),
             ["Entries"] = reg == null ? new JsonArray() : Entries(reg),
             ["CompetitionRegistrations"] = reg == null ? null : Arr(Group(reg).Select(t => new { CompetitionId = t.c.I("CompetitionId"), CompetitionRoundId = t.reg.In("CompetitionRoundId"), MasterRegistrationId = reg.I("RegistrationId"), CompetitionZoneId = t.reg.In("CompetitionZoneId"), Entries = Entries(t.reg) })),
-            ["IsSuccessful"] = ok, ["RegistrationMessage"] = message, ["Message"] = message, ["PaymentRequired"] = ok && due > 0, ["TotalCharges"] = due, ["BookingFee"] = due,
+            ["IsSuccessful"] = ok, ["RegistrationMessage"] = message, ["Message"] = message, ["PaymentRequired"] = ok && due > 0, ["TotalCharges"] = due, ["BookingFee"] = 0m,
             ["AllowOnlinePayment"] = true, ["Card"] = Card(r), ["RedirectToPaymentGatewayURL"] = pay?.S("Url"), ["SignatureText"] = pay?.S("Signature"),
             ["Account"] = account == null ? null : new JsonObject { ["AccountUID"] = account.S("AccountUID"), ["DisplayName"] = account.S("DisplayName"), ["AccountTypeDescription"] = account.S("AccountTypeDescription"), ["AccountBalance"] = account.M("AccountBalance") },
         };

@@ -142,7 +142,12 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
 
-        public void InvalidateOptionsMenu() => _optionsMenu = null;
+        /// <summary>As on Android, a shown activity builds its menu again on the UI loop.</summary>
+        public void InvalidateOptionsMenu()
+        {
+            _optionsMenu = null;
+            Looper.MainLooper.Post(() => { if (State == 3 && _optionsMenu == null) _ = OptionsMenu; });
+        }
 
         /// <summary>The options menu, built when first needed after each invalidation.</summary>
         internal Menu OptionsMenu
@@ -201,6 +206,7 @@ namespace Android.App
             OnResume();
             State = 3;
             MoveFragments(4);
+            InvalidateOptionsMenu();
         }
 
         internal void PerformPause()

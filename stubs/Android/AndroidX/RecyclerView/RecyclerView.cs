@@ -42,6 +42,8 @@ namespace AndroidX.RecyclerView.Widget
                 _adapter.Owners.Remove(this);
             _adapter = adapter;
             adapter?.Owners.Add(this);
+            // Holders of another adapter are not reused.
+            _holders.Clear();
             Layout();
         }
 
@@ -92,10 +94,11 @@ namespace AndroidX.RecyclerView.Widget
             });
         }
 
-        /// <summary>Every row is on screen here: each position gets a holder of its view type, bound to it.</summary>
+        /// <summary>Every row is on screen here: each position gets a holder of its view type, bound to it. As on Android, the holders already made are reused for rows of their view type.</summary>
         private void Rebind()
         {
             RemoveAllViews();
+            var pool = _holders.ToList();
             foreach (var old in _holders)
                 old.AdapterPosition = -1;
             _holders.Clear();
@@ -104,7 +107,8 @@ namespace AndroidX.RecyclerView.Widget
             for (var position = 0; position < _adapter.ItemCount; position++)
             {
                 var type = _adapter.GetItemViewType(position);
-                var holder = _adapter.OnCreateViewHolder(this, type);
+                var holder = pool.FirstOrDefault(h => h.ItemViewType == type) ?? _adapter.OnCreateViewHolder(this, type);
+                pool.Remove(holder);
                 holder.ItemViewType = type;
                 holder.AdapterPosition = position;
                 _holders.Add(holder);

@@ -107,6 +107,8 @@ namespace AndroidX.Fragment.App
                         break;
                 }
             }
+            // Android builds the menu again when the fragments change.
+            HostActivity?.InvalidateOptionsMenu();
         }
 
         private void Add(Fragment fragment, int containerId, string tag)
