@@ -86,6 +86,9 @@ namespace Device
                 case "scroll":
                     Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
                     break;
+                case "tap-text":
+                    Host.Run(() => TapText(line.Trim().Substring(8).Trim()));
+                    break;
                 case "tap-row":
                     Host.Run(() =>
                     {
@@ -121,7 +124,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -154,6 +157,26 @@ namespace Device
             if (!view.Enabled)
                 throw new InvalidOperationException($"{name} is disabled");
             return view;
+        }
+
+        /// <summary>A tap on the view showing that text (such as a row built without an id): the nearest view that takes clicks gets it.</summary>
+        private static void TapText(string text)
+        {
+            var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
+            var view = Descendants(root).FirstOrDefault(v => v is TextView field && field.IsShown && field.Text == text) ?? throw new InvalidOperationException($"no \"{text}\" on screen");
+            for (; view != null; view = view.Parent as View)
+                if (view.Enabled && view.PerformClick())
+                    return;
+            throw new InvalidOperationException($"\"{text}\" takes no tap");
+        }
+
+        private static IEnumerable<View> Descendants(View view)
+        {
+            yield return view;
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var inner in Descendants(group.GetChildAt(i)))
+                        yield return inner;
         }
 
         private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");

@@ -71,7 +71,7 @@ public static class EventEndpoints
         {
             var c = Competition(r.Body.I("CompetitionId"));
             var taken = c.Objects("Registrations").SelectMany(x => x.Objects("Entries")).Select(e => e.In("PassportId")).ToHashSet();
-            return new { Players = All("Members").Where(m => IsMemberAt(m, c.I("ClubId")) && !taken.Contains(m.I("PassportId"))).Select(m => new { PassportId = m.I("PassportId"), MemberId = m.I("PassportId"), Name = Name(m), Gender = m.S("Gender"), HandicapIndex = m.Mn("HandicapIndex") }) };
+            return new { Players = All("Members").Where(m => IsMemberAt(m, c.I("ClubId")) && m.I("PassportId") != r.MyId && !taken.Contains(m.I("PassportId"))).Select(m => new { PassportId = m.I("PassportId"), MemberId = m.I("PassportId"), Name = Name(m), Gender = m.S("Gender"), HandicapIndex = m.Mn("HandicapIndex") }) };
         });
         g.On("POST", "user-event-registrations-and-bookings", r =>
         {
@@ -150,6 +150,14 @@ public static class EventEndpoints
                 list.Add(Entry(MemberOrNull(e.In("PassportId")), e));
             }
         }
+        if (list.Count == 0 && reg != null)
+        {
+            // Every entry deleted: the registration is cancelled and its tee-time places freed.
+            foreach (var e in reg.Objects("Entries").Where(e => e.In("TimeSlotEntryId") != null))
+                foreach (var s in All("Slots")) if (s.Objects("Entries").FirstOrDefault(x => x.I("TimeSlotEntryId") == e.I("TimeSlotEntryId")) is { } old) s["Entries"].AsArray().Remove(old);
+            c["Registrations"].AsArray().Remove(reg);
+            return (null, null);
+        }
         if (list.Count == 0) return (null, "Please add at least one player.");
         if (list.Count > c.I("MaxNumberOfPlayers")) return (null, $"At most {c.I("MaxNumberOfPlayers")} players can be registered together.");
         zoneId ??= reg?.In("CompetitionZoneId");
@@ -191,8 +199,9 @@ public static class EventEndpoints
         var (reg, error) = Register(r, c, r.Body.In("CompetitionRoundId"), r.Body.In("RegistrationId"), r.Body.Objects("Entries"),
             extra.FirstOrDefault(x => x.I("CompetitionId") == c.I("CompetitionId"))?.In("CompetitionZoneId"), r.Body.In("TimeSlotId"), null);
         foreach (var x in extra.Where(x => error == null && x.I("CompetitionId") != c.I("CompetitionId")))
-            error = Register(r, Competition(x.I("CompetitionId")), x.In("CompetitionRoundId"), null, x.Objects("Entries"), x.In("CompetitionZoneId"), null, reg.I("RegistrationId")).error;
+            error = Register(r, Competition(x.I("CompetitionId")), x.In("CompetitionRoundId"), null, x.Objects("Entries"), x.In("CompetitionZoneId"), null, reg?.I("RegistrationId")).error;
         if (error != null) return State(r, c, null, false, error);
+        if (reg == null) return State(r, c, null, true, "Your registration is cancelled.");
         var due = Due(reg);
         var pay = due > 0 ? StartPayment(r, "event", due, new JsonObject { ["RegistrationId"] = reg.I("RegistrationId") }) : null;
         return State(r, c, reg, true, due > 0 ? $"An entry fee of £{due:0.00} is due." : "You are registered.", pay);

@@ -83,6 +83,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
             _bottomNavigation.Menu.FindItem(_selectedItemId)?.SetChecked(true);
 
                 _dashboardNavigationReceiver = new SimpleBroadcastReceiver((intent) => {
+                    _selectedItemId = Resource.Id.navigation_dashboard;
                     _bottomNavigation.Menu.FindItem(Resource.Id.navigation_dashboard).SetChecked(true);
                     SetFragment(typeof(DashboardFragment), intent);
                 });

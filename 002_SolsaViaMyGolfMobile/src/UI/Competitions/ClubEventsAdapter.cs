@@ -76,8 +76,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             }
 
             // One extra row per month section for its header at position 0; rows 1..N are that
-            // month's events. The filter section 0 has no header.
-            return CalculateNumberOfRowsInSection(section) + 1;
+            // month's events. The filter section 0 has no header. The last month ends with the
+            // progress row while more events are to load.
+            return CalculateNumberOfRowsInSection(section) + 1 + (section == SectionCount - 1 && _clubEvents.Count < _totalCount ? 1 : 0);
         }
 
         public override int GetItemViewType(int section, int positionInSection)
@@ -146,8 +147,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 // A trailing progress row is added while fewer events are loaded than the server
                 // total: e.g. 2 months of 3 and 4 events give n = 3+1 + 4+1 = 9; with _totalCount
-                // 20 the count is 1 + 9 + 1 = 11, with _totalCount 9 it is 1 + 9 = 10.
-                result += n < _totalCount ? n + 1 : n;
+                // 20 the count is 1 + 9 + 1 = 11, with _totalCount 7 it is 1 + 9 = 10.
+                result += _clubEvents.Count < _totalCount ? n + 1 : n;
                 return result;
             }
         }

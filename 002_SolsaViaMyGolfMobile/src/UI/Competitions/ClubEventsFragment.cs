@@ -644,16 +644,17 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                     // or none it asks for 20.
                     int pageSize = reload ? Math.Max(ClubEvents?.Count ?? 0, ClubEventsFragment.PageSize) : ClubEventsFragment.PageSize;
 
-                    //Use the current date by calculating the max future and min past by using a default 1 month window.
-                    DateTime toDate = ClubEvents?.LastOrDefault()?.RoundDate ?? DateTime.UtcNow.AddMonths(1);
+                    // A reload asks for the month from now; the next page for the month from the
+                    // last loaded event on.
+                    DateTime fromDate = ClubEvents?.LastOrDefault()?.RoundDate ?? DateTime.UtcNow;
 
                     SearchClubEventsRequest request;
 
                     request = new SearchClubEventsRequest
                     {
                         ClubId = ParentFragment?._selectedClub?.Id ?? SecurityManager.User.Profile.HomeClub?.Id ?? 0,
-                        FromDate = reload ? (DateTime?)DateTime.UtcNow : (DateTime?)toDate.AddMonths(-1),
-                        ToDate = reload ? (DateTime?)DateTime.UtcNow.AddMonths(1) : toDate,
+                        FromDate = reload ? (DateTime?)DateTime.UtcNow : (DateTime?)fromDate,
+                        ToDate = reload ? (DateTime?)DateTime.UtcNow.AddMonths(1) : fromDate.AddMonths(1),
                         PageNumber = pageIndex,
                         PageSize = pageSize,
                         LastCompetitionId = reload ? (int?)null : ClubEvents?.Last()?.Id,

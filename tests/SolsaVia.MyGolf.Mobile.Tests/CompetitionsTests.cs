@@ -1,0 +1,253 @@
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Android.StandIn;
+using Device;
+using SolsaVia.MyGolf.Mobile.UI;
+using SolsaVia.MyGolf.Mobile.UI.Competitions;
+using SolsaVia.Server;
+using Xunit;
+
+namespace SolsaVia.MyGolf.Mobile.Tests
+{
+    /// <summary>
+    /// Club events and registration, from the app's start. Tests that change the server's state
+    /// make their own member or events.
+    /// </summary>
+    [Collection("server")]
+    public class CompetitionsTests
+    {
+        [Fact]
+        public void EventsArePagedAndFilteredByTypeAndClub()
+        {
+            var club = Store.Club(3);
+            for (var day = 1; day <= 25; day++)
+                Store.Add("Competitions", new JsonObject
+                {
+                    ["CompetitionId"] = Store.NextId(Store.All("Competitions"), "CompetitionId"), ["ClubId"] = 3, ["Name"] = $"Links Cup {day:00}", ["CompetitionType"] = "Medal",
+                    ["EventType"] = "Championship", ["EntryFee"] = 4, ["AllowRegistration"] = true, ["MaxNumberOfPlayers"] = 1,
+                    ["Rounds"] = new JsonArray(new JsonObject { ["CompetitionRoundId"] = 90000 + day, ["RoundNo"] = 1, ["RoundDate"] = Store.Date(DateTime.Today.AddDays(day)), ["CourseId"] = 31 }),
+                });
+            var phone = AppFixture.SignIn("alice");
+
+            var screen = phone.Execute("menu navigation_competitions");
+            Assert.Contains("buttonClubDropDown (Button) \"Cardiff Bay Golf Club\"", screen);
+            Assert.Contains("(SegmentButton) \"Competition\" [checked]", screen);
+            Assert.Contains("\"Spring Medal\"", screen);
+            Assert.DoesNotContain("\"Daily Pairs Stableford\"", screen);
+
+            screen = phone.Execute("tap-text Social");
+            Assert.Contains("\"Daily Pairs Stableford\"", screen);
+            Assert.DoesNotContain("\"Spring Medal\"", screen);
+
+            phone.Execute("tap-text Championship");
+            phone.Execute("tap buttonClubDropDown");
+            Until(phone, "type searchEditText Pembroke", s => s.Contains(club.S("Name")));
+            screen = phone.Execute("tap-text " + club.S("Name"));
+            Assert.Contains($"buttonClubDropDown (Button) \"{club.S("Name")}\"", screen);
+            Assert.Equal(20, Count(screen, "textCompetitionName"));
+            Assert.Contains("\"Links Cup 20\"", screen);
+
+            screen = phone.Execute("scroll clubEventsRecycler");
+            Assert.Equal(25, Count(screen, "textCompetitionName"));
+            Assert.Contains("\"Links Cup 25\"", screen);
+        }
+
+        [Fact]
+        public void AnEventsDetailShowsTheEventThePlayerAndWhatItNeeds()
+        {
+            var phone = AppFixture.SignIn("alice");
+            SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Spring Medal");
+
+            var screen = phone.Execute("menu registerEvents");
+            Assert.IsType<ClubEventDetailFragment>(Content(phone));
+            Assert.Contains("textViewName (TextView) \"Spring Medal\"", screen);
+            Assert.Contains("\"Registration is open.\"", screen);
+            Assert.Contains("textViewName (TextView) \"Alice Morgan (12.4)\"", screen);
+            Assert.Contains("textViewBookTeeTime (TextView) \"Choose a tee-off time\"", screen);
+            Assert.Contains("payButton", screen);
+        }
+
+        [Fact]
+        public void TheDashboardOpensAnEventWithoutItsRound()
+        {
+            var phone = AppFixture.SignIn("alice");
+            // The dashboard leaves the round out when the registration has none.
+            Host.Run(() => phone.Activity.StartActivity(new Android.Content.Intent(phone.Activity, typeof(SecondaryActivity))
+                .PutExtra("solsavia.competitionId", 505)
+                .PutExtra("ContentFragment", typeof(ClubEventDetailFragment).FullName)));
+
+            var screen = phone.Execute("wait");
+            Assert.Contains("textViewName (TextView) \"Daily Pairs Stableford\"", screen);
+            Assert.Contains("\"You are registered for this event.\"", screen);
+            Assert.Contains("cancelRegistrationButton", screen);
+            Assert.Contains("\"Bryn Davies\"", screen);
+        }
+
+        [Fact]
+        public void RegisteringWithATeeTimeLocksTheLastChosenAndPaysByTheStoredCard()
+        {
+            var me = NewMember(1);
+            var phone = AppFixture.SignIn(UserName(me));
+            SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Spring Medal");
+            phone.Execute("menu registerEvents");
+
+            var screen = phone.Execute("tap payButton");
+            Assert.Contains("snackbar: Please choose a tee time first.", screen);
+            phone.Execute("tap teeTimeCardView");
+            phone.Execute("row recyclerView 2");
+            phone.Execute("tap teeTimeCardView");
+            screen = phone.Execute("row recyclerView 4");
+            Assert.Contains("textViewBookTeeTime (TextView) \"Tee off at 10:00\"", screen);
+
+            screen = phone.Execute("tap payButton");
+            Assert.Contains("dialog: \"Payment method\"", screen);
+            Assert.Contains("totalFeeText (TextView) \"£ 5\"", screen);
+            phone.Execute("row paymentMethodList 0");
+
+            Assert.IsType<MainActivity>(phone.Activity);
+            var registration = Registration(501, me);
+            Assert.True(registration.B("Paid"));
+            Assert.Equal(10, TeeBookingEndpoints.SlotById(registration.I("TimeSlotId")).D("SlotDateTime").Hour);
+            Assert.Equal(100m, Account(me).M("AccountBalance"));
+        }
+
+        [Fact]
+        public void RegisteringWithAZoneAndPartnersPaysOnAccountAndCanBeCancelled()
+        {
+            var me = NewMember(3);
+            var partner = Store.Name(Store.Member(NewMember(3)));
+            var competitionId = Store.NextId(Store.All("Competitions"), "CompetitionId");
+            Store.Add("Competitions", new JsonObject
+            {
+                ["CompetitionId"] = competitionId, ["ClubId"] = 3, ["Name"] = "Links Threeball", ["CompetitionType"] = "Stableford", ["EventType"] = "Competition", ["EntryFee"] = 10,
+                ["AllowRegistration"] = true, ["MaxNumberOfPlayers"] = 3, ["CompetitionZoneRequiredToRegister"] = true,
+                ["Rounds"] = new JsonArray(new JsonObject { ["CompetitionRoundId"] = competitionId * 10 + 1, ["RoundNo"] = 1, ["RoundDate"] = Store.Date(DateTime.Today.AddDays(12)), ["CourseId"] = 31 }),
+                ["Zones"] = new JsonArray(
+                    new JsonObject { ["CompetitionZoneId"] = 31, ["ZoneNo"] = 1, ["StartTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(8)), ["EndTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(10)) },
+                    new JsonObject { ["CompetitionZoneId"] = 32, ["ZoneNo"] = 2, ["StartTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(12)), ["EndTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(14)) }),
+            });
+            var phone = AppFixture.SignIn(UserName(me));
+            SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Links Threeball");
+            phone.Execute("menu registerEvents");
+            phone.Execute("tap teeTimeCardView");
+            phone.Execute("row listView 1");
+
+            phone.Execute("tap-text Add player");
+            phone.Execute("row listView 0");
+            phone.Execute("tap-text Add player");
+            var screen = phone.Execute("row listView 1");
+            Assert.Contains("\"Dylan Hughes\"", screen);
+            Assert.Contains($"\"{partner}\"", screen);
+            // The second partner is taken off again, and the freed place filled anew.
+            Host.Run(() => RemoveLabels(phone)[1].PerformClick());
+            Assert.DoesNotContain($"\"{partner}\"", phone.Execute("wait"));
+            phone.Execute("tap-text Add player");
+            phone.Execute("row listView 1");
+
+            screen = phone.Execute("tap payButton");
+            Assert.Contains("player (TextView) \"Dylan Hughes\"", screen);
+            Assert.Contains("totalFeeText (TextView) \"£ 30\"", screen);
+            phone.Execute("row paymentMethodList 1");
+
+            var registration = Registration(competitionId, me);
+            Assert.Equal(32, registration.I("CompetitionZoneId"));
+            Assert.Equal(new[] { me, 1004, me + 1 }, registration.Objects("Entries").Select(e => e.I("PassportId")));
+            Assert.Equal(70m, Account(me).M("AccountBalance"));
+
+            phone.Execute("menu navigation_competitions");
+            SelectEvent(phone, phone.Execute("wait"), "Links Threeball");
+            screen = phone.Execute("menu registerEvents");
+            Assert.Contains("\"You are registered for this event.\"", screen);
+            screen = phone.Execute("tap cancelRegistrationButton");
+            Assert.Contains("dialog: \"Cancel registration\" \"Do you want to cancel your registration?\"", screen);
+            phone.Execute("dialog positive");
+
+            Assert.IsType<MainActivity>(phone.Activity);
+            Assert.Null(Registration(competitionId, me));
+        }
+
+        [Fact]
+        public void TheZoneScreenListsTheZonesAndReturnsTheOneTapped()
+        {
+            var phone = AppFixture.SignIn("alice");
+            SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Summer Pairs");
+            phone.Execute("menu registerEvents");
+
+            var screen = phone.Execute("tap teeTimeCardView");
+            Assert.IsType<CompetitionsZoneFragment>(Content(phone));
+            var day = DateTime.Today.AddDays(9).ToString("dd/MM/yyyy");
+            Assert.Contains($"textZone (TextView) \"Zone 1\"\n          textZoneTime (TextView) \"From {day} 08:00 to {day} 11:00\"", screen);
+            Assert.Contains("\"Zone 2\"", screen);
+
+            screen = phone.Execute("row listView 1");
+            Assert.IsType<ClubEventDetailFragment>(Content(phone));
+            Assert.Contains("textViewBookTeeTime (TextView) \"Zone 2\"", screen);
+            Assert.Contains($"textViewBookTeeTimeDesc (TextView) \"From {day} 12:00 to {day} 15:00\"", screen);
+        }
+
+        /// <summary>A member of the club like alice, with a stored card and £100 on account there, that no other test uses.</summary>
+        private static int NewMember(int clubId)
+        {
+            var id = Store.NextId(Store.All("Members"), "PassportId");
+            var member = (JsonObject)Store.Member(1001).Copy();
+            member["PassportId"] = id;
+            member["UserName"] = UserName(id);
+            member["LastName"] = $"Member{id}";
+            member["Clubs"] = new JsonArray(new JsonObject { ["ClubId"] = clubId, ["MemberCode"] = $"M{id}", ["IsHomeClub"] = true, ["CategoryId"] = 1, ["Category"] = "Full" });
+            Store.Add("Members", member);
+            Store.Add("Accounts", new JsonObject
+            {
+                ["AccountUID"] = $"a{id}", ["PassportId"] = id, ["ClubId"] = clubId, ["AccountTypeDescription"] = "Members' account", ["DisplayName"] = "Bar card", ["AccountBalance"] = 100, ["Transactions"] = new JsonArray(),
+            });
+            return id;
+        }
+
+        private static string UserName(int passportId) => $"member{passportId}";
+
+        /// <summary>Taps Select on the first row of the event of that name.</summary>
+        private static void SelectEvent(Phone phone, string screen, string name)
+        {
+            var row = Regex.Matches(screen, @"row (\d+):(?:(?!row \d+:)[\s\S])*?textCompetitionName \(TextView\) ""([^""]*)""").First(m => m.Groups[2].Value == name).Groups[1].Value;
+            phone.Execute($"tap-row clubEventsRecycler {row} buttonSelect");
+        }
+
+        /// <summary>The "×" of each partner place, in place order.</summary>
+        private static List<Android.Views.View> RemoveLabels(Phone phone)
+        {
+            var labels = new List<Android.Views.View>();
+            void Walk(Android.Views.View view)
+            {
+                if (view is Android.Widget.TextView { Text: "×", IsShown: true })
+                    labels.Add(view);
+                if (view is Android.Views.ViewGroup group)
+                    for (var i = 0; i < group.ChildCount; i++)
+                        Walk(group.GetChildAt(i));
+            }
+            Walk(phone.Activity.Window.DecorView);
+            return labels;
+        }
+
+        private static JsonObject Registration(int competitionId, int passportId) =>
+            Store.All("Competitions").Find("CompetitionId", competitionId, "Competition").Objects("Registrations").SingleOrDefault(r => r.I("PassportId") == passportId);
+
+        private static JsonObject Account(int passportId) => Store.All("Accounts").Single(a => a.I("PassportId") == passportId);
+
+        private static AndroidX.Fragment.App.Fragment Content(Phone phone) =>
+            ((SecondaryActivity)phone.Activity).SupportFragmentManager.FindFragmentById(Host.ResourceTable.IdOf("id", "fragment_container"));
+
+        /// <summary>Runs the command, then waits for the app's background work until the screen meets the condition.</summary>
+        private static string Until(Phone phone, string command, Func<string, bool> done)
+        {
+            var screen = phone.Execute(command);
+            for (var i = 0; i < 50 && !done(screen); i++)
+            {
+                Thread.Sleep(100);
+                screen = phone.Execute("wait");
+            }
+            Assert.True(done(screen), $"after {command}:\n{screen}");
+            return screen;
+        }
+
+        private static int Count(string screen, string id) => Regex.Matches(screen, $"\\b{id} \\(").Count;
+    }
+}
