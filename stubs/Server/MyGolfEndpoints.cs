@@ -249,7 +249,7 @@ public static class MyGolfEndpoints
         var holes = gross.Select((g, i) =>
         {
             var strokes = Strokes(ch, nine && pars.Count == 18 ? (si[i] + 1) / 2 : si[i], gross.Count);
-            return new { HoleId = course.I("CourseId") * 100 + i + 1, HoleNo = i + 1, Par = pars[i], Distance = course.Ints("Lengths").ElementAt(i) * marker.I("LengthPercent") / 100, ActualGross = g, AdjustedGross = Math.Min(g, pars[i] + 2 + strokes), StrokesAllowed = strokes, StrokeNumber = si[i], Played = true };
+            return new { HoleId = course.I("CourseId") * 100 + i + 1, HoleNo = i + 1, HoleAlias = (i + 1).ToString(), Par = pars[i], Distance = course.Ints("Lengths").ElementAt(i) * marker.I("LengthPercent") / 100, ActualGross = g, AdjustedGross = Math.Min(g, pars[i] + 2 + strokes), StrokesAllowed = strokes, StrokeNumber = si[i], Played = true };
         }).ToList();
         var ags = holes.Sum(h => h.AdjustedGross);
         var rating = nine && pars.Count == 18 ? marker.M("CourseRating") / 2 : marker.M("CourseRating");
