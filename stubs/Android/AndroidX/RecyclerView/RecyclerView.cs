@@ -111,9 +111,10 @@ namespace AndroidX.RecyclerView.Widget
                 AddView(holder.ItemView);
                 _adapter.OnBindViewHolder(holder, position);
             }
-            // Android tells scroll listeners of a layout that changed the visible range, with no scroll.
-            foreach (var listener in _scrollListeners.ToArray())
-                listener.OnScrolled(this, 0, 0);
+            // Android tells scroll listeners of a layout that changed the visible range, with no scroll; a list not on screen is not laid out.
+            if (IsShown)
+                foreach (var listener in _scrollListeners.ToArray())
+                    listener.OnScrolled(this, 0, 0);
         }
 
         public abstract partial class Adapter : Java.Lang.Object

@@ -36,7 +36,19 @@ namespace AndroidX.Fragment.App
 
         public bool RetainInstance { get; set; }
 
-        public bool HasOptionsMenu { get; set; }
+        private bool _hasOptionsMenu;
+
+        /// <summary>A fragment on show that gets or gives up a menu makes the activity build its options menu again.</summary>
+        public bool HasOptionsMenu
+        {
+            get => _hasOptionsMenu;
+            set
+            {
+                _hasOptionsMenu = value;
+                if (IsAdded && !IsHidden)
+                    Activity?.InvalidateOptionsMenu();
+            }
+        }
 
         // Transitions are cosmetic.
         public Java.Lang.Object EnterTransition { get; set; }
@@ -80,6 +92,13 @@ namespace AndroidX.Fragment.App
         }
 
         public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
+
+        /// <summary>The activity's options menu holds the menus of its fragments: it is built again when one with a menu comes, goes, shows or hides.</summary>
+        internal void MenuChanged()
+        {
+            if (_hasOptionsMenu)
+                Activity?.InvalidateOptionsMenu();
+        }
 
         public string GetString(int resId) => Context.GetString(resId);
 
