@@ -108,6 +108,13 @@ namespace Device
                             throw new InvalidOperationException($"{Arg(1)} takes no swipe {args[1]} on that row");
                     });
                     break;
+                case "push":
+                    Host.Run(() => Push(line.Trim().Substring(4)));
+                    break;
+                case "notification":
+                    Host.Run(() => (Notifications.TryGetValue(int.Parse(Arg(1)), out var shown) ? shown : throw new ArgumentException($"no notification {Arg(1)}"))
+                        .ContentIntent?.Send());
+                    break;
                 case "snackbar":
                     Host.Run(Host.TapSnackbarAction);
                     break;
@@ -121,7 +128,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, key, row, hold, scroll, tap-row, swipe, snackbar, push, notification, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -139,6 +146,18 @@ namespace Device
             if (crash != null)
                 throw new InvalidOperationException("the app crashed: " + crash, crash);
             return Screen();
+        }
+
+        private static IDictionary<int, Notification> Notifications => NotificationManager.FromContext(Host.Application).Notifications;
+
+        /// <summary>A push message (data key=value pairs, values quoted when they hold spaces) handed to the app's messaging service, as Firebase does.</summary>
+        private static void Push(string data)
+        {
+            var type = Host.Application.GetType().Assembly.GetTypes().Single(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)));
+            var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
+            service.OnCreate();
+            service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(System.Text.RegularExpressions.Regex.Matches(data, "(\\w+)=(\"[^\"]*\"|\\S+)")
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'))));
         }
 
         private static int IdOf(string name) =>
@@ -257,6 +276,8 @@ namespace Device
                     text.AppendLine("toast: " + Host.Toast);
                 if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
+                foreach (var shown in Notifications)
+                    text.AppendLine($"notification {shown.Key}: \"{shown.Value.Title}\" \"{shown.Value.Text}\"{(shown.Value.ContentIntent == null ? "" : " (opens)")}");
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
             });
