@@ -1,5 +1,7 @@
+using System.Text.Json.Nodes;
 using Device;
 using SolsaVia.MyGolf.Mobile.UI;
+using SolsaVia.Server;
 using Xunit;
 
 namespace SolsaVia.MyGolf.Mobile.Tests
@@ -42,5 +44,21 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.IsType<MainActivity>(phone.Activity);
             return phone;
         }
+
+        /// <summary>A new member on the server (user name "member{id}", the seed password, no club), friends with the members given; for tests that change state.</summary>
+        public static int NewMember(string firstName, string lastName, params int[] friends)
+        {
+            var id = Store.NextId(Store.All("Members"), "PassportId");
+            Store.Add("Members", new JsonObject
+            {
+                ["PassportId"] = id, ["UserName"] = UserName(id), ["Password"] = Password, ["FirstName"] = firstName, ["LastName"] = lastName,
+                ["Gender"] = "Male", ["HandicapIndex"] = 18.2, ["Clubs"] = new JsonArray(),
+            });
+            foreach (var friend in friends)
+                Store.A("Friendships").Add(new JsonArray(id, friend));
+            return id;
+        }
+
+        public static string UserName(int passportId) => $"member{passportId}";
     }
 }
