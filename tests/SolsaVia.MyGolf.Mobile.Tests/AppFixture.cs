@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 using Device;
 using SolsaVia.MyGolf.Mobile.UI;
 using SolsaVia.Server;
@@ -26,18 +27,18 @@ namespace SolsaVia.MyGolf.Mobile.Tests
     {
         public const string Password = "golf1234";
 
-        /// <summary>Installs and starts the app; a new data folder unless one is given (a restart).</summary>
-        public static Phone Start(string dataDir = null)
+        /// <summary>Installs and starts the app; a new data folder unless one is given (a restart), the built manifest unless one is given.</summary>
+        public static Phone Start(string dataDir = null, string manifestPath = null)
         {
-            var phone = new Phone(dataDir ?? Directory.CreateTempSubdirectory("mygolf-").FullName);
+            var phone = new Phone(dataDir ?? Directory.CreateTempSubdirectory("mygolf-").FullName, manifestPath);
             phone.Boot();
             return phone;
         }
 
         /// <summary>Starts the app and signs in on the login screen; the main screen is then open.</summary>
-        public static Phone SignIn(string userName = "alice", string password = Password, string dataDir = null)
+        public static Phone SignIn(string userName = "alice", string password = Password, string dataDir = null, string manifestPath = null)
         {
-            var phone = Start(dataDir);
+            var phone = Start(dataDir, manifestPath);
             phone.Execute($"type userNameField {userName}");
             phone.Execute($"type passwordField {password}");
             phone.Execute("tap loginButton");
@@ -60,5 +61,16 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         public static string UserName(int passportId) => $"member{passportId}";
+
+        /// <summary>A copy of the app's manifest that names another country (another union's app).</summary>
+        public static string ManifestFor(string country)
+        {
+            var manifest = XDocument.Load(Path.Combine(System.AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            manifest.Descendants("meta-data").Single(m => ((string)m.Attribute(android + "name")).EndsWith(".country")).SetAttributeValue(android + "value", country);
+            var path = Path.Combine(Directory.CreateTempSubdirectory("mygolf-").FullName, "AndroidManifest.xml");
+            manifest.Save(path);
+            return path;
+        }
     }
 }

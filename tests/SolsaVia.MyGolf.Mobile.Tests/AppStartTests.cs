@@ -1,4 +1,3 @@
-using System.Xml.Linq;
 using Autofac;
 using Device;
 using SolsaVia.Environment.Configuration;
@@ -43,13 +42,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         [Fact]
         public void AManifestNamingAnotherCountryGetsThatCountrysConfigurator()
         {
-            var manifest = XDocument.Load(Path.Combine(System.AppContext.BaseDirectory, "Properties", "AndroidManifest.xml"));
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            manifest.Descendants("meta-data").Single(m => ((string)m.Attribute(android + "name")).EndsWith(".country")).SetAttributeValue(android + "value", "Scotland");
-            var path = Path.Combine(DataDir(), "AndroidManifest.xml");
-            manifest.Save(path);
-
-            var phone = new Phone(DataDir(), path);
+            var phone = new Phone(DataDir(), AppFixture.ManifestFor("Scotland"));
             phone.Boot();
 
             Assert.Equal(Country.Scotland, BaseApp.Profile.Country);

@@ -212,6 +212,23 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void AnEventRegistrationOnTheDashboardCreatesAScorecard()
+        {
+            // England's app books tee times, so its dashboard has the bookings segment.
+            var phone = AppFixture.SignIn("alice", manifestPath: AppFixture.ManifestFor("England"));
+            var screen = phone.Execute("tap-row dashboard_recycler_view 1 button_segment_bookings");
+            Assert.Contains("button_segment_bookings", screen);
+
+            phone.Execute("row dashboard_recycler_view 3");
+            screen = phone.Execute("tap dialogFragmentManageBookingCreateScorecard");
+
+            var secondary = Assert.IsType<SecondaryActivity>(phone.Activity);
+            Assert.IsType<MemberScorecardDetailFragment>(secondary.SupportFragmentManager.FindFragmentByTag(typeof(MemberScorecardDetailFragment).FullName));
+            Assert.Equal("3003", secondary.Intent.GetStringExtra("solsavia.eventRegistrationId"));
+            Assert.Equal("1", secondary.Intent.GetStringExtra("solsavia.scorecard.restrictedToClubId"));
+        }
+
+        [Fact]
         public void AboutAndTheInAppWebPage()
         {
             var phone = AppFixture.SignIn("alice");
