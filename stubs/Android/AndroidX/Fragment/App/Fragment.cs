@@ -38,7 +38,7 @@ namespace AndroidX.Fragment.App
 
         private bool _hasOptionsMenu;
 
-        /// <summary>A fragment on show that gets or gives up a menu makes the activity build its options menu again.</summary>
+        /// <summary>A fragment on show that gets or gives up a menu makes the activity build its options menu again (transactions do it for fragments that come and go).</summary>
         public bool HasOptionsMenu
         {
             get => _hasOptionsMenu;
@@ -92,13 +92,6 @@ namespace AndroidX.Fragment.App
         }
 
         public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-
-        /// <summary>The activity's options menu holds the menus of its fragments: it is built again when one with a menu comes, goes, shows or hides.</summary>
-        internal void MenuChanged()
-        {
-            if (_hasOptionsMenu)
-                Activity?.InvalidateOptionsMenu();
-        }
 
         public string GetString(int resId) => Context.GetString(resId);
 

@@ -123,7 +123,6 @@ namespace AndroidX.Fragment.App
             fragment.Container = containerId == 0 ? null : FindContainer(containerId);
             _fragments.Add(fragment);
             Move(fragment, _state);
-            fragment.MenuChanged();
         }
 
         /// <summary>A &lt;fragment&gt; of a layout: created in place, its view made at once.</summary>
@@ -147,7 +146,6 @@ namespace AndroidX.Fragment.App
             if (!_fragments.Contains(fragment))
                 return;
             fragment.IsRemoving = true;
-            fragment.MenuChanged();
             Move(fragment, 0);
             _fragments.Remove(fragment);
             fragment.Manager = null;
@@ -158,7 +156,6 @@ namespace AndroidX.Fragment.App
             if (fragment.IsHidden == hidden)
                 return;
             fragment.IsHidden = hidden;
-            fragment.MenuChanged();
             if (fragment.View != null)
                 fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
             fragment.OnHiddenChanged(hidden);
