@@ -111,6 +111,13 @@ namespace Device
                             throw new InvalidOperationException($"{Arg(1)} takes no swipe {args[1]} on that row");
                     });
                     break;
+                case "push":
+                    Host.Run(() => Push(line.Trim().Substring(4)));
+                    break;
+                case "notification":
+                    Host.Run(() => (Notifications.TryGetValue(int.Parse(Arg(1)), out var shown) ? shown : throw new ArgumentException($"no notification {Arg(1)}"))
+                        .ContentIntent?.Send());
+                    break;
                 case "snackbar":
                     Host.Run(Host.TapSnackbarAction);
                     break;
@@ -124,7 +131,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, row, hold, scroll, tap-row, swipe, snackbar, push, notification, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -144,6 +151,18 @@ namespace Device
             return Screen();
         }
 
+        private static IDictionary<int, Notification> Notifications => NotificationManager.FromContext(Host.Application).Notifications;
+
+        /// <summary>A push message (data key=value pairs, values quoted when they hold spaces) handed to the app's messaging service, as Firebase does.</summary>
+        private static void Push(string data)
+        {
+            var type = Host.Application.GetType().Assembly.GetTypes().Single(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)));
+            var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
+            service.OnCreate();
+            service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(System.Text.RegularExpressions.Regex.Matches(data, "(\\w+)=(\"[^\"]*\"|\\S+)")
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'))));
+        }
+
         private static int IdOf(string name) =>
             name == "home" ? Android.Resource.Id.Home : Host.ResourceTable.IdOf("id", name) is var id && id != 0 ? id : throw new ArgumentException($"no id named {name}");
 
@@ -151,7 +170,7 @@ namespace Device
         private static T Find<T>(string name) where T : View
         {
             var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
-            var view = root.FindViewById(IdOf(name)) as T;
+            var view = (Shown(root, IdOf(name)) ?? root.FindViewById(IdOf(name))) as T;
             if (view == null || !view.IsShown)
                 throw new InvalidOperationException($"no {name} on screen");
             if (!view.Enabled)
@@ -178,6 +197,10 @@ namespace Device
                     foreach (var inner in Descendants(group.GetChildAt(i)))
                         yield return inner;
         }
+
+        /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
+        private static View Shown(View view, int id) =>
+            view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
 
         private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");
 
@@ -280,6 +303,8 @@ namespace Device
                     text.AppendLine("toast: " + Host.Toast);
                 if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
+                foreach (var shown in Notifications)
+                    text.AppendLine($"notification {shown.Key}: \"{shown.Value.Title}\" \"{shown.Value.Text}\"{(shown.Value.ContentIntent == null ? "" : " (opens)")}");
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
             });
@@ -297,8 +322,9 @@ namespace Device
             if (name?.StartsWith("android:") == true)
                 name = null;
             var content = view is TextView field && field.Text.Length > 0 ? $" \"{field.Text}\""
-                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\""
-                : view is Android.Webkit.WebView { Url: not null } web ? $" {web.Url}" : "";
+                : view is AndroidX.AppCompat.Widget.Toolbar { Title.Length: > 0 } toolbar ? $" \"{toolbar.Title}\"" : "";
+            if (view is Android.Webkit.WebView web && web.Url != null)
+                content = $" {web.Url} \"{System.Text.RegularExpressions.Regex.Replace(web.PageText ?? "", @"(<[^>]*>|\s)+", " ").Trim()}\"";
             if (name != null || content.Length > 0)
             {
                 var states = new List<string>();

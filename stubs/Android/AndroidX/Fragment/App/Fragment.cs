@@ -36,7 +36,19 @@ namespace AndroidX.Fragment.App
 
         public bool RetainInstance { get; set; }
 
-        public bool HasOptionsMenu { get; set; }
+        private bool _hasOptionsMenu;
+
+        /// <summary>A fragment on show that gets or gives up a menu makes the activity build its options menu again (transactions do it for fragments that come and go).</summary>
+        public bool HasOptionsMenu
+        {
+            get => _hasOptionsMenu;
+            set
+            {
+                _hasOptionsMenu = value;
+                if (IsAdded && !IsHidden)
+                    Activity?.InvalidateOptionsMenu();
+            }
+        }
 
         // Transitions are cosmetic.
         public Java.Lang.Object EnterTransition { get; set; }
