@@ -86,6 +86,9 @@ namespace Device
                 case "scroll":
                     Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
                     break;
+                case "tap-text":
+                    Host.Run(() => TapText(line.Trim().Substring(8).Trim()));
+                    break;
                 case "tap-row":
                     Host.Run(() =>
                     {
@@ -108,6 +111,13 @@ namespace Device
                             throw new InvalidOperationException($"{Arg(1)} takes no swipe {args[1]} on that row");
                     });
                     break;
+                case "push":
+                    Host.Run(() => Push(line.Trim().Substring(4)));
+                    break;
+                case "notification":
+                    Host.Run(() => (Notifications.TryGetValue(int.Parse(Arg(1)), out var shown) ? shown : throw new ArgumentException($"no notification {Arg(1)}"))
+                        .ContentIntent?.Send());
+                    break;
                 case "snackbar":
                     Host.Run(Host.TapSnackbarAction);
                     break;
@@ -121,7 +131,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, type, key, row, hold, scroll, tap-row, swipe, snackbar, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, row, hold, scroll, tap-row, swipe, snackbar, push, notification, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -141,6 +151,18 @@ namespace Device
             return Screen();
         }
 
+        private static IDictionary<int, Notification> Notifications => NotificationManager.FromContext(Host.Application).Notifications;
+
+        /// <summary>A push message (data key=value pairs, values quoted when they hold spaces) handed to the app's messaging service, as Firebase does.</summary>
+        private static void Push(string data)
+        {
+            var type = Host.Application.GetType().Assembly.GetTypes().Single(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)));
+            var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
+            service.OnCreate();
+            service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(System.Text.RegularExpressions.Regex.Matches(data, "(\\w+)=(\"[^\"]*\"|\\S+)")
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'))));
+        }
+
         private static int IdOf(string name) =>
             name == "home" ? Android.Resource.Id.Home : Host.ResourceTable.IdOf("id", name) is var id && id != 0 ? id : throw new ArgumentException($"no id named {name}");
 
@@ -154,6 +176,26 @@ namespace Device
             if (!view.Enabled)
                 throw new InvalidOperationException($"{name} is disabled");
             return view;
+        }
+
+        /// <summary>A tap on the view showing that text (such as a row built without an id): the nearest view that takes clicks gets it.</summary>
+        private static void TapText(string text)
+        {
+            var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
+            var view = Descendants(root).FirstOrDefault(v => v is TextView field && field.IsShown && field.Text == text) ?? throw new InvalidOperationException($"no \"{text}\" on screen");
+            for (; view != null; view = view.Parent as View)
+                if (view.Enabled && view.PerformClick())
+                    return;
+            throw new InvalidOperationException($"\"{text}\" takes no tap");
+        }
+
+        private static IEnumerable<View> Descendants(View view)
+        {
+            yield return view;
+            if (view is ViewGroup group)
+                for (var i = 0; i < group.ChildCount; i++)
+                    foreach (var inner in Descendants(group.GetChildAt(i)))
+                        yield return inner;
         }
 
         /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
@@ -261,6 +303,8 @@ namespace Device
                     text.AppendLine("toast: " + Host.Toast);
                 if (Host.Snackbar != null && (Host.SnackbarActivity == null || Host.SnackbarActivity == Host.TopActivity))
                     text.AppendLine("snackbar: " + Host.Snackbar + (Host.SnackbarAction != null ? $" [{Host.SnackbarAction}]" : ""));
+                foreach (var shown in Notifications)
+                    text.AppendLine($"notification {shown.Key}: \"{shown.Value.Title}\" \"{shown.Value.Text}\"{(shown.Value.ContentIntent == null ? "" : " (opens)")}");
                 if (Host.ExternalIntents.Count > 0)
                     text.AppendLine("opened outside: " + Host.ExternalIntents.Last());
             });
