@@ -126,7 +126,7 @@ public static class ScorecardEndpoints
         g.On("GET", "markers", r => HomeMembership(r.Me) is { } h ? Markers(Club(h.I("ClubId")).Objects("Courses")) : new { ErrorMessage = "You are not a member of a club." });
         g.On("POST", "list-markers", r =>
         {
-            var courses = Club(r.Body.I("ClubId")).Objects("Courses").Where(c => (r.Body.In("CourseId") is not { } id || c.I("CourseId") == id)
+            var courses = Club(r.Body.I("ClubId")).Objects("Courses").Where(c => (r.Body.In("CourseId") is not > 0 || c.I("CourseId") == r.Body.I("CourseId"))
                 && (r.Body.B("IncludeOffCourseFacilities") || !All("FacilityTypes").First(f => f.I("FacilityTypeId") == c.I("FacilityTypeId")).B("OffCourse")));
             return Markers(courses);
         });

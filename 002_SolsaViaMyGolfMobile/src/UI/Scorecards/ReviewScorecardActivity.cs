@@ -76,7 +76,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 return;
             }
 
-            new InputTextAlertDialogFragment(GetString(Resource.String.review_reject_reason), GetString(Resource.String.default_hint_enter_information))
+            new InputTextAlertDialogFragment(GetString(Resource.String.review_reject_reason), GetString(Resource.String.review_reject_hint))
                 .SetPositiveButton(GetString(Resource.String.review_reject))
                 .SetPositiveButtonClickedHandler(args => _ = SendVerificationAsync(false, args.Remarks))
                 .Show(SupportFragmentManager, RejectReasonDialog);

@@ -49,7 +49,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _viewPager.PageSelected += async (s, e) =>
             {
                 // The page shown gets the scores entered on the other holes.
-                ((ScoreEntryPageFragment)_adapter.GetItem(e.Position)).RefreshUI();
+                (SupportFragmentManager.FindFragmentByTag($"android:switcher:{_viewPager.Id}:{e.Position}") as ScoreEntryPageFragment)?.RefreshUI();
                 await SaveScore();
             };
 

@@ -206,12 +206,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     var filterByCourseId = Activity._courseId;
 
                     // A null nine-hole filter keeps both kinds of marker. True keeps only 9-hole
-                    // markers and false keeps only 18-hole ones. A null course id keeps every
-                    // course.
+                    // markers and false keeps only 18-hole ones. No course id (null or 0) keeps every
+                    // course; the competition rounds' markers still apply.
                     FilteredMarkers =
                         MarkersResponse?.Markers.Where(m =>
                             (!filterByNineHoles.HasValue || filterByNineHoles.Value && m.IsNineHole || !filterByNineHoles.Value && !m.IsNineHole) &&
-                            (!filterByCourseId.HasValue || filterByCourseId.GetValueOrDefault(-1) == m.CourseId) && (FilterByMarkerIds == null || FilterByMarkerIds.Count == 0 || FilterByMarkerIds.Contains(m.MarkerId.Value))
+                            (filterByCourseId.GetValueOrDefault() <= 0 || filterByCourseId == m.CourseId) && (FilterByMarkerIds == null || FilterByMarkerIds.Count == 0 || FilterByMarkerIds.Contains(m.MarkerId.Value))
                         ).ToList();
                 }
                 finally

@@ -60,7 +60,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             }
             else
             {
-                holder.ItemView.FindViewById<TextView>(Resource.Id.cardFooterText).Text = string.Join("\n", _errorMessages.Values);
+                var footerText = holder.ItemView.FindViewById<TextView>(Resource.Id.cardFooterText);
+                footerText.Text = string.Join("\n", _errorMessages.Values);
+                footerText.Visibility = ViewStates.Visible;
             }
         }
 
