@@ -37,15 +37,16 @@ public static class TeeBookingEndpoints
         {
             var club = Club(r.Body.I("ClubId"));
             var course = r.Body.In("CourseId") is { } id ? Course(id) : club.Objects("Courses").First();
+            // Days whose tee sheet is open list tee times (Normal); later days take auto-bookings (Open).
             var last = DateTime.Today.AddDays(club["TeeTimes"].I("DaysAhead"));
             var from = new[] { r.Body.Dn("FromDate")?.Date ?? DateTime.Today, DateTime.Today }.Max();
-            var to = new[] { r.Body.Dn("ToDate")?.Date ?? last, last }.Min();
+            var to = r.Body.Dn("ToDate")?.Date ?? last;
             var dates = Enumerable.Range(0, Math.Max(0, (to - from).Days + 1)).Select(d => from.AddDays(d))
-                .Select(d => new { Date = Date(d), Open = FindSlots(r, club, course, d, 1, false, false).Count > 0 }).ToList();
+                .Select(d => new { Day = d, Date = Date(d), Open = d > last }).ToList();
             return new
             {
                 BookingDates = dates.Select(d => new { d.Date, Status = d.Open ? "Open" : "Normal" }),
-                SuggestedDates = dates.Where(d => d.Open).Take(r.Body.In("RequiredSuggestionCount") ?? 3).Select(d => new { d.Date, Type = "Booking" }),
+                SuggestedDates = dates.Where(d => !d.Open && FindSlots(r, club, course, d.Day, 1, false, false).Count > 0).Take(r.Body.In("RequiredSuggestionCount") ?? 3).Select(d => new { d.Date, Type = "Booking" }),
             };
         });
         g.On("POST", "search-slots", r =>
@@ -82,7 +83,7 @@ public static class TeeBookingEndpoints
             var (lines, total, previous) = Charges(r, slot);
             return new
             {
-                Entries = lines, BookingFee = total - previous, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = r.User != null && Club(slot.I("ClubId"))["TeeTimes"].B("AllowMultiplePayees"),
+                Entries = lines, BookingFee = 0m, PreviousPayments = previous, TicketId = r.Body.In("TicketId"), AllowMultiplePayees = r.User != null && Club(slot.I("ClubId"))["TeeTimes"].B("AllowMultiplePayees"),
                 // The booker ("ME"), or a member playing in the booking (keyed by their place), may pay a player's fee.
                 EligiblePayees = r.User == null ? [] : Players(r.Body).Where(p => p.S("Name") != "Cancel" && p.B("PlayerChecked") && MemberOrNull(p.In("ChargePlayerId")) is { } m && m != r.User)
                     .Select(p => (key: p.I("PlayerNum").ToString(), no: p.I("PlayerNum"), m: Member(p.I("ChargePlayerId")))).Prepend((key: "ME", no: 0, m: r.Me))

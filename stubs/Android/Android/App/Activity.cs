@@ -43,7 +43,20 @@ namespace Android.App
 
         public bool IsDestroyed => Destroyed;
 
-        public string Title { get; set; }
+        private string _title;
+
+        /// <summary>The window's title (an AppCompat action bar shows it).</summary>
+        public string Title
+        {
+            get => _title;
+            set
+            {
+                _title = value;
+                OnTitleChanged();
+            }
+        }
+
+        internal virtual void OnTitleChanged() { }
 
         public void SetTitle(int titleId) => Title = GetString(titleId);
 
@@ -129,7 +142,12 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
 
-        public void InvalidateOptionsMenu() => _optionsMenu = null;
+        /// <summary>As on Android, a shown activity builds its menu again on the UI loop.</summary>
+        public void InvalidateOptionsMenu()
+        {
+            _optionsMenu = null;
+            Looper.MainLooper.Post(() => { if (State == 3 && _optionsMenu == null) _ = OptionsMenu; });
+        }
 
         /// <summary>The options menu, built when first needed after each invalidation.</summary>
         internal Menu OptionsMenu
@@ -188,6 +206,7 @@ namespace Android.App
             OnResume();
             State = 3;
             MoveFragments(4);
+            InvalidateOptionsMenu();
         }
 
         internal void PerformPause()
