@@ -178,26 +178,6 @@ namespace Device
             return view;
         }
 
-        /// <summary>A tap on the view showing that text (such as a row built without an id): the nearest view that takes clicks gets it.</summary>
-        private static void TapText(string text)
-        {
-            var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity?.Window.DecorView ?? throw new InvalidOperationException("no screen");
-            var view = Descendants(root).FirstOrDefault(v => v is TextView field && field.IsShown && field.Text == text) ?? throw new InvalidOperationException($"no \"{text}\" on screen");
-            for (; view != null; view = view.Parent as View)
-                if (view.Enabled && view.PerformClick())
-                    return;
-            throw new InvalidOperationException($"\"{text}\" takes no tap");
-        }
-
-        private static IEnumerable<View> Descendants(View view)
-        {
-            yield return view;
-            if (view is ViewGroup group)
-                for (var i = 0; i < group.ChildCount; i++)
-                    foreach (var inner in Descendants(group.GetChildAt(i)))
-                        yield return inner;
-        }
-
         /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
         private static View Shown(View view, int id) =>
             view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
