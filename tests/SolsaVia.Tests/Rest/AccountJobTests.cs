@@ -73,8 +73,10 @@ public class AccountJobTests
         await Assert.ThrowsAsync<ApiServiceException>(() => accounts.ApplyAccountTopup("a1001-bar", 5m, false, false, None));
 
         var state = await accounts.ApplyAccountTopup("a1001-bar", 20m, false, false, None);
-        Assert.StartsWith("https://localhost:5001/payment/", state.PaymentGatewayUri);
+        Assert.StartsWith("https://127.0.0.1:5001/gateway/", state.PaymentGatewayUri);
         Assert.Equal(before, await Balance());
+        await Assert.ThrowsAnyAsync<ServiceException>(() => accounts.CompleteAccountTopup("a1001-bar", state.PaymentGatewayUri, null, None));
+        await Session.PayAtGatewayAsync(state.PaymentGatewayUri);
 
         await accounts.CompleteAccountTopup("a1001-bar", state.PaymentGatewayUri, null, None);
         Assert.Equal(before + 20, await Balance());

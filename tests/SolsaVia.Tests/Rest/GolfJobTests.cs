@@ -75,12 +75,13 @@ public class GolfJobTests
                 new() { Index = 2, Booked = true, PlayerFirstName = "Gareth", PlayerLastName = "Guest", PlayerGender = Gender.Male },
             },
         };
-        Assert.Equal(50f, (await tee.CalculateBookingFeeAsync(booking, None)).Fee);
+        Assert.Equal(50f, (await tee.CalculateBookingFeeAsync(booking, None)).Entries.Sum(e => e.Amount * e.Quantity));
 
         var state = await tee.SaveBookingAsync(booking, false, None);
         Assert.True(state.IsPaymentRequired && !state.Confirmed);
         Assert.Empty((await tee.GetTimeslotAsync(slot.Id, null, None)).Entries);
 
+        await Session.PayAtGatewayAsync(state.PaymentGatewayUri);
         state = await tee.SaveBookingAsync(booking, state.PaymentGatewayUri, state.Signature, None);
         Assert.True(state.Confirmed);
         var (bookings, _, _, _) = await tee.GetBookingsAndSuggestionsAsync(1, 3, None);

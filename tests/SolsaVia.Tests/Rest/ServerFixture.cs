@@ -66,6 +66,14 @@ public class Session : SecurityManager, IAppContext
         return session;
     }
 
+    /// <summary>Pays on the payment gateway's page as its user does: posts a card in its form.</summary>
+    public static async Task PayAtGatewayAsync(string gatewayUrl)
+    {
+        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        using var card = new FormUrlEncodedContent(new Dictionary<string, string> { ["CardNumber"] = "4242424242424242", ["Expiry"] = "12/30", ["Cvc"] = "123" });
+        Assert.Equal(System.Net.HttpStatusCode.Redirect, (await http.PostAsync(gatewayUrl, card)).StatusCode);
+    }
+
     public override async Task<LoginResult> LoginAsync(string userName, string password, CancellationToken cancellationToken)
     {
         SetSession(userName, await Auth.AuthenticateAsync(userName, password, cancellationToken));
