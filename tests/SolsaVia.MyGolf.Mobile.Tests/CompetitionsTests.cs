@@ -185,6 +185,56 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains($"textViewBookTeeTimeDesc (TextView) \"From {day} 12:00 to {day} 15:00\"", screen);
         }
 
+        [Fact]
+        public void APostedScoreShowsItsHolesNinesAndTotal()
+        {
+            var me = NewMember(1);
+            NewScore(me);
+            var phone = AppFixture.SignIn(UserName(me));
+
+            var screen = phone.Execute("tap-text 89");
+            Assert.IsType<UI.Scores.ScorecardActivity>(phone.Activity);
+            Assert.Contains("core_score_course_text_view (TextView) \"Bay Course\"", screen);
+            Assert.Contains("core_score_hole_no_text_view (TextView) \"1\"\n          core_score_par_text_view (TextView) \"4\"", screen);
+            Assert.Contains("core_score_hole_no_text_view (TextView) \"Out\"\n          core_score_par_text_view (TextView) \"36\"", screen);
+            Assert.Contains("core_score_hole_no_text_view (TextView) \"In\"\n          core_score_par_text_view (TextView) \"35\"", screen);
+            Assert.Matches("core_score_par_text_view \\(TextView\\) \"71\"\\n.*\\n\\s+core_score_hole_text_view \\(TextView\\) \"89\"", screen);
+            Assert.Equal(18 + 2, Count(screen, "core_score_hole_no_text_view"));
+        }
+
+        [Fact]
+        public void ACommentIsAddedEditedAndDeletedButNotWhenEmpty()
+        {
+            var me = NewMember(1);
+            var score = NewScore(me);
+            var phone = AppFixture.SignIn(UserName(me));
+            phone.Execute("tap-text 89");
+
+            phone.Execute("type core_comment_comment_text_view  ");
+            var screen = phone.Execute("key core_comment_comment_text_view");
+            Assert.Contains("core_header_title_text_view (TextView) \"0 comments\"", screen);
+            Assert.Empty(score.Objects("Comments"));
+
+            phone.Execute("type core_comment_comment_text_view Great back nine");
+            screen = phone.Execute("key core_comment_comment_text_view");
+            Assert.Contains("core_header_title_text_view (TextView) \"1 comments\"", screen);
+            Assert.Equal("Great back nine", score.Objects("Comments").Single().S("MessageText"));
+
+            phone.Execute("tap-row score_recycler_view 24 core_comment_edit_button");
+            phone.Execute("type core_comment_comment_edit_text Great front nine");
+            screen = phone.Execute("key core_comment_comment_edit_text");
+            Assert.Contains("core_comment_comment_text_view (TextView) \"Great front nine\"", screen);
+            Assert.Equal("Great front nine", score.Objects("Comments").Single().S("MessageText"));
+
+            screen = phone.Execute("tap-row score_recycler_view 24 core_comment_delete_button");
+            Assert.Contains("\"0 comments\"", screen);
+            Assert.Contains("snackbar: Comment deleted [Undo]", screen);
+            Assert.Single(score.Objects("Comments"));
+            Thread.Sleep(3500);
+            phone.Execute("wait");
+            Assert.Empty(score.Objects("Comments"));
+        }
+
         /// <summary>A member of the club like alice, with a stored card and £100 on account there, that no other test uses.</summary>
         private static int NewMember(int clubId)
         {
@@ -201,6 +251,13 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             });
             return id;
         }
+
+        /// <summary>A posted score on Bay Course (par 71), a bogey at every hole: 45 out, 44 in, 89.</summary>
+        private static JsonObject NewScore(int passportId) => Store.Add("Scores", new JsonObject
+        {
+            ["ScoreId"] = Store.NextId(Store.All("Scores"), "ScoreId"), ["PassportId"] = passportId, ["PlayDate"] = Store.Date(DateTime.Today.AddDays(-1)), ["MarkerId"] = 112, ["HandicapIndex"] = 12.4,
+            ["Gross"] = new JsonArray(5, 5, 4, 6, 5, 5, 4, 5, 6, 5, 4, 5, 6, 5, 5, 4, 5, 5),
+        });
 
         private static string UserName(int passportId) => $"member{passportId}";
 
