@@ -178,6 +178,10 @@ namespace Device
             return view;
         }
 
+        /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
+        private static View Shown(View view, int id) =>
+            view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
+
         /// <summary>A tap on the view showing that text (such as a row built without an id): the nearest view that takes clicks gets it.</summary>
         private static void TapText(string text)
         {
@@ -197,10 +201,6 @@ namespace Device
                     foreach (var inner in Descendants(group.GetChildAt(i)))
                         yield return inner;
         }
-
-        /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
-        private static View Shown(View view, int id) =>
-            view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
 
         private static IRows List(string name) => Find<View>(name) as IRows ?? throw new InvalidOperationException($"{name} is not a list");
 
