@@ -348,7 +348,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         [Fact]
         public void TermsAndConditionsInAWebView()
         {
-            var phone = AppFixture.SignIn("alice");
+            var phone = AppFixture.SignIn(AppFixture.UserName(NewClubMember("Terms", "Reader")));
             phone.Execute("menu navigation_scorecards");
             phone.Execute("tap manage_scorecard_button");
             var screen = phone.Execute("tap termsText");
