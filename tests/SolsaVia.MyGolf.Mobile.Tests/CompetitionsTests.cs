@@ -235,6 +235,51 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Empty(score.Objects("Comments"));
         }
 
+        [Fact]
+        public void AHolesStatisticsAreEditedWithTheClubPickedAndSaved()
+        {
+            var me = NewMember(1);
+            var card = (JsonObject)Store.All("Scorecards").Single(c => c.I("Id") == 7001).Copy();
+            card["Id"] = Store.NextId(Store.All("Scorecards"), "Id");
+            card["PassportId"] = me;
+            card["Entries"][0]["PassportId"] = me;
+            card["HoleStats"] = new JsonArray(new JsonObject
+            {
+                ["ScoreHoleStatId"] = Store.NextId(Store.All("Scorecards").SelectMany(c => c.Objects("HoleStats")), "ScoreHoleStatId"), ["ScorecardId"] = card.I("Id"), ["HoleIndex"] = 1,
+                ["Putts"] = 2, ["FairwayHit"] = true, ["FairwayClub"] = "Driver", ["GreenHit"] = true,
+            });
+            Store.Add("Scorecards", card);
+            var phone = AppFixture.SignIn(UserName(me));
+            phone.Execute("menu navigation_scorecards");
+            phone.Execute("tap-text Bay Course, Red, 18 holes");
+            phone.Execute("tap summaryStatsTab");
+
+            var screen = phone.Execute("row summaryRecyclerView 2");
+            Assert.IsType<UI.Stats.EditHoleStatFragment>(Content(phone));
+            Assert.Contains("fragment_scorecard_hole_number (TextView) \"1st\"", screen);
+            Assert.Contains("fragment_scorecard_par (TextView) \"Par 4\"", screen);
+            Assert.Contains("fairway_club_used_button (Button) \"Driver\"", screen);
+            screen = phone.Execute("tap fairway_club_used_button");
+            Assert.IsType<UI.Stats.ClubTypesFragment>(Content(phone));
+            Assert.Contains("scorecard_cluboption_title (TextView) \"7 iron\"", screen);
+            screen = phone.Execute("row addscore_clubmap_recycler 1");
+            Assert.Contains("fairway_club_used_button (Button) \"7 iron\"", screen);
+
+            // The server refuses as many putts as strokes (4 on this hole).
+            phone.Execute("tap putt_plus_button");
+            phone.Execute("tap putt_plus_button");
+            screen = phone.Execute("menu menu_save");
+            Assert.Contains("snackbar: Putts must be fewer than the strokes taken on the hole.", screen);
+            phone.Execute("tap putt_minus_button");
+            screen = phone.Execute("menu menu_save");
+
+            Assert.IsType<UI.Scorecards.ScorecardSummaryActivity>(phone.Activity);
+            Assert.Matches("hole \\(TextView\\) \"1\"[^\\n]*\\n(.*\\n){2}\\s+putts \\(TextView\\) \"3\"", screen);
+            var stat = card.Objects("HoleStats").Single();
+            Assert.Equal(3, stat.I("Putts"));
+            Assert.Equal("7 iron", stat.S("FairwayClub"));
+        }
+
         /// <summary>A member of the club like alice, with a stored card and £100 on account there, that no other test uses.</summary>
         private static int NewMember(int clubId)
         {

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using SolsaVia.Core.Entities.Scorecards;
 using SolsaVia.MyGolf.Mobile.Utils;
 using SolsaVia.Services;
+using SolsaVia.Utils;
 using UnauthorizedAccessException = SolsaVia.Services.UnauthorizedAccessException;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
@@ -21,6 +22,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
     [Activity(Theme = "@style/Theme.MyGolf")]
     public class ScorecardSummaryActivity : SubActivity
     {
+        private const int EditHoleStatRequest = 1;
         private int _scorecardId;
         private Scorecard _scorecard;
         private ScorecardSummaryAdapter _adapter;
@@ -61,6 +63,18 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             ShowScorecard();
         }
 
+        protected override async void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+
+            // A saved hole statistic: the card is loaded again to show it.
+            if (requestCode == EditHoleStatRequest && resultCode == Result.Ok && data.GetBooleanExtra(IntentConstants.ForceRefresh, false))
+            {
+                await LoadScorecardAsync();
+                ShowScorecard();
+            }
+        }
+
         private async Task LoadScorecardAsync()
         {
             try
@@ -94,6 +108,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
         private void OnHoleClicked(object sender, ScorecardSummaryAdapter.ItemClickedEventArgs e)
         {
+            // A hole of the statistics opens its statistics for editing.
+            if (_tabRadioGroup.CheckedRadioButtonId == Resource.Id.summaryStatsTab)
+            {
+                StartActivityForResult(new Intent(this, typeof(SecondaryActivity))
+                    .PutExtra(IntentConstants.Scorecard, JsonConvert.SerializeObject(_scorecard))
+                    .PutExtra(IntentConstants.ScoreHoleStat, JsonConvert.SerializeObject(ScorecardUtils.GetScoreHoleStatByHoleIndex(_scorecard, e.HoleIndex)))
+                    .PutExtra("ContentFragment", typeof(Stats.EditHoleStatFragment).FullName), EditHoleStatRequest);
+                return;
+            }
+
             var data = new Intent()
                 .PutExtra(IntentConstants.NavigateToScoreEntry, true)
                 .PutExtra(IntentConstants.HoleIndex, e.HoleIndex)
