@@ -84,10 +84,10 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
-        public void RegisteringWithATeeTimeLocksTheLastChosenAndPaysByTheStoredCard()
+        public void RegisteringWithATeeTimeLocksTheLastChosenAndPaysByANewCard()
         {
-            var me = NewMember(1);
-            var phone = AppFixture.SignIn(UserName(me));
+            var me = NewMember(1, "Teetime", balance: 1, storedCard: false);
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
             SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Spring Medal");
             phone.Execute("menu registerEvents");
 
@@ -100,22 +100,29 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("textViewBookTeeTime (TextView) \"Tee off at 10:00\"", screen);
 
             screen = phone.Execute("tap payButton");
-            Assert.Contains("dialog: \"Payment method\"", screen);
             Assert.Contains("totalFeeText (TextView) \"£ 5\"", screen);
-            phone.Execute("row paymentMethodList 0");
+            screen = phone.Execute("row paymentMethodList 0");
+            Assert.Contains("snackbar: There is not enough money in your account.", screen);
+            phone.Execute("tap payButton");
+            screen = phone.Execute("dialog Pay by new card");
+            Assert.Contains("\"Card payment Pay £5.00 Pay\"", screen);
+            var web = (Android.Webkit.WebView)phone.Activity.FindViewById(Host.ResourceTable.IdOf("id", "web_view"));
+            Host.Run(() => web.PostUrl(web.Url, System.Text.Encoding.ASCII.GetBytes("Holder=T+Teetime&CardNumber=4242424242424242&Expiry=12/30&Cvc=123")));
+            phone.Execute("wait");
 
             Assert.IsType<MainActivity>(phone.Activity);
             var registration = Registration(501, me);
             Assert.True(registration.B("Paid"));
             Assert.Equal(10, TeeBookingEndpoints.SlotById(registration.I("TimeSlotId")).D("SlotDateTime").Hour);
-            Assert.Equal(100m, Account(me).M("AccountBalance"));
+            Assert.Equal(1m, Account(me).M("AccountBalance"));
         }
 
         [Fact]
-        public void RegisteringWithAZoneAndPartnersPaysOnAccountAndCanBeCancelled()
+        public void RegisteringWithAZoneAndPartnersPaysByTheStoredCardAndCanBeCancelled()
         {
-            var me = NewMember(3);
-            var partner = Store.Name(Store.Member(NewMember(3)));
+            var me = NewMember(3, "Threeball");
+            var partnerId = NewMember(3, "Partner");
+            var partner = Store.Name(Store.Member(partnerId));
             var competitionId = Store.NextId(Store.All("Competitions"), "CompetitionId");
             Store.Add("Competitions", new JsonObject
             {
@@ -126,7 +133,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
                     new JsonObject { ["CompetitionZoneId"] = 31, ["ZoneNo"] = 1, ["StartTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(8)), ["EndTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(10)) },
                     new JsonObject { ["CompetitionZoneId"] = 32, ["ZoneNo"] = 2, ["StartTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(12)), ["EndTime"] = Store.Date(DateTime.Today.AddDays(12).AddHours(14)) }),
             });
-            var phone = AppFixture.SignIn(UserName(me));
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
             SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Links Threeball");
             phone.Execute("menu registerEvents");
             phone.Execute("tap teeTimeCardView");
@@ -147,12 +154,13 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             screen = phone.Execute("tap payButton");
             Assert.Contains("player (TextView) \"Dylan Hughes\"", screen);
             Assert.Contains("totalFeeText (TextView) \"£ 30\"", screen);
-            phone.Execute("row paymentMethodList 1");
+            phone.Execute("row paymentMethodList 0");
 
             var registration = Registration(competitionId, me);
+            Assert.True(registration.B("Paid"));
             Assert.Equal(32, registration.I("CompetitionZoneId"));
-            Assert.Equal(new[] { me, 1004, me + 1 }, registration.Objects("Entries").Select(e => e.I("PassportId")));
-            Assert.Equal(70m, Account(me).M("AccountBalance"));
+            Assert.Equal(new[] { me, 1004, partnerId }, registration.Objects("Entries").Select(e => e.I("PassportId")));
+            Assert.Equal(100m, Account(me).M("AccountBalance"));
 
             phone.Execute("menu navigation_competitions");
             SelectEvent(phone, phone.Execute("wait"), "Links Threeball");
@@ -190,7 +198,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         {
             var me = NewMember(1);
             NewScore(me);
-            var phone = AppFixture.SignIn(UserName(me));
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
 
             var screen = phone.Execute("tap-text 89");
             Assert.IsType<UI.Scores.ScorecardActivity>(phone.Activity);
@@ -207,7 +215,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         {
             var me = NewMember(1);
             var score = NewScore(me);
-            var phone = AppFixture.SignIn(UserName(me));
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
             phone.Execute("tap-text 89");
 
             phone.Execute("type core_comment_comment_text_view  ");
@@ -249,7 +257,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
                 ["Putts"] = 2, ["FairwayHit"] = true, ["FairwayClub"] = "Driver", ["GreenHit"] = true,
             });
             Store.Add("Scorecards", card);
-            var phone = AppFixture.SignIn(UserName(me));
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
             phone.Execute("menu navigation_scorecards");
             phone.Execute("tap-text Bay Course, Red, 18 holes");
             phone.Execute("tap summaryStatsTab");
@@ -280,19 +288,17 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Equal("7 iron", stat.S("FairwayClub"));
         }
 
-        /// <summary>A member of the club like alice, with a stored card and £100 on account there, that no other test uses.</summary>
-        private static int NewMember(int clubId)
+        /// <summary>A member of the club with money on account there and, unless told otherwise, a stored card.</summary>
+        private static int NewMember(int clubId, string lastName = "Entrant", decimal balance = 100, bool storedCard = true)
         {
-            var id = Store.NextId(Store.All("Members"), "PassportId");
-            var member = (JsonObject)Store.Member(1001).Copy();
-            member["PassportId"] = id;
-            member["UserName"] = UserName(id);
-            member["LastName"] = $"Member{id}";
-            member["Clubs"] = new JsonArray(new JsonObject { ["ClubId"] = clubId, ["MemberCode"] = $"M{id}", ["IsHomeClub"] = true, ["CategoryId"] = 1, ["Category"] = "Full" });
-            Store.Add("Members", member);
+            var id = AppFixture.NewMember("Event", lastName);
+            var member = Store.Member(id);
+            member["Clubs"] = new JsonArray(new JsonObject { ["ClubId"] = clubId, ["MemberCode"] = $"M{id}", ["IsHomeClub"] = true });
+            if (storedCard)
+                member["Card"] = Store.Member(1001)["Card"].Copy();
             Store.Add("Accounts", new JsonObject
             {
-                ["AccountUID"] = $"a{id}", ["PassportId"] = id, ["ClubId"] = clubId, ["AccountTypeDescription"] = "Members' account", ["DisplayName"] = "Bar card", ["AccountBalance"] = 100, ["Transactions"] = new JsonArray(),
+                ["AccountUID"] = $"a{id}", ["PassportId"] = id, ["ClubId"] = clubId, ["AccountTypeDescription"] = "Members' account", ["DisplayName"] = "Bar card", ["AccountBalance"] = balance, ["Transactions"] = new JsonArray(),
             });
             return id;
         }
@@ -303,8 +309,6 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             ["ScoreId"] = Store.NextId(Store.All("Scores"), "ScoreId"), ["PassportId"] = passportId, ["PlayDate"] = Store.Date(DateTime.Today.AddDays(-1)), ["MarkerId"] = 112, ["HandicapIndex"] = 12.4,
             ["Gross"] = new JsonArray(5, 5, 4, 6, 5, 5, 4, 5, 6, 5, 4, 5, 6, 5, 5, 4, 5, 5),
         });
-
-        private static string UserName(int passportId) => $"member{passportId}";
 
         /// <summary>Taps Select on the first row of the event of that name.</summary>
         private static void SelectEvent(Phone phone, string screen, string name)
