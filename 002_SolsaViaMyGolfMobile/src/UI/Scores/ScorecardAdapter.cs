@@ -374,7 +374,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
                     }
                     else if (commentAge.TotalDays < 2)
                     {
-                        holder_.DateTextView.SetText(Resource.String.components_time_formatter_just_now);
+                        holder_.DateTextView.SetText(Resource.String.notifications_yesterday);
                     }
                     else if (commentAge.TotalDays < 7)
                     {
