@@ -98,6 +98,20 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void AFreeEventIsRegisteredFromTheSaveMenuWithoutPayment()
+        {
+            var me = NewMember(2, "Champion");
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
+            phone.Execute("menu navigation_competitions");
+            SelectEvent(phone, phone.Execute("tap-text Championship"), "Club Championship");
+            phone.Execute("menu registerEvents");
+
+            phone.Execute("menu menu_save");
+            Assert.IsType<MainActivity>(phone.Activity);
+            Assert.Equal(me, Registration(503, me).Objects("Entries").Single().I("PassportId"));
+        }
+
+        [Fact]
         public void RegisteringWithATeeTimeLocksTheLastChosenAndPaysByANewCard()
         {
             var me = NewMember(1, "Teetime", balance: 1, storedCard: false);
