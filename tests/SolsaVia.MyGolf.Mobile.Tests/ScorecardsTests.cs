@@ -210,7 +210,8 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         [Fact]
         public void TheRoundIsSignedAndSubmittedWithARegisteredAttester()
         {
-            var phone = Scorecards("fionn");
+            // England's profile asks for the attester's passport id, so the attester is searched for.
+            var phone = Scorecards("fionn", SignInWithEnglandsProfile("fionn"));
             phone.Execute($"row scorecardsRecyclerView {Row("scorecardsRecyclerView", "Parkland Course")}");
             for (var hole = 1; hole < 18; hole++)
                 phone.Execute("tap button_next");

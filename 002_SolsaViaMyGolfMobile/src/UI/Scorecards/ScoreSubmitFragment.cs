@@ -152,9 +152,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             if (((MyGolfAppFeatures)((App)Activity.Application).ComponentContext.Resolve<IDroidConfigurator>().Profile.Features).RequireAttesterPassportId)
             {
                 attesterLayout.Visibility = ViewStates.Gone;
+                _attesterText.Click += OnAttesterTextClicked;
                 _attesterText.Visibility = ViewStates.Visible;
             }
-            _attesterText.Click += OnAttesterTextClicked;
 
             _competitionsRecyclerView = _rootView.FindViewById<RecyclerView>(Resource.Id.competitions_recycler_view);
             _competitionsRecyclerView.AddItemDecoration(new BookingEntryDividerItemDecoration(Context));

@@ -24,6 +24,7 @@ namespace SolsaVia.Environment.Configuration.Profiles
             PlayerStats = true,
             MyAccount = true,
             EnableCasualGolfers = true,
+            RequireAttesterPassportId = true,
             MemberSearchRules = new PublicMemberSearchRules
             {
                 SearchWithinHomeClubRestriction = SearchRestriction.ByMemberNameOnly,
