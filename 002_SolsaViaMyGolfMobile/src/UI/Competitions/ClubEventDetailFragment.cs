@@ -537,6 +537,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             // Keeps the first menu item so progress and status binding can hide or show it. It
             // stays null until the menu is prepared, which the `?.` calls allow for.
             _saveMenuItem = menu.GetItem(0);
+            if (_clubEvent != null)
+                _saveMenuItem.SetVisible(_clubEvent.AllowRegistration && !_clubEvent.Registered);
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
@@ -750,9 +752,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
             _regViewGroup.Visibility = _clubEvent.AllowRegistration || _clubEvent.Registered ? ViewStates.Visible : ViewStates.Gone;
             _termsServiceButton.Visibility = _regViewGroup.Visibility;
-            // Save appears only while registration is allowed and not yet done. This call requires
-            // the menu item to be prepared already.
-            _saveMenuItem!.SetVisible(_clubEvent.AllowRegistration && !_clubEvent.Registered);
+            // Save appears only while registration is allowed and not yet done. A detail that
+            // arrives before the menu is prepared leaves this to OnPrepareOptionsMenu.
+            _saveMenuItem?.SetVisible(_clubEvent.AllowRegistration && !_clubEvent.Registered);
         }
 
         public void OnWorkerStarting()
