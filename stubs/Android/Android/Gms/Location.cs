@@ -98,17 +98,25 @@ namespace Android.Gms.Location
         public LocationResult Result { get; }
     }
 
-    /// <summary>Updates tell each callback whether there is a fix and, when there is, deliver it once.</summary>
+    /// <summary>Updates tell each callback whether there is a fix and, when there is, deliver it once. As with Play services, each call completes later on the UI loop, never at once.</summary>
     public partial class FusedLocationProviderClient : Java.Lang.Object
     {
         private readonly List<LocationCallback> _callbacks = new List<LocationCallback>();
 
-        public Task<Android.Locations.Location> GetLastLocationAsync() => Task.FromResult(Host.Location);
+        private static Task<T> Later<T>(T result)
+        {
+            var completion = new TaskCompletionSource<T>();
+            Looper.MainLooper.Post(() => completion.SetResult(result));
+            return completion.Task;
+        }
+
+        public Task<Android.Locations.Location> GetLastLocationAsync() => Later(Host.Location);
 
         public Task RequestLocationUpdatesAsync(LocationRequest request, LocationCallback callback, Looper looper)
         {
             _callbacks.Add(callback);
             var location = Host.Location;
+            var registered = Later(true);
             Looper.MainLooper.Post(() =>
             {
                 if (!_callbacks.Contains(callback))
@@ -117,13 +125,13 @@ namespace Android.Gms.Location
                 if (location != null)
                     callback.OnLocationResult(new LocationResult(new List<Android.Locations.Location> { location }));
             });
-            return Task.CompletedTask;
+            return registered;
         }
 
         public Task RemoveLocationUpdatesAsync(LocationCallback callback)
         {
             _callbacks.Remove(callback);
-            return Task.CompletedTask;
+            return Later(true);
         }
     }
 }
