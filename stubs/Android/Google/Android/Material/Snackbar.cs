@@ -80,7 +80,7 @@ namespace Google.Android.Material.Snackbar
             return this;
         }
 
-        /// <summary>Replaces the snackbar on screen; it goes after its duration (short 1.5 s, long 2.75 s, or the milliseconds given).</summary>
+        /// <summary>Replaces the snackbar on screen; it goes after its duration (short 1.5 s, long 2.75 s, or the milliseconds given), counted from when the screen has settled, as a user sees it.</summary>
         public void Show()
         {
             Current?.Dismissed(BaseCallback.DismissEventConsecutive);
@@ -93,7 +93,12 @@ namespace Google.Android.Material.Snackbar
             if (_duration == LengthIndefinite || millis < 0)
                 return;
             var looper = Looper.MainLooper;
-            System.Threading.Tasks.Task.Delay(millis).ContinueWith(_ => looper.Post(() => Dismissed(BaseCallback.DismissEventTimeout)));
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                looper.WaitIdle(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(30));
+                await System.Threading.Tasks.Task.Delay(millis);
+                looper.Post(() => Dismissed(BaseCallback.DismissEventTimeout));
+            });
         }
 
         public void Dismiss() => Dismissed(BaseCallback.DismissEventManual);
