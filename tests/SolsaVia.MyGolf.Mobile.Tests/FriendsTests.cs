@@ -97,7 +97,16 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             screen = Until(phone, "key player_search_edit_text", s => s.Contains("Zebedee Quillfeather"));
             Assert.Contains("player_search_result_friend (Button) \"Add friend\"", screen);
 
-            screen = Until(phone, "tap-row player_search_recycler_view 2 player_search_result_friend", s => s.Contains("friend request was sent"));
+            // With a location fix the dashboard behind the tabs puts no "location not known" snackbar over the confirmation.
+            Android.StandIn.Host.Location = new Android.Locations.Location("gps") { Latitude = 51.48, Longitude = -3.18 };
+            try
+            {
+                screen = Until(phone, "tap-row player_search_recycler_view 2 player_search_result_friend", s => s.Contains("friend request was sent"));
+            }
+            finally
+            {
+                Android.StandIn.Host.Location = null;
+            }
             Assert.IsType<MainActivity>(phone.Activity);
             Assert.Contains("snackbar: A friend request was sent to Zebedee Quillfeather.", screen);
             Assert.Contains(Store.All("FriendRequests"), r => r.I("From") == me && r.I("To") == player);
