@@ -41,8 +41,8 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var phone = Start(dataDir, manifestPath);
             phone.Execute($"type userNameField {userName}");
             phone.Execute($"type passwordField {password}");
-            phone.Execute("tap loginButton");
-            Assert.IsType<MainActivity>(phone.Activity);
+            var screen = phone.Execute("tap loginButton");
+            Assert.True(phone.Activity is MainActivity, screen);
             return phone;
         }
 

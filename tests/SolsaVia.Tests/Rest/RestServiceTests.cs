@@ -1,4 +1,6 @@
+using System.Reflection;
 using SolsaVia.Services;
+using SolsaVia.Services.Rest;
 using Xunit;
 
 namespace SolsaVia.Tests.Rest;
@@ -54,5 +56,26 @@ public class RestServiceTests
         session.GuestMode = true;
         await Assert.ThrowsAsync<SolsaVia.Services.UnauthorizedAccessException>(() => users.GetUserProfileAsync(CancellationToken.None));
         Assert.Equal(1, session.Renewals);
+    }
+
+    [Fact]
+    public async Task CallsInParallelPutTheTokenInTheHeaderOnce()
+    {
+        // A service's calls share its client; after sign-in, two that find the app token there both set the user's.
+        var session = await Session.SignInAsync("carys");
+        var ensure = typeof(RestService).GetMethod("EnsureAuthorizationHeader", BindingFlags.NonPublic | BindingFlags.Instance);
+        var client = typeof(RestService).GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Instance);
+        for (var i = 0; i < 5000; i++)
+        {
+            var users = session.Users;
+            var headers = ((HttpClient)client.GetValue(users)).DefaultRequestHeaders;
+            headers.Authorization = new("Bearer", "the-app-token-of-an-earlier-call");
+            var call = ensure.CreateDelegate<Func<Task>>(users);
+            var go = new ManualResetEventSlim();
+            var calls = Enumerable.Range(0, 2).Select(_ => Task.Run(() => { go.Wait(); return call(); })).ToArray();
+            go.Set();
+            await Task.WhenAll(calls);
+            Assert.Single(headers.GetValues("Authorization"));
+        }
     }
 }

@@ -57,7 +57,8 @@ namespace SolsaVia.Services.Rest
         /// </summary>
         private async Task<string> PostWithAppTokenAsync(string apiMethod, object parameters, CancellationToken cancellationToken)
         {
-            Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", SecurityToken);
+            lock (Client.DefaultRequestHeaders)
+                Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", SecurityToken);
 
             using (var response = await PostJsonContent(apiMethod, JsonConvert.SerializeObject(parameters), cancellationToken))
             {

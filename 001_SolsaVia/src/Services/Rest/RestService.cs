@@ -86,6 +86,9 @@ namespace SolsaVia.Services.Rest
                         identity.IsAuthenticated ? identity.AccessToken.RawData : SecurityToken;
 
             // If accessToken came from the identity object, but the headers hasn't been set, set it. We need this for inbound guest users.
+            // Calls run in parallel on one client, and two writers at once can leave the token in
+            // the header twice, which the server refuses.
+            lock (Client.DefaultRequestHeaders)
             if (Client.DefaultRequestHeaders.Authorization?.Parameter != token)
             {
                 Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", token);
