@@ -3,12 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using Android.App;
 using Android.Content;
 using Android.StandIn;
 using Android.Views;
+using Android.Views.InputMethods;
 using Android.Widget;
 
 namespace Device
@@ -81,7 +83,11 @@ namespace Device
                     Host.Run(() => List(Arg(1)).Rows[Position(Arg(1), Arg(2))].PerformLongClick());
                     break;
                 case "key":
-                    Host.Run(() => { var field = Find<TextView>(Arg(1)); field.OnEditorAction(field.ImeOptions); });
+                    Host.Run(() => { var field = Find<TextView>(Arg(1)); field.OnEditorAction(ImeActionOf(field)); });
+                    break;
+                case "location":
+                    Host.Location = Arg(1) == "off" ? null : new Android.Locations.Location("gps")
+                        { Latitude = double.Parse(Arg(1), CultureInfo.InvariantCulture), Longitude = double.Parse(Arg(2), CultureInfo.InvariantCulture) };
                     break;
                 case "scroll":
                     Host.Run(() => (Find<View>(Arg(1)) as AndroidX.RecyclerView.Widget.RecyclerView ?? throw new InvalidOperationException($"{Arg(1)} does not scroll")).ScrollBy(0, 1));
@@ -131,7 +137,7 @@ namespace Device
                     Host.Run(() => PressDialog(line.Trim().Substring(7).Trim()));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, row, hold, scroll, tap-row, swipe, snackbar, push, notification, menu, back, dialog, wait)");
+                    throw new ArgumentException($"unknown command {words[0]} (screen, tap, tap-text, type, key, location, row, hold, scroll, tap-row, swipe, snackbar, push, notification, menu, back, dialog, wait)");
             }
             return Settle();
         }
@@ -181,6 +187,16 @@ namespace Device
         /// <summary>The view of that id that is on screen (pages of a pager repeat their ids).</summary>
         private static View Shown(View view, int id) =>
             view.Id == id && view.IsShown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => Shown(group.GetChildAt(i), id)).FirstOrDefault(v => v != null) : null;
+
+        /// <summary>The action id that the keyboard's action key sends, as Android gives it: the field's action without its flag bits; none set is Next when a text field follows, else Done.</summary>
+        private static ImeAction ImeActionOf(TextView field)
+        {
+            var action = (ImeAction)((int)field.ImeOptions & 0xff);
+            if (action != 0)
+                return action;
+            var root = Host.Dialogs.LastOrDefault()?.Window.DecorView ?? Host.TopActivity.Window.DecorView;
+            return Descendants(root).OfType<EditText>().Where(v => v.IsShown && v.Enabled).SkipWhile(v => v != field).Skip(1).Any() ? ImeAction.Next : ImeAction.Done;
+        }
 
         /// <summary>A tap on the view showing that text (such as a row built without an id): the nearest view that takes clicks gets it.</summary>
         private static void TapText(string text)
