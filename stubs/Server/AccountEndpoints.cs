@@ -129,6 +129,7 @@ public static class AccountEndpoints
         {
             ["ClubId"] = c.I("ClubId"), ["Name"] = Club(c.I("ClubId")).S("Name"), ["IsHomeClub"] = c.B("IsHomeClub"), ["MemberCode"] = c.S("MemberCode"),
             ["MembershipCategory"] = new JsonObject { ["CategoryId"] = c.I("CategoryId"), ["Name"] = c.S("Category") }, ["DisplayQRCode"] = false,
+            ["MemberCodeImageBase64"] = Db.S("MemberCodeImage"),
         }).ToArray()),
     };
 

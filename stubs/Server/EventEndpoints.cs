@@ -107,7 +107,7 @@ public static class EventEndpoints
         var main = reg?.Objects("Entries").FirstOrDefault(e => e.In("PassportId") == r.MyId);
         object Rec(JsonObject e) => new
         {
-            PassportId = e.I("PassportId"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Email = e.S("Email"), Gender = e.S("Gender") ?? "Unknown", HandicapIndex = e.Mn("HandicapIndex"),
+            PassportId = e.I("PassportId"), Name = $"{e.S("FirstName")} {e.S("LastName")}", Email = e.S("Email") ?? MemberOrNull(e.In("PassportId"))?.S("Email"), Gender = e.S("Gender") ?? "Unknown", HandicapIndex = e.Mn("HandicapIndex"),
             MemberCode = MemberOrNull(e.In("PassportId")) is { } m ? m.S("CentralMemberCode") : null, RegistrationId = reg?.I("RegistrationId"), IsBooked = e.In("TimeSlotEntryId") != null,
         };
         return new
@@ -115,7 +115,7 @@ public static class EventEndpoints
             ClubEvent = new
             {
                 CompetitionId = c.I("CompetitionId"), CompetitionRoundId = round.I("CompetitionRoundId"), Name = c.S("Name"), ClubId = c.I("ClubId"), ClubName = Club(c.I("ClubId")).S("Name"),
-                CompetitionType = c.S("CompetitionType"), RoundDate = round.S("RoundDate"), AllowRegistration = Open(c, round), AutoEntry = c.B("AutoEntry"), Registered = reg != null,
+                CompetitionType = c.S("CompetitionType"), RoundDate = round.S("RoundDate"), AllowRegistration = Open(c, round), AutoEntry = c.B("AutoEntry"), Registered = reg != null && Due(reg) == 0,
                 RegistrationClosed = !Open(c, round), EntryFee = c.M("EntryFee"),
             },
             MainPlayer = Rec(main ?? Entry(me, null)), AdditionalPlayers = reg?.Objects("Entries").Where(e => e != main).Select(Rec) ?? [],

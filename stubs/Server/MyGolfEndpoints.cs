@@ -67,7 +67,7 @@ public static class MyGolfEndpoints
             {
                 Scores = list.Skip((Math.Max(1, r.Body.I("PageIndex")) - 1) * size).Take(size).Select(s => ScoreView(s, r.MyId)),
                 TotalScoreCount = list.Count,
-                HolesFilter = list.Select(s => s.Ints("Gross").Count()).Distinct().Order(),
+                HolesFilter = Scores(pid, null, null, false).Select(s => s.Ints("Gross").Count()).Distinct().Order(),
             };
         });
         foreach (var verb in new[] { "GET", "POST" })

@@ -359,10 +359,14 @@ public static class TeeBookingEndpoints
         var suggestions = club == null || !club.B("HasTBP") ? [] : Enumerable.Range(1, 7)
             .SelectMany(d => FindSlots(r, club, club.Objects("Courses").First(), DateTime.Today.AddDays(d), 2, false, false).Take(1)).Take(count ?? 3)
             .Select(s => new { Club = ClubView(club), Course = CourseView(Course(s.I("CourseId"))), SlotDateTime = s.S("SlotDateTime"), NumberOfPlayersAllowed = Free(s), TimeSlotId = s.I("TimeSlotId"), StartTee = 1, ConfidenceFactor = 0.5 });
+        // The days just past the tee sheet's window take auto-bookings, from the club's members (as CanCreateAutoBooking): each day's window of tee times.
+        var rules = club?["TeeTimes"];
+        var autoSuggestions = club == null || !club.B("HasTBP") || !IsMemberAt(r.Me, club.I("ClubId")) ? [] : Enumerable.Range(rules.I("DaysAhead") + 1, count ?? 3).Select(d => DateTime.Today.AddDays(d))
+            .Select(d => new { Club = ClubView(club), Course = CourseView(club.Objects("Courses").First()), MinimumDateTime = Date(d + TimeSpan.Parse(rules.S("First"))), MaximumDateTime = Date(d + TimeSpan.Parse(rules.S("Last"))), NumberOfPlayersAllowed = rules.I("Players") });
         return new
         {
             Bookings = mine.Select(s => BookingView(s, r.User)), AutoBookings = All("AutoBookings").Where(a => a.I("OwnerPassportId") == r.MyId),
-            BookingSuggestions = suggestions, AutoBookingSuggestions = new JsonArray(), EventRegistrations = registrations,
+            BookingSuggestions = suggestions, AutoBookingSuggestions = autoSuggestions, EventRegistrations = registrations,
         };
     }
 

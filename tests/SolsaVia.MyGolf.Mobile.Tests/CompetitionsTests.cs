@@ -82,6 +82,16 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void TheSecondRoundOfAnEventIsSelectedAndOpened()
+        {
+            var phone = AppFixture.SignIn("alice");
+            SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Summer Pairs", 1);
+
+            var screen = phone.Execute("menu registerEvents");
+            Assert.Contains($"Starts {DateTime.Today.AddDays(10).ToString("dddd d MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture)}\"", screen);
+        }
+
+        [Fact]
         public void TheDashboardOpensAnEventWithoutItsRound()
         {
             var phone = AppFixture.SignIn("alice");
@@ -95,6 +105,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("\"You are registered for this event.\"", screen);
             Assert.Contains("cancelRegistrationButton", screen);
             Assert.Contains("\"Bryn Davies\"", screen);
+            Assert.Contains("Email: alice.morgan@example.com\"", screen);
         }
 
         [Fact]
@@ -131,6 +142,9 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("totalFeeText (TextView) \"£ 5\"", screen);
             screen = phone.Execute("row paymentMethodList 0");
             Assert.Contains("snackbar: There is not enough money in your account.", screen);
+            // Not paid yet: the detail opened again still offers to pay.
+            phone.Execute("back");
+            Assert.Contains("\"Registration is open.\"", phone.Execute("menu registerEvents"));
             phone.Execute("tap payButton");
             screen = phone.Execute("dialog Pay by new card");
             Assert.Contains("\"Card payment Pay £5.00 Pay\"", screen);
@@ -272,6 +286,27 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void TwoCommentsDeletedOneAfterTheOtherAreBothDeleted()
+        {
+            var me = NewMember(1);
+            var score = NewScore(me);
+            var phone = AppFixture.SignIn(AppFixture.UserName(me));
+            phone.Execute("tap-text 89");
+            foreach (var text in new[] { "First", "Second" })
+            {
+                phone.Execute($"type core_comment_comment_text_view {text}");
+                phone.Execute("key core_comment_comment_text_view");
+            }
+
+            phone.Execute("tap-row score_recycler_view 24 core_comment_delete_button");
+            var screen = phone.Execute("tap-row score_recycler_view 24 core_comment_delete_button");
+            Assert.Contains("\"0 comments\"", screen);
+            Thread.Sleep(3500);
+            phone.Execute("wait");
+            Assert.Empty(score.Objects("Comments"));
+        }
+
+        [Fact]
         public void AHolesStatisticsAreEditedWithTheClubPickedAndSaved()
         {
             var me = NewMember(1);
@@ -338,10 +373,10 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             ["Gross"] = new JsonArray(5, 5, 4, 6, 5, 5, 4, 5, 6, 5, 4, 5, 6, 5, 5, 4, 5, 5),
         });
 
-        /// <summary>Taps Select on the first row of the event of that name.</summary>
-        private static void SelectEvent(Phone phone, string screen, string name)
+        /// <summary>Taps Select on the first row (or the one after as many given) of the event of that name.</summary>
+        private static void SelectEvent(Phone phone, string screen, string name, int skip = 0)
         {
-            var row = Regex.Matches(screen, @"row (\d+):(?:(?!row \d+:)[\s\S])*?textCompetitionName \(TextView\) ""([^""]*)""").First(m => m.Groups[2].Value == name).Groups[1].Value;
+            var row = Regex.Matches(screen, @"row (\d+):(?:(?!row \d+:)[\s\S])*?textCompetitionName \(TextView\) ""([^""]*)""").Where(m => m.Groups[2].Value == name).ElementAt(skip).Groups[1].Value;
             phone.Execute($"tap-row clubEventsRecycler {row} buttonSelect");
         }
 

@@ -190,6 +190,19 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void AFriendRequestShowsInAnInboxWithNoMessages()
+        {
+            var me = NewMember("Quiet", "Member");
+            // The request without its message, as after that message was deleted.
+            Store.Add("FriendRequests", new JsonObject { ["FriendRequestId"] = Store.NextId(Store.All("FriendRequests"), "FriendRequestId"), ["From"] = NewMember("Only", "Request"), ["To"] = me });
+            var phone = AppFixture.SignIn(UserName(me));
+
+            var screen = phone.Execute("menu nav_notifications");
+            Assert.Contains("textview_notification_friend_request_name (TextView) \"Only Request\"", screen);
+            Assert.DoesNotContain("noDataText", screen);
+        }
+
+        [Fact]
         public void MessageCategoriesAreSwitchedOffAndOn()
         {
             var me = NewMember("Settings", "Member");

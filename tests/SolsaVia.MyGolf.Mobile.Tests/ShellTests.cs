@@ -44,6 +44,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.StartsWith("[MainActivity]", screen);
             Assert.Contains("text_account (TextView) \"Alice Morgan\"", screen);
             Assert.Contains("text_email (TextView) \"alice\"", screen);
+            Assert.Contains("nav_digitalmembercard \"Digital membership card\"", screen);
         }
 
         [Fact]
@@ -160,6 +161,9 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("button_filter_holes (Button) \"9 holes\"", screen);
             Assert.Contains("text_total_scores (TextView) \"Scores: 1\"", screen);
             Assert.Contains("date_textView (TextView) \"24 Nov", screen);
+            // The holes on offer are still those of all the member's scores.
+            Assert.Contains("\"18 Holes\"", phone.Execute("tap-row dashboard_recycler_view 1 button_filter_holes"));
+            phone.Execute("back");
 
             screen = phone.Execute("tap-row dashboard_recycler_view 1 button_filter_facility_type");
             Assert.Contains("clubTypeCourseName (TextView) \"Par 3 course\"", screen);

@@ -45,13 +45,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
         public class ItemChangedEventArgs : EventArgs
         {
-            public ItemChangedEventArgs(int id, int clubId)
+            public ItemChangedEventArgs(int id, int competitionRoundId, int clubId)
             {
                 Id = id;
+                CompetitionRoundId = competitionRoundId;
                 ClubId = clubId;
             }
 
             public int Id { get; set; }
+
+            public int CompetitionRoundId { get; set; }
 
             public int ClubId { get; set; }
         }
@@ -190,11 +193,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             }
         }
 
-        public bool IsAlreadySelectedEvent(int competitionId)
+        public bool IsAlreadySelectedEvent(int competitionId, int competitionRoundId)
         {
-            // Matches by competition id, so a detail counts as selected even if it is a different
-            // instance.
-            return ClubEventDetails.Any(x => x.Id == competitionId);
+            // Matches by competition and round id, so a detail counts as selected even if it is a
+            // different instance, and each round of a competition is selected on its own.
+            return ClubEventDetails.Any(x => x.Id == competitionId && x.CompetitionRoundId == competitionRoundId);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -229,11 +232,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                     // click handler reads them back at click time instead of holding a captured
                     // event.
                     viewHolder.SelectButton.SetTag(Resource.Id.ClubEventId, clubEvent.Id);
+                    viewHolder.SelectButton.SetTag(Resource.Id.CompetitionRoundId, clubEvent.CompetitionRoundId);
                     viewHolder.SelectButton.SetTag(Resource.Id.ClubId, clubEvent.ClubId);
-                    // Selection is looked up by competition id in ClubEventDetails rather than
-                    // stored on the event, so rebinding after that list changes refreshes the
-                    // button.
-                    SetSelected(viewHolder, IsAlreadySelectedEvent(clubEvent.Id), clubEvent.AutoEntry);
+                    // Selection is looked up by competition and round id in ClubEventDetails
+                    // rather than stored on the event, so rebinding after that list changes
+                    // refreshes the button.
+                    SetSelected(viewHolder, IsAlreadySelectedEvent(clubEvent.Id, clubEvent.CompetitionRoundId), clubEvent.AutoEntry);
                     // Runs after SetSelected so a disabled button's grey colours override the
                     // selected colours.
                     AllowSelect(viewHolder, !clubEvent.DisableSelect);
@@ -241,9 +245,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             }
         }
 
-        private void OnItemChanged(int id, int clubId)
+        private void OnItemChanged(int id, int competitionRoundId, int clubId)
         {
-            this.ItemChanged?.Invoke(this, new ItemChangedEventArgs(id, clubId));
+            this.ItemChanged?.Invoke(this, new ItemChangedEventArgs(id, competitionRoundId, clubId));
         }
 
         private void SetSelected(ClubEventViewHolder viewHolder, bool selected, bool autoEntry = false)
@@ -381,14 +385,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
         class ClubEventViewHolder : RecyclerView.ViewHolder
         {
-            readonly Action<int, int> _onItemChanged;
+            readonly Action<int, int, int> _onItemChanged;
             public TextView EventPriceTextView { get; }
             public TextView CompetitionNameTextView { get; }
             public TextView ClubNameTextView { get; }
             public TextView CompetitionTypeTextView { get; }
             public Button SelectButton { get; }
             public TextView DateTextView { get; }
-            public ClubEventViewHolder(View itemView, Action<int, int> handler) : base(itemView)
+            public ClubEventViewHolder(View itemView, Action<int, int, int> handler) : base(itemView)
             {
                 _onItemChanged = handler;
                 CompetitionNameTextView = itemView.FindViewById<TextView>(Resource.Id.textCompetitionName);
@@ -408,8 +412,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                 // Unboxing as int requires the tag set in OnBindViewHolder to be an int; a tag
                 // from a different type would throw here.
                 var id = (int)currButton.GetTag(Resource.Id.ClubEventId);
+                var competitionRoundId = (int)currButton.GetTag(Resource.Id.CompetitionRoundId);
                 var clubId = (int)currButton.GetTag(Resource.Id.ClubId);
-                _onItemChanged(id, clubId);
+                _onItemChanged(id, competitionRoundId, clubId);
             }
         }
 

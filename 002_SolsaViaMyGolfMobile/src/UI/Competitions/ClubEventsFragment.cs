@@ -132,10 +132,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         private void Adapter_ItemChanged(object sender, ClubEventsAdapter.ItemChangedEventArgs e)
         {
             var adapter = CreateAdapterIfNeeded();
-            // First() throws if the id is missing from the loaded events.
-            var selectedEvent = _workerFragment.ClubEvents.First(c => c.Id == e.Id);
+            // First() throws if the round is missing from the loaded events.
+            var selectedEvent = _workerFragment.ClubEvents.First(c => c.Id == e.Id && c.CompetitionRoundId == e.CompetitionRoundId);
             
-            var alreadySelected = adapter.IsAlreadySelectedEvent(selectedEvent.Id);
+            var alreadySelected = adapter.IsAlreadySelectedEvent(selectedEvent.Id, selectedEvent.CompetitionRoundId);
 
             // If unselect
             if (alreadySelected)
@@ -150,13 +150,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                 if (!selectedEvent.AutoEntry)
                 {
                     adapter.ClubEventDetails.Remove(
-                        adapter.ClubEventDetails.First(x => x.Id == selectedEvent.Id));
+                        adapter.ClubEventDetails.First(x => x.Id == selectedEvent.Id && x.CompetitionRoundId == selectedEvent.CompetitionRoundId));
                 }
                 // Unselect an Auto Entry when no other standard competition is selected for that date
                 else if (selectedEvent.AutoEntry && !removeParentCompetition)
                 {
                     adapter.ClubEventDetails.Remove(
-                        adapter.ClubEventDetails.First(x => x.Id == selectedEvent.Id));
+                        adapter.ClubEventDetails.First(x => x.Id == selectedEvent.Id && x.CompetitionRoundId == selectedEvent.CompetitionRoundId));
                 }
 
                 // Remove any Competitions attached to the one that was removed

@@ -232,11 +232,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 // The extra 1 is the "view all" row.
                 int friendRequestOffset = HasFriendRequests ? _friendRequests.Count + 1 : 0;
 
-                // With no messages and nothing more to load, the list is empty even if friend
-                // requests are pending.
-                if (count == 0)
-                    return 0;
-
                 return count + adOffset + friendRequestOffset;
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,6 +41,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
         private RecyclerView _scoreRecyclerView;
         private SwipeRefreshLayout _swipeRefreshLayout;
         private Snackbar _undoSnackbar;
+        private int _undoCommentId;
         private WorkerFragment _workerFragment;
         private Score _whsBriefScore;
 
@@ -124,12 +126,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
 
         /// <summary>
         /// The comment is removed from the list locally at once, and the server delete is deferred
-        /// until the snackbar times out, so Undo only has to re-add it locally.
+        /// until the snackbar is dismissed other than by Undo, so Undo only has to re-add it locally.
         /// </summary>
         private void OnScorecardAdapterCommentDeleting(object sender, ScorecardAdapter.CommentEventArgs e)
         {
             var adapter = (ScorecardAdapter) _scoreRecyclerView.GetAdapter();
             _workerFragment.Score.Comments.Remove(e.Comment);
+            _undoCommentId = e.Comment.CommentId;
             adapter.NotifyCommentsChanged();
 
             _undoSnackbar = Snackbar
@@ -142,8 +145,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
                         _workerFragment.Score.Comments.Add(e.Comment);
                         adapter.NotifyCommentsChanged();
                     });
-            // SnackbarCallback fires only on DismissEventTimeout, so tapping Undo, swiping the bar
-            // away or a replacement snackbar all skip the server delete.
+            // SnackbarCallback fires on every dismissal but the Undo action, so a timeout, a swipe
+            // or a replacement snackbar (a second delete) all send the server delete.
             _undoSnackbar.AddCallback(new SnackbarCallback(async () =>
                 await _workerFragment.DeleteCommentAsync(e.Comment.CommentId)));
             _undoSnackbar.Show();
@@ -309,6 +312,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
                 _scoreRecyclerView.SetAdapter(adapter);
             }
 
+            // A reload while a comment's undo snackbar shows (after an earlier comment's delete)
+            // leaves that comment out, as its delete is still to be sent.
+            if (_undoSnackbar?.IsShown == true)
+                _workerFragment.Score.Comments.Remove(_workerFragment.Score.Comments.FirstOrDefault(c => c.CommentId == _undoCommentId));
             adapter.SetScore(_workerFragment.Score, _workerFragment.ParentScore, _whsBriefScore);
         }
 
@@ -354,9 +361,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
             {
                 base.OnDismissed(snackbar, e);
 
-                // Any dismissal other than a timeout, including the action, a swipe or a
-                // consecutive snackbar, leaves the callback uninvoked.
-                if (e != DismissEventTimeout)
+                // Only the action (Undo) leaves the callback uninvoked.
+                if (e == DismissEventAction)
                 {
                     return;
                 }
