@@ -153,7 +153,7 @@ public static class MyGolfEndpoints
                 Results = page.Select(c => new
                 {
                     CompetitionId = c.I("CompetitionId"), Name = c.S("Name"), ClubId = c.I("ClubId"), ClubName = Club(c.I("ClubId")).S("Name"), CompetitionType = c.S("CompetitionType"),
-                    RoundDate = FirstRound(c).S("RoundDate"), RoundNo = FirstRound(c).I("RoundNo"), NumberOfHoles = Course(FirstRound(c).I("CourseId")).Ints("Pars").Count(), Gender = (string)null, NumberOfEntries = c.Objects("Registrations").Sum(x => x.Objects("Entries").Count()), LeaderboardURL = $"{r.BaseUrl}leaderboard/{c.I("CompetitionId")}",
+                    RoundDate = FirstRound(c).S("RoundDate"), RoundNo = FirstRound(c).I("RoundNo"), NumberOfHoles = Course(FirstRound(c).I("CourseId")).Ints("Pars").Count(), Gender = c.S("Gender") ?? "Mixed", NumberOfEntries = c.Objects("Registrations").Sum(x => x.Objects("Entries").Count()), LeaderboardURL = $"{r.BaseUrl}leaderboard/{c.I("CompetitionId")}",
                 }),
                 HasMore = all.Count > page.Count + (Math.Max(1, r.Body.I("PageNumber")) - 1) * size, TotalCount = all.Count,
             };

@@ -1,4 +1,4 @@
-// Stand-in for the union's web site: the about page, and the member benefits page, which greets the member whose token the app sends with it.
+// Stand-in for the union's web site: the about, forgot-password, sign-up and feedback pages, the member benefits page, which greets the member whose token the app sends with it, and the member's clubs page with its sign-out.
 using System.Net;
 using static SolsaVia.Server.Store;
 
@@ -9,11 +9,28 @@ public static class UnionSite
     public static void Map(WebApplication app)
     {
         app.MapGet("/about", () => Results.Content("<html><body><h1>About the union</h1><p>The union looks after golf and its clubs.</p></body></html>", "text/html"));
+        foreach (var (path, title, text) in new[]
+        {
+            ("/p/app-mygolf/forgot-password", "Forgot password", "Enter your email address and we will send you a link to set a new password."),
+            ("/p/app-mygolf/register", "Sign up", "Join a club of the union to become a member."),
+            ("/feedback", "Feedback", "Tell us what you think of the app."),
+            ("/clubs/signout", "Signed out", "You have left your clubs' pages."),
+        })
+            app.MapGet(path, () => Results.Content($"<html><body><h1>{title}</h1><p>{text}</p></body></html>", "text/html"));
         app.MapGet("/benefits", (HttpRequest request) =>
         {
-            var member = request.Headers.Authorization.ToString() is { Length: > 7 } header ? Authorize(header) : null;
+            var member = Member(request);
             var greeting = member == null ? "Sign in to see your benefits." : $"Benefits for {WebUtility.HtmlEncode(member.S("FirstName"))}: 10% off in the club shops.";
             return Results.Content($"<html><body><h1>Member benefits</h1><p>{greeting}</p></body></html>", "text/html");
         });
+        app.MapGet("/clubs", (HttpRequest request) =>
+        {
+            var clubs = Member(request)?.Objects("Clubs").Select(c => WebUtility.HtmlEncode(Club(c.I("ClubId")).S("Name"))).ToList();
+            var text = clubs == null ? "Sign in to see your clubs." : clubs.Count == 0 ? "You are not a member of a club." : string.Join(", ", clubs);
+            return Results.Content($"<html><body><h1>My clubs</h1><p>{text}</p></body></html>", "text/html");
+        });
     }
+
+    private static System.Text.Json.Nodes.JsonObject Member(HttpRequest request) =>
+        request.Headers.Authorization.ToString() is { Length: > 7 } header ? Authorize(header) : null;
 }

@@ -291,7 +291,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("Scorecard activation code: LINKS9", receipt);
 
             phone.Execute("back");
-            Assert.Contains("\"Pembroke Links, ", phone.Execute("menu nav_receipts"));
+            Assert.Matches("\"Pembroke Links, [^\"]+: £35.00\"", phone.Execute("menu nav_receipts"));
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var phone = AppFixture.SignIn("alice");
             var screen = phone.Execute("menu navigation_friends");
             Assert.Contains("playerNameTextView (TextView) \"Bryn Davies\"", Row(screen, 0));
+            Assert.Matches("dateTextView \\(TextView\\) \"Played \\d{1,2} [A-Z][a-z]{2} \\d{4}\"", Row(screen, 0));
 
             phone.Execute("row friendRecyclerView 0");
             var dashboard = Assert.IsType<DashboardActivity>(phone.Activity);
@@ -110,6 +111,26 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.IsType<MainActivity>(phone.Activity);
             Assert.Contains("snackbar: A friend request was sent to Zebedee Quillfeather.", screen);
             Assert.Contains(Store.All("FriendRequests"), r => r.I("From") == me && r.I("To") == player);
+        }
+
+        [Fact]
+        public void PlayerSearchSearchesTheCountryItShows()
+        {
+            var phone = AppFixture.SignIn("alice");
+            phone.Execute("menu navigation_friends");
+            phone.Execute("menu menu_addFriend");
+            phone.Execute("row player_search_recycler_view 1");
+            Assert.Contains("\"Ireland\"", phone.Execute("row country_search_list 1"));
+            phone.Execute("back");
+
+            // A new search shows the home union again, and searches it.
+            Assert.Contains("\"Wales\"", phone.Execute("menu menu_addFriend"));
+            phone.Execute("type player_search_edit_text carys");
+            var screen = Until(phone, "key player_search_edit_text", s => s.Contains("player_search_result_name") || s.Contains("No players were found"));
+            Assert.Contains("player_search_result_name (TextView) \"Carys Evans\"", screen);
+            // Opening the profile sets the app's country back for the other tests.
+            phone.Execute("row player_search_recycler_view 2");
+            Assert.IsType<DashboardActivity>(phone.Activity);
         }
 
         [Fact]
@@ -210,6 +231,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var screen = phone.Execute("menu nav_competitions");
             Assert.IsType<CompetitionsListingActivity>(phone.Activity);
             var name = Regex.Match(screen, "row 1:\\s+[^\\n]*?\"([^\"]+)\"").Groups[1].Value;
+            Assert.Matches("text_details \\(TextView\\) \"Mixed, round \\d+, \\d+ holes\"", Row(screen, 1));
             var competition = Store.All("Competitions").Single(c => c.S("Name") == name);
 
             phone.Execute("row recyclerView 1");

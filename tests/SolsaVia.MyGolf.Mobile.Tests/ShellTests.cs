@@ -245,6 +245,26 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void TheLoginAndDrawerLinksOpenTheUnionSitesPages()
+        {
+            // Another union than the manifest's: England's drawer also has My clubs.
+            var phone = AppFixture.Start(manifestPath: AppFixture.ManifestFor("England"));
+            phone.Execute("tap passwordButton");
+            Assert.Equal("https://localhost:5001/p/app-mygolf/forgot-password", Host.ExternalIntents.Last().Data.ToString());
+            phone.Execute("tap signUpButton");
+            Assert.Equal("https://localhost:5001/p/app-mygolf/register", Host.ExternalIntents.Last().Data.ToString());
+
+            phone.Execute("type userNameField alice");
+            phone.Execute("type passwordField " + AppFixture.Password);
+            phone.Execute("tap loginButton");
+            phone.Execute("menu nav_feedbackForm");
+            Assert.Equal("https://localhost:5001/feedback", Host.ExternalIntents.Last().Data.ToString());
+            Assert.Contains("WebPage (WebView) https://localhost:5001/clubs \"My clubs Cardiff Bay Golf Club\"", phone.Execute("menu nav_membershipClubs"));
+            phone.Execute("back");
+            Assert.Contains("webView (WebView) https://localhost:5001/about \"About the union", phone.Execute("menu nav_about"));
+        }
+
+        [Fact]
         public void ChangePassword()
         {
             var member = AppFixture.UserName(AppFixture.NewMember("Eve", "Shell"));

@@ -48,7 +48,7 @@ public class ConfigurationTests
         var production = new Wales(Location.Production);
         Assert.StartsWith("https://", production.ResolveLinkUrl(UrlName.ForgotPassword));
         Assert.Equal(production.ResolveLinkUrl(UrlName.AboutUs), production.AboutLink);
-        Assert.Null(new Wales(Location.Development).ResolveLinkUrl(UrlName.ForgotPassword));
+        Assert.StartsWith("https://localhost:5001/", new Wales(Location.Development).ResolveLinkUrl(UrlName.ForgotPassword));
         Assert.Equal("", new Wales(Location.Stage).MyStatsLink);
         Assert.Null(production.ResolveLinkUrl(UrlName.FeedbackForm));
     }

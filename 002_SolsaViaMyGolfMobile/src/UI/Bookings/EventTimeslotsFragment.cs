@@ -273,7 +273,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 				{
 					_timer?.Start();
 					string days = nextDayTimeLeft.Days > 0 ? string.Format("{0:0} day[s]".Plural(nextDayTimeLeft.Days), nextDayTimeLeft.Days) : "";
-					string timeLeftSection = Context.GetString(Resource.String.nextdaydatamessage, days, nextDayTimeLeft.ToString(@"hh\:mm\:ss"));
+					string timeLeftSection = Context.GetString(Resource.String.nextdaydatamessage, days, nextDayTimeLeft.ToString(@"hh\:mm\:ss")).Trim();
 					noDataText = Context.GetString(Resource.String.noData, _workerFragment.NoAvailableTimeslotsMessage, timeLeftSection);
 				}
 				else

@@ -382,7 +382,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 					// The hh:mm:ss format drops whole days, so days are shown separately and
 					// omitted when zero.
 					var days = remainingTime.Days <= 0 ? "" : string.Format(StringExtensions.Plural("{0:0} day[s]", remainingTime.Days), remainingTime.Days);
-					var timeRemaining = Context.GetString(Resource.String.timeslotsFragment_nextTeetimeHint, days, remainingTime.ToString(@"hh\:mm\:ss"));
+					var timeRemaining = Context.GetString(Resource.String.timeslotsFragment_nextTeetimeHint, days, remainingTime.ToString(@"hh\:mm\:ss")).Trim();
 					noAvailableTimeslotsMessage = Context.GetString(Resource.String.timeslotsFragment_noAvailableTimeslots_withNextTeetime, _workerFragment.NoAvailableTimeslotsMessage, timeRemaining);
 				}
 				else

@@ -1406,7 +1406,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 }
                 else
                 {
-                    locationError = locationError + " " + Context.GetString(Resource.String.button_retry); ;
                     _locationErrorSnackbar = Snackbar.Make(View, locationError, 10000)
                         .SetAction(Resource.String.button_retry, async (view) => { await StartRequestingLocationUpdates(); await LoadLastLocationAsync(); })
                         .SetActionTextColor(ContextCompat.GetColor(Context, Resource.Color.cream_color));

@@ -125,7 +125,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                     {
                         SearchText = name,
                         ClubId = clubId,
-                        CountryCode = InteropHelper.GetSelectedCountry()?.Code,
+                        CountryCode = Activity._selectedCountry?.Code,
                         IsCasualGolferSearch = isCasualGolfer
                     };
 

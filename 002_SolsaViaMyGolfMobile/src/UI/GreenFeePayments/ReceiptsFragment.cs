@@ -48,7 +48,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.GreenFeePayments
             try
             {
                 (_receipts, _) = await TeeBookingService.ListGreenFeePayments(null, PageSize, CancellationToken.None);
-                var rows = _receipts.Select(r => GetString(Resource.String.receipt_row, r.ClubName, r.PaidDate?.ToString("d MMM yyyy"), r.Amount?.ToString("0.00"))).ToList();
+                var rows = _receipts.Select(r => GetString(Resource.String.receipt_row, r.ClubName, r.PaidDate?.ToString("d MMM yyyy"), r.Amount?.ToString(GetString(Resource.String.booking_booking_fee_amount_format)))).ToList();
                 _receiptsListView.Adapter = new ArrayAdapter<string>(Context, Android.Resource.Layout.SimpleListItem1, rows);
             }
             catch (SolsaVia.Services.UnauthorizedAccessException)

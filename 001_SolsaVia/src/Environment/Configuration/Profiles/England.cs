@@ -73,8 +73,7 @@ namespace SolsaVia.Environment.Configuration.Profiles
         public CultureInfo CultureInfo => CultureInfo.CreateSpecificCulture("en-GB");
 
         /// <summary>
-        /// Returns null when no URL is registered for this name and Location, as happens for
-        /// AboutUs under Development.
+        /// Returns null when no URL is registered for this name and Location.
         /// </summary>
         public string ResolveLinkUrl(UrlName urlName)
         {
@@ -102,6 +101,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     (UrlName.AboutUs, Location.Stage), "https://www.england.union.example/about"
                 },
                 {
+                    (UrlName.AboutUs, Location.Development), "https://localhost:5001/about"
+                },
+                {
                     (UrlName.ForgotPassword, Location.Production),
                     "https://members.england.union.example/p/app-mygolf/forgot-password"
                 },
@@ -110,12 +112,20 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     "https://members.england.union.example/p/app-mygolf/forgot-password"
                 },
                 {
+                    (UrlName.ForgotPassword, Location.Development),
+                    "https://localhost:5001/p/app-mygolf/forgot-password"
+                },
+                {
                     (UrlName.SignUpLink, Location.Production),
                     "https://members.england.union.example/p/app-mygolf/register"
                 },
                 {
                     (UrlName.SignUpLink, Location.Stage),
                     "https://members.england.union.example/p/app-mygolf/register"
+                },
+                {
+                    (UrlName.SignUpLink, Location.Development),
+                    "https://localhost:5001/p/app-mygolf/register"
                 },
                 {
                     (UrlName.PrivacyPolicy, Location.Production),
@@ -136,6 +146,15 @@ namespace SolsaVia.Environment.Configuration.Profiles
                 {
                     (UrlName.MyStats, Location.Development),
                     ""
+                },
+                {
+                    (UrlName.FeedbackForm, Location.Development), "https://localhost:5001/feedback"
+                },
+                {
+                    (UrlName.MembersClubs, Location.Development), "https://localhost:5001/clubs"
+                },
+                {
+                    (UrlName.CISClubs, Location.Development), "https://localhost:5001/clubs/signout"
                 }
             };
     }

@@ -108,12 +108,20 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     "https://members.union.example/p/app-mygolf/forgot-password"
                 },
                 {
+                    (UrlName.ForgotPassword, Location.Development),
+                    "https://localhost:5001/p/app-mygolf/forgot-password"
+                },
+                {
                     (UrlName.SignUpLink, Location.Production),
                     "https://members.union.example/p/app-mygolf/register"
                 },
                 {
                     (UrlName.SignUpLink, Location.Stage),
                     "https://members.union.example/p/app-mygolf/register"
+                },
+                {
+                    (UrlName.SignUpLink, Location.Development),
+                    "https://localhost:5001/p/app-mygolf/register"
                 },
                 {
                     (UrlName.PrivacyPolicy, Location.Production),
@@ -134,6 +142,15 @@ namespace SolsaVia.Environment.Configuration.Profiles
                 {
                     (UrlName.MyStats, Location.Development),
                     ""
+                },
+                {
+                    (UrlName.FeedbackForm, Location.Development), "https://localhost:5001/feedback"
+                },
+                {
+                    (UrlName.MembersClubs, Location.Development), "https://localhost:5001/clubs"
+                },
+                {
+                    (UrlName.CISClubs, Location.Development), "https://localhost:5001/clubs/signout"
                 }
             };
     }
