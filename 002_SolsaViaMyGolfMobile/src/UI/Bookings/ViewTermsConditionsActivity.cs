@@ -108,6 +108,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
             public override bool ShouldOverrideUrlLoading(WebView view, string url)
             {
+                view.LoadUrl(url);
                 return ShouldOverrideUrlLoading(Android.Net.Uri.Parse(url));
             }
 
