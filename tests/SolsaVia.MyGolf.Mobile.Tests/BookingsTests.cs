@@ -230,7 +230,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Equal(id, Assert.Single(Entries(1, DateTime.Today.AddDays(5).AddHours(11))).I("PassportId"));
         }
 
-        /// <summary>A guest opens the tee times the clubs tab sends (no screen leads there before signing in), books and pays.</summary>
+        /// <summary>A guest (signed out: the app keeps the name and profile) opens the tee times the clubs tab sends, books and pays.</summary>
         [Fact]
         public void GuestBooksAndPays()
         {
@@ -268,7 +268,8 @@ namespace SolsaVia.MyGolf.Mobile.Tests
 
         private static Phone GuestTeeTimes(int days)
         {
-            var phone = AppFixture.Start();
+            var phone = AppFixture.SignIn("carys");
+            phone.Execute("menu nav_logout");
             Host.Run(() => phone.Activity.StartActivity(new Android.Content.Intent(phone.Activity, typeof(SecondaryActivity))
                 .PutExtra("solsavia.club", "{\"ClubId\": 1, \"Name\": \"Cardiff Bay Golf Club\"}")
                 .PutExtra("solsavia.date", DateTime.Today.AddDays(days).Ticks)

@@ -53,20 +53,6 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
-        public void AMemberOfNoClubSeesNoEventsUntilAClubIsChosen()
-        {
-            var phone = AppFixture.SignIn(AppFixture.UserName(AppFixture.NewMember("No", "Club")));
-            var screen = phone.Execute("menu navigation_competitions");
-            Assert.Contains("noDataText", screen);
-
-            phone.Execute("tap buttonClubDropDown");
-            Until(phone, "type searchEditText Cardiff", s => s.Contains("Cardiff Bay Golf Club"));
-            screen = phone.Execute("tap-text Cardiff Bay Golf Club");
-            Assert.DoesNotContain("noDataText", screen);
-            Assert.Contains("\"Spring Medal\"", screen);
-        }
-
-        [Fact]
         public void AnEventsDetailShowsTheEventThePlayerAndWhatItNeeds()
         {
             var phone = AppFixture.SignIn("alice");

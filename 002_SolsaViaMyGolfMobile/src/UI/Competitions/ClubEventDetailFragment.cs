@@ -304,7 +304,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                         
             // Registrations left from an earlier apply also have all their entries switched to
             // Delete before submitting.
-            foreach (var bscr in _workerFragment!.Booking!.CompetitionRegistrations ?? new List<CompetitionRegistrationRec>())
+            foreach (var bscr in _workerFragment!.Booking!.CompetitionRegistrations!)
             {
                 foreach (var be in bscr.Entries!)
                 {

@@ -400,7 +400,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             // rows is treated as no events.
             if (adapter.ItemCount < 2)
             {
-                _noDataText.Text = GetString(Resource.String.events_no_data, _selectedClub?.Name);
+                // This assumes _selectedClub is not null once results arrive.
+                _noDataText.Text = GetString(Resource.String.events_no_data, _selectedClub.Name);
                 _noDataText.Visibility = ViewStates.Visible;
             }
             else

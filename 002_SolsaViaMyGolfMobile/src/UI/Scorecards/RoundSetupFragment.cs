@@ -705,7 +705,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     Scorecard = await _getScorecardTask;
 
                     _getScoreHoleStatsTask = StatsService.GetRoundStats(_intentScorecard.Id, getScoreHoleStatsTaskCancellation.Token);
-                    var stats = await _getScoreHoleStatsTask ?? new RoundStats();
+                    var stats = await _getScoreHoleStatsTask;
                     stats.ScoreHoleStats = stats?.ScoreHoleStats ?? new List<ScoreHoleStat>();
                     Scorecard.Stats = stats;
                     Scorecard.ClubTypes = stats?.ClubTypes ?? Enumerable.Empty<GolfClubType>().ToList();

@@ -11,6 +11,6 @@ namespace SolsaVia.Core.Entities.Competitions {
         public int CompetitionRoundId { get; set; }
         public int? TimeSlotId { get; set; }
         public IList<PlayerEntry> Entries { get; set; }
-        public IList<CompetitionRegistrationRec> CompetitionRegistrations { get; set; }
+        public IList<CompetitionRegistrationRec> CompetitionRegistrations { get; set; } = new List<CompetitionRegistrationRec>();
     }
 }

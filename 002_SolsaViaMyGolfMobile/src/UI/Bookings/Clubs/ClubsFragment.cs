@@ -827,7 +827,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 return;
             }
 
-            var place = placeBuffer?.FirstOrDefault();
+            var place = placeBuffer.FirstOrDefault();
             _selectedCoords = place?.LatLng;
             await _workerFragment.FindClubsAsync(true);
         }
