@@ -49,9 +49,4 @@ namespace SolsaVia.Core.Entities
         EventRegistration,
         ApplyAccountTopup
     }
-
-    public enum PaymentType
-    {
-        Card
-    }
 }

@@ -450,7 +450,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 {
                     // The 27-day offset plus today gives 28 days, matching four rows of the
                     // seven-column calendar grid.
-                    _bookingDatesTask = Task.Run(() => TeeBookingService.GetBookingDatesAsync(SelectedClub.Id, SelectedClub.CourseId, DateTime.UtcNow, DateTime.UtcNow.AddDays(27), null, cancellationToken: bookingDatesTaskCancellation.Token));
+                    _bookingDatesTask = Task.Run(() => TeeBookingService.GetBookingDatesAsync(SelectedClub.Id, SelectedClub.CourseId, DateTime.UtcNow, DateTime.UtcNow.AddDays(27), cancellationToken: bookingDatesTaskCancellation.Token));
 
                     var (datesResult, suggestedDatesResult) = await _bookingDatesTask;
 

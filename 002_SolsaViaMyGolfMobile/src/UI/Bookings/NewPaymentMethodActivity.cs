@@ -187,9 +187,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 case FeePaymentType.EventRegistration:
                     signature = _workerFragment.EventRegistrationBookingState.Signature;
                     break;
-                case FeePaymentType.ApplyAccountTopup:
-                    signature = _workerFragment.ApplyAccountTopupState.Signature;
-                    break;
+                // A top-up result carries no signature extra here; the caller gets only the
+                // redirect address.
                 default:
                     signature = null;
                     break;

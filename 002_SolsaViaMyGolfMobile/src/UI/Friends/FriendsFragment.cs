@@ -204,7 +204,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
 
             var application = (App)Activity.Application;
             var analytics = application.ComponentContext.Resolve<IMobileAnalytics>();
-            analytics.LogScreenView("friends", nameof(FriendsFragment));
+            analytics.LogScreenView("login", nameof(FriendsFragment));
         }
 
         public override void OnViewStateRestored(Bundle savedInstanceState)

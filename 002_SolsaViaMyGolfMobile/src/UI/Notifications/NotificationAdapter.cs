@@ -54,11 +54,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                     : FriendRequestViewType;
             if (position == ItemCount - 1 && _hasMore)
                 return ProgressViewType;
-            if ((_adIndices?.Count ?? 0) == 0)
+            if ((AdIndices?.Count ?? 0) == 0)
                 return NotificationViewType;
             // Ad indices are compared directly against adapter positions. They already account for
             // the friend request block and for earlier ads.
-            return _adIndices.Any(i => i == position) ? AdViewType : NotificationViewType;
+            return AdIndices.Any(i => i == position) ? AdViewType : NotificationViewType;
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -73,7 +73,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                     // Every ad placed before this position moves the message index back by one.
                     // Example: with 2 requests the offset is 3. With an ad at position 5, position
                     // 7 maps to message 7 - (3 + 1) = 3.
-                    int     adOffset     = _adIndices?.Count(i => i < position) ?? 0;
+                    int     adOffset     = AdIndices?.Count(i => i < position) ?? 0;
                     Message notification = _notifications[position - (FriendRequestCount + adOffset)];
                     var     viewHolder   = (NotificationViewHolder)holder;
                     var     utcDate      = notification.CreationDate.UtcToLocalTime();
@@ -223,7 +223,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             get
             {
                 // Every ad index adds one row on top of the messages.
-                int adOffset = _adIndices?.Count ?? 0;
+                int adOffset = AdIndices?.Count ?? 0;
                 int count    = _notifications?.Count ?? 0;
 
                 if (_hasMore)
@@ -281,7 +281,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             // The ad offset and the friend request block are both removed to reach the message
             // index. ElementAtOrDefault yields null for out-of-range positions, such as a holder
             // that is no longer bound, and then no event is raised.
-            var notification = _notifications.ElementAtOrDefault(position - (_adIndices?.Count(i => i < position) ?? 0) - FriendRequestCount);
+            var notification = _notifications.ElementAtOrDefault(position - (AdIndices?.Count(i => i < position) ?? 0) - FriendRequestCount);
             if (notification != null)
                 handler.Invoke(this, new NotificationClickedEventArgs(notification));
         }
@@ -289,13 +289,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private void OnFriendRequestClicked(int position)
         {
             var handler = FriendRequestClicked;
-            handler?.Invoke(this, new FriendRequestEventArgs(_friendRequests[position - (_adIndices?.Count(i => i < position) ?? 0)], position));
+            handler?.Invoke(this, new FriendRequestEventArgs(_friendRequests[position - (AdIndices?.Count(i => i < position) ?? 0)], position));
         }
 
         private void OnFriendAddIgnoreClicked(int position, FriendRequestAction action)
         {
             var handler = FriendRequestUpdated;
-            handler?.Invoke(this, new FriendRequestEventArgs(_friendRequests[position - (_adIndices?.Count(i => i < position) ?? 0)], position) { Action = action });
+            handler?.Invoke(this, new FriendRequestEventArgs(_friendRequests[position - (AdIndices?.Count(i => i < position) ?? 0)], position) { Action = action });
         }
 
         private void OnFriendViewAllRequests(int position)
@@ -325,14 +325,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         /// The adapter positions of the ad rows: each ad goes before its message, after the friend
         /// request block and the ads before it. Ads before messages not loaded get no row.
         /// </summary>
-        private IList<int> _adIndices => _adMessageIds?
+        private IList<int> AdIndices => _adMessageIds?
             .Select(id => _notifications?.ToList().FindIndex(m => m.Id == id) ?? -1).Where(i => i >= 0).OrderBy(i => i)
             .Select((index, adsBefore) => FriendRequestCount + index + adsBefore).ToList();
 
         /// <summary>
         /// The message index of an adapter position; negative for the friend request block.
         /// </summary>
-        public int GetNotificationIndex(int position) => position - (_adIndices?.Count(i => i < position) ?? 0) - FriendRequestCount;
+        public int GetNotificationIndex(int position) => position - (AdIndices?.Count(i => i < position) ?? 0) - FriendRequestCount;
 
         /// <summary>
         /// This counts the "view all" row as well as the requests, so 2 requests give 3. It is 0
