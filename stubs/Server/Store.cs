@@ -145,7 +145,7 @@ public static class Store
         return new JwtSecurityTokenHandler().WriteToken(token);
     }
 
-    /// <summary>Checks an HS256 token's signature and lifetime by hand (the app's client keys may be shorter than the JWT library accepts).</summary>
+    /// <summary>Checks an HS256 token's signature (this server's key for its own tokens, the client's API keys for the app's) and lifetime, and that it is not revoked.</summary>
     public static JsonObject ReadToken(string token, bool allowExpired = false)
     {
         var parts = token?.Split('.');

@@ -15,8 +15,8 @@ namespace SolsaVia.Services
     Task<IList<MessageCategoryInfo>> GetMessageCategoriesAsync(CancellationToken cancellationToken);
 
     /// <summary>
-    /// Pages from startMessageId, null meaning the start; isRefreshRequired tells the caller to
-    /// reload instead of appending.
+    /// Pages from startMessageId, null meaning the start; isRefreshRequired tells the caller that
+    /// more messages follow this page.
     /// </summary>
     Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool isRefreshRequired)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken);
 

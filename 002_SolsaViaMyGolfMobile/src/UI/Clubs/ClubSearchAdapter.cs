@@ -294,8 +294,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         public void SetCurrentLocation(string location)
         {
             _currentLocation = location;
-            // Adapter position 0 is only refreshed in the no-query layout; _currentLocation is not
-            // read by the binding code.
+            // Adapter position 0 is only refreshed in the no-query layout, where section 0 shows
+            // _currentLocation under its header.
             if (string.IsNullOrEmpty(_query))
             {
                 NotifyItemChanged(0);
