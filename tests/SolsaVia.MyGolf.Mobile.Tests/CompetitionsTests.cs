@@ -100,7 +100,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         [Fact]
         public void RegisteringWithATeeTimeLocksTheLastChosenAndPaysByANewCard()
         {
-            var me = NewMember(1, "Teetime", balance: 1, storedCard: false);
+            var me = NewMember(1, "Teetime", balance: 1);
             var phone = AppFixture.SignIn(AppFixture.UserName(me));
             SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Spring Medal");
             phone.Execute("menu registerEvents");
@@ -120,9 +120,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             phone.Execute("tap payButton");
             screen = phone.Execute("dialog Pay by new card");
             Assert.Contains("\"Card payment Pay £5.00 Pay\"", screen);
-            var web = (Android.Webkit.WebView)phone.Activity.FindViewById(Host.ResourceTable.IdOf("id", "web_view"));
-            Host.Run(() => web.PostUrl(web.Url, System.Text.Encoding.ASCII.GetBytes("Holder=T+Teetime&CardNumber=4242424242424242&Expiry=12/30&Cvc=123")));
-            phone.Execute("wait");
+            PayByCard(phone);
 
             Assert.IsType<MainActivity>(phone.Activity);
             var registration = Registration(501, me);
@@ -135,6 +133,14 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         public void RegisteringWithAZoneAndPartnersPaysByTheStoredCardAndCanBeCancelled()
         {
             var me = NewMember(3, "Threeball");
+            // A card is stored by paying a top-up in the payment page with "save the card" ticked (the England app has accounts).
+            var topUp = AppFixture.SignIn(AppFixture.UserName(me), manifestPath: AppFixture.ManifestFor("England"));
+            topUp.Execute("menu nav_membershipContribs");
+            topUp.Execute("row list 0");
+            topUp.Execute("type amount_editText 10");
+            topUp.Execute("tap-row recyclerView 0 cbAcceptRules");
+            topUp.Execute("row recyclerView 0");
+            Assert.Contains("£10.00 was added to Bar card.", PayByCard(topUp));
             var partnerId = NewMember(3, "Partner");
             var partner = Store.Name(Store.Member(partnerId));
             var competitionId = Store.NextId(Store.All("Competitions"), "CompetitionId");
@@ -174,7 +180,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.True(registration.B("Paid"));
             Assert.Equal(32, registration.I("CompetitionZoneId"));
             Assert.Equal(new[] { me, 1004, partnerId }, registration.Objects("Entries").Select(e => e.I("PassportId")));
-            Assert.Equal(100m, Account(me).M("AccountBalance"));
+            Assert.Equal(110m, Account(me).M("AccountBalance"));
 
             phone.Execute("menu navigation_competitions");
             SelectEvent(phone, phone.Execute("wait"), "Links Threeball");
@@ -302,14 +308,12 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Equal("7 iron", stat.S("FairwayClub"));
         }
 
-        /// <summary>A member of the club with money on account there and, unless told otherwise, a stored card.</summary>
-        private static int NewMember(int clubId, string lastName = "Entrant", decimal balance = 100, bool storedCard = true)
+        /// <summary>A member of the club with money on account there.</summary>
+        private static int NewMember(int clubId, string lastName = "Entrant", decimal balance = 100)
         {
             var id = AppFixture.NewMember("Event", lastName);
             var member = Store.Member(id);
             member["Clubs"] = new JsonArray(new JsonObject { ["ClubId"] = clubId, ["MemberCode"] = $"M{id}", ["IsHomeClub"] = true });
-            if (storedCard)
-                member["Card"] = Store.Member(1001)["Card"].Copy();
             Store.Add("Accounts", new JsonObject
             {
                 ["AccountUID"] = $"a{id}", ["PassportId"] = id, ["ClubId"] = clubId, ["AccountTypeDescription"] = "Members' account", ["DisplayName"] = "Bar card", ["AccountBalance"] = balance, ["Transactions"] = new JsonArray(),
@@ -323,6 +327,14 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             ["ScoreId"] = Store.NextId(Store.All("Scores"), "ScoreId"), ["PassportId"] = passportId, ["PlayDate"] = Store.Date(DateTime.Today.AddDays(-1)), ["MarkerId"] = 112, ["HandicapIndex"] = 12.4,
             ["Gross"] = new JsonArray(5, 5, 4, 6, 5, 5, 4, 5, 6, 5, 4, 5, 6, 5, 5, 4, 5, 5),
         });
+
+        /// <summary>Posts a good card in the form of the payment page on show, as its user does.</summary>
+        private static string PayByCard(Phone phone)
+        {
+            var web = (Android.Webkit.WebView)phone.Activity.FindViewById(Host.ResourceTable.IdOf("id", "web_view"));
+            Host.Run(() => web.PostUrl(web.Url, System.Text.Encoding.ASCII.GetBytes("Holder=E+Entrant&CardNumber=4242424242424242&Expiry=12/30&Cvc=123")));
+            return phone.Execute("wait");
+        }
 
         /// <summary>Taps Select on the first row of the event of that name.</summary>
         private static void SelectEvent(Phone phone, string screen, string name)
