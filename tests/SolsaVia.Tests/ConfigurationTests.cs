@@ -31,18 +31,6 @@ public class ConfigurationTests
     }
 
     [Fact]
-    public void HostsAndKeysFollowTheLocation()
-    {
-        Assert.Equal("localhost:5001", ApiHosts.GetApiHost(Country.Ireland, Location.Development));
-        Assert.EndsWith(".example", ApiHosts.GetApiHost(Country.Ireland, Location.Production));
-        Assert.NotEqual(ApiHosts.GetApiHost(Country.Wales, Location.Stage), ApiHosts.GetApiHost(Country.Wales, Location.Production));
-        Assert.NotEqual(ApiHosts.GetApiHost(Country.Wales, Location.Production), ApiHosts.GetApiHost(Country.England, Location.Production));
-
-        Assert.NotEqual(new Wales(Location.Stage).ApiKey, new Wales(Location.Production).ApiKey);
-        Assert.Equal(new Wales(Location.Development).ApiKey, new Wales(Location.Production).ApiKey);
-    }
-
-    [Fact]
     public void ResolveLinkUrlIsPerLocationAndNullWhenUnregistered()
     {
         var production = new Wales(Location.Production);

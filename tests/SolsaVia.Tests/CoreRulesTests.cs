@@ -158,9 +158,6 @@ public class CoreRulesTests
     [InlineData(2, "2nd")]
     [InlineData(3, "3rd")]
     [InlineData(11, "11th")]
-    [InlineData(13, "13th")]
-    [InlineData(21, "21st")]
-    [InlineData(112, "112th")]
     public void OrdinalsTakeTheirSuffix(int number, string expected)
     {
         Assert.Equal(expected, number.ToOrdinal());

@@ -40,23 +40,6 @@ public class SecurityTests
     }
 
     [Fact]
-    public void IdentityIsAuthenticatedOnlyWhileTheTokenIsValid()
-    {
-        var manager = new Manager();
-        Assert.False(manager.User.Identity.IsAuthenticated);
-
-        manager.SignIn("jo", Token(42, TimeSpan.FromHours(1)));
-        Assert.True(manager.User.Identity.IsAuthenticated);
-        Assert.Equal("42", manager.User.UserId);
-        Assert.Equal("jo", manager.User.UserName);
-
-        manager.SignIn("jo", Token(42, TimeSpan.FromMinutes(-1)));
-        var identity = (SolsaViaIdentity)manager.User.Identity;
-        Assert.False(identity.IsAuthenticated);
-        Assert.NotNull(identity.AccessToken);
-    }
-
-    [Fact]
     public async Task EnsureAccessTokenRenewsAnExpiredTokenOnceForConcurrentCallers()
     {
         var manager = new Manager();

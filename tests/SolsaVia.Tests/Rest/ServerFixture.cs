@@ -52,26 +52,12 @@ public class Session : SecurityManager, IAppContext
     public RestMyGolfService MyGolf => new(this, this, this, _config, null);
     public RestMessageService Messages => new(this, this, this, _config);
     public RestTeeBookingService TeeBooking => new(this, this, this, _config);
-    public RestCompetitionService Events => new(this, this, this, _config);
-    public RestScorecardService Scorecards => new(this, this, this, _config);
-    public RestStatsService Stats => new(this, this, this, _config);
-    public RestCustomerSatisfactionService Surveys => new(this, this, this, _config);
-    public RestRegistrationService CheckIns => new(this, this, this, _config);
-    public RestAccountService Accounts => new(this, this, this, _config);
 
     public static async Task<Session> SignInAsync(string userName)
     {
         var session = new Session();
         await session.LoginAsync(userName, "golf1234", CancellationToken.None);
         return session;
-    }
-
-    /// <summary>Pays on the payment gateway's page as its user does: posts a card in its form.</summary>
-    public static async Task PayAtGatewayAsync(string gatewayUrl)
-    {
-        using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        using var card = new FormUrlEncodedContent(new Dictionary<string, string> { ["CardNumber"] = "4242424242424242", ["Expiry"] = "12/30", ["Cvc"] = "123" });
-        Assert.Equal(System.Net.HttpStatusCode.Redirect, (await http.PostAsync(gatewayUrl, card)).StatusCode);
     }
 
     public override async Task<LoginResult> LoginAsync(string userName, string password, CancellationToken cancellationToken)
