@@ -123,6 +123,39 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _attesterSignaturePadView = _rootView.FindViewById<SignaturePadView>(Resource.Id.attester_signature_pad_view);
             _attesterSignaturePadView.Visibility = ViewStates.Gone;
 
+            // Attached once, with the view, so the attester's signature is recorded whether the
+            // attester is typed in or chosen from the bottom sheet.
+            _attesterSignaturePadView.StrokeCompleted += async (s, e) =>
+            {
+                const float y = 100; // VISUAL_HEIGTH
+                const float x = 200; // VISUAL_WIDTH
+                // The width and height passed to the constructor are overwritten on the next two
+                // lines. The image comes out at 200 by 100.
+                var size = new SizeF(new System.Drawing.PointF(x * 0.1f, y * 0.1f));
+                size.Width = x;
+                size.Height = y;
+
+                using (var stream = await ((SignaturePadView)s).GetImageStreamAsync(SignatureImageFormat.Png,
+                           Android.Graphics.Color.Blue,
+                           Android.Graphics.Color.LightGray,
+                           size))
+                {
+                    using (var memoryStream = new MemoryStream())
+                    {
+                        stream.CopyTo(memoryStream);
+                        // The PNG is stored as Base64 in the partner signature, replacing any
+                        // earlier value. Clearing the pad empties it.
+                        var base64String = Convert.ToBase64String(memoryStream.ToArray());
+                        _workerFragment.Scorecard.PlayingPartnerSignature = base64String;
+                    }
+                }
+            };
+
+            _attesterSignaturePadView.Cleared += (s, e) =>
+            {
+                _workerFragment.Scorecard.PlayingPartnerSignature = string.Empty;
+            };
+
             _enterInfoButton = _bottomSheetLayout.FindViewById<Button>(Resource.Id.enter_info_btn);
             _enterInfoButton.Click += OnEnterInfoButtonClicked;
 
@@ -367,8 +400,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         }
 
         /// <summary>
-        /// Every call adds another StrokeCompleted handler and another Cleared handler, so after
-        /// several attester changes each stroke re-encodes the image once per handler.
+        /// Shows the pad and the typed field for the attester chosen, with the attester's name as
+        /// the pad's caption; the pad's handlers are attached once, in OnCreateView.
         /// </summary>
         void InitAttesterSignaturePad(string name)
         {
@@ -385,37 +418,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             _attesterSignaturePadView.Visibility = attesterSignatureNotRequired ? ViewStates.Gone : ViewStates.Visible;
             _attesterField.Visibility = attesterSignatureNotRequired ? ViewStates.Gone : ViewStates.Visible;
 
-            _attesterSignaturePadView.StrokeCompleted += async (s, e) =>
-            {
-                const float y = 100; // VISUAL_HEIGTH
-                const float x = 200; // VISUAL_WIDTH
-                // The width and height passed to the constructor are overwritten on the next two
-                // lines. The image comes out at 200 by 100.
-                var size = new SizeF(new System.Drawing.PointF(x * 0.1f, y * 0.1f));
-                size.Width = x;
-                size.Height = y;
-
-                using (var stream = await ((SignaturePadView)s).GetImageStreamAsync(SignatureImageFormat.Png,
-                           Android.Graphics.Color.Blue,
-                           Android.Graphics.Color.LightGray,
-                           size))
-                {
-                    using (var memoryStream = new MemoryStream())
-                    {
-                        stream.CopyTo(memoryStream);
-                        // The PNG is stored as Base64 in the partner signature, replacing any
-                        // earlier value. Clearing the pad empties it.
-                        var base64String = Convert.ToBase64String(memoryStream.ToArray());
-                        _workerFragment.Scorecard.PlayingPartnerSignature = base64String;
-                    }
-                }
-            };
-
-            _attesterSignaturePadView.Cleared += (s, e) =>
-            {
-                _workerFragment.Scorecard.PlayingPartnerSignature = string.Empty;
-            };
-            
             _attesterSignaturePadView.CaptionText = GetString(Resource.String.info_attester_signature, name);
             // Kept in a static field so the worker's validation can read the pad's visibility.
             _attesterSignature = _attesterSignaturePadView;
@@ -767,6 +769,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // clears it.
                     var submitScoresTaskCancellation = _submitScoresTaskCancellation = new CancellationTokenSource();
                     ParentFragment?.OnSubmitScoresTaskStarting();
+                    _submitScoresSuccessful = false;
+                    _submitScoresFailedReason = null;
 
                     try
                     {
@@ -774,13 +778,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                         if (!validationResult.isSuccessful)
                         {
-                            ParentFragment?.OnSubmitScoresTaskError(validationResult.errorMessage);
+                            _submitScoresFailedReason = validationResult.errorMessage;
                         }
                         else if (ParentFragment._requireRegisteredPlayerAsAttester &&
                                  string.IsNullOrEmpty(ParentFragment?.AttesterInfo?.Name) &&
                                  AllowFreeTextInputForAttester == false)
                         {
-                            ParentFragment?.OnSubmitScoresTaskError(GetString(Resource.String.validation_empty_attester));
+                            _submitScoresFailedReason = GetString(Resource.String.validation_empty_attester);
                         }
                         else
                         {
@@ -816,7 +820,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     }
                     catch (Exception)
                     {
-                        ParentFragment?.OnSubmitScoresTaskError();
                         return;
                     }
                     finally
@@ -829,9 +832,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                         submitScoresTaskCancellation?.Dispose();
 
                         // Runs on every path, including validation failures and early returns from
-                        // the catch blocks, so the progress bar is always hidden again. The
-                        // success flag is a field, so a failure here can repeat the outcome of an
-                        // earlier successful run.
+                        // the catch blocks, so the progress bar is always hidden again. It is the
+                        // one place that tells a failure: the validation message, the server's
+                        // reason, or the generic message. The outcome is reset at the start of
+                        // each run.
                         ParentFragment?.OnSubmitScoresTaskCompleted(_submitScoresSuccessful, _submitScoresFailedReason);
                     }
 
