@@ -21,7 +21,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
     /// The Game and Scorecards tab: the active cards (tap to play, swipe to delete), the recently
     /// submitted ones (tap to view, remind the attester), and while no card is active the footer
     /// that starts a new card, or checks in with an activation code at a club where the player
-    /// cannot start one directly.
+    /// cannot start one directly; and the clubs the member is at, each of which starts a card there.
+    /// A card named in the intent (the "scorecardCreated" push) opens once loaded, as a tap on it would.
     /// </summary>
     public class ScorecardsDashboardFragment : BaseFragment
     {
@@ -30,6 +31,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         private readonly List<Scorecard> _activeScorecards = new List<Scorecard>();
         private readonly List<SubmittedScorecard> _submittedScorecards = new List<SubmittedScorecard>();
         private ScorecardsDashboardAdapter _adapter;
+        private MemberAtClubsAdapter _memberAtClubsAdapter;
         private GetActiveScorecardsResponse _activeScorecardsResponse;
         private UserLocation _location;
 
@@ -53,6 +55,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             var swipeCallback = new ScorecardDashboardItemTouchHelperCallback(_activeScorecards, 0, ItemTouchHelper.Start | ItemTouchHelper.End);
             swipeCallback.ScorecardItemSwiped += OnScorecardItemSwiped;
             new ItemTouchHelper(swipeCallback).AttachToRecyclerView(recyclerView);
+
+            _memberAtClubsAdapter = new MemberAtClubsAdapter();
+            _memberAtClubsAdapter.MemberAtClubClicked += OnMemberAtClubClicked;
+            var memberAtClubsRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.memberAtClubsRecyclerView);
+            memberAtClubsRecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
+            memberAtClubsRecyclerView.SetAdapter(_memberAtClubsAdapter);
             return view;
         }
 
@@ -90,6 +98,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 _submittedScorecards.AddRange(submittedScorecards ?? new List<SubmittedScorecard>());
                 _adapter.SetData(_activeScorecards, _submittedScorecards, _activeScorecardsResponse.CheckInAtClub,
                     _activeScorecardsResponse.EnableMultipleOptionsForCreatingDigitalScorecard, _activeScorecardsResponse.ClubNearMe?.Club?.Name);
+                _memberAtClubsAdapter.SetData(_activeScorecardsResponse.MemberAtClubs);
+
+                var createdScorecard = _activeScorecards.Find(s => s.Id == Activity.Intent.GetIntExtra(IntentConstants.ScorecardId, 0));
+                if (createdScorecard != null)
+                {
+                    Activity.Intent.RemoveExtra(IntentConstants.ScorecardId);
+                    OnActiveScorecardItemClicked(this, new ScorecardsDashboardAdapter.ScorecardItemEventArgs { Scorecard = createdScorecard });
+                }
             }
             catch (UnauthorizedAccessException)
             {
@@ -139,9 +155,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         /// they may not, they check in with the club's activation code first. Anywhere else they
         /// choose the club themselves.
         /// </summary>
-        private void OnActionButtonClicked(object sender, EventArgs e)
+        private void OnActionButtonClicked(object sender, EventArgs e) => StartScorecard(_activeScorecardsResponse?.CheckInAtClub);
+
+        /// <summary>
+        /// A club the member is at starts a card at that club, as the check-in there does.
+        /// </summary>
+        private void OnMemberAtClubClicked(object sender, MemberAtClubsAdapter.MemberAtClubArgs e) => StartScorecard(e.Club);
+
+        private void StartScorecard(CheckInAtClub checkIn)
         {
-            var checkIn = _activeScorecardsResponse?.CheckInAtClub;
             var intent = new Intent(Context, typeof(SecondaryActivity))
                 .PutExtra("ContentFragment", (checkIn == null || checkIn.CanCreateScorecard ? typeof(MemberScorecardDetailFragment) : typeof(ActivateDigitalScorecardCodeFragment)).FullName)
                 .PutExtra(IntentConstants.ScoreIntentConfirmationMessage, _activeScorecardsResponse?.ScoreIntentConfirmationMessage);
