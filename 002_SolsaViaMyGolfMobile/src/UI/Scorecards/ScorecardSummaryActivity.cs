@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Newtonsoft.Json;
@@ -17,17 +18,20 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 {
     /// <summary>
     /// The whole card hole by hole, or the round's statistics. Tapping a hole sends score entry
-    /// back to that hole.
+    /// back to that hole. The card shows two players a page; the previous and next buttons move
+    /// between the first two players and players 3 and 4, as score entry moves between holes.
     /// </summary>
     [Activity(Theme = "@style/Theme.MyGolf")]
     public class ScorecardSummaryActivity : SubActivity
     {
         private const int EditHoleStatRequest = 1;
         private int _scorecardId;
+        private int _page;
         private Scorecard _scorecard;
         private ScorecardSummaryAdapter _adapter;
         private RecyclerView _recyclerView;
         private RadioGroup _tabRadioGroup;
+        private ImageButton _prevButton, _nextButton;
 
         public IScorecardService ScorecardService { get; set; }
 
@@ -51,6 +55,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             _tabRadioGroup = FindViewById<RadioGroup>(Resource.Id.summaryTabRadioGroup);
             _tabRadioGroup.CheckedChange += (s, e) => ShowScorecard();
+
+            _prevButton = FindViewById<ImageButton>(Resource.Id.button_prev);
+            _prevButton.Click += (s, e) => { _page = 0; ShowScorecard(); };
+            _nextButton = FindViewById<ImageButton>(Resource.Id.button_next);
+            _nextButton.Click += (s, e) => { _page = 1; ShowScorecard(); };
         }
 
         protected override async void OnStart()
@@ -98,7 +107,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 return;
             }
             var statsShown = _tabRadioGroup.CheckedRadioButtonId == Resource.Id.summaryStatsTab && _scorecard.Stats != null;
-            _adapter.SetScorecard(_scorecard, 0, statsShown ? ScorecardSummaryAdapter.ViewMode.Stats : ScorecardSummaryAdapter.ViewMode.ScoreEntry);
+            _adapter.SetScorecard(_scorecard, _page, statsShown ? ScorecardSummaryAdapter.ViewMode.Stats : ScorecardSummaryAdapter.ViewMode.ScoreEntry);
+            _prevButton.Visibility = _nextButton.Visibility = !statsShown && _scorecard.GetPlayerCount() > 2 ? ViewStates.Visible : ViewStates.Gone;
             // The rows need the card, so the list gets its adapter once the card is there.
             if (_recyclerView.GetAdapter() == null)
             {
