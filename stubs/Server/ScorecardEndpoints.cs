@@ -451,7 +451,8 @@ public static class ScorecardEndpoints
     static object RoundStats(JsonObject card, string baseUrl)
     {
         var stats = card.Objects("HoleStats").OrderBy(s => s.I("HoleIndex")).ToList();
-        decimal Pct(int hit, int miss) => hit + miss == 0 ? 0 : Math.Round(100m * hit / (hit + miss), 1);
+        // Accuracies are fractions (0.5 is half the holes), as the app formats them with "P0".
+        decimal Pct(int hit, int miss) => hit + miss == 0 ? 0 : Math.Round((decimal)hit / (hit + miss), 3);
         int fwHit = stats.Count(s => s.S("FairwayHit") == "true"), fwMiss = stats.Count(s => s.S("FairwayHit") == "false");
         int girHit = stats.Count(s => s.S("GreenInRegulation") == "true"), girMiss = stats.Count(s => s.S("GreenInRegulation") == "false");
         var putts = stats.Where(s => s.In("Putts") != null).ToList();
