@@ -673,7 +673,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             }
             else if (matchScore > 0)
             {
-                return context.GetString(Resource.String.side_match_plus_label, context.GetString(Resource.String.player_win_total_a_lbl), matchScore);
+                return context.GetString(Resource.String.side_match_plus_label, matchScore);
             }
             else
             {
