@@ -16,8 +16,9 @@ using UnauthorizedAccessException = SolsaVia.Services.UnauthorizedAccessExceptio
 namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 {
     /// <summary>
-    /// The friends and club members who may join the round; the one tapped goes back to round
-    /// setup as the new playing partner.
+    /// The friends and club members who may join the round, less those already on the card (a
+    /// partner added in round setup is not saved yet); the one tapped goes back to round setup as
+    /// the new playing partner.
     /// </summary>
     [Activity(Theme = "@style/Theme.MyGolf")]
     public class AddPlayingPartnerActivity : SubActivity
@@ -54,7 +55,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         {
             try
             {
-                _players = await ScorecardService.GetEligibleFriendsAsync(_scorecard.Id, CancellationToken.None) ?? new List<ScorecardPlayer>();
+                _players = (await ScorecardService.GetEligibleFriendsAsync(_scorecard.Id, CancellationToken.None) ?? new List<ScorecardPlayer>())
+                    .Where(p => !_scorecard.Entries.Any(e => e.MemberOrNonAffiliateId == p.MemberOrNonAffiliateId)).ToList();
                 _playerList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleListItem1, _players.Select(p => p.Name).ToList());
             }
             catch (UnauthorizedAccessException)
