@@ -1,3 +1,5 @@
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.StandIn;
 using Android.Views;
@@ -6,6 +8,7 @@ using AndroidX.RecyclerView.Widget;
 using Device;
 using SolsaVia.MyGolf.Mobile.UI;
 using SolsaVia.MyGolf.Mobile.UI.Scorecards;
+using SolsaVia.Server;
 using Xunit;
 
 namespace SolsaVia.MyGolf.Mobile.Tests
@@ -126,6 +129,25 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void AnotherClubClearsTheMarkerChosen()
+        {
+            var phone = Scorecards(AppFixture.UserName(AppFixture.NewMember("Changing", "Clubs")));
+            phone.Execute("tap manage_scorecard_button");
+            phone.Execute("tap selectClubCourseText");
+            phone.Execute("type searchField Cardiff");
+            phone.Execute("key searchField");
+            phone.Execute($"row list {Row("list", "Bay Course")}");
+            phone.Execute("tap selectMarkerEditText");
+            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "Red (Bay Course)")}");
+
+            phone.Execute("tap selectClubCourseText");
+            phone.Execute("type searchField Snowdon");
+            phone.Execute("key searchField");
+            Assert.Contains("selectMarkerEditText (TextView) \"Choose a marker\"", phone.Execute($"row list {Row("list", "Summit Course")}"));
+            Assert.False(View<Button>("saveButton").Enabled);
+        }
+
+        [Fact]
         public void RoundSetupSavesTheStartTeeSideMatchAndPartnerAndStartsScoring()
         {
             var phone = Scorecards("carys");
@@ -136,6 +158,9 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             phone.Execute("tap SideMatchSwitch");
             phone.Execute($"row RoundSetupRecyclerView {Row("RoundSetupRecyclerView", "Add a playing partner")}");
             Assert.Contains("playerText (TextView) \"Alice Morgan\"", phone.Execute($"row playerList {Row("playerList", "Alice Morgan")}"));
+            // Alice is on the card, though not saved yet: she is not offered again.
+            Assert.DoesNotContain("Alice Morgan", phone.Execute($"row RoundSetupRecyclerView {Row("RoundSetupRecyclerView", "Add a playing partner")}"));
+            phone.Execute("back");
             screen = phone.Execute("tap SaveButton");
 
             Assert.IsType<ScoreEntryViewPagerActivity>(phone.Activity);
@@ -227,6 +252,79 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var screen = phone.Execute("dialog OK");
             Assert.IsType<MainActivity>(phone.Activity);
             Assert.Contains("Send a reminder to Bryn Davies", screen);
+        }
+
+        [Fact]
+        public void TheRoundIsSignedAndSubmittedWithATypedAttester()
+        {
+            // The manifest as shipped (Wales) has the attester typed in. A member of its own has a
+            // scored card under way (alice's 7001 again).
+            var me = AppFixture.NewMember("Typed", "Attester");
+            var card = (JsonObject)Store.All("Scorecards").Single(c => c.I("Id") == 7001).Copy();
+            foreach (var key in new[] { "PlayerSignature", "AttesterName", "AttesterPassportId", "Verified" })
+                card.Remove(key);
+            card["Id"] = Store.NextId(Store.All("Scorecards"), "Id");
+            card["PassportId"] = me;
+            card["Entries"][0]["PassportId"] = me;
+            card["Status"] = "Active";
+            Store.Add("Scorecards", card);
+            var phone = Scorecards(AppFixture.UserName(me));
+            phone.Execute($"row scorecardsRecyclerView {Row("scorecardsRecyclerView", "Bay Course")}");
+            for (var hole = 1; hole < 18; hole++)
+                phone.Execute("tap button_next");
+            phone.Execute("tap confirm_scores_button");
+            phone.Execute("tap-row recycler_view 1 signaturePad");
+            phone.Execute("type attester_field Gwen Thomas");
+
+            // Before the attester signs, one dialog says so.
+            var screen = phone.Execute("tap button_submit");
+            Assert.Single(Regex.Matches(screen, "^dialog:", RegexOptions.Multiline));
+            Assert.Contains("dialog: \"Sign and submit\" \"Attester signature is required.\"", screen);
+            phone.Execute("dialog OK");
+
+            phone.Execute("tap attester_signature_pad_view");
+            Assert.Contains("dialog: \"Scorecard\" \"Your scores were submitted.\"", phone.Execute("tap button_submit"));
+            screen = phone.Execute("dialog OK");
+            Assert.IsType<MainActivity>(phone.Activity);
+            Assert.Contains("\"Awaiting approval from Gwen Thomas\"", screen);
+            Assert.NotEmpty(card.S("PlayingPartnerSignature"));
+        }
+
+        [Fact]
+        public void AClubTheMemberIsAtStartsANewCardThere()
+        {
+            // Carys has a card under way, so the footer offers no new card; her clubs are listed.
+            var phone = Scorecards("carys");
+            var screen = phone.Execute($"row memberAtClubsRecyclerView {Row("memberAtClubsRecyclerView", "Cardiff Bay Golf Club")}");
+            Assert.Contains("selectClubCourseText (TextView) \"Cardiff Bay Golf Club\" [disabled]", screen);
+        }
+
+        [Fact]
+        public void AFourPlayerCardsSummaryShowsPlayersThreeAndFourOnItsSecondPage()
+        {
+            var phone = Scorecards("dylan");
+            var screen = phone.Execute($"row scorecardsRecyclerView {Row("scorecardsRecyclerView", "Links Course, Blue")}");
+            Assert.Contains("player1 (TextView) \"Dylan Hughes\"", screen);
+            Assert.Contains("player2 (TextView) \"Gareth Price\"", screen);
+            // The side match over the front nine: the first two holes won.
+            Assert.Equal("2 up", Text(Rows("summaryRecyclerView")[Row("summaryRecyclerView", "hole", "Front 9")], "sidematch").Text);
+
+            screen = phone.Execute("tap button_next");
+            Assert.Contains("player1 (TextView) \"Huw Lloyd\"", screen);
+            Assert.Contains("player2 (TextView) \"Ifan Rees\"", screen);
+
+            // One fairway hit of two, both greens in regulation.
+            phone.Execute("tap summaryStatsTab");
+            var overview = Rows("summaryRecyclerView")[0];
+            Assert.Equal((0.5m.ToString("P0"), 1m.ToString("P0")), (Text(overview, "fairway_accuracy_value_label").Text, Text(overview, "green_in_regulation_accuracy_value_label").Text));
+        }
+
+        [Fact]
+        public void AScorecardCreatedPushOpensThatCard()
+        {
+            var phone = AppFixture.SignIn("carys");
+            phone.Execute("push type=scorecardCreated scorecardId=7101 title=MyGolf body=\"Your scorecard is ready\"");
+            Assert.Contains("competitionName (TextView) \"Midweek Medal\"", phone.Execute("notification 7101"));
         }
 
         [Fact]
