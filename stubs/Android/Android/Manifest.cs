@@ -6,8 +6,6 @@ namespace Android
         public static partial class Permission
         {
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-            public const string Camera = "android.permission.CAMERA";
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
         }
     }

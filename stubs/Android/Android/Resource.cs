@@ -15,7 +15,6 @@ namespace Android
         {
             public const int White = 0x0106000b;
             public const int Black = 0x0106000c;
-            public const int Transparent = 0x0106000d;
         }
 
         public partial class Id
@@ -36,8 +35,6 @@ namespace Android
         {
             public const int Cancel = 0x01040000;
             public const int Ok = 0x0104000a;
-            public const int Yes = 0x01040013;
-            public const int No = 0x01040009;
         }
     }
 }

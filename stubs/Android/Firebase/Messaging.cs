@@ -6,8 +6,6 @@ namespace Firebase.Messaging
     public partial class FirebaseMessagingService : Android.App.Service
     {
         public virtual void OnMessageReceived(RemoteMessage message) { }
-
-        public virtual void OnNewToken(string token) { }
     }
 
     public partial class RemoteMessage : Java.Lang.Object

@@ -36,7 +36,5 @@ namespace Android.Gms.Location.Places
     public partial class PlaceBuffer
     {
         public PlaceBuffer(IEnumerable<IPlace> places) => _places.AddRange(places);
-
-        public PlaceBuffer() { }
     }
 }

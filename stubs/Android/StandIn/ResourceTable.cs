@@ -26,8 +26,8 @@ namespace Android.StandIn
         // Framework values the app reads through Android.Resource.
         private static readonly Dictionary<string, string> FrameworkValues = new Dictionary<string, string>
         {
-            ["string/cancel"] = "Cancel", ["string/ok"] = "OK", ["string/yes"] = "Yes", ["string/no"] = "No",
-            ["color/white"] = "#ffffffff", ["color/black"] = "#ff000000", ["color/transparent"] = "#00000000"
+            ["string/cancel"] = "Cancel", ["string/ok"] = "OK",
+            ["color/white"] = "#ffffffff", ["color/black"] = "#ff000000"
         };
 
         private readonly Dictionary<int, (string Type, string Name)> _names = new Dictionary<int, (string, string)>();
@@ -171,8 +171,6 @@ namespace Android.StandIn
         public int GetColor(int id) => ParseColor(Value(id, "color"));
 
         public bool GetBoolean(int id) => bool.Parse(Value(id, "bool"));
-
-        public int GetInteger(int id) => int.Parse(Value(id, "integer"));
 
         public int[] GetIntArray(int id) =>
             ArrayItems(id).Select(item => Resolve(item.Value, false)).Select(value => value.StartsWith("#") ? ParseColor(value) : int.Parse(value)).ToArray();

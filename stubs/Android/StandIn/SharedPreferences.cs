@@ -32,17 +32,10 @@ namespace Android.StandIn
             }
         }
 
-        public IDictionary<string, object> All => new Dictionary<string, object>(_values);
-
-        public bool Contains(string key) => _values.ContainsKey(key);
-
         private T Get<T>(string key, T defValue) => _values.TryGetValue(key, out var value) ? (T)value : defValue;
 
         public string GetString(string key, string defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
-        public float GetFloat(string key, float defValue) => Get(key, defValue);
 
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
@@ -62,7 +55,6 @@ namespace Android.StandIn
         {
             private readonly SharedPreferences _preferences;
             private readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
-            private bool _clear;
 
             public Editor(SharedPreferences preferences) { _preferences = preferences; }
 
@@ -74,23 +66,12 @@ namespace Android.StandIn
 
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-            public ISharedPreferencesEditor Clear()
-            {
-                _clear = true;
-                return this;
-            }
 
             public bool Commit()
             {
                 lock (_preferences._values)
                 {
-                    if (_clear)
-                        _preferences._values.Clear();
                     foreach (var change in _changes)
                     {
                         if (change.Value == null)
@@ -112,13 +93,8 @@ namespace Android.Content
 {
     public partial interface ISharedPreferences : IDisposable
     {
-        IDictionary<string, object> All { get; }
-        bool Contains(string key);
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
-        int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
-        float GetFloat(string key, float defValue);
         ISharedPreferencesEditor Edit();
     }
 
@@ -126,11 +102,7 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
         void Apply();
     }

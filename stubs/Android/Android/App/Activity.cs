@@ -12,7 +12,6 @@ namespace Android.App
     {
         // 0 new, 1 created, 2 started, 3 resumed; back to 1 when stopped.
         internal int State;
-        internal bool Destroyed;
         internal Activity ResultTo;
         internal int ResultRequestCode = -1;
         internal AndroidX.Fragment.App.Fragment ResultFragment;
@@ -27,8 +26,6 @@ namespace Android.App
 
         public Activity() { }
 
-        public Activity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public Application Application => Host.Application;
 
         public Intent Intent { get; set; }
@@ -40,8 +37,6 @@ namespace Android.App
         public MenuInflater MenuInflater => new MenuInflater(this);
 
         public bool IsFinishing { get; internal set; }
-
-        public bool IsDestroyed => Destroyed;
 
         private string _title;
 
@@ -106,18 +101,10 @@ namespace Android.App
 
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(intent, this, requestCode, null);
 
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-
         public virtual void SetContentView(int layoutResID)
         {
             Window.Content.RemoveAllViews();
             LayoutInflater.Inflate(layoutResID, Window.Content, true);
-        }
-
-        public virtual void SetContentView(View view)
-        {
-            Window.Content.RemoveAllViews();
-            Window.Content.AddView(view);
         }
 
         /// <summary>The view that has the focus in this window, or null.</summary>
@@ -229,7 +216,6 @@ namespace Android.App
         {
             MoveFragments(0);
             OnDestroy();
-            Destroyed = true;
             State = 0;
         }
 

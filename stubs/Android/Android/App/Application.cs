@@ -11,8 +11,6 @@ namespace Android.App
     {
         private readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
 
-        public Application() { }
-
         public Application(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         /// <summary>The application context of the running app.</summary>
@@ -21,8 +19,6 @@ namespace Android.App
         public virtual void OnCreate() { }
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => _callbacks.Add(callback);
-
-        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => _callbacks.Remove(callback);
 
         internal void Dispatch(Action<IActivityLifecycleCallbacks> call)
         {
@@ -45,9 +41,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -55,10 +48,7 @@ namespace Android.App
     {
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
-        public string Label { get; set; }
         public string Theme { get; set; }
-        public string Name { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
@@ -78,7 +68,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        Ok = -1,
-        FirstUser = 1
+        Ok = -1
     }
 }

@@ -15,8 +15,6 @@ namespace Android.App
 
         public Dialog(Context context) { Context = context; }
 
-        public Dialog(Context context, int themeResId) : this(context) { }
-
         public Context Context { get; }
 
         public Window Window => _window ??= new Window(Context);
@@ -38,21 +36,13 @@ namespace Android.App
 
         public void SetTitle(string title) => Title = title;
 
-        public void SetTitle(int titleId) => Title = Context.GetString(titleId);
-
         public void SetCancelable(bool flag) => Cancelable = flag;
-
-        public void SetCanceledOnTouchOutside(bool cancel) { }
 
         public void SetContentView(View view)
         {
             Window.Content.RemoveAllViews();
             Window.Content.AddView(view);
         }
-
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null));
-
-        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 
         /// <summary>Android keeps a message to send on dismissal (the app clears it); nothing here is sent by message.</summary>
         public void SetDismissMessage(Java.Lang.Object msg) { }
@@ -150,11 +140,6 @@ namespace Android.App
             ItemsHandler?.Invoke(this, new DialogClickEventArgs(index));
             Dismiss();
         }
-
-        public partial class Builder : AlertDialogBuilder<Builder, AlertDialog>
-        {
-            public Builder(Context context) : base(context, c => new AlertDialog(c)) { }
-        }
     }
 
 }
@@ -164,7 +149,6 @@ namespace Android.Content
     public enum DialogButtonType
     {
         Positive = -1,
-        Negative = -2,
         Neutral = -3
     }
 
@@ -199,8 +183,6 @@ namespace Android.StandIn
             _create = create;
         }
 
-        public Context Context => _context;
-
         private TBuilder Step(Action<TDialog> step)
         {
             _steps.Add(step);
@@ -214,8 +196,6 @@ namespace Android.StandIn
         public TBuilder SetMessage(string message) => Step(d => d.SetMessage(message));
         public TBuilder SetMessage(int messageId) => SetMessage(Text(messageId));
         public TBuilder SetView(View view) => Step(d => d.View = view);
-        public TBuilder SetView(int layoutResId) => Step(d => d.View = LayoutInflater.From(_context).Inflate(layoutResId, null));
-        public TBuilder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
         public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-1, text, handler));
         public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Text(textId), handler);
         public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-2, text, handler));

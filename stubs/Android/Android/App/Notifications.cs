@@ -6,11 +6,7 @@ namespace Android.App
 {
     public enum NotificationImportance
     {
-        None = 0,
-        Min = 1,
-        Low = 2,
-        Default = 3,
-        High = 4
+        Default = 3
     }
 
     public partial class NotificationChannel : Java.Lang.Object
@@ -65,13 +61,11 @@ namespace Android.App
     public enum NotificationDefaults
     {
         Sound = 1,
-        Vibrate = 2,
-        Lights = 4
+        Vibrate = 2
     }
 
     public enum NotificationPriority
     {
-        Default = 0,
-        High = 1
+        Default = 0
     }
 }

@@ -10,8 +10,6 @@ namespace Android.App
         public Application Application => Host.Application;
 
         public virtual void OnCreate() { }
-
-        public virtual void OnDestroy() { }
     }
 
     [Flags]

@@ -1,6 +1,5 @@
 // Stands in for android.content.Intent (target activity class, action, data, flags, extras) and its flags.
 using System;
-using System.Collections.Generic;
 using Android.OS;
 
 namespace Android.Content
@@ -9,12 +8,9 @@ namespace Android.Content
     public enum ActivityFlags
     {
         ClearTask = 0x8000,
-        ReorderToFront = 0x20000,
-        NoAnimation = 0x10000,
         ClearTop = 0x4000000,
         NewTask = 0x10000000,
-        SingleTop = 0x20000000,
-        NoHistory = 0x40000000
+        SingleTop = 0x20000000
     }
 
     public partial class Intent : Java.Lang.Object, IParcelable
@@ -54,8 +50,6 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
-        public Bundle Extras => _extras;
-
         private Bundle Store => _extras ??= new Bundle();
 
         public Intent SetFlags(ActivityFlags flags)
@@ -92,17 +86,7 @@ namespace Android.Content
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, long value) => Put(name, value);
-        public Intent PutExtra(string name, double value) => Put(name, value);
-        public Intent PutExtra(string name, Bundle value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
-        public Intent PutExtra(string name, string[] value) => Put(name, value);
-        public Intent PutStringArrayListExtra(string name, IList<string> value) => Put(name, value);
-
-        public Intent PutExtras(Bundle extras)
-        {
-            Store.PutAll(extras);
-            return this;
-        }
 
         public void RemoveExtra(string name) => _extras?.Remove(name);
 
@@ -120,10 +104,6 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
         public long GetLongExtra(string name, long defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => _extras == null ? defaultValue : _extras.Get(name, defaultValue);
-        public Bundle GetBundleExtra(string name) => _extras?.Get<Bundle>(name);
-        public string[] GetStringArrayExtra(string name) => _extras?.Get<string[]>(name);
-        public IList<string> GetStringArrayListExtra(string name) => _extras?.Get<IList<string>>(name);
         public Java.Lang.Object GetParcelableExtra(string name) => _extras?.Get<Java.Lang.Object>(name);
 
         public override string ToString() => ComponentType?.Name ?? $"{Action} {Data}";

@@ -2,14 +2,12 @@
 using System;
 using Android.Content;
 using Android.OS;
-using Android.Util;
 
 namespace Android.Gms.Ads
 {
     public partial class AdSize : Java.Lang.Object
     {
         public static readonly AdSize SmartBanner = new AdSize();
-        public static readonly AdSize Banner = new AdSize();
         public static readonly AdSize Fluid = new AdSize();
     }
 
@@ -44,7 +42,6 @@ namespace Android.Gms.Ads
 
     public abstract partial class AdListener : Java.Lang.Object
     {
-        public virtual void OnAdLoaded() { }
         public virtual void OnAdFailedToLoad(LoadAdError error) { }
     }
 
@@ -58,15 +55,12 @@ namespace Android.Gms.Ads
     {
         public virtual void OnAdDismissedFullScreenContent() { }
         public virtual void OnAdFailedToShowFullScreenContent(AdError error) { }
-        public virtual void OnAdShowedFullScreenContent() { }
     }
 
     /// <summary>A banner that never fills: its listener hears "no fill".</summary>
     public partial class AdView : Android.Widget.FrameLayout
     {
         public AdView(Context context) : base(context) { }
-
-        public AdView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public AdSize AdSize { get; set; }
 
@@ -80,10 +74,6 @@ namespace Android.Gms.Ads
             if (listener != null)
                 new Handler(Looper.MainLooper).Post(() => listener.OnAdFailedToLoad(new LoadAdError(LoadAdError.ErrorCodeNoFill, "No fill.")));
         }
-
-        public void Pause() { }
-        public void Resume() { }
-        public void Destroy() { }
     }
 }
 

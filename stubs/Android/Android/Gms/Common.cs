@@ -10,10 +10,6 @@ namespace Android.Gms.Common
     {
         public const int Success = 0;
 
-        internal ConnectionResult(int errorCode) { ErrorCode = errorCode; }
-
-        public int ErrorCode { get; }
-
         public bool HasResolution => false;
 
         public string ErrorMessage => null;

@@ -12,10 +12,6 @@ namespace Android.Gms.Tasks
 
         internal System.Threading.Tasks.Task<Java.Lang.Object> Inner { get; }
 
-        public bool IsComplete => Inner.IsCompleted;
-
-        public bool IsSuccessful => Inner.IsCompletedSuccessfully;
-
         internal static Task FromResult(Java.Lang.Object result) => new Task(System.Threading.Tasks.Task.FromResult(result));
     }
 }

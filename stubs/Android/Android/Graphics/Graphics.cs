@@ -9,13 +9,6 @@ namespace Android.Graphics
 
         public Color(int argb) { _argb = argb; }
 
-        public Color(byte r, byte g, byte b, byte a = 255) { _argb = (a << 24) | (r << 16) | (g << 8) | b; }
-
-        public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
-
         public int ToArgb() => _argb;
 
         public static implicit operator int(Color color) => color._argb;
@@ -29,8 +22,6 @@ namespace Android.Graphics
         public static Color LightGreen => new Color(unchecked((int)0xff90ee90));
         public static Color DarkGreen => new Color(unchecked((int)0xff006400));
         public static Color LightYellow => new Color(unchecked((int)0xffffffe0));
-
-        public static Color ParseColor(string colorString) => new Color(Android.StandIn.ResourceTable.ParseColor(colorString));
 
         public override string ToString() => $"#{_argb:x8}";
     }
@@ -59,7 +50,6 @@ namespace Android.Graphics
 
     public partial class Canvas : Java.Lang.Object
     {
-        public Canvas() { }
         public Canvas(Bitmap bitmap) { }
 
         public int Save() => 1;
@@ -148,7 +138,6 @@ namespace Android.Graphics
 
         public void SetEmpty() => Set(0, 0, 0, 0);
 
-        public int Width() => Right - Left;
         public int Height() => Bottom - Top;
     }
 

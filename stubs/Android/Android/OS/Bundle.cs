@@ -15,10 +15,6 @@ namespace Android.OS
                 PutAll(source);
         }
 
-        public bool IsEmpty => Values.Count == 0;
-
-        public ICollection<string> KeySet() => Values.Keys;
-
         public bool ContainsKey(string key) => Values.ContainsKey(key);
 
         public void Remove(string key) => Values.Remove(key);
@@ -35,32 +31,17 @@ namespace Android.OS
         internal T Get<T>(string key, T defaultValue = default) =>
             key != null && Values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;
 
-        internal object Get(string key) => key != null && Values.TryGetValue(key, out var value) ? value : null;
-
         public void PutString(string key, string value) => Values[key] = value;
         public string GetString(string key) => Get<string>(key);
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
 
         public void PutBoolean(string key, bool value) => Values[key] = value;
-        public bool GetBoolean(string key) => Get<bool>(key);
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
 
         public void PutInt(string key, int value) => Values[key] = value;
-        public int GetInt(string key) => Get<int>(key);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
 
         public void PutLong(string key, long value) => Values[key] = value;
-        public long GetLong(string key) => Get<long>(key);
         public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
-
-        public void PutDouble(string key, double value) => Values[key] = value;
-        public double GetDouble(string key) => Get<double>(key);
-
-        public void PutBundle(string key, Bundle value) => Values[key] = value;
-        public Bundle GetBundle(string key) => Get<Bundle>(key);
-
-        public void PutParcelable(string key, IParcelable value) => Values[key] = value;
-        public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key);
 
         public void PutIntArray(string key, int[] value) => Values[key] = value;
         public int[] GetIntArray(string key) => Get<int[]>(key);
@@ -76,18 +57,12 @@ namespace Android.OS
         Lollipop = 21,
         M = 23,
         O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
         S = 31,
         Tiramisu = 33
     }
 
     public static partial class Build
     {
-        public static string Manufacturer => "StandIn";
-        public static string Model => "Device";
-
         public static partial class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;

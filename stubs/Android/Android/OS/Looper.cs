@@ -8,7 +8,6 @@ namespace Android.OS
 {
     public sealed partial class Looper : Java.Lang.Object
     {
-        [ThreadStatic] private static Looper _current;
         private readonly Queue<Action> _queue = new Queue<Action>();
         private readonly Thread _thread;
         private readonly Action<Exception> _onCrash;
@@ -24,8 +23,6 @@ namespace Android.OS
         }
 
         public static Looper MainLooper { get; private set; }
-
-        public static Looper MyLooper() => _current;
 
         /// <summary>Starts a new UI thread and makes it the main looper (a new process); the old one stops.</summary>
         internal static Looper StartMain(Action<Exception> onCrash)
@@ -44,21 +41,6 @@ namespace Android.OS
                 _lastBusy = Stopwatch.GetTimestamp();
                 Monitor.Pulse(_queue);
             }
-        }
-
-        internal void PostDelayed(Action action, long delayMillis)
-        {
-            if (delayMillis <= 0)
-            {
-                Post(action);
-                return;
-            }
-            OperationStarted();
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => Post(() =>
-            {
-                try { action(); }
-                finally { OperationCompleted(); }
-            }));
         }
 
         /// <summary>Runs the action on this thread and waits for it; its exception is thrown to the caller.</summary>
@@ -123,7 +105,6 @@ namespace Android.OS
 
         private void Loop()
         {
-            _current = this;
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             while (true)
             {
@@ -176,19 +157,11 @@ namespace Android.OS
     {
         private readonly Looper _looper;
 
-        public Handler() : this(Looper.MyLooper()) { }
-
         public Handler(Looper looper) { _looper = looper ?? Looper.MainLooper; }
 
         public bool Post(Action action)
         {
             _looper.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            _looper.PostDelayed(action, delayMillis);
             return true;
         }
     }

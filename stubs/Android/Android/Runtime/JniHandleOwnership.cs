@@ -1,17 +1,9 @@
-// Stands in for Android.Runtime (JNI handle ownership of the binding constructors, the [Register] attribute).
+// Stands in for Android.Runtime (JNI handle ownership of the binding constructors).
 namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
-    }
-
-    [global::System.AttributeUsage(global::System.AttributeTargets.All)]
-    public sealed partial class RegisterAttribute : global::System.Attribute
-    {
-        public RegisterAttribute(string name) { }
+        DoNotTransfer = 0
     }
 }
 

@@ -19,20 +19,13 @@ namespace Android.Text
 {
     public enum SpanTypes
     {
-        ExclusiveExclusive = 33,
-        ExclusiveInclusive = 34,
-        InclusiveExclusive = 17,
-        InclusiveInclusive = 18
+        ExclusiveExclusive = 33
     }
 
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
-        ClassText = 1,
-        ClassNumber = 2,
-        NumberFlagDecimal = 8192,
-        TextVariationPassword = 128
+        ClassText = 1
     }
 
     public partial interface ISpanned : Java.Lang.ICharSequence { }
@@ -48,10 +41,6 @@ namespace Android.Text
         private readonly List<(Java.Lang.Object What, int Start, int End)> _spans = new List<(Java.Lang.Object, int, int)>();
 
         public SpannableString(string source) { _text = source ?? ""; }
-
-        public SpannableString(Java.Lang.ICharSequence source) : this(source?.ToString()) { }
-
-        public int Length() => _text.Length;
 
         /// <summary>Android refuses a span outside the text.</summary>
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)

@@ -5,24 +5,16 @@ namespace Android.Views
 {
     public enum Keycode
     {
-        Back = 4,
-        Enter = 66
+        Back = 4
     }
 
     public enum KeyEventActions
     {
-        Down = 0,
         Up = 1
     }
 
     public partial class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
-
         public KeyEventActions Action { get; }
 
         public Keycode KeyCode { get; }
@@ -31,13 +23,7 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
-        Left = 3,
-        Right = 5,
         CenterVertical = 16,
-        Top = 48,
-        Bottom = 80,
         Center = 17,
         Start = 8388611,
         End = 8388613

@@ -8,7 +8,6 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ImeFlags
     {
-        NoFullscreen = 0x2000000,
         NoExtractUi = 0x10000000
     }
 
@@ -16,15 +15,13 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
         NotAlways = 2
     }
 
     [Flags]
     public enum ShowFlags
     {
-        Implicit = 1,
-        Forced = 2
+        Implicit = 1
     }
 
     public partial class InputMethodManager : Java.Lang.Object

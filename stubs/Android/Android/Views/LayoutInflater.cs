@@ -19,8 +19,6 @@ namespace Android.Views
 
         internal LayoutInflater(Context context, AndroidX.Fragment.App.Fragment parent) : this(context) { ParentFragment = parent; }
 
-        public Context Context => _context;
-
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
         public static LayoutInflater FromContext(Context context) => From(context);

@@ -13,8 +13,6 @@ namespace Android.Views
         IMenuItem FindItem(int id);
         IMenuItem GetItem(int index);
         int Size();
-        void Clear();
-        void RemoveItem(int id);
     }
 
     public partial interface IMenuItem
@@ -41,8 +39,6 @@ namespace Android.Views
 
         public Menu(Context context) { _context = context; }
 
-        internal IReadOnlyList<MenuItem> Items => _items;
-
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
             var item = new MenuItem(_context, itemId, title);
@@ -55,10 +51,6 @@ namespace Android.Views
         public IMenuItem GetItem(int index) => _items[index];
 
         public int Size() => _items.Count;
-
-        public void Clear() => _items.Clear();
-
-        public void RemoveItem(int id) => _items.RemoveAll(i => i.ItemId == id);
     }
 
     internal sealed class MenuItem : Java.Lang.Object, IMenuItem

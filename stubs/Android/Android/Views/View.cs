@@ -33,8 +33,6 @@ namespace Android.Views
 
         public Context Context { get; }
 
-        public Android.Content.Res.Resources Resources => Context.Resources;
-
         public int Id { get; set; } = -1;
 
         public IViewParent Parent { get; internal set; }
@@ -44,10 +42,6 @@ namespace Android.Views
         public bool Enabled { get; set; } = true;
 
         public bool Selected { get; set; }
-
-        public bool Activated { get; set; }
-
-        public bool Clickable { get; set; }
 
         public Java.Lang.Object Tag { get; set; }
 
@@ -115,8 +109,6 @@ namespace Android.Views
 
         public virtual bool DispatchKeyEventPreIme(KeyEvent e) => false;
 
-        public bool IsFocused => _focused;
-
         /// <summary>True when this view and all its parents are visible.</summary>
         public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || (Parent as View)?.IsShown != false);
 
@@ -183,18 +175,10 @@ namespace Android.Views
         /// <summary>An id for views made in code (below the range of resource ids).</summary>
         public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref _nextGeneratedId);
 
-        public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
-
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
-
-        public bool Post(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
-
-        public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
 
         // Drawing and styling are cosmetic: accepted and ignored.
         public virtual void Invalidate() { }
-
-        public void RequestLayout() { }
 
         public virtual void SetBackgroundColor(Color color) { }
 
@@ -271,8 +255,6 @@ namespace Android.Views
                 view.Parent = null;
         }
 
-        public void RemoveViewAt(int index) => RemoveView(_children[index]);
-
         public virtual void RemoveAllViews()
         {
             foreach (var child in _children)
@@ -287,7 +269,6 @@ namespace Android.Views
         public partial class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
@@ -312,17 +293,11 @@ namespace Android.Views
         public ContextThemeWrapper() { }
 
         public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext) { }
-
-        public ContextThemeWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        StateVisible = 4,
         StateAlwaysVisible = 5,
         AdjustResize = 16,
         AdjustPan = 32,

@@ -17,8 +17,6 @@ namespace Android.Webkit
         private WebChromeClient _chromeClient = new WebChromeClient();
         private int _load;
 
-        public WebView(Context context) : base(context) { }
-
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public WebSettings Settings { get; } = new WebSettings();

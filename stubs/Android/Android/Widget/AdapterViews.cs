@@ -20,8 +20,6 @@ namespace Android.Widget
 
     public abstract partial class BaseAdapter : Java.Lang.Object, IAdapter
     {
-        internal readonly List<AdapterView> Owners = new List<AdapterView>();
-
         public abstract int Count { get; }
 
         public abstract Java.Lang.Object GetItem(int position);
@@ -33,12 +31,6 @@ namespace Android.Widget
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
 
         public virtual bool IsEnabled(int position) => true;
-
-        public void NotifyDataSetChanged()
-        {
-            foreach (var owner in Owners)
-                owner.Layout();
-        }
     }
 
     /// <summary>Xamarin's typed adapter: rows are items of T.</summary>
@@ -56,16 +48,12 @@ namespace Android.Widget
         private readonly int _resource;
         private readonly List<T> _items;
 
-        public ArrayAdapter(Context context, int resource) : this(context, resource, new List<T>()) { }
-
         public ArrayAdapter(Context context, int resource, IList<T> objects)
         {
             _context = context;
             _resource = resource;
             _items = objects.ToList();
         }
-
-        public ArrayAdapter(Context context, int resource, T[] objects) : this(context, resource, (IList<T>)objects) { }
 
         public override int Count => _items.Count;
 
@@ -74,20 +62,6 @@ namespace Android.Widget
         public override long GetItemId(int position) => position;
 
         public void SetDropDownViewResource(int resource) { }
-
-        public void Add(T item)
-        {
-            _items.Add(item);
-            NotifyDataSetChanged();
-        }
-
-        public void Clear()
-        {
-            _items.Clear();
-            NotifyDataSetChanged();
-        }
-
-        public int GetPosition(T item) => _items.IndexOf(item);
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
@@ -113,8 +87,6 @@ namespace Android.Widget
         private readonly List<View> _rows = new List<View>();
         private bool _layoutPending;
 
-        protected AdapterView(Context context) : base(context) { }
-
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         internal abstract IAdapter RawAdapter { get; }
@@ -127,14 +99,10 @@ namespace Android.Widget
 
         internal void SetAdapterCore(IAdapter old, IAdapter adapter)
         {
-            (old as BaseAdapter)?.Owners.Remove(this);
-            (adapter as BaseAdapter)?.Owners.Add(this);
             Layout();
         }
 
         public int Count => RawAdapter?.Count ?? 0;
-
-        public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
 
         internal void Layout()
         {
@@ -179,8 +147,6 @@ namespace Android.Widget
     {
         private IListAdapter _adapter;
 
-        public ListView(Context context) : base(context) { }
-
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public IListAdapter Adapter
@@ -214,8 +180,6 @@ namespace Android.Widget
         private ISpinnerAdapter _adapter;
         private int _selected = -1;
         private int _reported = -1;
-
-        public Spinner(Context context) : base(context) { }
 
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
 

@@ -25,8 +25,6 @@ namespace Android.Widget
     {
         private bool _changing;
 
-        public RadioGroup(Context context) : base(context) { }
-
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         /// <summary>The id of the checked button, or -1.</summary>
@@ -68,8 +66,6 @@ namespace Android.Widget
             CheckedRadioButtonId = id;
             CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, id));
         }
-
-        public void ClearCheck() => Check(-1);
 
         public partial class CheckedChangeEventArgs : EventArgs
         {

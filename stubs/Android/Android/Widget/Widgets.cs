@@ -21,8 +21,6 @@ namespace Android.Widget
 
         public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
-
         /// <summary>Setting the text raises TextChanged and AfterTextChanged, as typing does.</summary>
         public string Text
         {
@@ -43,9 +41,7 @@ namespace Android.Widget
 
         public enum BufferType
         {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2
+            Spannable = 1
         }
 
         public GravityFlags Gravity { get; set; }
@@ -122,8 +118,6 @@ namespace Android.Widget
         public Button(Context context) : base(context) { }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
     }
 
     public partial class CompoundButton : Button
@@ -167,29 +161,19 @@ namespace Android.Widget
 
     public partial class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context) { }
-
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public partial class Switch : CompoundButton
     {
-        public Switch(Context context) : base(context) { }
-
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public partial class ImageView : View
     {
-        public ImageView(Context context) : base(context) { }
-
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
         // Images are cosmetic: accepted and ignored.
-        public void SetImageResource(int resId) { }
-
         public void SetImageBitmap(Bitmap bm) { }
 
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { }
@@ -197,24 +181,14 @@ namespace Android.Widget
 
     public partial class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
-
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public partial class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
-
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
         public int Progress { get; set; }
-
-        public int Max { get; set; } = 100;
-
-        public bool Indeterminate { get; set; }
 
         public void SetProgress(int progress, bool animate) => Progress = progress;
     }
@@ -239,7 +213,6 @@ namespace Android.Widget
 
     public enum Orientation
     {
-        Horizontal = 0,
         Vertical = 1
     }
 
@@ -250,8 +223,6 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public Orientation Orientation { get; set; }
-
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public new partial class LayoutParams : MarginLayoutParams
         {
@@ -283,8 +254,6 @@ namespace Android.Widget
 
     public partial class ScrollView : FrameLayout
     {
-        public ScrollView(Context context) : base(context) { }
-
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -342,10 +311,7 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        None = 1,
-        Go = 2,
         Search = 3,
-        Send = 4,
         Next = 5,
         Done = 6
     }

@@ -6,8 +6,6 @@ namespace AndroidX.CardView.Widget
 {
     public partial class CardView : Android.Widget.FrameLayout
     {
-        public CardView(Context context) : base(context) { }
-
         public CardView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }

@@ -10,8 +10,6 @@ namespace AndroidX.ConstraintLayout.Widget
     /// <summary>Constraints only place views; the stand-in keeps the tree.</summary>
     public partial class ConstraintLayout : ViewGroup
     {
-        public ConstraintLayout(Context context) : base(context) { }
-
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         /// <summary>Groups apply their visibility once the layout's views are there.</summary>
@@ -27,8 +25,6 @@ namespace AndroidX.ConstraintLayout.Widget
     public partial class Group : View
     {
         private readonly string[] _referenced;
-
-        public Group(Context context) : base(context) { }
 
         public Group(Context context, IAttributeSet attrs) : base(context, attrs)
         {

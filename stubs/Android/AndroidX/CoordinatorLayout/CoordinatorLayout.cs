@@ -6,8 +6,6 @@ namespace AndroidX.CoordinatorLayout.Widget
 {
     public partial class CoordinatorLayout : Android.Widget.FrameLayout
     {
-        public CoordinatorLayout(Context context) : base(context) { }
-
         public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }

@@ -36,7 +36,6 @@ namespace AndroidX.Core.View
     public static partial class GravityCompat
     {
         public const int Start = (int)Android.Views.GravityFlags.Start;
-        public const int End = (int)Android.Views.GravityFlags.End;
     }
 }
 

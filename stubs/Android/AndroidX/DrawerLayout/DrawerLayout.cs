@@ -11,8 +11,6 @@ namespace AndroidX.DrawerLayout.Widget
         private readonly List<IDrawerListener> _listeners = new List<IDrawerListener>();
         private bool _open;
 
-        public DrawerLayout(Context context) : base(context) { }
-
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void AddDrawerListener(IDrawerListener listener) => _listeners.Add(listener);

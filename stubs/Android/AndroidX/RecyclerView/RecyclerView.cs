@@ -18,13 +18,10 @@ namespace AndroidX.RecyclerView.Widget
         private LayoutManager _layoutManager;
         private bool _layoutPending;
 
-        public RecyclerView(Context context) : base(context) { }
-
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public const int ScrollStateIdle = 0;
         public const int ScrollStateDragging = 1;
-        public const int ScrollStateSettling = 2;
 
         /// <summary>Nothing scrolls on this phone: every row is on screen.</summary>
         public int ScrollState => ScrollStateIdle;
@@ -56,20 +53,12 @@ namespace AndroidX.RecyclerView.Widget
                 layout.Owner = this;
         }
 
-        public bool HasFixedSize { get; set; }
-
-        public void SetHasFixedSize(bool hasFixedSize) => HasFixedSize = hasFixedSize;
-
         // Decorations only draw.
         public void AddItemDecoration(ItemDecoration decor) { }
 
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
 
-        public void RemoveOnScrollListener(OnScrollListener listener) => _scrollListeners.Remove(listener);
-
         public void ScrollToPosition(int position) { }
-
-        public void SmoothScrollToPosition(int position) { }
 
         IReadOnlyList<View> IRows.Rows => _holders.Select(h => h.ItemView).ToList();
 
@@ -78,8 +67,6 @@ namespace AndroidX.RecyclerView.Widget
         public ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.AdapterPosition == position);
 
         public int GetChildAdapterPosition(View child) => _holders.FirstOrDefault(h => h.ItemView == child)?.AdapterPosition ?? -1;
-
-        public ViewHolder GetChildViewHolder(View child) => _holders.FirstOrDefault(h => h.ItemView == child);
 
         /// <summary>Lays the rows out again on the UI loop, once however many changes were notified.</summary>
         internal void Layout()
@@ -129,8 +116,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public virtual int GetItemViewType(int position) => 0;
 
-            public virtual long GetItemId(int position) => -1;
-
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
@@ -144,12 +129,8 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyDataSetChanged() => Changed();
             public void NotifyItemChanged(int position) => Changed();
             public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
-            public void NotifyItemInserted(int position) => Changed();
             public void NotifyItemRemoved(int position) => Changed();
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
         }
 
         public abstract partial class ViewHolder : Java.Lang.Object
@@ -159,12 +140,6 @@ namespace AndroidX.RecyclerView.Widget
             public View ItemView { get; }
 
             public int AdapterPosition { get; internal set; } = -1;
-
-            public int LayoutPosition => AdapterPosition;
-
-            public int BindingAdapterPosition => AdapterPosition;
-
-            public int AbsoluteAdapterPosition => AdapterPosition;
 
             public int ItemViewType { get; internal set; }
         }
@@ -196,8 +171,6 @@ namespace AndroidX.RecyclerView.Widget
             public virtual LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams lp) => new LayoutParams(lp.Width, lp.Height);
 
             public int ItemCount => Owner?.GetAdapter()?.ItemCount ?? 0;
-
-            public int ChildCount => Owner?.ChildCount ?? 0;
         }
 
         /// <summary>Decorations only draw and pad rows: asked nothing here.</summary>
@@ -214,8 +187,6 @@ namespace AndroidX.RecyclerView.Widget
         public abstract partial class OnScrollListener : Java.Lang.Object
         {
             public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
-
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
         }
     }
 
@@ -238,8 +209,6 @@ namespace AndroidX.RecyclerView.Widget
         public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
 
         public int FindLastVisibleItemPosition() => ItemCount - 1;
-
-        public int FindLastCompletelyVisibleItemPosition() => ItemCount - 1;
     }
 
     public partial class GridLayoutManager : LinearLayoutManager
@@ -252,7 +221,6 @@ namespace AndroidX.RecyclerView.Widget
     /// <summary>A divider between rows (drawing is cosmetic).</summary>
     public partial class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public DividerItemDecoration(Context context, int orientation) { }
@@ -261,10 +229,6 @@ namespace AndroidX.RecyclerView.Widget
     /// <summary>Swipes and drags on rows: a swipe on a row asks the callback whether that direction is allowed, then tells it.</summary>
     public partial class ItemTouchHelper : RecyclerView.ItemDecoration
     {
-        public const int Up = 1;
-        public const int Down = 2;
-        public const int Left = 4;
-        public const int Right = 8;
         public const int Start = 16;
         public const int End = 32;
 

@@ -7,8 +7,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 {
     public partial class SwipeRefreshLayout : Android.Views.ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : base(context) { }
-
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public bool Refreshing { get; set; }

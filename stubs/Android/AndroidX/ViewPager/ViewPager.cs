@@ -17,8 +17,6 @@ namespace AndroidX.ViewPager.Widget
         private int _currentItem;
         private bool _layoutPending;
 
-        public ViewPager(Context context) : base(context) { }
-
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public PagerAdapter Adapter
@@ -26,15 +24,11 @@ namespace AndroidX.ViewPager.Widget
             get => _adapter;
             set
             {
-                _adapter?.Owners.Remove(this);
                 _adapter = value;
-                value?.Owners.Add(this);
                 _currentItem = 0;
                 Layout();
             }
         }
-
-        public int OffscreenPageLimit { get; set; } = 1;
 
         /// <summary>Only the current page is visible.</summary>
         public int CurrentItem
@@ -100,31 +94,16 @@ namespace AndroidX.ViewPager.Widget
 
     public abstract partial class PagerAdapter : Java.Lang.Object
     {
-        internal readonly List<ViewPager> Owners = new List<ViewPager>();
-
         public abstract int Count { get; }
 
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => throw new NotSupportedException("Required method instantiateItem was not overridden");
 
-        public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) { }
-
-        public virtual bool IsViewFromObject(View view, Java.Lang.Object @object) => view == @object;
-
         public virtual void FinishUpdate(ViewGroup container) { }
 
-        public virtual string GetPageTitle(int position) => null;
-
         public const int PositionUnchanged = -1;
-        public const int PositionNone = -2;
 
         /// <summary>Every page is made again when notified, so the answer changes nothing here.</summary>
         public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
-
-        public void NotifyDataSetChanged()
-        {
-            foreach (var owner in Owners)
-                owner.Layout();
-        }
     }
 }
 
@@ -137,8 +116,6 @@ namespace AndroidX.Fragment.App
         private readonly Dictionary<int, View> _pages = new Dictionary<int, View>();
 
         protected FragmentPagerAdapter(FragmentManager fm) { _manager = fm; }
-
-        protected FragmentPagerAdapter(FragmentManager fm, int behavior) : this(fm) { }
 
         public abstract Fragment GetItem(int position);
 

@@ -7,8 +7,6 @@ namespace Java.Lang
 
         public Object(global::System.IntPtr handle, global::Android.Runtime.JniHandleOwnership transfer) { }
 
-        public global::System.IntPtr Handle => global::System.IntPtr.Zero;
-
         public void Dispose()
         {
             Dispose(true);
@@ -22,17 +20,11 @@ namespace Java.Lang
 
         public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static implicit operator Object(int value) => new Integer(value);
-        public static implicit operator Object(long value) => new Long(value);
-        public static implicit operator Object(bool value) => new Boolean(value);
-        public static implicit operator Object(double value) => new Double(value);
         public static implicit operator Object(float value) => new Float(value);
         public static implicit operator Object(string[] value) => Box(value);
 
         public static explicit operator string(Object value) => value?.ToString();
         public static explicit operator int(Object value) => global::System.Convert.ToInt32(value.BoxedValue);
-        public static explicit operator long(Object value) => global::System.Convert.ToInt64(value.BoxedValue);
-        public static explicit operator bool(Object value) => (bool)value.BoxedValue;
-        public static explicit operator double(Object value) => global::System.Convert.ToDouble(value.BoxedValue);
 
         /// <summary>Wraps a .NET value the way Xamarin's marshalling does (null stays null).</summary>
         internal static Object Box(object value) => value switch

@@ -3,15 +3,11 @@ namespace Java.Lang
 {
     public partial class Throwable : global::System.Exception
     {
-        public Throwable() { }
-
         public Throwable(string message) : base(message) { }
     }
 
     public partial class Exception : Throwable
     {
-        public Exception() { }
-
         public Exception(string message) : base(message) { }
     }
 }

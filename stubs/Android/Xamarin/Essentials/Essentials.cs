@@ -13,18 +13,10 @@ namespace Xamarin.Essentials
         public static string Get(string key, string defaultValue) => Store.GetString(key, defaultValue);
 
         public static void Set(string key, string value) => Store.Edit().PutString(key, value).Apply();
-
-        public static bool ContainsKey(string key) => Store.Contains(key);
-
-        public static void Remove(string key) => Store.Edit().Remove(key).Apply();
     }
 
     public enum NetworkAccess
     {
-        Unknown = 0,
-        None = 1,
-        Local = 2,
-        ConstrainedInternet = 3,
         Internet = 4
     }
 
@@ -45,15 +37,12 @@ namespace Xamarin.Essentials
 
     public enum BrowserLaunchMode
     {
-        SystemPreferred = 0,
-        External = 1
+        SystemPreferred = 0
     }
 
     public enum BrowserTitleMode
     {
-        Default = 0,
-        Show = 1,
-        Hide = 2
+        Show = 1
     }
 
     public partial class BrowserLaunchOptions

@@ -9,14 +9,11 @@ namespace Android.Content.PM
     [System.Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
         MetaData = 128
     }
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
@@ -66,6 +63,5 @@ namespace Android.Content.PM
         public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
-        public long LongVersionCode => VersionCode;
     }
 }

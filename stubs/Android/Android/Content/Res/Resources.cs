@@ -7,7 +7,6 @@ namespace Android.Content.Res
 {
     public enum Orientation
     {
-        Undefined = 0,
         Portrait = 1,
         Landscape = 2
     }
@@ -50,8 +49,6 @@ namespace Android.Content.Res
 
         public bool GetBoolean(int id) => _table.GetBoolean(id);
 
-        public int GetInteger(int id) => _table.GetInteger(id);
-
         public string GetResourceEntryName(int id) => _table.Lookup(id)?.Name ?? throw new NotFoundException($"Resource ID #0x{id:x}");
 
         /// <summary>A colour resource's colour; a selector (a drawable or colour file) keeps no colour, colours being cosmetic.</summary>
@@ -90,21 +87,11 @@ namespace Android.Content.Res
                 _values[i] = (set as XmlAttributeSet)?.GetValue(Host.Resources.Table.Lookup(attrs[i])?.Name);
         }
 
-        public int Length() => _values.Length;
-
-        public bool HasValue(int index) => _values[index] != null;
-
         public string GetString(int index) => _values[index] == null ? null : Host.Resources.Table.ResolveText(_values[index]);
 
         public Android.Graphics.Color GetColor(int index, Android.Graphics.Color defValue) => _values[index] == null ? defValue : new Android.Graphics.Color(Host.Resources.Table.ResolveColor(_values[index]));
 
-        public bool GetBoolean(int index, bool defValue) => _values[index] == null ? defValue : bool.Parse(Host.Resources.Table.ResolveText(_values[index]));
-
-        public int GetInt(int index, int defValue) => _values[index] == null ? defValue : int.Parse(Host.Resources.Table.ResolveText(_values[index]));
-
         public Android.Graphics.Drawables.Drawable GetDrawable(int index) => _values[index] == null ? null : new Android.Graphics.Drawables.Drawable();
-
-        public int GetResourceId(int index, int defValue) => _values[index] == null ? defValue : Host.Resources.Table.IdOfReference(_values[index]);
 
         public void Recycle() { }
     }
@@ -117,8 +104,6 @@ namespace Android.Util
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 2340;
         public int DensityDpi { get; set; } = 420;
-        public float Density { get; set; } = 2.625f;
-        public float ScaledDensity { get; set; } = 2.625f;
     }
 
     public partial interface IAttributeSet { }

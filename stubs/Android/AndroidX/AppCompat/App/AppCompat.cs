@@ -1,5 +1,4 @@
 // Stands in for androidx.appcompat.app (AppCompatActivity with its support action bar, ActionBar, AppCompatDialog, AppCompatDialogFragment, AlertDialog).
-using System;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.StandIn;
@@ -9,8 +8,6 @@ namespace AndroidX.AppCompat.App
     public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
         public AppCompatActivity() { }
-
-        public AppCompatActivity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public ActionBar SupportActionBar { get; private set; }
 

@@ -18,12 +18,6 @@ namespace AndroidX.AppCompat.View
 
         public IMenu Menu { get; }
 
-        public MenuInflater MenuInflater => new MenuInflater(_activity);
-
-        public string Title { get; set; }
-
-        public string Subtitle { get; set; }
-
         /// <summary>Starts the mode: it shows when the callback agrees to create it.</summary>
         internal bool Start()
         {

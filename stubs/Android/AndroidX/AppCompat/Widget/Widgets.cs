@@ -7,28 +7,18 @@ namespace AndroidX.AppCompat.Widget
 {
     public partial class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
-
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Title { get; set; }
-
-        public string Subtitle { get; set; }
     }
 
     public partial class AppCompatTextView : Android.Widget.TextView
     {
-        public AppCompatTextView(Context context) : base(context) { }
-
-        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
         public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
     }
 
     public partial class AppCompatButton : Android.Widget.Button
     {
-        public AppCompatButton(Context context) : base(context) { }
-
         public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 

@@ -1,5 +1,4 @@
 // Stands in for androidx.fragment.app.DialogFragment and FragmentActivity (the activity that hosts fragments and passes Back to their back stack).
-using System;
 using System.Linq;
 using Android.App;
 using Android.Content;
@@ -28,12 +27,6 @@ namespace AndroidX.Fragment.App
             manager.BeginTransaction().Add(this, tag).Commit();
         }
 
-        public void ShowNow(FragmentManager manager, string tag)
-        {
-            _dismissed = false;
-            manager.BeginTransaction().Add(this, tag).CommitNow();
-        }
-
         public virtual void Dismiss()
         {
             if (_dismissed)
@@ -43,8 +36,6 @@ namespace AndroidX.Fragment.App
             if (Manager != null)
                 Manager.BeginTransaction().Remove(this).Commit();
         }
-
-        public void DismissAllowingStateLoss() => Dismiss();
 
         public virtual void OnDismiss(IDialogInterface dialog)
         {
@@ -96,8 +87,6 @@ namespace AndroidX.Fragment.App
         private FragmentManager _manager;
 
         public FragmentActivity() { }
-
-        public FragmentActivity(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public FragmentManager SupportFragmentManager => _manager ??= new FragmentManager(this);
 

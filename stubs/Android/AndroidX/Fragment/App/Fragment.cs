@@ -1,5 +1,4 @@
 // Stands in for androidx.fragment.app.Fragment: the fragment lifecycle its FragmentManager drives, views, arguments, results, menus.
-using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -20,13 +19,9 @@ namespace AndroidX.Fragment.App
 
         public Fragment() { }
 
-        public Fragment(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
         public Bundle Arguments { get; set; }
 
         public string Tag { get; internal set; }
-
-        public int Id => ContainerId;
 
         public FragmentActivity Activity => Manager?.HostActivity;
 
@@ -63,13 +58,9 @@ namespace AndroidX.Fragment.App
 
         public bool IsDetached => Manager == null;
 
-        public bool IsResumed => State == 4;
-
         public bool IsVisible => IsAdded && !IsHidden && View != null && View.Parent != null && View.Visibility == ViewStates.Visible;
 
         public FragmentManager FragmentManager => Manager;
-
-        public FragmentManager ParentFragmentManager => Manager ?? throw new InvalidOperationException($"Fragment {this} not associated with a fragment manager.");
 
         public FragmentManager ChildFragmentManager => _childManager ??= new FragmentManager(this);
 
@@ -77,29 +68,13 @@ namespace AndroidX.Fragment.App
 
         public Fragment ParentFragment => Manager?.ParentFragment;
 
-        public Fragment TargetFragment { get; private set; }
-
-        public int TargetRequestCode { get; private set; }
-
         public Android.Content.Res.Resources Resources => Context.Resources;
 
         public LayoutInflater LayoutInflater => new LayoutInflater(Context, this);
 
-        public void SetTargetFragment(Fragment fragment, int requestCode)
-        {
-            TargetFragment = fragment;
-            TargetRequestCode = requestCode;
-        }
-
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-
         public string GetString(int resId) => Context.GetString(resId);
 
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Context.GetString(resId, formatArgs);
-
-        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
-
-        public Context RequireContext() => RequireActivity();
 
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 

@@ -28,10 +28,6 @@ namespace AndroidX.Fragment.App
 
         internal Fragment ParentFragment { get; }
 
-        public IList<Fragment> Fragments => _fragments.ToList();
-
-        public int BackStackEntryCount => _backStack.Count;
-
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
         public Fragment FindFragmentByTag(string tag) => _fragments.LastOrDefault(f => f.Tag == tag);
@@ -50,8 +46,6 @@ namespace AndroidX.Fragment.App
             }
             return any;
         }
-
-        public void PopBackStack() => Looper.MainLooper.Post(() => PopBackStackImmediate());
 
         public bool PopBackStackImmediate()
         {
@@ -243,7 +237,6 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Add(int containerViewId, Fragment fragment) => With(OpKind.Add, fragment, containerViewId);
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => With(OpKind.Add, fragment, containerViewId, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => With(OpKind.Replace, fragment, containerViewId);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => With(OpKind.Replace, fragment, containerViewId, tag);
         public FragmentTransaction Remove(Fragment fragment) => With(OpKind.Remove, fragment);
         public FragmentTransaction Show(Fragment fragment) => With(OpKind.Show, fragment);
         public FragmentTransaction Hide(Fragment fragment) => With(OpKind.Hide, fragment);
@@ -255,9 +248,7 @@ namespace AndroidX.Fragment.App
         }
 
         // Animations and transitions are cosmetic.
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
         public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
-        public FragmentTransaction SetTransition(int transit) => this;
 
         public int Commit()
         {
@@ -275,8 +266,6 @@ namespace AndroidX.Fragment.App
             _committed = true;
             _manager.RunNow(this);
         }
-
-        public void CommitNowAllowingStateLoss() => CommitNow();
     }
 
     internal enum OpKind { Add, Replace, Remove, Show, Hide }

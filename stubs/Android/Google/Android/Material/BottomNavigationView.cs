@@ -10,8 +10,6 @@ namespace Google.Android.Material.BottomNavigation
 {
     public partial class BottomNavigationView : global::Android.Widget.FrameLayout, IMenuView
     {
-        public BottomNavigationView(Context context) : base(context) { Menu = new Menu(context); }
-
         public BottomNavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Menu = new Menu(context);

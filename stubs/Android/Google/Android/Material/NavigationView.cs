@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Android.Content;
-using Android.Content.Res;
 using Android.StandIn;
 using Android.Util;
 using Android.Views;
@@ -12,8 +11,6 @@ namespace Google.Android.Material.Navigation
     public partial class NavigationView : global::Android.Widget.FrameLayout, IMenuView
     {
         private readonly List<View> _headers = new List<View>();
-
-        public NavigationView(Context context) : base(context) { Menu = new Menu(context); }
 
         public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -37,12 +34,6 @@ namespace Google.Android.Material.Navigation
         }
 
         public IMenu Menu { get; }
-
-        public ColorStateList ItemTextColor { get; set; }
-
-        public ColorStateList ItemIconTintList { get; set; }
-
-        public int ItemBackgroundResource { get; set; }
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 

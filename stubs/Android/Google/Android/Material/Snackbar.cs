@@ -15,7 +15,6 @@ namespace Google.Android.Material.Snackbar
 
         public abstract partial class BaseCallback : Java.Lang.Object
         {
-            public const int DismissEventSwipe = 0;
             public const int DismissEventAction = 1;
             public const int DismissEventTimeout = 2;
             public const int DismissEventManual = 3;

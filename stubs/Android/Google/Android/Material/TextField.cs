@@ -6,8 +6,6 @@ namespace Google.Android.Material.TextField
 {
     public partial class TextInputLayout : global::Android.Widget.LinearLayout
     {
-        public TextInputLayout(Context context) : base(context) { }
-
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Error { get; set; }
@@ -17,8 +15,6 @@ namespace Google.Android.Material.TextField
 
     public partial class TextInputEditText : AndroidX.AppCompat.Widget.AppCompatEditText
     {
-        public TextInputEditText(Context context) : base(context) { }
-
         public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
