@@ -97,11 +97,6 @@ namespace Android.Widget
 
         internal abstract void OnRowClick(int position);
 
-        internal void SetAdapterCore(IAdapter old, IAdapter adapter)
-        {
-            Layout();
-        }
-
         public int Count => RawAdapter?.Count ?? 0;
 
         internal void Layout()
@@ -154,9 +149,8 @@ namespace Android.Widget
             get => _adapter;
             set
             {
-                var old = _adapter;
                 _adapter = value;
-                SetAdapterCore(old, value);
+                Layout();
             }
         }
 
@@ -188,10 +182,9 @@ namespace Android.Widget
             get => _adapter;
             set
             {
-                var old = _adapter;
                 _adapter = value;
                 _selected = value != null && value.Count > 0 ? 0 : -1;
-                SetAdapterCore(old, value);
+                Layout();
             }
         }
 
