@@ -171,7 +171,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
-        public void AutoBookingForADayBeforeTheTeeSheetOpens()
+        public void AutoBookingForADayBeforeTheTeeSheetOpensIsListedOnTheDashboard()
         {
             var id = NewClubMember("Auto", "Booker");
             var phone = AppFixture.SignIn(AppFixture.UserName(id), manifestPath: AppFixture.ManifestFor("England"));
@@ -185,6 +185,11 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             var saved = Assert.Single(Store.All("AutoBookings"), a => a.I("OwnerPassportId") == id);
             Assert.Equal(day.AddHours(8), saved.D("StartTime"));
             Assert.Equal(day.AddHours(10), saved.D("EndTime"));
+            // Back on the dashboard's bookings segment: the auto-booking, then the suggestions.
+            var screen = phone.Screen();
+            Assert.Contains($"\"{day:d MMM yyyy} 08:00–10:00 Cardiff Bay Golf Club Bay Course\"", screen);
+            Assert.Contains("\"Tee time: ", screen);
+            Assert.Contains("\"Auto-booking: ", screen);
         }
 
         /// <summary>Alice adds Dylan, who pays his own fee, so she pays nothing.</summary>

@@ -122,13 +122,14 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             phone.Execute("row player_search_recycler_view 1");
             Assert.Contains("\"Ireland\"", phone.Execute("row country_search_list 1"));
             phone.Execute("back");
+            // The pick stays with that search: later screens (a new scorecard) run in the union's country.
+            Assert.Equal(BaseApp.Profile.CountryCode, Utils.InteropHelper.GetSelectedCountry().Code);
 
             // A new search shows the home union again, and searches it.
             Assert.Contains("\"Wales\"", phone.Execute("menu menu_addFriend"));
             phone.Execute("type player_search_edit_text carys");
             var screen = Until(phone, "key player_search_edit_text", s => s.Contains("player_search_result_name") || s.Contains("No players were found"));
             Assert.Contains("player_search_result_name (TextView) \"Carys Evans\"", screen);
-            // Opening the profile sets the app's country back for the other tests.
             phone.Execute("row player_search_recycler_view 2");
             Assert.IsType<DashboardActivity>(phone.Activity);
         }

@@ -129,9 +129,11 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
-        public void AnotherClubClearsTheMarkerChosen()
+        public void AnotherClubClearsTheMarkerChosenAndOffersItsOwnMarkers()
         {
-            var phone = Scorecards(AppFixture.UserName(AppFixture.NewMember("Changing", "Clubs")));
+            var id = AppFixture.NewMember("Changing", "Clubs");
+            Store.Member(id)["Clubs"] = JsonNode.Parse("[{\"ClubId\": 2, \"IsHomeClub\": true}]");
+            var phone = Scorecards(AppFixture.UserName(id));
             phone.Execute("tap manage_scorecard_button");
             phone.Execute("tap selectClubCourseText");
             phone.Execute("type searchField Cardiff");
@@ -145,6 +147,12 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             phone.Execute("key searchField");
             Assert.Contains("selectMarkerEditText (TextView) \"Choose a marker\"", phone.Execute($"row list {Row("list", "Summit Course")}"));
             Assert.False(View<Button>("saveButton").Enabled);
+
+            phone.Execute("tap selectMarkerEditText");
+            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "White (Summit Course)")}");
+            phone.Execute("tap saveButton");
+            phone.Execute("dialog positive");
+            Assert.Contains(Store.All("Scorecards"), card => card.I("PassportId") == id && card.I("ClubId") == 2);
         }
 
         [Fact]

@@ -9,15 +9,13 @@ using Android.Widget;
 using Google.Android.Material.Snackbar;
 using Newtonsoft.Json;
 using SolsaVia.Core.Entities.Interop;
-using SolsaVia.MyGolf.Mobile.Utils;
 using SolsaVia.Services;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Clubs
 {
     /// <summary>
     /// Picks the country a player search runs in: the union's own country, then the countries
-    /// whose golfers can be looked up. The pick becomes the selected interop country and is
-    /// returned as "solsavia.interopCountry".
+    /// whose golfers can be looked up. The pick is returned as "solsavia.interopCountry".
     /// </summary>
     [Activity(Theme = "@style/Theme.MyGolf")]
     public class CountrySearchActivity : SubActivity
@@ -34,7 +32,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             var countries = new List<InteropCountry> { new InteropCountry { Code = BaseApp.Profile.CountryCode, Name = BaseApp.Profile.Country.ToString() } };
             listView.ItemClick += (sender, e) =>
             {
-                InteropHelper.SetSelectedCountry(countries[e.Position]);
                 SetResult(Result.Ok, new Intent().PutExtra("solsavia.interopCountry", JsonConvert.SerializeObject(countries[e.Position])));
                 Finish();
             };

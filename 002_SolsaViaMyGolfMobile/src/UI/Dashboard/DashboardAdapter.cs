@@ -17,7 +17,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
     /// <summary>
     /// The dashboard list: the player's profile, a friend request to answer, the scores/bookings
     /// segment, then either the score filters, the counting scores and the scores (with inline
-    /// ads), or the new booking button, the event registrations and the bookings.
+    /// ads), or the new booking button, the event registrations, the bookings, the auto-bookings
+    /// and the booking suggestions.
     /// </summary>
     public class DashboardAdapter : RecyclerView.Adapter
     {
@@ -33,6 +34,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             NewBooking,
             EventRegistration,
             Booking,
+            AutoBooking,
+            BookingSuggestion,
         }
 
         public class ScoreClickedEventArgs : EventArgs
@@ -100,6 +103,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
         private List<int> _adPositions;
         private IList<EventRegistrationRec> _eventRegistrations;
         private IList<Booking> _bookings;
+        private IList<AutoBooking> _autoBookings;
+        private IList<IBookingSuggestion> _bookingSuggestions;
 
         // Each row: its view type and the index into the list it shows.
         private readonly List<(ItemViewType type, int index)> _rows = new List<(ItemViewType, int)>();
@@ -174,6 +179,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
         {
             _eventRegistrations = eventRegistrations;
             _bookings = bookings;
+            _autoBookings = autoBookings;
+            _bookingSuggestions = bookingSuggestions;
             Refresh();
         }
 
@@ -199,6 +206,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     _rows.Add((ItemViewType.EventRegistration, i));
                 for (var i = 0; i < (_bookings?.Count ?? 0); i++)
                     _rows.Add((ItemViewType.Booking, i));
+                for (var i = 0; i < (_autoBookings?.Count ?? 0); i++)
+                    _rows.Add((ItemViewType.AutoBooking, i));
+                for (var i = 0; i < (_bookingSuggestions?.Count ?? 0); i++)
+                    _rows.Add((ItemViewType.BookingSuggestion, i));
             }
             else
             {
@@ -295,6 +306,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 case TextViewHolder textHolder when type == ItemViewType.Booking:
                     var booking = _bookings[index];
                     textHolder.Text.Text = $"{booking.Date:d MMM yyyy HH:mm} {booking.CourseName}";
+                    break;
+                case TextViewHolder textHolder when type == ItemViewType.AutoBooking:
+                    var autoBooking = _autoBookings[index];
+                    textHolder.Text.Text = $"{autoBooking.StartDate:d MMM yyyy HH:mm}–{autoBooking.EndDate:HH:mm} {autoBooking.Club?.Name} {autoBooking.Course?.Name}";
+                    break;
+                case TextViewHolder textHolder when type == ItemViewType.BookingSuggestion && _bookingSuggestions[index] is BookingSuggestion suggestion:
+                    textHolder.Text.Text = context.GetString(Resource.String.newBooking_suggested_booking, $"{suggestion.Date:d MMM yyyy HH:mm} {suggestion.Club?.Name} {suggestion.Course?.Name}");
+                    break;
+                case TextViewHolder textHolder when type == ItemViewType.BookingSuggestion && _bookingSuggestions[index] is AutoBookingSuggestion window:
+                    textHolder.Text.Text = context.GetString(Resource.String.newBooking_suggested_autoBooking, $"{window.StartDate:d MMM yyyy HH:mm}–{window.EndDate:HH:mm} {window.Club?.Name} {window.Course?.Name}");
                     break;
             }
         }

@@ -374,11 +374,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             var selectedClubCourse = JsonConvert.DeserializeObject<Course>(data.GetStringExtra("solsavia.clubSearchResult"));
             // The -1/-2 defaults make a change between null and a club, or between different
-            // clubs, clear the marker chosen and reset its prompt; picking the same club keeps it.
+            // clubs, clear the marker chosen and reset its prompt, and drop the competitions and
+            // markers loaded for the old club; picking the same club keeps them.
             if ((selectedClubCourse?.ClubId ?? -1) != (_selectedClubCourse?.ClubId ?? -2))
             {
                 _selectedMarker = null;
                 _selectMarkerEditText.Text = GetString(Resource.String.scorecard_create_selectMarker);
+                _competitionSelectService = null;
+                _workerFragment.AvailableMarkers = null;
+                _competitionsRecycler.Visibility = ViewStates.Gone;
             }
 
             _selectedClubCourse = selectedClubCourse;

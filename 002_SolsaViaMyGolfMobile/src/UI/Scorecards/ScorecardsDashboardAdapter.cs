@@ -220,8 +220,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 				activeScorecardViewHolder.MarkerHoleNo.Text = $"{(scorecard.NineHole ? "9H" : "18H")} {scorecard.Club.Course.Marker.MarkerName}";
 				activeScorecardViewHolder.DateTextView.Text = context.GetString(Resource.String.date_submitted, scorecard.DatePlayed.ToAppTime().ToJavaDate());
 				activeScorecardViewHolder.CourseNameTextView.Text = scorecard.Club.Course.CourseName;
-				// A null competition list counts as zero. When there are no competitions, the text
-				// is left unchanged.
+				// A null competition list counts as zero. When there are no competitions, no count
+				// is shown.
 				var registeredCompetitions = scorecard.RegisteredCompetitions?.Count() ?? 0;
 				if (registeredCompetitions > 0)
 				{
@@ -232,6 +232,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 					var spannable = new SpannableString(competitionsText);
 					spannable.SetSpan(new MaterialIconsTypefaceSpan(context), start, start + 1, SpanTypes.ExclusiveExclusive);
 					activeScorecardViewHolder.CompetitionsTextView.SetText(spannable, TextView.BufferType.Spannable);
+				}
+				else
+				{
+					activeScorecardViewHolder.CompetitionsTextView.Text = "";
 				}
 			}
 			else if (viewType == ViewType.SubmittedScorecardItem)
