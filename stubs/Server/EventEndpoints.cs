@@ -97,12 +97,13 @@ public static class EventEndpoints
     static JsonObject Competition(int id) => All("Competitions").Find("CompetitionId", id, "Competition");
     static JsonObject Round(JsonObject c, int? roundId) => roundId is > 0 ? c.Objects("Rounds").Find("CompetitionRoundId", roundId.Value, "Round") : c.Objects("Rounds").First();
     static bool Open(JsonObject c, JsonObject round) => c.B("AllowRegistration") && round.D("RoundDate").Date >= DateTime.Today;
-    static JsonObject MyRegistration(Req r, JsonObject c) => r.User == null ? null : c.Objects("Registrations").FirstOrDefault(x => x.Objects("Entries").Any(e => e.In("PassportId") == r.MyId));
+    /// <summary>The member's registration for the round given, or for any round of the event when none is (the dashboard's path).</summary>
+    static JsonObject MyRegistration(Req r, JsonObject c, int? roundId = null) => r.User == null ? null : c.Objects("Registrations").FirstOrDefault(x => (roundId is not > 0 || x.I("CompetitionRoundId") == roundId) && x.Objects("Entries").Any(e => e.In("PassportId") == r.MyId));
 
     static object Detail(Req r, JsonObject c, int? roundId)
     {
         var round = Round(c, roundId);
-        var reg = MyRegistration(r, c);
+        var reg = MyRegistration(r, c, roundId);
         var me = r.Me;
         var main = reg?.Objects("Entries").FirstOrDefault(e => e.In("PassportId") == r.MyId);
         object Rec(JsonObject e) => new
@@ -137,7 +138,7 @@ public static class EventEndpoints
     {
         var round = Round(c, roundId);
         if (!Open(c, round)) return (null, "Registration for this event has closed.");
-        var reg = registrationId is > 0 ? c.Objects("Registrations").FirstOrDefault(x => x.I("RegistrationId") == registrationId && x.I("PassportId") == r.MyId) : MyRegistration(r, c);
+        var reg = registrationId is > 0 ? c.Objects("Registrations").FirstOrDefault(x => x.I("RegistrationId") == registrationId && x.I("PassportId") == r.MyId) : MyRegistration(r, c, roundId);
         var list = reg?.Objects("Entries").Select(e => (JsonObject)e.Copy()).ToList() ?? [];
         foreach (var e in entries)
         {
@@ -145,7 +146,7 @@ public static class EventEndpoints
             if (e.S("Operation") is "Delete" or "1") { if (existing != null) list.Remove(existing); }
             else if (existing == null)
             {
-                if (e.In("PassportId") is > 0 and var pid && c.Objects("Registrations").Any(x => x != reg && x.Objects("Entries").Any(y => y.In("PassportId") == pid)))
+                if (e.In("PassportId") is > 0 and var pid && c.Objects("Registrations").Any(x => x != reg && x.I("CompetitionRoundId") == round.I("CompetitionRoundId") && x.Objects("Entries").Any(y => y.In("PassportId") == pid)))
                     return (null, $"{Name(Member(pid))} is already registered for this event.");
                 list.Add(Entry(MemberOrNull(e.In("PassportId")), e));
             }

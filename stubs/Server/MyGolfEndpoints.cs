@@ -194,7 +194,7 @@ public static class MyGolfEndpoints
         interop.On("POST", "markers-by-course-uid", r =>
         {
             var course = Courses.FirstOrDefault(c => Uid(c.I("CourseId")) == r.Body.S("CourseUID") && ClubOfCourse(c.I("CourseId")).S("CountryCode") == r.Body.S("CountryCode"));
-            return course == null ? (object)new { ErrorMessage = $"No markers were found for {r.Body.S("CourseName")}." } : ScorecardEndpoints.Markers([course]);
+            return course == null ? (object)new { ErrorMessage = $"No markers were found for {r.Body.S("CourseName")}." } : ScorecardEndpoints.Markers(r.User, [course]);
         });
         interop.On("POST", "course-marker-by-location", r =>
         {

@@ -42,8 +42,8 @@ public static class ScorecardEndpoints
                     }),
             };
         });
-        g.On("POST", "load-scorecard", r => Loaded(Visible(r, Card(r, r.Body.I("ScorecardId"), mine: false))));
-        g.On("POST", "load-player-scorecard", r => new { Scorecard = All("Scorecards").FirstOrDefault(c => c.S("Status") == "Active" && c.I("ClubId") == r.Body.I("ClubId") && c.I("PassportId") == r.Body.I("MemOrNonAffId") && c.D("DatePlayed").Date == DateTime.Today) is { } c ? View(Visible(r, c)) : null });
+        g.On("POST", "load-scorecard", r => Loaded(Visible(r, Card(r, r.Body.I("ScorecardId"), mine: false)), r.BaseUrl));
+        g.On("POST", "load-player-scorecard", r => new { Scorecard = All("Scorecards").FirstOrDefault(c => c.S("Status") == "Active" && c.I("ClubId") == r.Body.I("ClubId") && c.I("PassportId") == r.Body.I("MemOrNonAffId") && c.D("DatePlayed").Date == DateTime.Today) is { } c ? View(Visible(r, c), r.BaseUrl) : null });
         g.On("POST", "round-setup-apply-changes", r =>
         {
             var card = Card(r, r.Body.I("PlayerScorecardId"), active: true);
@@ -70,7 +70,7 @@ public static class ScorecardEndpoints
             }
             foreach (var e in card.Objects("Entries").Where(e => e.B("IsPrimary") || !course.Objects("Markers").Any(m => m.I("MarkerId") == e.I("MarkerId")))) e["MarkerId"] = marker.I("MarkerId");
             if (r.Body.B("RestartRound")) foreach (var e in card.Objects("Entries")) e["Scores"] = Blank(card);
-            return Loaded(card);
+            return Loaded(card, r.BaseUrl);
         });
         g.On("POST", "save-score", r =>
         {
@@ -123,12 +123,12 @@ public static class ScorecardEndpoints
                 },
             };
         });
-        g.On("GET", "markers", r => HomeMembership(r.Me) is { } h ? Markers(Club(h.I("ClubId")).Objects("Courses")) : new { ErrorMessage = "You are not a member of a club." });
+        g.On("GET", "markers", r => HomeMembership(r.Me) is { } h ? Markers(r.Me, Club(h.I("ClubId")).Objects("Courses")) : new { ErrorMessage = "You are not a member of a club." });
         g.On("POST", "list-markers", r =>
         {
-            var courses = Club(r.Body.I("ClubId")).Objects("Courses").Where(c => (r.Body.In("CourseId") is not > 0 || c.I("CourseId") == r.Body.I("CourseId"))
-                && (r.Body.B("IncludeOffCourseFacilities") || !All("FacilityTypes").First(f => f.I("FacilityTypeId") == c.I("FacilityTypeId")).B("OffCourse")));
-            return Markers(courses);
+            // Courses lists the club's courses whatever course the markers are filtered by: the app's course picker indexes it.
+            var courses = Club(r.Body.I("ClubId")).Objects("Courses").Where(c => r.Body.B("IncludeOffCourseFacilities") || !All("FacilityTypes").First(f => f.I("FacilityTypeId") == c.I("FacilityTypeId")).B("OffCourse")).ToList();
+            return Markers(r.Me, courses.Where(c => r.Body.In("CourseId") is not > 0 || c.I("CourseId") == r.Body.I("CourseId")), courses);
         });
         g.On("POST", "create", r => Create(r, r.Body.I("CourseId"), r.Body.In("ClubId"), r.Body.Ints("CompetitionRoundIDs").ToArray(), r.Body.I("MarkerId"), r.Body.S("ActivationCode")));
         g.On("GET", "list-submitted-scorecards", r =>
@@ -279,7 +279,7 @@ public static class ScorecardEndpoints
         var card = new JsonObject
         {
             ["Id"] = NextId(All("Scorecards"), "Id", 7001), ["PassportId"] = r.MyId, ["ClubId"] = club.I("ClubId"), ["CourseId"] = courseId, ["MarkerId"] = markerId, ["DatePlayed"] = Date(DateTime.Now),
-            ["NineHole"] = false, ["Status"] = "Active", ["CompetitionRoundIds"] = Arr(roundIds.Cast<object>()), ["Entries"] = new JsonArray(), ["HoleStats"] = new JsonArray(),
+            ["NineHole"] = course.Ints("Pars").Count() == 9, ["Status"] = "Active", ["CompetitionRoundIds"] = Arr(roundIds.Cast<object>()), ["Entries"] = new JsonArray(), ["HoleStats"] = new JsonArray(),
         };
         var primary = NewEntry(card, r.Me, null);
         primary["MarkerId"] = markerId;
@@ -316,7 +316,7 @@ public static class ScorecardEndpoints
     };
 
     static JsonArray StartTees(JsonObject card) => HoleCount(card) == 18 ? [new JsonObject { ["Id"] = 1, ["TeeNo"] = 1 }, new JsonObject { ["Id"] = 10, ["TeeNo"] = 10 }] : [new JsonObject { ["Id"] = 1, ["TeeNo"] = 1 }];
-    static object Loaded(JsonObject card) => new { Scorecard = View(card), StartTees = StartTees(card), ScorecardSettings = Settings(card) };
+    static object Loaded(JsonObject card, string baseUrl) => new { Scorecard = View(card, baseUrl), StartTees = StartTees(card), ScorecardSettings = Settings(card) };
 
     static IEnumerable<JsonObject> Holes(JsonObject course, JsonObject marker, int courseHandicap = 0, int count = 0)
     {
@@ -332,7 +332,7 @@ public static class ScorecardEndpoints
     }
 
     /// <summary>The whole Scorecard as the app reads it: hole details, each player's course handicap and strokes, competitions and teams.</summary>
-    static JsonObject View(JsonObject card)
+    static JsonObject View(JsonObject card, string baseUrl)
     {
         var course = Course(card.I("CourseId"));
         var marker = Marker(card.I("MarkerId"));
@@ -380,7 +380,7 @@ public static class ScorecardEndpoints
                 return new
                 {
                     CompetitionId = c.I("CompetitionId"), CompetitionRoundId = round.I("CompetitionRoundId"), Name = c.S("Name"), RoundNo = round.I("RoundNo"), RoundDate = round.S("RoundDate"),
-                    IsMultiRound = c.Objects("Rounds").Count() > 1, LeaderboardURL = $"https://scores.example/leaderboard/{c.I("CompetitionId")}", CompetitionTypes = new[] { new { NoOfPlayers = c.I("MaxNumberOfPlayers") } },
+                    IsMultiRound = c.Objects("Rounds").Count() > 1, LeaderboardURL = $"{baseUrl}leaderboard/{c.I("CompetitionId")}", CompetitionTypes = new[] { new { NoOfPlayers = c.I("MaxNumberOfPlayers") } },
                     AllowEditTeam = c.I("MaxNumberOfPlayers") > 1, AllowEditTeamName = c.I("MaxNumberOfPlayers") > 1, TeamSetupReadonlyReason = (string)null,
                     Team = team == null ? null : new { TeamName = team.S("TeamName"), TeamRSEntryId = team.I("TeamRSEntryId"), Players = team.Ints("Players").Select(id => new { MemberOrNonAffiliateId = id }) },
                 };
@@ -389,16 +389,17 @@ public static class ScorecardEndpoints
         };
     }
 
-    public static object Markers(IEnumerable<JsonObject> courses) => new
+    public static object Markers(JsonObject member, IEnumerable<JsonObject> courses, IEnumerable<JsonObject> listed = null) => new
     {
         ErrorMessage = (string)null,
         Markers = courses.SelectMany(c => c.Objects("Markers").Select(m => new
         {
             ClubId = ClubOfCourse(c.I("CourseId")).I("ClubId"), CourseId = c.I("CourseId"), CourseName = c.S("CourseName"), TotalPar = c.Ints("Pars").Sum(), MarkerId = m.I("MarkerId"), MarkerUID = Uid(m.I("MarkerId")), MarkerWHSUID = Uid(m.I("MarkerId")), Name = m.S("Name"),
             Gender = m.S("Gender"), CourseRating = m.M("CourseRating"), SlopeRating = m.I("SlopeRating"), Holes = c.Ints("Pars").Count(), IsNineHole = c.Ints("Pars").Count() == 9,
+            PlayerCourseHandicap = member?.Mn("HandicapIndex") is { } hi ? CourseHandicap(hi, m, false) : (int?)null,
             IsCourseWHSRated = c.B("IsWHSRated"), InEligibleForHandicappingReason = c.B("IsWHSRated") ? null : "This course is not rated.", LengthUnit = 0,
         })),
-        Courses = courses.Select(c => new { CourseId = c.I("CourseId"), Name = c.S("CourseName") }),
+        Courses = (listed ?? courses).Select(c => new { CourseId = c.I("CourseId"), Name = c.S("CourseName") }),
     };
 
     static IEnumerable<JsonObject> Competitions(JsonObject card) => All("Competitions").Where(c => c.Objects("Rounds").Any(x => card.Ints("CompetitionRoundIds").Contains(x.I("CompetitionRoundId"))));
@@ -415,7 +416,7 @@ public static class ScorecardEndpoints
         };
         var result = Node(new
         {
-            Results = All("Scorecards").Where(c => c.S("Status") == "Active" && (c.I("PassportId") == r.MyId) && (r.Body.In("ClubId") is null or 0 || c.I("ClubId") == r.Body.I("ClubId"))).Select(View),
+            Results = All("Scorecards").Where(c => c.S("Status") == "Active" && (c.I("PassportId") == r.MyId) && (r.Body.In("ClubId") is null or 0 || c.I("ClubId") == r.Body.I("ClubId"))).Select(c => View(c, r.BaseUrl)),
             CheckedInAtClub = CheckIn(at), ScoreIntentConfirmationMessage = "I intend to return this score for handicap purposes.",
             ClubNearMe = near == null ? null : new { Club = ClubView(near, r.Body["UserLocation"]), DistanceKM = DistanceKm(r.Body["UserLocation"], near) },
             AllowEnterScoresFromAwayCourse = true, AllowHomeClubMembersCreateDigitalScorecard = true, AllowAffiliatedVisitorsCreateDigitalScorecard = true, EnableMultipleOptionsForCreatingDigitalScorecard = true,

@@ -1,4 +1,4 @@
-// Stand-in for the union's web site: the about, forgot-password, sign-up and feedback pages, the member benefits page, which greets the member whose token the app sends with it, and the member's clubs page with its sign-out.
+// Stand-in for the union's web site: the about, forgot-password, sign-up, feedback and scorecard payments pages, a competition's leaderboard, the member benefits page, which greets the member whose token the app sends with it, and the member's clubs page with its sign-out.
 using System.Net;
 using static SolsaVia.Server.Store;
 
@@ -15,8 +15,21 @@ public static class UnionSite
             ("/p/app-mygolf/register", "Sign up", "Join a club of the union to become a member."),
             ("/feedback", "Feedback", "Tell us what you think of the app."),
             ("/clubs/signout", "Signed out", "You have left your clubs' pages."),
+            ("/p/app/payments", "Digital scorecards", "Members keep a digital scorecard at their clubs; visitors pay their green fee in the app or enter the club's activation code."),
         })
             app.MapGet(path, () => Results.Content($"<html><body><h1>{title}</h1><p>{text}</p></body></html>", "text/html"));
+        app.MapGet("/leaderboard/{id}", (int id) =>
+        {
+            var c = All("Competitions").Find("CompetitionId", id, "Competition");
+            var rounds = c.Objects("Rounds").Select(x => x.I("CompetitionRoundId")).ToList();
+            var rows = c.Objects("Registrations").SelectMany(x => x.Objects("Entries")).Select(e =>
+            {
+                var cards = All("Scorecards").Where(s => s.S("Status") == "Submitted" && s.I("PassportId") == e.I("PassportId") && s.Ints("CompetitionRoundIds").Any(rounds.Contains)).ToList();
+                var score = cards.Count == 0 ? "not yet in" : cards.Sum(s => s.Objects("Entries").First(x => x.B("IsPrimary")).Ints("Scores").Sum()).ToString();
+                return $"<li>{WebUtility.HtmlEncode($"{e.S("FirstName")} {e.S("LastName")}")}: {score}</li>";
+            });
+            return Results.Content($"<html><body><h1>{WebUtility.HtmlEncode(c.S("Name"))}</h1><ul>{string.Join("", rows)}</ul></body></html>", "text/html");
+        });
         app.MapGet("/benefits", (HttpRequest request) =>
         {
             var member = Member(request);

@@ -95,6 +95,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     (UrlName.PublicSiteUrl, Location.Stage), "https://members.england.union.example"
                 },
                 {
+                    (UrlName.PublicSiteUrl, Location.Development), "https://localhost:5001"
+                },
+                {
                     (UrlName.AboutUs, Location.Production), "https://www.england.union.example/about"
                 },
                 {

@@ -90,6 +90,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     (UrlName.PublicSiteUrl, Location.Stage), "https://members.ireland.union.example"
                 },
                 {
+                    (UrlName.PublicSiteUrl, Location.Development), "https://localhost:5001"
+                },
+                {
                     (UrlName.AboutUs, Location.Production), "https://www.ireland.union.example/about"
                 },
                 {

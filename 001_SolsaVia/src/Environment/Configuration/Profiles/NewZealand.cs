@@ -92,6 +92,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     (UrlName.PublicSiteUrl, Location.Stage), "https://members.newzealand.union.example"
                 },
                 {
+                    (UrlName.PublicSiteUrl, Location.Development), "https://localhost:5001"
+                },
+                {
                     (UrlName.AboutUs, Location.Production), "https://www.newzealand.union.example/about"
                 },
                 {

@@ -91,6 +91,9 @@ namespace SolsaVia.Environment.Configuration.Profiles
                     (UrlName.PublicSiteUrl, Location.Stage), "https://members.union.example"
                 },
                 {
+                    (UrlName.PublicSiteUrl, Location.Development), "https://localhost:5001"
+                },
+                {
                     (UrlName.AboutUs, Location.Production), "https://www.union.example/about"
                 },
                 {
