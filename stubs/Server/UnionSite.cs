@@ -22,7 +22,7 @@ public static class UnionSite
         {
             var c = All("Competitions").Find("CompetitionId", id, "Competition");
             var rounds = c.Objects("Rounds").Select(x => x.I("CompetitionRoundId")).ToList();
-            var rows = c.Objects("Registrations").SelectMany(x => x.Objects("Entries")).Select(e =>
+            var rows = c.Objects("Registrations").SelectMany(x => x.Objects("Entries")).DistinctBy(e => $"{e.In("PassportId")} {e.S("FirstName")} {e.S("LastName")}").Select(e =>
             {
                 var cards = All("Scorecards").Where(s => s.S("Status") == "Submitted" && s.I("PassportId") == e.I("PassportId") && s.Ints("CompetitionRoundIds").Any(rounds.Contains)).ToList();
                 var score = cards.Count == 0 ? "not yet in" : cards.Sum(s => s.Objects("Entries").First(x => x.B("IsPrimary")).Ints("Scores").Sum()).ToString();
