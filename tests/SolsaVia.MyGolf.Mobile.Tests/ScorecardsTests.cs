@@ -74,6 +74,22 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             return position;
         }
 
+        /// <summary>Picks a club's course on the new-card screen by a course search.</summary>
+        private static string ChooseCourse(Phone phone, string search, string course)
+        {
+            phone.Execute("tap selectClubCourseText");
+            phone.Execute($"type searchField {search}");
+            phone.Execute("key searchField");
+            return phone.Execute($"row list {Row("list", course)}");
+        }
+
+        /// <summary>Picks a marker on the new-card screen.</summary>
+        private static void ChooseMarker(Phone phone, string marker)
+        {
+            phone.Execute("tap selectMarkerEditText");
+            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", marker)}");
+        }
+
         private static TextView Text(View row, string id) => row.FindViewById(Host.ResourceTable.IdOf("id", id)) as TextView;
 
         private static bool Shows(View view, string text) =>
@@ -93,8 +109,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
                 Assert.Contains("snackbar: That activation code is not valid.", phone.Execute("type ActivationCodeEditText WRONG1"));
                 Assert.Contains("selectClubCourseText (TextView) \"Cardiff Bay Golf Club\" [disabled]", phone.Execute("type ActivationCodeEditText BAY2024"));
 
-                phone.Execute("tap selectMarkerEditText");
-                phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "Red (Bay Course)")}");
+                ChooseMarker(phone, "Red (Bay Course)");
                 phone.Execute("tap saveButton");
                 var screen = phone.Execute("dialog positive");
                 Assert.IsType<MainActivity>(phone.Activity);
@@ -111,12 +126,8 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         {
             var phone = Scorecards("alice");
             phone.Execute("tap manage_scorecard_button");
-            phone.Execute("tap selectClubCourseText");
-            phone.Execute("type searchField Cardiff");
-            phone.Execute("key searchField");
-            phone.Execute($"row list {Row("list", "Bay Course")}");
-            phone.Execute("tap selectMarkerEditText");
-            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "Red (Bay Course)")}");
+            ChooseCourse(phone, "Cardiff", "Bay Course");
+            ChooseMarker(phone, "Red (Bay Course)");
             Assert.Contains("playerCheckBox (CheckBox) [checked]", phone.Execute($"row competitionsRecycler {Row("competitionsRecycler", "Daily Pairs Stableford")}"));
 
             phone.Execute("tap saveButton");
@@ -135,21 +146,13 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Store.Member(id)["Clubs"] = JsonNode.Parse("[{\"ClubId\": 2, \"IsHomeClub\": true}]");
             var phone = Scorecards(AppFixture.UserName(id));
             phone.Execute("tap manage_scorecard_button");
-            phone.Execute("tap selectClubCourseText");
-            phone.Execute("type searchField Cardiff");
-            phone.Execute("key searchField");
-            phone.Execute($"row list {Row("list", "Bay Course")}");
-            phone.Execute("tap selectMarkerEditText");
-            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "Red (Bay Course)")}");
+            ChooseCourse(phone, "Cardiff", "Bay Course");
+            ChooseMarker(phone, "Red (Bay Course)");
 
-            phone.Execute("tap selectClubCourseText");
-            phone.Execute("type searchField Snowdon");
-            phone.Execute("key searchField");
-            Assert.Contains("selectMarkerEditText (TextView) \"Choose a marker\"", phone.Execute($"row list {Row("list", "Summit Course")}"));
+            Assert.Contains("selectMarkerEditText (TextView) \"Choose a marker\"", ChooseCourse(phone, "Snowdon", "Summit Course"));
             Assert.False(View<Button>("saveButton").Enabled);
 
-            phone.Execute("tap selectMarkerEditText");
-            phone.Execute($"row clubRecyclerView {Row("clubRecyclerView", "White (Summit Course)")}");
+            ChooseMarker(phone, "White (Summit Course)");
             phone.Execute("tap saveButton");
             phone.Execute("dialog positive");
             Assert.Contains(Store.All("Scorecards"), card => card.I("PassportId") == id && card.I("ClubId") == 2);

@@ -309,16 +309,19 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     break;
                 case TextViewHolder textHolder when type == ItemViewType.AutoBooking:
                     var autoBooking = _autoBookings[index];
-                    textHolder.Text.Text = $"{autoBooking.StartDate:d MMM yyyy HH:mm}–{autoBooking.EndDate:HH:mm} {autoBooking.Club?.Name} {autoBooking.Course?.Name}";
+                    textHolder.Text.Text = Window(autoBooking.StartDate, autoBooking.EndDate, autoBooking.Club, autoBooking.Course);
                     break;
                 case TextViewHolder textHolder when type == ItemViewType.BookingSuggestion && _bookingSuggestions[index] is BookingSuggestion suggestion:
                     textHolder.Text.Text = context.GetString(Resource.String.newBooking_suggested_booking, $"{suggestion.Date:d MMM yyyy HH:mm} {suggestion.Club?.Name} {suggestion.Course?.Name}");
                     break;
                 case TextViewHolder textHolder when type == ItemViewType.BookingSuggestion && _bookingSuggestions[index] is AutoBookingSuggestion window:
-                    textHolder.Text.Text = context.GetString(Resource.String.newBooking_suggested_autoBooking, $"{window.StartDate:d MMM yyyy HH:mm}–{window.EndDate:HH:mm} {window.Club?.Name} {window.Course?.Name}");
+                    textHolder.Text.Text = context.GetString(Resource.String.newBooking_suggested_autoBooking, Window(window.StartDate, window.EndDate, window.Club, window.Course));
                     break;
             }
         }
+
+        /// <summary>An auto-booking's window of one day, its club and course.</summary>
+        private static string Window(DateTime start, DateTime end, Club club, Course course) => $"{start:d MMM yyyy HH:mm}–{end:HH:mm} {club?.Name} {course?.Name}";
 
         private void OnFriendRequestAnswered(int position, FriendRequestAction action)
         {
