@@ -74,7 +74,7 @@ namespace SolsaVia
         public static bool ShouldUseAdjustedGrossScoreFormat(this Scorecard scorecard, int scoreEntryStageId) => Utils.ScorecardUtils.ShouldUseAdjustedGrossScoreFormat(scorecard, scoreEntryStageId);
 
         // Stats
-        public static int GetPlayerCount(this Scorecard scorecard) => scorecard?.Entries?.Count ?? 0;
+        public static int GetPlayerCount(this Scorecard scorecard) => scorecard?.Entries?.Count(x => !x.Delete) ?? 0;
 
         public static string GetFairwayCountText(this Scorecard scorecard)
         {

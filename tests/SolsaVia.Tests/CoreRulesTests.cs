@@ -127,7 +127,7 @@ public class CoreRulesTests
 
         card.DeletePlayingPartner(new ScoreEntryRec { PlayerNum = 1 });
         card.DeletePlayingPartner(new ScoreEntryRec { PlayerNum = 2 });
-        Assert.Equal(2, card.GetPlayerCount());
+        Assert.Equal(1, card.GetPlayerCount());
         Assert.True(card.GetPlayerByEntryId(8).Delete);
         Assert.Null(card.GetEntryByPlayerNumber(2));
         Assert.Equal(0, card.GetPlayingPartnersCount());
