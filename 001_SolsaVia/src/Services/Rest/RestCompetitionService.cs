@@ -43,7 +43,7 @@ namespace SolsaVia.Services.Rest
                 CompetitionId = registration.CompetitionId,
                 CompetitionRoundId = registration.CompetitionRoundId,
                 Entries = ToEntryObjects(registration.Entries),
-                UseStoredCard = !billStoredCard,
+                UseStoredCard = billStoredCard,
                 RegistrationId = registration.RegistrationId,
                 TimeSlotId = registration.TimeSlotId,
             };
