@@ -374,7 +374,7 @@ namespace SolsaVia.Services.Rest
             // ends in a bare "/".
             var extraParameters = "";
             extraParameters += facilityTypeId.HasValue ? $"facilityType/{facilityTypeId}" : "";
-            extraParameters += numberOfHoles.HasValue ? $"/holes/{numberOfHoles}" : "";
+            extraParameters += numberOfHoles.HasValue ? $"{(facilityTypeId.HasValue ? "/" : "")}holes/{numberOfHoles}" : "";
 
             return GetTopScoresAsync("whs/list-counted-period-scores/" + extraParameters, expireCache, cancellationToken);
         }
@@ -583,6 +583,7 @@ namespace SolsaVia.Services.Rest
                 ["Date"] = date,
                 ["CountryCode"] = countryCode,
                 ["IncludeOffCourseFacilities"] = includeOffCourseFacilities,
+                ["IsWHSRated"] = isWHSRated,
                 ["FilterByFacilityTypeUID"] = facilityUID
             };
 
@@ -608,6 +609,7 @@ namespace SolsaVia.Services.Rest
                 ["RegionId"] = regionId,
                 ["CountryCode"] = countryCode,
                 ["IncludeOffCourseFacilities"] = includeOffCourseFacilities,
+                ["IsWHSRated"] = isWHSRated,
                 ["FilterByFacilityTypeUID"] = facilityUID
             };
 
