@@ -378,7 +378,7 @@ namespace SolsaVia.Services.Rest
             var parameters = new
             {
                 PlayerScorecardId = scorecard.Id,
-                PlayingPartnerSignature = scorecard.IsSideMatchOn ?? false,
+                SideMatchOn = scorecard.IsSideMatchOn ?? false,
                 AtHoleNo = atHoleNo,
                 Players = from se in scorecard.Entries
                           select new
