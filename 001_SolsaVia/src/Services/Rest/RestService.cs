@@ -111,7 +111,7 @@ namespace SolsaVia.Services.Rest
                     // The expiry is attached before the status check, so the cache can store it
                     // alongside the payload under "CacheExpireAt".
                     var expireAt = DataCache.GetCacheExpiry(response);
-                    if (expireAt != null)
+                    if (expireAt != null && result != null)
                     {
                         result.Add(@"CacheExpireAt", expireAt);
                     }
@@ -121,8 +121,8 @@ namespace SolsaVia.Services.Rest
                     // Error bodies are expected to carry ExceptionMessage and ExceptionType.
                     // Without a message, Strings.GenericError is used. The status goes into the
                     // inner exception, for example "404 (Not Found)".
-                    var exceptionMessage = result[@"ExceptionMessage"]?.Value<string>() ?? Strings.GenericError;
-                    var exceptionType = result[@"ExceptionType"]?.Value<string>();
+                    var exceptionMessage = result?[@"ExceptionMessage"]?.Value<string>() ?? Strings.GenericError;
+                    var exceptionType = result?[@"ExceptionType"]?.Value<string>();
                     var innerException =
                         new HttpRequestException(string.Format(@"{0} ({1})", (int)response.StatusCode,
                                                                 response.ReasonPhrase));
