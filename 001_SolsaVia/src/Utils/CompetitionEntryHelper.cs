@@ -60,7 +60,7 @@ namespace SolsaVia.Utils
 
         public static bool RequireTeamPartners(Core.Entities.Scorecards.Scorecard scorecard)
         {
-            if (scorecard.ScorecardSettings.AllowSelectTeamPartner == false)
+            if (scorecard.ScorecardSettings?.AllowSelectTeamPartner == false)
                 return false;
 
             // A competition with several team types appears once per type; duplicates are harmless
