@@ -136,8 +136,8 @@ namespace SolsaVia.MyGolf.Mobile.MobileAnalytics
             {
                 foreach (var parameter in parameters)
                 {
-                    // Every value is sent as text via ToString; a null value throws here.
-                    bundle.PutString(parameter.Key.ToString(), parameter.Value.ToString());
+                    // Every value is sent as text via ToString; a null value is sent as null.
+                    bundle.PutString(parameter.Key.ToString(), parameter.Value?.ToString());
                 }
             }
 
