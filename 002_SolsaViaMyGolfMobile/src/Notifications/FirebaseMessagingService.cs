@@ -90,10 +90,10 @@ namespace SolsaVia.MyGolf.Mobile.Notifications
                     var intent = new Intent(this, typeof(SolsaVia.MyGolf.Mobile.UI.Scores.ScorecardActivity));
                     intent.PutExtra("solsavia.scoreId", scoreIdValue);
                     
-                    // Request code 0 for every typed branch means intents to the same activity
-                    // match, and UpdateCurrent overwrites the extras of any earlier pending
-                    // notification's intent.
-                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, 0, intent, pendingIntentFlags));
+                    // The score id is the request code, so each score keeps its own pending intent
+                    // and UpdateCurrent only refreshes the extras of an earlier notification for
+                    // the same score.
+                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, scoreIdValue, intent, pendingIntentFlags));
                     // The score id doubles as the notification id, so a second message for the
                     // same score replaces the first; ids from different types can also collide.
                     receivedNotificationId = scoreIdValue;
@@ -108,7 +108,7 @@ namespace SolsaVia.MyGolf.Mobile.Notifications
                     intent.PutExtra("solsavia.isFriend", true);
                     intent.PutExtra("solsavia.userId", friendIdValue);
 
-                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, 0, intent, pendingIntentFlags));
+                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, friendIdValue, intent, pendingIntentFlags));
                     receivedNotificationId = friendIdValue;
                 }
                 else if (notificationType == "verifyScoreRequest")
@@ -137,7 +137,7 @@ namespace SolsaVia.MyGolf.Mobile.Notifications
                         .PutExtra("ContentFragment", typeof(SolsaVia.MyGolf.Mobile.UI.Scorecards.ScorecardsDashboardFragment).FullName)
                         .PutExtra("solsavia.scorecardId", scorecardIdValue);
                     
-                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, 0, intent, pendingIntentFlags));
+                    notificationBuilder.SetContentIntent(PendingIntent.GetActivity(this, scorecardIdValue, intent, pendingIntentFlags));
                     receivedNotificationId = scorecardIdValue;
                 }
                 else if (notificationType == "survey")
