@@ -51,8 +51,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 SetProgressBarVisibilityInternal(visibility == ViewStates.Visible);
 
                 // This brings back the page and its navigation history saved in
-                // OnSaveInstanceState, so nothing has to be reloaded here.
-                _webView.RestoreState(savedInstanceState);
+                // OnSaveInstanceState; if no history was saved, the page is loaded again.
+                if (_webView.RestoreState(savedInstanceState) == null)
+                {
+                    SetProgressBarVisibilityInternal(true);
+                    _webView.LoadUrl(GetString(Resource.String.clubTermsAndConditionsUrl));
+                }
             }
         }
 
