@@ -32,13 +32,23 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
         {
             get
             {
-                // Ads are counted only at indices below the total friend count, so ad slots beyond
-                // the full list never add rows.
-                var adCount = _adIndices?.Count(i => i < _totalCount) ?? 0;
+                // Ads are counted only at indices below the total friend count that also fall
+                // within the rows built so far, so ad slots beyond the loaded list never add rows.
+                var adCount = 0;
                 var friendCount = _friends?.Count ?? 0;
                 // One extra row for the progress indicator while fewer friends are loaded than the
                 // total.
                 var count = friendCount < _totalCount ? friendCount + 1 : friendCount;
+                if (_adIndices != null)
+                {
+                    foreach (var index in _adIndices.Where(a => a < _totalCount).OrderBy(a => a))
+                    {
+                        if (index < count + adCount)
+                        {
+                            adCount++;
+                        }
+                    }
+                }
                 // With no friends loaded the list is empty even when ads are set. For example, 20
                 // of 50 friends loaded with ad indices {5, 15, 60} gives 21 + 2 = 23 rows.
                 return count == 0 ? 0 : count + adCount;
