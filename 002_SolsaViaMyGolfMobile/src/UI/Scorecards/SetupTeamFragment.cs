@@ -49,6 +49,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             /// </summary>
             public System.Collections.Generic.Queue<int> SelectedPlayerIds { get; set; }
             public IList<PlayerEligibility> PlayerEligibilities { get; set; }
+            public bool PreselectionDone { get; set; }
             public SolsaVia.Core.Entities.Competitions.Team Team { get; set; }
             private SetupTeamFragment Parent => ParentFragment as SetupTeamFragment;
 
@@ -457,7 +458,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // competition. They are queued in the service's result order.
             _workerFragment.PlayerEligibilities
                 .SelectMany(p => p.Competitions, (p, c) => new { p, c })
-                .Where(a => a.c.CompetitionId == _workerFragment.Competition.CompetitionId && a.c.IsSameTeam)
+                .Where(a => !_workerFragment.PreselectionDone && a.c.CompetitionId == _workerFragment.Competition.CompetitionId && a.c.IsSameTeam)
                 .Select(a => a.p.MemberOrNonAffiliateId)
                 .ToList()
                 .ForEach(id =>
@@ -471,6 +472,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     _workerFragment.SelectedPlayerIds.Enqueue(player.MemberOrNonAffiliateId);
                 }
             });
+            _workerFragment.PreselectionDone = true;
             CreateAdapaterIfNeeded().SetEligibilityResult(_workerFragment.PlayerEligibilities);
             // The team name field is enabled only after eligibility is known, and only if the
             // competition allows it.
