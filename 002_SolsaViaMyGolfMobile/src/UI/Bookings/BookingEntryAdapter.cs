@@ -300,7 +300,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                     int.TryParse(feeEntry.Charge.PayeeKey, out var payeeKeyNum);
                     var payee = _fee.EligiblePayees.SingleOrDefault(ep => ep.PlayerNo == payeeKeyNum);
 
-                    viewHolder.PlayerText.Text = payee.Name;
+                    if (payee != null) viewHolder.PlayerText.Text = payee.Name;
                 }
             }
             else if (viewType == ViewType.FooterItem)
