@@ -51,12 +51,16 @@ namespace Android.Gms.Common.Apis
 
         public bool IsConnected { get; private set; }
 
+        private bool _connecting;
+
         public void Connect()
         {
-            if (IsConnected)
+            if (IsConnected || _connecting)
                 return;
+            _connecting = true;
             Looper.MainLooper.Post(() =>
             {
+                _connecting = false;
                 IsConnected = true;
                 foreach (var callback in _callbacks.ToArray())
                     callback.OnConnected(null);
@@ -65,7 +69,19 @@ namespace Android.Gms.Common.Apis
 
         public void Disconnect() => IsConnected = false;
 
+        public void RegisterConnectionCallbacks(IConnectionCallbacks listener)
+        {
+            if (!_callbacks.Contains(listener))
+                _callbacks.Add(listener);
+        }
+
         public void UnregisterConnectionCallbacks(IConnectionCallbacks listener) => _callbacks.Remove(listener);
+
+        public void RegisterConnectionFailedListener(IOnConnectionFailedListener listener)
+        {
+            if (!_failedListeners.Contains(listener))
+                _failedListeners.Add(listener);
+        }
 
         public void UnregisterConnectionFailedListener(IOnConnectionFailedListener listener) => _failedListeners.Remove(listener);
 

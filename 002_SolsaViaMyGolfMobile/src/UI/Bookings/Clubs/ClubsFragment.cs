@@ -272,8 +272,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
 
             if (requestCode == LocationPermissionRequest)
             {
-                // An empty grantResults array would throw here; ?. only guards against null.
-                if (grantResults?[0] == Permission.Granted)
+                // An empty grantResults array counts as not granted.
+                if (grantResults?.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     SetProgressBarVisibility(true);
                     _googleApiClient.Connect();
@@ -328,6 +328,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
         {
             base.OnStart();
 
+            _googleApiClient.RegisterConnectionCallbacks(this);
+            _googleApiClient.RegisterConnectionFailedListener(this);
+            if (ContextCompat.CheckSelfPermission(Context, Manifest.Permission.AccessFineLocation) == Permission.Granted)
+            {
+                _googleApiClient.Connect();
+            }
+
             if (Activity.Intent.HasExtra("solsavia.message"))
             {
                 OnBookingUpdateResult(Activity.Intent);
@@ -343,7 +350,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
 
             // Reads the last known location synchronously. It can return null, for example when
             // the client is not connected yet, and the code handles that.
-            var location = LocationServices.FusedLocationApi.GetLastLocation(_googleApiClient);
+            var location = _googleApiClient.IsConnected ? LocationServices.FusedLocationApi.GetLastLocation(_googleApiClient) : null;
             _selectedCoords = location == null ? null : new LatLng(location.Latitude, location.Longitude);
             SetLocation(_currentLocation);
             SetSearchMode(SearchMode.HomeClub);
@@ -489,9 +496,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
             }
 
             var clubId = data.GetIntExtra("solsavia.clubId", 0);
-            // SingleOrDefault throws if two availabilities share a club id. It also reads
-            // c.Club.Id, so a null Club would throw before the null check below.
-            var availability = _workerFragment.Clubs?.SingleOrDefault(c => c.Club.Id == clubId);
+            // The first availability with a matching club id is taken; availabilities without a
+            // club do not match.
+            var availability = _workerFragment.Clubs?.FirstOrDefault(c => c.Club?.Id == clubId);
 
             if (availability != null)
             {
@@ -536,7 +543,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 // mode.
                 var searchMode = data.GetStringExtra("solsavia.searchMode") == "solsavia.searchMode.homeClub" ? SearchMode.HomeClub : SearchMode.Location;
                 SetSearchMode(searchMode);
-                var location = LocationServices.FusedLocationApi.GetLastLocation(_googleApiClient);
+                var location = _googleApiClient.IsConnected ? LocationServices.FusedLocationApi.GetLastLocation(_googleApiClient) : null;
                 _selectedCoords = location == null ? null : new LatLng(location.Latitude, location.Longitude);
                 SetLocation(_currentLocation);
                 await _workerFragment.FindClubsAsync(true);
@@ -553,6 +560,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                         { "Date", $"{_date.ToShortDateString()}" },
                         { "User", $"{SecurityManager.User.Identity.Name}" }
                     });
+                    return;
                 }
 
                 // True when the selected date is today or earlier in UTC terms; only then can an
@@ -827,7 +835,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 return;
             }
 
-            var place = placeBuffer.FirstOrDefault();
+            var place = placeBuffer?.FirstOrDefault();
             _selectedCoords = place?.LatLng;
             await _workerFragment.FindClubsAsync(true);
         }
@@ -839,7 +847,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
 
         private void NavigateToTimeslots(Club club, int? courseId, bool? isNineHole, bool? isSpecial)
         {
-            var isMember = SecurityManager.User.Identity.IsAuthenticated && SecurityManager.User.Profile?.Clubs?.Any(c => c.Id == club.Id) == true;
+            var isMember = SecurityManager.User.Identity.IsAuthenticated && SecurityManager.User.Profile?.Clubs?.Any(c => c.Id == club?.Id) == true;
 
             var bookingIntent = new Intent(Context, typeof(SecondaryActivity))
                 .PutExtra("solsavia.isMember", isMember)
