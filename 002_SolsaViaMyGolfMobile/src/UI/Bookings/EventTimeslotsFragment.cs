@@ -134,6 +134,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 		{
 			base.OnStart();
 
+			_timer?.Start();
+
 			if (_clubEvent == null)
 			{
 				var activity = (BaseActivity)Activity;
