@@ -435,10 +435,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
             public async Task GetBookingDatesAsync()
             {
-                // A call made while a fetch is still in flight is dropped, so a club change during
-                // loading keeps the running request and its result.
-                if (_bookingDatesTask?.IsCompleted == false)
-                    return;
+                // A call made while a fetch is still in flight cancels that fetch, so a club change
+                // during loading replaces the running request and its result.
+                _bookingDatesTaskCancellation?.Cancel();
 
                 // The local copy lets the finally block recognise whether a newer call has since
                 // replaced the shared field; only then is the field cleared, while this call
@@ -453,6 +452,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                     _bookingDatesTask = Task.Run(() => TeeBookingService.GetBookingDatesAsync(SelectedClub.Id, SelectedClub.CourseId, DateTime.UtcNow, DateTime.UtcNow.AddDays(27), cancellationToken: bookingDatesTaskCancellation.Token));
 
                     var (datesResult, suggestedDatesResult) = await _bookingDatesTask;
+                    bookingDatesTaskCancellation.Token.ThrowIfCancellationRequested();
 
                     Dates = datesResult;
                     SuggestedDates = suggestedDatesResult;
@@ -482,13 +482,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 }
                 finally
                 {
-                    if (bookingDatesTaskCancellation == _bookingDatesTaskCancellation)
+                    bool isCurrent = bookingDatesTaskCancellation == _bookingDatesTaskCancellation;
+                    if (isCurrent)
                         _bookingDatesTaskCancellation = null;
 
                     bookingDatesTaskCancellation.Dispose();
-                    // Runs on every exit path, including cancellation and errors, so the progress
-                    // bar is hidden before any error or result is shown.
-                    ParentFragment?.OnBookingDatesTaskCompleted();
+                    // Runs on every exit path of the latest call, including cancellation and errors,
+                    // so the progress bar is hidden before any error or result is shown.
+                    if (isCurrent)
+                        ParentFragment?.OnBookingDatesTaskCompleted();
                 }
 
                 // Reached only on success, since every catch returns, so the calendar is never
