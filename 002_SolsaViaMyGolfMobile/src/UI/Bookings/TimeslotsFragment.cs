@@ -47,7 +47,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 			// Ticks of zero give DateTime.MinValue when neither the intent nor the saved state
 			// holds a date.
 			_date = savedInstanceState == null ?
-				new DateTime(intent.GetLongExtra(DateKey, 0)) :
+				(_date != default(DateTime) ? _date : new DateTime(intent.GetLongExtra(DateKey, 0))) :
 				new DateTime(savedInstanceState.GetLong(DateKey, 0));
 
 			_isMember = intent.GetBooleanExtra("solsavia.isMember", false);
