@@ -420,11 +420,19 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             // text handler, so no load starts.
             if (ScorecardUtils.TryParseHandicapIndex(_workerFragment.Profile.HandicapLabel, out decimal? handicapIndex))
             {
+                var handicapChanged = _handicapFilter != handicapIndex;
+
                 _handicapFilter = handicapIndex;
 
                 // Assigning Text fires AfterTextChanged, but the filter already equals the value,
                 // so no duplicate load starts there.
                 _handicapIndexTextInput.Text = ScorecardUtils.GetHandicapIndexText(_handicapFilter);
+
+                // Markers already shown were loaded for a different index, so they are reloaded.
+                if (handicapChanged && _workerFragment.Markers != null)
+                {
+                    _ = _workerFragment.LoadMarkersAsync();
+                }
             }
             else
             {
