@@ -53,6 +53,13 @@ namespace SolsaVia.MyGolf.Mobile.Tests
         }
 
         [Fact]
+        public void AMemberOfNoClubIsToldThereAreNoEvents()
+        {
+            var phone = AppFixture.SignIn(AppFixture.UserName(AppFixture.NewMember("Clubless", "Golfer")));
+            Assert.Contains("\"There are no upcoming events at .\"", phone.Execute("menu navigation_competitions"));
+        }
+
+        [Fact]
         public void AnEventsDetailShowsTheEventThePlayerAndWhatItNeeds()
         {
             var phone = AppFixture.SignIn("alice");

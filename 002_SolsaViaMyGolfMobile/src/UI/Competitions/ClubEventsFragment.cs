@@ -64,6 +64,19 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 adapter.ClubEventDetails?.Clear();
 
+                if (_workerFragment.ClubEvents != null)
+                {
+                    _workerFragment.ClubEvents = _workerFragment.ClubEvents.Select(c =>
+                    {
+                        if (c.AllowRegistration)
+                        {
+                            c.DisableSelect = false;
+                        }
+
+                        return c;
+                    }).ToList();
+                }
+
                 adapter.NotifyDataSetChanged();
 
                 OnNavigationBackResult(data);
@@ -400,8 +413,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             // rows is treated as no events.
             if (adapter.ItemCount < 2)
             {
-                // This assumes _selectedClub is not null once results arrive.
-                _noDataText.Text = GetString(Resource.String.events_no_data, _selectedClub.Name);
+                // _selectedClub may be null when the profile has no clubs.
+                _noDataText.Text = GetString(Resource.String.events_no_data, _selectedClub?.Name ?? string.Empty);
                 _noDataText.Visibility = ViewStates.Visible;
             }
             else
