@@ -76,6 +76,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             public IList<AdInfo> BottomAds { get; set; }
             public IList<AdInfo> InlineAds { get; set; }
             public bool IsFriendTaskRunning => _friendTask?.IsCompleted == false;
+            public bool LastFriendRequestUpdateSucceeded { get; private set; }
 
             private DashboardFragment ParentFragment => base.ParentFragment as DashboardFragment;
             public PlayerProfile Profile { get; private set; }
@@ -489,6 +490,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     ParentFragment?.OnFriendRequestUpdatedSuccessful(action);
                 }
 
+                LastFriendRequestUpdateSucceeded = false;
+
                 try
                 {
                     // No cancellation token is used, so the update cannot be cancelled. The
@@ -496,6 +499,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     // attached.
                     await Task.Run(() =>
                         MyGolfService.UpdateFriendRequestAsync(friendRequestId, action, CancellationToken.None));
+
+                    LastFriendRequestUpdateSucceeded = true;
 
                     ((Android.App.Activity) Activity)?.RunOnUiThread(Callback);
                 }
@@ -668,7 +673,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             else
             {
                 //// If Google Play services is not available, we cannot proceed with location features.  
-                Snackbar.Make(View, Resource.String.webview_notavail_error, 10000);
+                Toast.MakeText(Context, Resource.String.webview_notavail_error, ToastLength.Long).Show();
             }
 
 
@@ -802,9 +807,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             if (requestCode == LocationPermissionRequest)
             {
-                // Only the first grant result is checked. An empty array yields null, which does
-                // not equal Granted, so it falls through to the refusal branch.
-                if (grantResults?[0] == Android.Content.PM.Permission.Granted)
+                // Only the first grant result is checked. An empty array counts as not granted,
+                // so it falls through to the refusal branch.
+                if (grantResults?.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                 {
                     SetProgressBarVisibility(true);
                     await StartRequestingLocationUpdates();
@@ -1096,7 +1101,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             await _workerFragment.UpdateFriendRequestStatus(e.FriendRequestId, e.Action);
 
-            ((DashboardAdapter) _dashboradRecyclerView.GetAdapter()).NotifyItemRemoved(e.AdapterPosition);
+            if (_workerFragment.LastFriendRequestUpdateSucceeded)
+            {
+                ((DashboardAdapter) _dashboradRecyclerView.GetAdapter()).NotifyItemRemoved(e.AdapterPosition);
+            }
         }
 
         private void OnDigitalMemberCardClicked(object sender, EventArgs e)
@@ -1259,10 +1267,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
         private async Task OnNumberOfHolesResult(Intent data)
         {
             var numberOfHoles = data.GetIntExtra("solsavia.selected.numberOfHoles", 0);
-            // A result of 0 clears the holes filter, but the scores are not reloaded in this case.
+            // A result of 0 clears the holes filter and reloads the scores.
             if (numberOfHoles == 0)
             {
                 _selectedNumberOfHoles = null;
+                await OnScoreFiltersUpdated();
                 return;
             }
             _selectedNumberOfHoles = numberOfHoles;
@@ -1303,8 +1312,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
         private async Task StartRequestingLocationUpdates()
         {
-            // Only Denied blocks the request. On denial a message is shown and the flag stays
-            // false.
+            // Denied permission, or no location client, blocks the request. On denial a message
+            // is shown and the flag stays false.
             if (ContextCompat.CheckSelfPermission(Context, locationPermission) == Android.Content.PM.Permission.Denied)
             {
                 Snackbar.Make(View, Resource.String.location_fired, 10000)
@@ -1314,6 +1323,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             }
 
 
+
+            if (_fusedLocationProviderClient is null)
+            {
+                return;
+            }
 
             _isRequestingLocationUpdates = true;
             await _fusedLocationProviderClient.RequestLocationUpdatesAsync(
@@ -1388,6 +1402,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 Android.Content.PM.Permission.Denied)
             {
                 Snackbar.Make(View, Resource.String.location_fired, 10000).Show();
+                return;
+            }
+
+            if (_fusedLocationProviderClient is null)
+            {
                 return;
             }
 
@@ -1696,7 +1715,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             // A copy of the list is passed so that later pages appended to the worker's Scores do
             // not change the adapter's list directly.
-            CreateAdapterIfNeeded().SetScores(_workerFragment.Scores.ToList(), _workerFragment.TotalCount, _selectedFacilityType, _selectedNumberOfHoles, _workerFragment.NumberOfHolesFilter, _casualScoresOnly);
+            CreateAdapterIfNeeded().SetScores(_workerFragment.Scores?.ToList() ?? new List<Score>(), _workerFragment.TotalCount, _selectedFacilityType, _selectedNumberOfHoles, _workerFragment.NumberOfHolesFilter, _casualScoresOnly);
         }
 
         private void OnScoresTaskStarting()
