@@ -39,6 +39,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             public IList<AdInfo> InlineAds { get; set; }
             public bool HasMoreFriendRequests { get; private set; }
             public IList<FriendRequest> FriendRequests { get; private set; }
+            public bool IsLoadingFriendRequests => _notificationsTaskCancellation != null;
 
             /// <summary>
             /// Resolved on each access, so callbacks reach whichever parent instance is attached
@@ -98,6 +99,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
 
             public async Task GetFriendRequests(bool reload)
             {
+                _notificationsTaskCancellation?.Cancel();
                 var notificationsTaskCancellation = _notificationsTaskCancellation = new CancellationTokenSource();
                 Activity?.RunOnUiThread(() => ParentFragment?.OnFriendRequestsTaskStarting());
                 try
@@ -109,6 +111,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                     var (messages, hasMore) = await Task.Run(() => MyGolfService
                         .GetFriendRequestsAsync(reload ? null : FriendRequests?.Last()?.FriendRequestId, PageSize,
                                            notificationsTaskCancellation.Token));
+                    notificationsTaskCancellation.Token.ThrowIfCancellationRequested();
 
                     if (messages != null)
                     {
@@ -301,10 +304,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                 Activity.SetTitle(Resource.String.friendsScreenTitle);
                 // Showing the fragment again always reloads from the first page and refreshes ads
                 // in parallel.
-                Task.Run(async () =>
-                         await Task.WhenAll(
-                             _workerFragment.GetFriendRequests(reload: true),
-                             _workerFragment.GetAdsAsync()));
+                _ = Task.WhenAll(
+                        _workerFragment.GetFriendRequests(reload: true),
+                        _workerFragment.GetAdsAsync());
             }
         }
 
@@ -429,7 +431,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             if (dy <= 0)
                 return;
 
-            if (!_workerFragment.HasMoreFriendRequests)
+            if (!_workerFragment.HasMoreFriendRequests || _workerFragment.IsLoadingFriendRequests)
                 return;
 
             var layoutManager = (LinearLayoutManager)_notificationRecyclerView.GetLayoutManager();
@@ -439,9 +441,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             if (lastPosition != layoutManager.ItemCount - 1)
                 return;
 
-            // Repeated scroll events at the end of the list can start overlapping page loads; each
-            // new call replaces the tracked cancellation source.
-            Task.Run(async () => await _workerFragment.GetFriendRequests(false));
+            // A page load already running is left to finish; further scroll events at the end of
+            // the list start nothing until it completes.
+            _ = _workerFragment.GetFriendRequests(false);
         }
 
         private void SetProgressBarVisibility(bool visible)
