@@ -130,6 +130,9 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             phone.Execute("type player_search_edit_text carys");
             var screen = Until(phone, "key player_search_edit_text", s => s.Contains("player_search_result_name") || s.Contains("No players were found"));
             Assert.Contains("player_search_result_name (TextView) \"Carys Evans\"", screen);
+            // A look at the country list keeps the results when the search shows again.
+            phone.Execute("row player_search_recycler_view 1");
+            Assert.Contains("player_search_result_name (TextView) \"Carys Evans\"", phone.Execute("back"));
             phone.Execute("row player_search_recycler_view 2");
             Assert.IsType<DashboardActivity>(phone.Activity);
         }

@@ -446,7 +446,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             // The flag is true when the selected country differs from the profile's own country.
             searchResultsAdapter.SetSelectedCountry(_selectedCountry,
                 _selectedCountry.Code != BaseApp.Profile.CountryCode);
-            searchResultsAdapter.SetResults(null);
+            searchResultsAdapter.SetResults(_workerFragment.Results);
         }
 
         protected override void OnResume()
