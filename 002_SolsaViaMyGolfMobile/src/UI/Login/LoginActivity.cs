@@ -712,9 +712,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Login
 
             var ad = _workerFragment.Ads?.Where(info => info.Id == adIdPrefix).FirstOrDefault();
             
-            _adUnit.CreateInterstitialAd(profile.AdvertisingUnitId);
+            if (profile != null)
+            {
+                _adUnit.CreateInterstitialAd(profile.AdvertisingUnitId);
 
-            Preferences.Set("BannerAdvertisingUnitId", profile.BannerAdvertisingUnitId);
+                Preferences.Set("BannerAdvertisingUnitId", profile.BannerAdvertisingUnitId);
+            }
             // Partner and interstitial ads are only shown after an explicit login, a restored
             // session or a successful auto-login.
             if (_shouldShowPartnersBannerAd && profile != null)
