@@ -100,6 +100,7 @@ namespace SolsaVia.MyGolf.Mobile.UI {
                 if (teeBookingMenuItem.TitleFormatted.ToString().Equals($"Book {GetString(Resource.String.text_activity_title_bookrecords)}")) {
                     _clubNavigationReceiver = new SimpleBroadcastReceiver((intent) => {
                         teeBookingMenuItem.SetChecked(true);
+                        _selectedItemId = teeBookingMenuItem.ItemId;
                         SetFragment(typeof(ClubsFragment), intent);
                     });
                 }
