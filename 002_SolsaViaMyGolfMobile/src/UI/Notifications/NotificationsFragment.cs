@@ -393,6 +393,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         /// </summary>
         private int _removedMessageId = -1;
         private int _removedMessageIndex = -1;
+        private ItemTouchHelper _itemTouchHelper;
+        private volatile bool _isLoadingMore;
         #endregion
 
         #region Public Methods
@@ -563,8 +565,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             // point.
             var simpleItemTouchCallback = new NotificationItemTouchHelperCallback(_workerFragment.Notifications, 0, ItemTouchHelper.Start | ItemTouchHelper.End);
             simpleItemTouchCallback.NotificationItemSwiped += OnNotificationItemSwiped;
-            var itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
-            itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
+            _itemTouchHelper?.AttachToRecyclerView(null);
+            _itemTouchHelper = new ItemTouchHelper(simpleItemTouchCallback);
+            _itemTouchHelper.AttachToRecyclerView(_notificationRecyclerView);
         }
 
         public override void OnViewStateRestored(Bundle savedInstanceState)
@@ -871,7 +874,20 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             if (layoutManager.FindLastVisibleItemPosition() == layoutManager.ItemCount - 1)
             {
                 // Last item visible
-                System.Threading.Tasks.Task.Run(async () => await _workerFragment.GetNotificationsAsync(false));
+                if (_isLoadingMore)
+                    return;
+                _isLoadingMore = true;
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    try
+                    {
+                        await _workerFragment.GetNotificationsAsync(false);
+                    }
+                    finally
+                    {
+                        _isLoadingMore = false;
+                    }
+                });
             }
         }
 
@@ -911,11 +927,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 _removedMessageIndex = index;
                 await _workerFragment.DeleteOrRestoreNotification(item, true);
             }
-            // The row is removed after the delete call finishes, whatever its result. The undo
-            // snackbar appears only if a message was actually removed.
-            adapter.NotifyItemRemoved(args.AdapterPosition);
+            // The row is removed after the delete call finishes, whatever its result. The row
+            // removal and the undo snackbar happen only if a message was actually removed.
             if(item != null)
+            {
+                adapter.NotifyItemRemoved(args.AdapterPosition);
                 ShowUndoSnackbar(UndoDuration, item);
+            }
+            else
+                adapter.NotifyItemChanged(args.AdapterPosition);
         }
 
         private void ShowUndoSnackbar(int duration, Message message)

@@ -236,7 +236,17 @@ namespace AndroidX.RecyclerView.Widget
 
         public ItemTouchHelper(Callback callback) { _callback = callback; }
 
-        public void AttachToRecyclerView(RecyclerView recyclerView) => recyclerView.TouchHelper = this;
+        private RecyclerView _recyclerView;
+
+        /// <summary>Attaches to a list, after leaving the one it was on; null only detaches.</summary>
+        public void AttachToRecyclerView(RecyclerView recyclerView)
+        {
+            if (_recyclerView?.TouchHelper == this)
+                _recyclerView.TouchHelper = null;
+            _recyclerView = recyclerView;
+            if (recyclerView != null)
+                recyclerView.TouchHelper = this;
+        }
 
         /// <summary>A swipe on the row's holder in a direction (Start, End, Left or Right); false when the callback does not allow it.</summary>
         internal bool Swipe(RecyclerView recyclerView, RecyclerView.ViewHolder holder, int direction)
