@@ -48,7 +48,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 // AdapterPosition is read at click time, not bind time, so the row reports its
                 // current position after list changes.
-                itemView.Click += (s, e) => { handler(AdapterPosition); };
+                itemView.Click += (s, e) =>
+                {
+                    if (AdapterPosition != RecyclerView.NoPosition)
+                    {
+                        handler(AdapterPosition);
+                    }
+                };
 
                 ClubTextView = itemView.FindViewById<TextView>(Resource.Id.ClubText);
                 CardNotAllowedText = itemView.FindViewById<TextView>(Resource.Id.CardNotAllowedText);

@@ -22,6 +22,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public const int ScrollStateIdle = 0;
         public const int ScrollStateDragging = 1;
+        public const int NoPosition = -1;
 
         /// <summary>Nothing scrolls on this phone: every row is on screen.</summary>
         public int ScrollState => ScrollStateIdle;
