@@ -53,7 +53,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // Every section always has a header at position 0 and a footer as its last item, so
             // section 0 is header, player, footer (three items).
             var itemCount = 2; // Header + Footer
-            if (section == 1)
+            if (section == 0)
+            {
+                // Main player
+                itemCount += 1;
+            }
+            else if (section == 1)
             {
                 // No of slots available - 1 (main player) + 1 (footer)
                 itemCount += _scorecard.IsInOneScorecardPerTeamCompetition ? 0 : _scorecard.GetMaxAllowedPartners();
