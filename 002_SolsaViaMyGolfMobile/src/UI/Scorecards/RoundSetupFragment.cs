@@ -706,7 +706,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                     _getScoreHoleStatsTask = StatsService.GetRoundStats(_intentScorecard.Id, getScoreHoleStatsTaskCancellation.Token);
                     var stats = await _getScoreHoleStatsTask;
-                    stats.ScoreHoleStats = stats?.ScoreHoleStats ?? new List<ScoreHoleStat>();
+                    if (stats != null)
+                    {
+                        stats.ScoreHoleStats = stats.ScoreHoleStats ?? new List<ScoreHoleStat>();
+                    }
                     Scorecard.Stats = stats;
                     Scorecard.ClubTypes = stats?.ClubTypes ?? Enumerable.Empty<GolfClubType>().ToList();
                 }
