@@ -82,6 +82,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         /// </summary>
         private void OnSidematchItemClick(RecyclerView.ViewHolder viewHolder, int filterId, int filterIndex)
         {
+            if (filterId == -1) return;
             var sidematch = _scorecard.GetSideMatch();
             // There is at most one MatchScore per hole. The first click on a hole creates it, and
             // later clicks overwrite its Score.
@@ -822,8 +823,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 {
                     // Checking a radio raises CheckedChange, which runs OnSidematchItemClick. So
                     // binding a stored result also rewrites SideMatchJSON and raises
-                    // SidematchScoreUpdated. A hole with no stored result leaves the radio as the
-                    // recycled view had it.
+                    // SidematchScoreUpdated. A hole with no stored result clears the radio.
                     switch (matchScore.Score)
                     {
                         case 0:
@@ -836,6 +836,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                             sideMatchHolder.MatchScoreRadio.Check(Resource.Id.two_up_radio);
                             break;
                     }
+                }
+                else
+                {
+                    sideMatchHolder.MatchScoreRadio.ClearCheck();
                 }
 
                 var matchScores = _scorecard.GetOverallMatchScores();
@@ -856,6 +860,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 }
 
                 var statsHolder = (StatsInputViewHolder)holder;
+                statsHolder.HoleIndex = _holeIndex;
                 var holeScore = _scorecard.GetEntryByPlayerNumber(0).Holes.Single(h => h.HoleIndex == holeScoreHoleIndex);
                 // The hole-stat index comes from ScorecardUtils separately from the shifted score
                 // index above, so the two lookups are resolved independently.

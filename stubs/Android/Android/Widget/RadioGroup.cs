@@ -67,6 +67,8 @@ namespace Android.Widget
             CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, id));
         }
 
+        public void ClearCheck() => Check(-1);
+
         public partial class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(RadioGroup group, int checkedId)
