@@ -820,7 +820,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                         golfClubTypeList.Add(new GolfClubType()
                         {
                             Name = item.Name,
-                            ShortName = string.IsNullOrEmpty(item.ShortName) && item.Name.Length > 1 ? item.Name.Substring(0,2) : item.Name,
+                            ShortName = !string.IsNullOrEmpty(item.ShortName) ? item.ShortName : item.Name.Length > 1 ? item.Name.Substring(0,2) : item.Name,
                             Id = item.Id,
                             Type = item.Type
                         });
@@ -878,8 +878,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             public void ToggleSideMatch()
             {
-                // A null value stays null when negated, so a card with no setting remains off.
-                Scorecard.IsSideMatchOn = !Scorecard.IsSideMatchOn;
+                // A null value counts as off, so a card with no setting is switched on.
+                Scorecard.IsSideMatchOn = !Scorecard.IsSideMatchOn.GetValueOrDefault();
             }
 
             /// <summary>
