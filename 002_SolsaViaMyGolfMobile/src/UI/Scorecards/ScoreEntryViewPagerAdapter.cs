@@ -58,14 +58,23 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards {
         }
 
         /// <summary>
-        /// Only stored here; pages pick it up the next time GetItem runs for them.
+        /// Stored here and passed on to every page already created.
         /// </summary>
         internal void SetScorecard(Scorecard scorecard) {
             _scorecard = scorecard;
+            RefreshPages();
         }
 
         internal void SetScoreDiscrepancies(IList<SaveScoreResponse.HoleScoreDiscrepancyRec> scoreDiscrepancies) {
             _scoreDiscrepancies = scoreDiscrepancies;
+            RefreshPages();
+        }
+
+        private void RefreshPages() {
+            foreach (var entry in _pages) {
+                var f = entry.Value as ScoreEntryPageFragment;
+                f?.SetScorecard(_scorecard, _scoreDiscrepancies, entry.Key);
+            }
         }
     }
 }
