@@ -129,8 +129,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards {
                     }
                 };
                 playerViewHolder.SignaturePadView.Cleared += (s, e) => {
-                    // The clear notice carries a null image; the event flag is set to false as in
-                    // the stroke case.
+                    // The clear notice carries a null image; the event flag is set to true.
                     OnSignatureCleared(player.MemberOrNonAffiliateId.GetValueOrDefault(-1), (int)scoreEntry.ScoreEntryStageId, null);
                 };
                 playerViewHolder.SignaturePadView.CaptionText = context.GetString(Resource.String.playerSignatureTextPad,scoreEntry.PlayerName);
@@ -187,7 +186,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards {
             SignatureUpdated?.Invoke(this, new SignatureUpdatedEventArgs {
                 MemberOrNonAffiliateId = id,
                 ScoreEntryStageId = scoreEntryStageId,
-                SignatureCleared = false,
+                SignatureCleared = true,
                 ImageSignatureBase64 = imageBase64
             });
         }
