@@ -46,7 +46,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 int iconLeft = itemView.Left + iconMargin;
                 // For a right swipe the background covers from the left edge and grows with dX.
                 // The icon is inset from the start padding.
-                color.SetBounds(itemView.Left, itemView.Top, itemView.Right + (int)dX, itemView.Bottom);
+                color.SetBounds(itemView.Left, itemView.Top, itemView.Left + (int)dX, itemView.Bottom);
                 icon.SetBounds(iconLeft, iconTop, iconLeft + icon.IntrinsicWidth, iconTop + icon.IntrinsicHeight);
             }
             else if (dX < 0)
