@@ -74,6 +74,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
         private void OnItemClicked(int position)
         {
+            if (position < 0)
+                return;
             var marker = _markers[position];
             MarkerSelected?.Invoke(this, new MarkerSelectedEventArgs() { Marker = marker });
         }
