@@ -555,9 +555,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         public static void SetTextColorForScore(TextView textView, Context context, Scorecard.ScoreEntryRec.HoleScoreRec hole, bool isPrimaryPlayer, bool isWHSRatedCourse)
         {
             int? actualGross = hole?.HoleScore;
-            // This line runs before the null check. If hole is null while the flag is true, it is
-            // dereferenced here.
-            int adjustedGross = (isWHSRatedCourse == true) ? hole.GetAdjustedGrossForHole() : actualGross.GetValueOrDefault();
+            // This line runs before the null check, so it only reads hole when hole is present.
+            int adjustedGross = (isWHSRatedCourse == true && hole != null) ? hole.GetAdjustedGrossForHole() : actualGross.GetValueOrDefault();
 
             if (hole != null)
                 SetTextColorForScore(textView, context, hole.Par.Value, actualGross == null ? null : (int?)actualGross, adjustedGross, hole.IsPickup ?? false);
