@@ -118,13 +118,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Stats
             }
 
             HasOptionsMenu = true;
-
-            if (savedInstanceState != null)
-            {
-                var progressBarVisibility = (ViewStates) savedInstanceState.GetInt(
-                    ProgressBarVisibilityKey, (int) _progressBar.Visibility);
-                SetProgressBarVisibilityInternal(progressBarVisibility == ViewStates.Visible);
-            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -146,6 +139,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Stats
 
             _headerGroup = view.FindViewById<Group>(Resource.Id.fragment_edit_hole_stat_header_group);
             _progressBar = view.FindViewById<Android.Widget.ProgressBar>(Resource.Id.fragment_edit_hole_stat_progress);
+
+            if (savedInstanceState != null)
+            {
+                var progressBarVisibility = (ViewStates) savedInstanceState.GetInt(
+                    ProgressBarVisibilityKey, (int) _progressBar.Visibility);
+                SetProgressBarVisibilityInternal(progressBarVisibility == ViewStates.Visible);
+            }
 
             var constraintLayout =
                 view.FindViewById<ConstraintLayout>(Resource.Id.fragment_edit_hole_stat_hole_details_layout);
