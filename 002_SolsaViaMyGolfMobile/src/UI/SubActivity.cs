@@ -32,7 +32,7 @@ namespace SolsaVia.MyGolf.Mobile.UI
         {
             var toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
 
-            toolbar = (BaseApp.GetInstance() as IDroidConfigurator).ApplyBrandingFor(this.SecurityManager?.User?.AppUITheme, this.SecurityManager.User.Profile.IsCasualGolfer, toolbar);
+            toolbar = (BaseApp.GetInstance() as IDroidConfigurator).ApplyBrandingFor(this.SecurityManager?.User?.AppUITheme, this.SecurityManager?.User?.Profile?.IsCasualGolfer ?? false, toolbar);
 
             // The action bar exists only after this, and everything below depends on it.
             this.SetSupportActionBar(toolbar);
