@@ -30,6 +30,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private const string WorkerTag = "WorkerFragment";
         private WorkerFragment _workerFragment;
         private CompetitionListAdapter _adapter;
+        private bool _isLoadingMore;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -90,14 +91,19 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
 
             var layoutManager = (LinearLayoutManager)_recyclerView.GetLayoutManager();
             // Paging starts once the final adapter row is visible.
-            if (layoutManager.FindLastVisibleItemPosition() == layoutManager.ItemCount - 1)
+            if (layoutManager.FindLastVisibleItemPosition() == layoutManager.ItemCount - 1 && !_isLoadingMore)
             {
                 // The next page is loaded off the UI thread and not awaited; the adapter is given
-                // the list again when it arrives.
+                // the list again when it arrives. Scroll events meanwhile start no second load.
+                _isLoadingMore = true;
                 var __ = Task.Run(async () =>
                 {
                     await _workerFragment.GetCompetitionsAsync(reload: false);
-                    RunOnUiThread(() => _adapter.SetResults(_workerFragment.Competitions));
+                    RunOnUiThread(() =>
+                    {
+                        _isLoadingMore = false;
+                        _adapter.SetResults(_workerFragment.Competitions);
+                    });
                 });
             }
         }
