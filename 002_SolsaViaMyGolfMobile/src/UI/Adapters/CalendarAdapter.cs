@@ -59,7 +59,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Adapters
         {
             public DayViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
     }

@@ -38,7 +38,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Adapters
         {
             public ItemViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
     }

@@ -85,7 +85,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                 // AdapterPosition is read when the row is clicked, not when it is bound, so it
                 // follows moves since binding. It can be NO_POSITION (-1) while the row is being
                 // removed.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 PlayerText = itemView.FindViewById<TextView>(Resource.Id.playerText);
             }
 

@@ -72,7 +72,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
             /// </summary>
             public BookingEntryPayeeViewHolder(View itemView, System.Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 this.PlayerText = itemView.FindViewById<TextView>(Resource.Id.text_player);
                 this.ProgressBar = itemView.FindViewById<ProgressBar>(Resource.Id.view_fee);
@@ -86,7 +86,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
         {
             public EmptyViewHolder(View itemView, System.Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
 

@@ -360,7 +360,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             {
                 // AdapterPosition is read when the click happens, so the handler gets the row's
                 // current position and not the one it was bound at.
-                itemView.Click += (sender, e) => { itemClickHandler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) itemClickHandler(AdapterPosition); };
 
                 ClubTextView = itemView.FindViewById<TextView>(Resource.Id.text_club_name);
                 DistanceTextView = itemView.FindViewById<TextView>(Resource.Id.text_distance);
@@ -375,7 +375,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         {
             public DefaultViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => { handler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 PlaceText = itemView.FindViewById<TextView>(Resource.Id.text_place);
                 TextColorSecondary = StyleUtil.GetStyleAttributeColor(itemView.Context, Android.Resource.Attribute.TextColorSecondary);
@@ -396,7 +396,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         {
             public PlaceViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => { handler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 DetailsText = itemView.FindViewById<TextView>(Resource.Id.text_details);
                 PlaceText = itemView.FindViewById<TextView>(Resource.Id.text_place);

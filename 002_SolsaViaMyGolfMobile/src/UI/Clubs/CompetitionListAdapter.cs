@@ -150,7 +150,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
                 DateText = itemView.FindViewById<TextView>(Resource.Id.text_date);
                 DetailsText = itemView.FindViewById<TextView>(Resource.Id.text_details);
 
-                itemView.Click += (sender, e) => { handler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
 
             public TextView NameText { get; set; }

@@ -79,7 +79,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             {
                 // AdapterPosition is read when the click happens, not when the holder is built, so
                 // a reused holder reports its current row.
-                itemView.Click += (sender, e) => itemClickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) itemClickHandler(AdapterPosition); };
 
                 MarkerText = itemView.FindViewById<TextView>(Resource.Id.markerText);
                 HandicapLabelText = itemView.FindViewById<TextView>(Resource.Id.handicapLabelText);

@@ -436,7 +436,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                 ClubSegmentedRadioGroup = itemView.FindViewById<RadioGroup>(Resource.Id.clubEventSegmentedRadioGroup);
                 // AdapterPosition is read at click time, so it reflects the row's current
                 // position.
-                ClubFilterButton.Click += (sender, e) => clickHandler(AdapterPosition);
+                ClubFilterButton.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
 
                 var tempRadioBtns = new List<RadioButton>();
                 if (availableCompetitionTypes != null)

@@ -66,7 +66,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         {
             public ZoneViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 ZoneText = itemView.FindViewById<TextView>(Resource.Id.textZone);
                 TimeText = itemView.FindViewById<TextView>(Resource.Id.textZoneTime);
             }

@@ -56,7 +56,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             {
                 // AdapterPosition is read at click time, so it reflects the row's current position
                 // rather than the one it was bound at.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 HolderText = itemView.FindViewById<TextView>(Resource.Id.holderText);
                 PaymentMethodImage = itemView.FindViewById<ImageView>(Resource.Id.paymentMethodImage);
                 PaymentMethodText = itemView.FindViewById<TextView>(Resource.Id.paymentMethodText);

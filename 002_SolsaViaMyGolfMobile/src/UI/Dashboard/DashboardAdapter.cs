@@ -441,7 +441,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
         {
             public TextViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 Text = itemView.FindViewById<TextView>(Resource.Id.date_textView) ?? itemView as TextView;
                 ScoreText = itemView.FindViewById<TextView>(Resource.Id.score_textView);
             }

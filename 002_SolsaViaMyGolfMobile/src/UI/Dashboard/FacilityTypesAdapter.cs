@@ -67,7 +67,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard {
                 : base(itemView) {
                 // Reads AdapterPosition at click time instead of capturing it at creation, because
                 // holders are recycled across positions.
-                itemView.Click += delegate { itemClickHandler(AdapterPosition); };
+                itemView.Click += delegate { if (AdapterPosition != RecyclerView.NoPosition) itemClickHandler(AdapterPosition); };
                 ClubTypeTextView = itemView.FindViewById<TextView>(Resource.Id.clubTypeCourseName);
             }
 

@@ -58,7 +58,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard {
             public HolesFilterViewHolder(View itemView, Action<int> itemClickHandler)
                 : base(itemView) {
                 // Reads AdapterPosition at click time because holders are recycled.
-                itemView.Click += delegate { itemClickHandler(AdapterPosition); };
+                itemView.Click += delegate { if (AdapterPosition != RecyclerView.NoPosition) itemClickHandler(AdapterPosition); };
                 ClubTypeTextView = itemView.FindViewById<TextView>(Resource.Id.clubTypeCourseName);
             }
 

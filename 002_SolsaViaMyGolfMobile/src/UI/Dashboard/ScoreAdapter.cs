@@ -33,7 +33,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             {
                 // Reads AdapterPosition at click time, not bind time, so the holder reports its
                 // current slot after recycling; OnItemClicked indexes the list with it directly.
-                itemView.Click += (sender, e) => handler(AdapterPosition); 
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); }; 
 
                 DateTextView = itemView.FindViewById<TextView>(Resource.Id.date_textView);
                 ScoreTextView = itemView.FindViewById<ScoreTextView>(Resource.Id.score_textView);

@@ -335,8 +335,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             {
                 // AdapterPosition is read when the click happens, so the handler gets the row's
                 // current position, not the one it had when it was bound.
-                itemView.Click += (sender, e) => clickHandler(AdapterPosition);
-                itemView.LongClick += (sender, e) => longClickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
+                itemView.LongClick += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) longClickHandler(AdapterPosition); };
 
                 CourseTextView = itemView.FindViewById<TextView>(Resource.Id.courseTextView);
                 DateTextView = itemView.FindViewById<TextView>(Resource.Id.dateTextView);

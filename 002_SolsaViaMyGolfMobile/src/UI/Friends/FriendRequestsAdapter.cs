@@ -221,7 +221,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             {
                 // AdapterPosition is read when the tap happens, not when the row is bound, so a
                 // rebound or moved row reports its current position.
-                itemView.Click += (sender, e) => { clickHandler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != AndroidX.RecyclerView.Widget.RecyclerView.NoPosition) clickHandler(AdapterPosition); };
                 ProfileImageView = itemView.FindViewById<ImageView>(Resource.Id.profileImageView);
                 NameText = itemView.FindViewById<TextView>(Resource.Id.nameText);
                 BodyText = itemView.FindViewById<TextView>(Resource.Id.bodyText);
@@ -245,8 +245,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
             public FriendRequestViewAllViewHolder(Android.Views.View itemView, Action<int> clickHandler,
                 Action<int> longClickHandler) : base(itemView)
             {
-                itemView.Click += (sender, e) => { clickHandler(AdapterPosition); };
-                itemView.LongClick += (sender, e) => { longClickHandler(AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != AndroidX.RecyclerView.Widget.RecyclerView.NoPosition) clickHandler(AdapterPosition); };
+                itemView.LongClick += (sender, e) => { if (AdapterPosition != AndroidX.RecyclerView.Widget.RecyclerView.NoPosition) longClickHandler(AdapterPosition); };
                 BodyText = itemView.FindViewById<TextView>(Resource.Id.bodyText);
             }
 

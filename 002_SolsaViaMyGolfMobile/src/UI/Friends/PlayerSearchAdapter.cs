@@ -127,7 +127,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
         {
             public FilterViewHolder(View itemView, Action<int> clickHandler) : base(itemView)
             {
-                itemView.Click += (sender, e) => clickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
                 TitleText = itemView.FindViewById<TextView>(Resource.Id.player_search_filter_title);
                 ValueText = itemView.FindViewById<TextView>(Resource.Id.player_search_filter_value);
                 HintText = itemView.FindViewById<TextView>(Resource.Id.player_search_filter_hint);
@@ -142,11 +142,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
         {
             public ResultViewHolder(View itemView, Action<int> clickHandler, Action<int> friendHandler) : base(itemView)
             {
-                itemView.Click += (sender, e) => clickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
                 NameText = itemView.FindViewById<TextView>(Resource.Id.player_search_result_name);
                 DetailsText = itemView.FindViewById<TextView>(Resource.Id.player_search_result_details);
                 FriendButton = itemView.FindViewById<Button>(Resource.Id.player_search_result_friend);
-                FriendButton.Click += (sender, e) => friendHandler(AdapterPosition);
+                FriendButton.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) friendHandler(AdapterPosition); };
             }
 
             public TextView NameText { get; }

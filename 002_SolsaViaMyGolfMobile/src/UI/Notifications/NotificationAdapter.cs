@@ -395,8 +395,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
             {
                 // The position is read when the click happens, not when the holder is created.
                 // This keeps it correct after rows shift.
-                itemView.Click     += (sender, e) => clickHandler(AdapterPosition);
-                itemView.LongClick += (sender, e) => longClickHandler(AdapterPosition);
+                itemView.Click     += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
+                itemView.LongClick += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) longClickHandler(AdapterPosition); };
 
                 DateTextView = itemView.FindViewById<TextView>(Resource.Id.textview_notification_date);
                 MessageTextView = itemView.FindViewById<TextView>(Resource.Id.textview_notification_message);
@@ -415,7 +415,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                 Action<int> clickHandler,
                 Action<int, FriendRequestAction> friendAddIgnoreHandler) : base(itemView)
             {
-                itemView.Click += (sender, e) => clickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
 
                 ProfileImageView = itemView.FindViewById<ImageView>(Resource.Id.imageview_notification_friend_request_image);
                 NameText = itemView.FindViewById<TextView>(Resource.Id.textview_notification_friend_request_name);
@@ -439,8 +439,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         {
             public FriendRequestViewAllViewHolder(View itemView, Action<int> clickHandler, Action<int> longClickHandler) : base(itemView)
             {
-                itemView.Click += (sender, e) => clickHandler(AdapterPosition);
-                itemView.LongClick += (sender, e) => longClickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) clickHandler(AdapterPosition); };
+                itemView.LongClick += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) longClickHandler(AdapterPosition); };
 
                 BodyText = itemView.FindViewById<TextView>(Resource.Id.textview_notification_friend_request_body);
             }

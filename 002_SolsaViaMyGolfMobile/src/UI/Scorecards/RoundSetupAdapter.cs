@@ -343,7 +343,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                 // AdapterPosition is read when the tap happens, so the handler gets the row's
                 // current position rather than the one it had at creation.
-                SelectPartnerButton.Click += (s, e) => handler(AdapterPosition);
+                SelectPartnerButton.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 TeamNameTextView = itemView.FindViewById<TextView>(Resource.Id.teamName);
             }
@@ -355,7 +355,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 // The position is read at tap time, as the holder may since have been rebound to
                 // another slot.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
 

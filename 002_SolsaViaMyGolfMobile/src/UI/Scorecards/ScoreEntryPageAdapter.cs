@@ -919,7 +919,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         {
             public EmptyViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => { handler?.Invoke(this.AdapterPosition); };
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler?.Invoke(AdapterPosition); };
             }
         }
 

@@ -762,7 +762,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 // AdapterPosition is read at click time, so a recycled holder reports its current
                 // row.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 SidematchTextView = itemView.FindViewById<TextView>(Resource.Id.sidematch);
                 GrossTextView = itemView.FindViewById<TextView>(Resource.Id.gross);
@@ -844,7 +844,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         {
             public StatsHoleItemViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 HoleTextView = itemView.FindViewById<TextView>(Resource.Id.hole)!;
                 ParTextView = itemView.FindViewById<TextView>(Resource.Id.par)!;

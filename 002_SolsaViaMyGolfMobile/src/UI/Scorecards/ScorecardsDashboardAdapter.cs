@@ -44,7 +44,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 			{
 				// AdapterPosition is read at click time rather than captured at creation, so a
 				// recycled holder reports its current position.
-				itemView.Click += (s, e) => handler(AdapterPosition);
+				itemView.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 				CardNo = itemView.FindViewById<TextView>(Resource.Id.card_number);
 				ClubText = itemView.FindViewById<TextView>(Resource.Id.clubName);
 				DateTextView = itemView.FindViewById<TextView>(Resource.Id.date);
@@ -65,7 +65,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 		{
 			public SubmittedScorecardViewHolder(View itemView, Action<int> handler, Action<int> sendReminderClicked) : base(itemView)
 			{
-				itemView.Click += (s, e) => handler(AdapterPosition);
+				itemView.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 				CourseTextView = itemView.FindViewById<TextView>(Resource.Id.course);
 				DateTextView = itemView.FindViewById<TextView>(Resource.Id.date);
 				HandicapTextView = itemView.FindViewById<TextView>(Resource.Id.handicap);
@@ -74,7 +74,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 				SendReminderButton = itemView.FindViewById<Button>(Resource.Id.btnSendReminder);
 				// The reminder click is forwarded even when the card is not editable;
 				// OnSendReminderClick filters it.
-				SendReminderButton.Click += (s, e) => sendReminderClicked(AdapterPosition);
+				SendReminderButton.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) sendReminderClicked(AdapterPosition); };
 			}
 
 			public TextView CourseTextView { get; }

@@ -73,7 +73,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Stats
             {
                 // AdapterPosition is read at click time rather than capture time, so recycled
                 // holders report the row they currently show.
-                itemView.Click += (sender, e) => itemClickHandler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) itemClickHandler(AdapterPosition); };
 
                 ClubTypeTextView = itemView.FindViewById<TextView>(Resource.Id.scorecard_cluboption_title);
                 ClubGroupTextView = itemView.FindViewById<TextView>(Resource.Id.scorecard_clubsubtitle);

@@ -47,7 +47,7 @@ namespace SolsaVia.MyGolf.Mobile.Shared.UI.Scorecards
         {
             public PlayerViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (s, e) => handler(AdapterPosition);
+                itemView.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 PlayerText = itemView.FindViewById<TextView>(Resource.Id.playerText);
                 DetailText = itemView.FindViewById<TextView>(Resource.Id.playerDetailText);
                 SelectedCheckBox = itemView.FindViewById<CheckBox>(Resource.Id.playerCheckBox);

@@ -177,7 +177,7 @@ namespace SolsaVia.TeeBooking.Mobile.UI.Adapters
         {
             public ClubViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 NameText = itemView.FindViewById<TextView>(Resource.Id.text_club_name);
                 DistanceText = itemView.FindViewById<TextView>(Resource.Id.text_distance);
                 PriceText = itemView.FindViewById<TextView>(Resource.Id.text_price);

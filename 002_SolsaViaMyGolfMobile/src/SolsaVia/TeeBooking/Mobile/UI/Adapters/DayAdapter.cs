@@ -65,7 +65,7 @@ namespace SolsaVia.TeeBooking.Mobile.UI.Adapters
         {
             public DayViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
     }

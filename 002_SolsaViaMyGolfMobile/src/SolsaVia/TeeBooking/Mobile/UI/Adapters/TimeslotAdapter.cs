@@ -152,7 +152,7 @@ namespace SolsaVia.TeeBooking.Mobile.UI.Adapters
         {
             public TimeslotViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
                 TimeText = itemView.FindViewById<TextView>(Resource.Id.text_time);
                 PlayersText = itemView.FindViewById<TextView>(Resource.Id.text_players);
                 FreeText = itemView.FindViewById<TextView>(Resource.Id.text_free);
