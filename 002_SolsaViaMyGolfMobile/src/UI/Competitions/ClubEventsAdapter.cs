@@ -212,7 +212,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             }
             else if (type == ViewType.FilterItem)
             {
-                ((FilterViewHolder)holder).ClubFilterButton.Text = _selectedClub.Name;
+                ((FilterViewHolder)holder).ClubFilterButton.Text = _selectedClub?.Name;
             }
             else if (type == ViewType.ClubEventItem)
             {
