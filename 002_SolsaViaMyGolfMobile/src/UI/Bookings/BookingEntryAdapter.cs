@@ -72,7 +72,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
             /// </summary>
             public BookingEntryPayeeViewHolder(View itemView, System.Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 this.PlayerText = itemView.FindViewById<TextView>(Resource.Id.text_player);
                 this.ProgressBar = itemView.FindViewById<ProgressBar>(Resource.Id.view_fee);
@@ -86,7 +86,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
         {
             public EmptyViewHolder(View itemView, System.Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
 
@@ -300,7 +300,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
                     int.TryParse(feeEntry.Charge.PayeeKey, out var payeeKeyNum);
                     var payee = _fee.EligiblePayees.SingleOrDefault(ep => ep.PlayerNo == payeeKeyNum);
 
-                    viewHolder.PlayerText.Text = payee.Name;
+                    if (payee != null) viewHolder.PlayerText.Text = payee.Name;
                 }
             }
             else if (viewType == ViewType.FooterItem)

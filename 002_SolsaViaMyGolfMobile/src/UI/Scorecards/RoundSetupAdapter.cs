@@ -53,7 +53,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // Every section always has a header at position 0 and a footer as its last item, so
             // section 0 is header, player, footer (three items).
             var itemCount = 2; // Header + Footer
-            if (section == 1)
+            if (section == 0)
+            {
+                // Main player
+                itemCount += 1;
+            }
+            else if (section == 1)
             {
                 // No of slots available - 1 (main player) + 1 (footer)
                 itemCount += _scorecard.IsInOneScorecardPerTeamCompetition ? 0 : _scorecard.GetMaxAllowedPartners();
@@ -338,7 +343,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                 // AdapterPosition is read when the tap happens, so the handler gets the row's
                 // current position rather than the one it had at creation.
-                SelectPartnerButton.Click += (s, e) => handler(AdapterPosition);
+                SelectPartnerButton.Click += (s, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 TeamNameTextView = itemView.FindViewById<TextView>(Resource.Id.teamName);
             }
@@ -350,7 +355,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 // The position is read at tap time, as the holder may since have been rebound to
                 // another slot.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
             }
         }
 

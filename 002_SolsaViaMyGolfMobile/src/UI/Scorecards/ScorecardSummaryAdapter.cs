@@ -555,9 +555,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         public static void SetTextColorForScore(TextView textView, Context context, Scorecard.ScoreEntryRec.HoleScoreRec hole, bool isPrimaryPlayer, bool isWHSRatedCourse)
         {
             int? actualGross = hole?.HoleScore;
-            // This line runs before the null check. If hole is null while the flag is true, it is
-            // dereferenced here.
-            int adjustedGross = (isWHSRatedCourse == true) ? hole.GetAdjustedGrossForHole() : actualGross.GetValueOrDefault();
+            // This line runs before the null check, so it only reads hole when hole is present.
+            int adjustedGross = (isWHSRatedCourse == true && hole != null) ? hole.GetAdjustedGrossForHole() : actualGross.GetValueOrDefault();
 
             if (hole != null)
                 SetTextColorForScore(textView, context, hole.Par.Value, actualGross == null ? null : (int?)actualGross, adjustedGross, hole.IsPickup ?? false);
@@ -763,7 +762,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 // AdapterPosition is read at click time, so a recycled holder reports its current
                 // row.
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 SidematchTextView = itemView.FindViewById<TextView>(Resource.Id.sidematch);
                 GrossTextView = itemView.FindViewById<TextView>(Resource.Id.gross);
@@ -845,7 +844,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         {
             public StatsHoleItemViewHolder(View itemView, Action<int> handler) : base(itemView)
             {
-                itemView.Click += (sender, e) => handler(AdapterPosition);
+                itemView.Click += (sender, e) => { if (AdapterPosition != RecyclerView.NoPosition) handler(AdapterPosition); };
 
                 HoleTextView = itemView.FindViewById<TextView>(Resource.Id.hole)!;
                 ParTextView = itemView.FindViewById<TextView>(Resource.Id.par)!;
