@@ -46,10 +46,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            var (section, positionInSection) = GetPositionInSection(position);
-            var viewType = GetItemViewType(positionInSection, section);
-            var vh0 = (BookingEntryPayeeViewHolder)holder;
-            vh0.PlayerText.Text = _payees[section].Name;
+            var (positionInSection, _) = GetPositionInSection(position);
+            var viewHolder = (BookingEntryPayeeViewHolder)holder;
+            viewHolder.PlayerText.Text = _payees[positionInSection].Name;
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
@@ -59,11 +58,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
         private void OnItemClick(int position)
         {
-            var (sectionPosition, itemPosition) = GetPositionInSection(position);
+            var (positionInSection, _) = GetPositionInSection(position);
             // The handler is copied first so an unsubscribe between the null check and the call
             // cannot leave a null delegate.
             var handler = ItemClicked;
-            handler?.Invoke(this, new ItemClickedEventArgs(sectionPosition));
+            handler?.Invoke(this, new ItemClickedEventArgs(positionInSection));
         }
 
         public event EventHandler<ItemClickedEventArgs> ItemClicked;

@@ -138,11 +138,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var context = holder.ItemView.Context;
-            var (section, positionInSection) = GetPositionInSection(position);
+            var (positionInSection, section) = GetPositionInSection(position);
 
-            if (positionInSection == 1)
+            if (section == 1)
             {
-                var (viewType, scorecard, holeIndex) = GetViewTypeAndIndexedScore(section);
+                var (viewType, scorecard, holeIndex) = GetViewTypeAndIndexedScore(positionInSection);
                 if (viewType == ScoreHoleViewType)
                 {
                     // SingleOrDefault throws if more than one entry is flagged primary.

@@ -415,19 +415,17 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             CommitPlayerEntryIfRemoval();
             var adapter = (RoundSetupAdapter)(_roundSetupRecyclerView.GetAdapter());
 
-            var position = adapter.GetPositionInSection(e.AdapterPosition);
-            var playerNum = position.RelativePosition;
-            var relativePosition = position.SectionNum;
+            var (playerNum, section) = adapter.GetPositionInSection(e.AdapterPosition);
 
             //Existing Playing Partner
-            if (relativePosition == 1)
+            if (section == 1)
             {
                 var entry = _workerFragment.Scorecard.GetEntryByPlayerNumber(playerNum);
 
                 if (entry != null && CompetitionEntryHelper.PlayerIsInTeam(_workerFragment.Scorecard, entry.MemberOrNonAffiliateId))
                 {
-                    _workerFragment.ErrorMessages?.Remove(relativePosition);
-                    _workerFragment.ErrorMessages?.Add(relativePosition, GetString(Resource.String.setup_round_removePlayerFailure, entry.PlayerName));
+                    _workerFragment.ErrorMessages?.Remove(section);
+                    _workerFragment.ErrorMessages?.Add(section, GetString(Resource.String.setup_round_removePlayerFailure, entry.PlayerName));
                     ((RoundSetupAdapter)(_roundSetupRecyclerView.GetAdapter()))?.SetErrorMessages(
                         _workerFragment.ErrorMessages);
                 }
@@ -435,14 +433,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 {
                     if (entry != null)
                     {
-                        _workerFragment.ErrorMessages?.Remove(relativePosition);
+                        _workerFragment.ErrorMessages?.Remove(section);
                         _workerFragment.Scorecard.DeletePlayingPartner(entry);
                         _workerFragment.LastRemovedPlayerEntry = entry;
                     }
 
                     _selectedEntryIndex = playerNum;
                     _removedEntryIndex = playerNum;
-                    adapter.NotifySectionChanged(relativePosition);
+                    adapter.NotifySectionChanged(section);
                     if (entry != null)
                     {
                         ShowUndoSnackbar(UndoDuration, entry);

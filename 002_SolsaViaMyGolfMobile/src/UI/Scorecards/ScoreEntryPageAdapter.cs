@@ -506,9 +506,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             {
                 var player = _scorecard.Entries.FirstOrDefault(p => p.IsPrimary);
                 var holder = new PlayerScoreEntryViewHolder(inflater.Inflate(Resource.Layout.score_entry_item, parent, false), player.ScoreEntryStageId, _scorecard.IsWHSRatedCourse);
-                // The result is unused, and AdapterPosition has no position yet while the holder
-                // is being created.
-                var playerNo = GetPositionInSection(holder.AdapterPosition);
                 holder.ScoreField.TextChanged += (s, e) => { OnScoreTextChanged(holder, e); };
                 // After a button press on the primary row, position 0 is refreshed with a payload
                 // so the row redraws from the updated HoleScore.

@@ -73,7 +73,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
 		public override int GetItemViewType(int section, int positionInSection)
 		{
-			var (itemType, holeIndex, score) = this.GetViewTypeAndIndexedScore(positionInSection);
+			var (itemType, _, _) = this.GetViewTypeAndIndexedScore(positionInSection);
 			
 			return itemType;
 		}
@@ -134,12 +134,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 		public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
 		{
 			var context = holder.ItemView.Context;
-			var (section, positionInSection) = this.GetPositionInSection(position);
+			var (positionInSection, section) = this.GetPositionInSection(position);
 
-			if (positionInSection == 0)
+			if (section == 0)
 			{
 				
-				var (viewType, scores, holeIndex) = this.GetViewTypeAndIndexedScore(section);
+				var (viewType, scores, holeIndex) = this.GetViewTypeAndIndexedScore(positionInSection);
 
 				switch (viewType)
 				{
