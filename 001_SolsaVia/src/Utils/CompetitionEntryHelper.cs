@@ -65,12 +65,11 @@ namespace SolsaVia.Utils
 
             // A competition with several team types appears once per type; duplicates are harmless
             // because any match returns true.
-            var q0 = from rc in scorecard.RegisteredCompetitions
-                    from ct in rc.CompetitionTypes
-                    where ct.NoOfPlayers > 1
-                    select rc;
-            var q1 = q0.ToList();
-            foreach (var c in q1)
+            var teamCompetitions = from rc in scorecard.RegisteredCompetitions
+                                   from ct in rc.CompetitionTypes
+                                   where ct.NoOfPlayers > 1
+                                   select rc;
+            foreach (var c in teamCompetitions)
                 if (c.Team == null || c.Team?.Players?.Count() == 0)
                     return true;
             return false;

@@ -182,49 +182,49 @@ namespace SolsaVia.MyGolf.Mobile.UI {
                     break;
 
                 case Resource.Id.nav_myprofile:
-                    var intent1 = new Intent(this, typeof(MyProfileActivity));
-                    StartActivity(intent1);
+                    var intentMyProfile = new Intent(this, typeof(MyProfileActivity));
+                    StartActivity(intentMyProfile);
                     break;
 
                 case Resource.Id.nav_membershipClubs:
                     var urlGroup = BaseApp.Profile.ResolveLinkUrl(UrlName.MembersClubs);
                     var cisUrl = BaseApp.Profile.ResolveLinkUrl(UrlName.CISClubs);
-                    var intent8 = new Intent(this, typeof(BrowseWebPageActivity))
+                    var intentMembershipClubs = new Intent(this, typeof(BrowseWebPageActivity))
                         .PutExtra(Notifications.WebActivityHelper.ScreenTitleKey, GetString(Resource.String.bpt_terms_groupOfClubs))
                         .PutExtra(Notifications.WebActivityHelper.UrlKey, urlGroup)
                         .PutExtra(Notifications.WebActivityHelper.LogoutUrlKey, cisUrl)
                         .PutExtra(Notifications.WebActivityHelper.ClearWebCacheKey, true);
-                    StartActivity(intent8);
+                    StartActivity(intentMembershipClubs);
                     break;
 
                 case Resource.Id.nav_membershipContribs:
-                    var intent7 = new Intent(this, typeof(MemberAccountsActivity));
-                    StartActivity(intent7);
+                    var intentMemberAccounts = new Intent(this, typeof(MemberAccountsActivity));
+                    StartActivity(intentMemberAccounts);
                     break;
 
                 case Resource.Id.nav_competitions:
-                    var intent2 = new Intent(this, typeof(CompetitionsListingActivity));
-                    StartActivity(intent2);
+                    var intentCompetitions = new Intent(this, typeof(CompetitionsListingActivity));
+                    StartActivity(intentCompetitions);
                     break;
 
                 case Resource.Id.nav_friends:
-                    var intent3 = new Intent(this, typeof(PlayerSearchActivity)).PutExtra(PlayerSearchFragment.DisableCountryFilterKey, false);
-                    StartActivity(intent3);
+                    var intentPlayerSearch = new Intent(this, typeof(PlayerSearchActivity)).PutExtra(PlayerSearchFragment.DisableCountryFilterKey, false);
+                    StartActivity(intentPlayerSearch);
                     break;
 
                 case Resource.Id.nav_courseSearch:
-                    var intent5 = new Intent(this, typeof(CoursesActivity)).PutExtra("solsavia.search.includeOffCourseFacilities", false);
-                    StartActivity(intent5);
+                    var intentCourses = new Intent(this, typeof(CoursesActivity)).PutExtra("solsavia.search.includeOffCourseFacilities", false);
+                    StartActivity(intentCourses);
                     break;
 
                 case Resource.Id.nav_notifications:
-                    var intent6 = new Intent(this, typeof(NotificationsActivity));
-                    StartActivity(intent6);
+                    var intentNotifications = new Intent(this, typeof(NotificationsActivity));
+                    StartActivity(intentNotifications);
                     break;
 
                 case Resource.Id.nav_categories:
-                    var intent0 = new Intent(this, typeof(CategoriesActivity));
-                    StartActivity(intent0);
+                    var intentCategories = new Intent(this, typeof(CategoriesActivity));
+                    StartActivity(intentCategories);
                     break;
 
                 case Resource.Id.nav_feedbackForm:

@@ -177,7 +177,7 @@ namespace SolsaVia.Services.Rest
                 }
             }
 
-            var json2 = await _dataCache.QueryCache(cacheKey, DataCache.DefaultCacheTime, async () =>
+            return await _dataCache.QueryCache(cacheKey, DataCache.DefaultCacheTime, async () =>
             {
                 using (var response = await PostJsonContent(apiMethod, json, cancellationToken))
                 {
@@ -186,7 +186,6 @@ namespace SolsaVia.Services.Rest
                     return result;
                 }
             }, forceRefresh);
-            return json2;
         }
 
         protected async Task<HttpResponseMessage> GetJsonContentAsync(string requestUri, CancellationToken cancellationToken)

@@ -471,7 +471,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             _errorSnackbar.Show();
         }
 
-        private void OnSearchClubEventsTaskTaskTaskStarting()
+        private void OnSearchClubEventsTaskStarting()
         {
             // Any started reload clears the first-run flag, so OnStart later redraws cached
             // results instead of searching again.
@@ -644,7 +644,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 if (reload)
                 {
-                    ParentFragment?.OnSearchClubEventsTaskTaskTaskStarting();
+                    ParentFragment?.OnSearchClubEventsTaskStarting();
                 }
 
                 try

@@ -75,9 +75,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             }
 
             int holeCount = _scorecard?.Entries?.FirstOrDefault()?.Holes?.Count ?? 0;
-            int hablaBoardRow = holeCount / HoleSectionRowCount;
+            int subtotalRowCount = holeCount / HoleSectionRowCount;
 
-            return holeCount + hablaBoardRow + ItemCountOffset;
+            return holeCount + subtotalRowCount + ItemCountOffset;
         }
 
         public override int GetItemViewType(int section, int positionInSection)

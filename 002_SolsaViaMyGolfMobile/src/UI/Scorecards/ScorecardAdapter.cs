@@ -63,12 +63,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 			var holeCount = this._scorecard?.Entries
 				?.FirstOrDefault()
 				?.Holes
-				?.Count;
+				?.Count ?? 0;
 
-			var holeCouuuuunt = holeCount ?? 0;
-
-			var result = holeCouuuuunt + (holeCouuuuunt / HoleSectionRowCount + ItemCountOffset); 
-			return result;
+			return holeCount + (holeCount / HoleSectionRowCount + ItemCountOffset);
 		}
 
 		public override int GetItemViewType(int section, int positionInSection)
