@@ -15,10 +15,10 @@ namespace SolsaVia.Services
     Task<IList<MessageCategoryInfo>> GetMessageCategoriesAsync(CancellationToken cancellationToken);
 
     /// <summary>
-    /// Pages from startMessageId, null meaning the start; isRefreshRequired tells the caller that
-    /// more messages follow this page.
+    /// Pages from startMessageId, null meaning the start; hasMore tells the caller that more
+    /// messages follow this page.
     /// </summary>
-    Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool isRefreshRequired)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken);
+    Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool hasMore)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken);
 
     Task<int> GetUnreadMessageCountAsync(CancellationToken cancellationToken);
 

@@ -114,10 +114,10 @@ namespace SolsaVia.Services
                                      double? latitude, double? longitude, string activationCode, CancellationToken cancellationToken);
 
     /// <summary>
-    /// Pages submitted cards from startScorecardId, null meaning the start; isRefreshRequired means
-    /// reload.
+    /// Pages submitted cards from startScorecardId, null meaning the start; hasMore tells the
+    /// caller that more cards follow this page.
     /// </summary>
-    Task<(IList<SubmittedScorecard> scorecards, bool isRefreshRequired)> GetScorecards(int? startScorecardId, int count, CancellationToken cancellationToken);
+    Task<(IList<SubmittedScorecard> scorecards, bool hasMore)> GetScorecards(int? startScorecardId, int count, CancellationToken cancellationToken);
 
     Task<IList<Club>> FindClubAsync(string searchKeyword, double? latitude, double? longitude, CancellationToken cancellationToken);
 

@@ -32,7 +32,7 @@ namespace SolsaVia.Services.Rest
         /// Pages newest first: count messages after startMessageId, the pending friend requests,
         /// and whether more messages follow (the third element).
         /// </summary>
-        public async Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool isRefreshRequired)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken)
+        public async Task<(IList<Message> messages, IList<FriendRequest> friendRequests, bool hasMore)> GetMessagesAsync(int? startMessageId, int count, CancellationToken cancellationToken)
         {
             if (startMessageId < 0)
                 throw new ArgumentOutOfRangeException(nameof(startMessageId), startMessageId, Strings.ArgNonNegativeNumberRequired);

@@ -155,8 +155,7 @@ namespace SolsaVia.Services.Rest
             {
                 var result = await GetResult(response).ConfigureAwait(false);
                 // The whole response body maps onto the state object, not a nested key.
-                var gfps = result.ToObject<GreenFeePaymentState>();
-                return gfps;
+                return result.ToObject<GreenFeePaymentState>();
             }
         }
         
@@ -186,8 +185,7 @@ namespace SolsaVia.Services.Rest
             using (response)
             {
                 var result = await GetResult(response).ConfigureAwait(false);
-                var gfps = result.ToObject<GreenFeePaymentState>();
-                return gfps;
+                return result.ToObject<GreenFeePaymentState>();
             }
         }
 
@@ -214,8 +212,7 @@ namespace SolsaVia.Services.Rest
             {
                 var result = await GetResult(response).ConfigureAwait(false);
                 // Returns null when the response has no Results key.
-                IList<FeePaymentReceipt> gfps = result["Results"]?.ToObject<IList<FeePaymentReceipt>>();
-                return gfps;
+                return result["Results"]?.ToObject<IList<FeePaymentReceipt>>();
             }
         }
 
@@ -277,8 +274,7 @@ namespace SolsaVia.Services.Rest
             using (response)
             {
                 var result = await GetResult(response).ConfigureAwait(false);
-                var gfps = result.ToObject<FeePaymentReceipt>();
-                return gfps;
+                return result.ToObject<FeePaymentReceipt>();
             }
         }
     }

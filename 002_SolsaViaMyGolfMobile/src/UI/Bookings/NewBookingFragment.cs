@@ -294,9 +294,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
             // Choosing the text by connectivity tells the user whether the device or the service
             // is at fault; both offer the same retry.
-            int str = Activity.IsConnected ? Resource.String.timeslotsFragment_error_dateQuery_serviceUnreachable : Resource.String.timeslotsFragment_error_dateQuery_noInternetConnection;
+            int messageResId = Activity.IsConnected ? Resource.String.timeslotsFragment_error_dateQuery_serviceUnreachable : Resource.String.timeslotsFragment_error_dateQuery_noInternetConnection;
 
-            _errorSnackbar = Snackbar.Make(View, str, Snackbar.LengthLong).SetAction(Resource.String.error_action_retry, view =>
+            _errorSnackbar = Snackbar.Make(View, messageResId, Snackbar.LengthLong).SetAction(Resource.String.error_action_retry, view =>
             {
                 callback();
             })

@@ -1538,7 +1538,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            var view = ((BaseActivity) Activity).IsConnected 
+            var messageResId = ((BaseActivity) Activity).IsConnected 
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
@@ -1546,7 +1546,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             // service. Any other error gets a friend-specific message chosen from the current
             // friend flag.
             var errorResourceId = (ex is ServiceUnreachableException)
-                ? view
+                ? messageResId
                 : _isFriend
                     ? Resource.String.dashboard_unfriend_error
                     : Resource.String.dashboard_add_friend_error;
@@ -1599,12 +1599,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            var view = ((BaseActivity) Activity).IsConnected
+            var messageResId = ((BaseActivity) Activity).IsConnected
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
             var resource = ex is ServiceUnreachableException 
-                ? view
+                ? messageResId
                 : Resource.String.cannot_load_profile;
 
             if (ex is ApiServiceException apiEx)
@@ -1694,12 +1694,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            var view = ((BaseActivity) Activity).IsConnected 
+            var messageResId = ((BaseActivity) Activity).IsConnected 
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
             var resource = ex is ServiceUnreachableException 
-                ? view
+                ? messageResId
                 : Resource.String.error_cannot_load_scores;
 
             _errorSnackbar = Snackbar.Make(View, resource, -1);
@@ -1733,12 +1733,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            var view = ((BaseActivity) Activity).IsConnected 
+            var messageResId = ((BaseActivity) Activity).IsConnected 
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
             var resource = ex is ServiceUnreachableException 
-                ? view
+                ? messageResId
                 : Resource.String.error_cannot_load_top_scores;
 
             _errorSnackbar = Snackbar.Make(View, resource, -1);
@@ -1835,11 +1835,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 callback.Invoke();
             }
 
-            var view = ((BaseActivity) Activity).IsConnected 
+            var messageResId = ((BaseActivity) Activity).IsConnected 
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
-            _errorSnackbar = Snackbar.Make(View, view, 0)
+            _errorSnackbar = Snackbar.Make(View, messageResId, 0)
                 .SetAction(Resource.String.button_retry, ActionForRetry)
                 .SetActionTextColor(ContextCompat.GetColor(
                     Context, Resource.Color.cream_color));
@@ -1860,12 +1860,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            var view = ((BaseActivity) Activity).IsConnected 
+            var messageResId = ((BaseActivity) Activity).IsConnected 
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
             var resource = ex is ServiceUnreachableException 
-                ? view
+                ? messageResId
                 : Resource.String.dashboard_friend_action_error;
 
             _errorSnackbar = Snackbar.Make(View, resource, -1);

@@ -108,23 +108,23 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                     // id of the last loaded request, so each page continues after what is already
                     // held. With PageSize 25, the third scroll-triggered call asks for requests
                     // after the 50th loaded one.
-                    var (messages, hasMore) = await Task.Run(() => MyGolfService
+                    var (friendRequests, hasMore) = await Task.Run(() => MyGolfService
                         .GetFriendRequestsAsync(reload ? null : FriendRequests?.Last()?.FriendRequestId, PageSize,
                                            notificationsTaskCancellation.Token));
                     notificationsTaskCancellation.Token.ThrowIfCancellationRequested();
 
-                    if (messages != null)
+                    if (friendRequests != null)
                     {
                         // The first result or a reload replaces the list; later pages are
                         // appended. The append casts to List<FriendRequest>, so the service must
                         // return a List for paging to add anything.
                         if (FriendRequests == null || reload)
-                            FriendRequests = messages;
+                            FriendRequests = friendRequests;
                         else
-                            (FriendRequests as List<FriendRequest>).AddRange(messages);
+                            (FriendRequests as List<FriendRequest>).AddRange(friendRequests);
                     }
 
-                    // Set even when messages is null, so a null page can still end paging and stop
+                    // Set even when friendRequests is null, so a null page can still end paging and stop
                     // further scroll-triggered loads.
                     HasMoreFriendRequests = hasMore;
                 }

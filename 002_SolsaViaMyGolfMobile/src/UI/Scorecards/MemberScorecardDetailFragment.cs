@@ -393,15 +393,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
         {
             if (data == null) return;
 
-            var selectedMarker = JsonConvert.DeserializeObject<GetMarkersResponse.MarkerRec>(data.GetStringExtra("solsavia.marker"));
-            _selectedMarker = selectedMarker;
+            _selectedMarker = JsonConvert.DeserializeObject<GetMarkersResponse.MarkerRec>(data.GetStringExtra("solsavia.marker"));
 
-            // Despite the variable name this holds the marker ID; zero means no marker and skips
-            // competition filtering.
-            var clubId = _selectedMarker.MarkerId.GetValueOrDefault();
-            if (_competitionSelectService != null && clubId != 0)
+            // Zero means no marker and skips competition filtering.
+            var markerId = _selectedMarker.MarkerId.GetValueOrDefault();
+            if (_competitionSelectService != null && markerId != 0)
             {
-                _competitionSelectService.SelectMarker((int)clubId);
+                _competitionSelectService.SelectMarker(markerId);
                 CreateAdapterIfNeeded().SetData(_competitionSelectService, _workerFragment.AvailableMarkers);
             }
 

@@ -228,7 +228,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             var numberOfHoles = _workerFragment.Scorecard.GetNumberOfHoles();
 
             var isNineHole = _workerFragment.Scorecard.NineHole;
-            var is18Hole = _workerFragment.Scorecard.NineHole && _workerFragment.Scorecard.Club.Course.Marker.IsBack9Course == true;
             // The next button stops at hole 9 in any nine-hole round, at hole 18, or at the card's
             // last hole.
             if (isNineHole && _holeIndex == 9

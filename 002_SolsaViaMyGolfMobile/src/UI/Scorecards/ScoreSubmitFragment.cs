@@ -127,13 +127,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             // attester is typed in or chosen from the bottom sheet.
             _attesterSignaturePadView.StrokeCompleted += async (s, e) =>
             {
-                const float y = 100; // VISUAL_HEIGTH
-                const float x = 200; // VISUAL_WIDTH
-                // The width and height passed to the constructor are overwritten on the next two
-                // lines. The image comes out at 200 by 100.
-                var size = new SizeF(new System.Drawing.PointF(x * 0.1f, y * 0.1f));
-                size.Width = x;
-                size.Height = y;
+                const float height = 100;
+                const float width = 200;
+                // The image comes out at 200 by 100.
+                var size = new SizeF(width, height);
 
                 using (var stream = await ((SignaturePadView)s).GetImageStreamAsync(SignatureImageFormat.Png,
                            Android.Graphics.Color.Blue,

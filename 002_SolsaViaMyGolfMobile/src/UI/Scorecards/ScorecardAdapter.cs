@@ -94,14 +94,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 				return (ScoreFooterViewType, this._scorecard, -1);
 			}
 
-			var playerTwoHoleCount = this._scorecard
-					?.Entries
-					?.FirstOrDefault()
-					?.Holes
-					?.Count() ?? 0;
-			
-			var itemCount = playerTwoHoleCount + (playerTwoHoleCount / HoleSectionRowCount + ItemCountOffset);
-
 			var scores = this._scorecard;
 
 			// Before the first subtotal, one row (the date) sits ahead of the holes; after it, two

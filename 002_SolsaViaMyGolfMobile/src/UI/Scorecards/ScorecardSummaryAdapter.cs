@@ -181,13 +181,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // Stat hole indices are mapped to scorecard hole indices before the lookup, so
                     // they are not compared directly.
                     int holeIndex = holeStats.HoleIndex.GetHoleStatHoleIndexProperly(_scorecard);
-                    var player = _scorecard.Entries.SingleOrDefault(p => p.IsPrimary).Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
+                    var hole = _scorecard.Entries.SingleOrDefault(p => p.IsPrimary).Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
                     var holeHolder = (StatsHoleItemViewHolder)holder;
 
-                    // A stats row whose hole has no score for the primary player is collapsed with
+                    // A stats row whose hole has no score for the primary hole is collapsed with
                     // Gone. Visible is set again otherwise, because recycled holders keep their
                     // last visibility.
-                    if (player == null)
+                    if (hole == null)
                     {
                         holeHolder.ItemView.Visibility = ViewStates.Gone;
                         return;
@@ -197,11 +197,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                         holeHolder.ItemView.Visibility = ViewStates.Visible;
                     }
 
-                    holeHolder.HoleTextView.Text = player?.Alias;
-                    holeHolder.ParTextView.Text = player?.Par.ToString();
+                    holeHolder.HoleTextView.Text = hole?.Alias;
+                    holeHolder.ParTextView.Text = hole?.Par.ToString();
 
-                    var maxScoreForHole = player.GetMaxScoreForHole();
-                    SetTextColorForScore(holeHolder.GrossTextView, context, player, isPrimaryPlayer: false, isWHSRatedCourse: _scorecard.IsWHSRatedCourse);
+                    var maxScoreForHole = hole.GetMaxScoreForHole();
+                    SetTextColorForScore(holeHolder.GrossTextView, context, hole, isPrimaryPlayer: false, isWHSRatedCourse: _scorecard.IsWHSRatedCourse);
                     holeHolder.PuttsTextView.Text = holeStats.Putts?.ToString();
 
                     if (holeStats.FairwayHit != null)
@@ -590,7 +590,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 textView.Text = actualGross.ToString();
             }
 
-            var styledAttributes = StyleUtil.GetStyleAttributeColor(context, Android.Resource.Attribute.TextColorPrimary);
+            var textColorPrimary = StyleUtil.GetStyleAttributeColor(context, Android.Resource.Attribute.TextColorPrimary);
             var textColorPrimaryInverse = StyleUtil.GetStyleAttributeColor(context, Android.Resource.Attribute.TextColorPrimaryInverse);
 
             // A gross of -2 is measured against par through the adjusted score. Any other gross of
@@ -636,7 +636,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                 }
                 else
                 {
-                    textView.SetTextColor((Color)styledAttributes);
+                    textView.SetTextColor((Color)textColorPrimary);
                     DrawableCompat.SetTint(background, (int)Color.Transparent);
                 }
             }

@@ -768,30 +768,30 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
                 return;
             }
 
-            var recyclerView = _clubRecyclerView.GetAdapter() as ClubAdapter;
+            var adapter = _clubRecyclerView.GetAdapter() as ClubAdapter;
 
-            if (recyclerView == null)
+            if (adapter == null)
             {
                 // The adapter is created once, on the first result, and it captures _date at that
                 // point. Later day changes come from the adapter itself.
-                recyclerView = new ClubAdapter(_date, SecurityManager.User?.Identity?.IsAuthenticated ?? false);
-                recyclerView.DayChanged += OnClubAdapterDayChanged;
-                recyclerView.ItemClicked += OnClubAdapterItemClicked;
-                recyclerView.GreenFeeClubItemClicked += OnClubAdapterGreenFeeClubItemClicked;
-                recyclerView.ViewGreenFeePaymentItemsClicked += OnClubAdapterViewPaymentsItemClicked;
-                _clubRecyclerView.SetAdapter(recyclerView);
+                adapter = new ClubAdapter(_date, SecurityManager.User?.Identity?.IsAuthenticated ?? false);
+                adapter.DayChanged += OnClubAdapterDayChanged;
+                adapter.ItemClicked += OnClubAdapterItemClicked;
+                adapter.GreenFeeClubItemClicked += OnClubAdapterGreenFeeClubItemClicked;
+                adapter.ViewGreenFeePaymentItemsClicked += OnClubAdapterViewPaymentsItemClicked;
+                _clubRecyclerView.SetAdapter(adapter);
 
                 var location = _searchMode == SearchMode.HomeClub ? Context.GetString(Resource.String.search_mode_index_location) : _currentLocation;
 
                 if (location != null)
                 {
-                    recyclerView.SetLocation(location);
+                    adapter.SetLocation(location);
                 }
             }
 
             // While the progress bar is visible, the clubs list is withheld so that a stale list
             // is not shown under the spinner.
-            recyclerView.SetAdapterData(_progressBar.Visibility == ViewStates.Visible ? null : _workerFragment.Clubs, _workerFragment.GFClubs, _workerFragment.FeePaymentReceipts);
+            adapter.SetAdapterData(_progressBar.Visibility == ViewStates.Visible ? null : _workerFragment.Clubs, _workerFragment.GFClubs, _workerFragment.FeePaymentReceipts);
 
             if ((_workerFragment.Clubs?.Count ?? 0) == 0)
             {
