@@ -152,7 +152,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // must stay in step with this one.
                     if (_scorecard.Club.Course.Marker.IsBack9Course == true)
                     {
-                        holeIndex = holeIndex + 9;
+                        holeIndex = holeIndex + HoleSectionRowCount;
                     }
                     var holeRec = scoreRec.Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
 
@@ -181,11 +181,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // The range starts at the first hole of the nine and is shifted by 9 for a
                     // back-nine course, in step with the hole rows.
                     var startIndex = holeIndex;
-                    var endIndex = (startIndex - 1) + 9;
+                    var endIndex = (startIndex - 1) + HoleSectionRowCount;
                     if (_scorecard.Club.Course.Marker.IsBack9Course == true)
                     {
-                        startIndex = startIndex + 9;
-                        endIndex = endIndex + 9;
+                        startIndex = startIndex + HoleSectionRowCount;
+                        endIndex = endIndex + HoleSectionRowCount;
                     }
                     var holes = scoreRec.Holes.Where(h => h.HoleIndex >= startIndex && h.HoleIndex <= endIndex).ToList();
                     var useAdjustedGrossScoreFormat = ScorecardUtils.ShouldUseAdjustedGrossScoreFormat(_scorecard, scoreRec.ScoreEntryStageId, startIndex, endIndex);
@@ -193,7 +193,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                     // The front or back label only appears when the card has more than nine holes.
                     // A 9-hole card shows its single subtotal without a label.
-                    suvhResult.HoleTextView.Text = scoreRec.Holes.Count > 9 ? context.GetString(startIndex == 1 ? Resource.String.front : Resource.String.back) : null;
+                    suvhResult.HoleTextView.Text = scoreRec.Holes.Count > HoleSectionRowCount ? context.GetString(startIndex == 1 ? Resource.String.front : Resource.String.back) : null;
                     suvhResult.ParTextView.Text = holes.Sum(h => h.Par).ToString();
                     // When the adjusted-gross format applies, only the adjusted total is shown.
                     // Otherwise "gross/adj" is shown when the two totals differ, and a plain gross
@@ -361,7 +361,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             if (_scorecard.Club.Course.Marker.IsBack9Course == true)
             {
-                holeIndex += 9;
+                holeIndex += HoleSectionRowCount;
             }
 
             eventHandler?.Invoke(this, new ItemClickedEventArgs(holeIndex));

@@ -153,7 +153,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 	                    // On a back-nine course the entries hold holes 10–18 while rows count from
 	                    // 1, so the row index is shifted by nine.
 	                    if (this._scorecard.Club.Course.Marker.IsBack9Course != null && this._scorecard.Club.Course.Marker.IsBack9Course.Value)
-		                    holeIndex += 9;
+		                    holeIndex += HoleSectionRowCount;
 	                    
 						var playerScoreForHole = playerOneScoreEntryRec.Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
 
@@ -301,9 +301,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 						var sumViewHolder = (ScoreSumViewHolder)holder;
 
 						var startIndex = holeIndex;
-						var endOffset = 9;
 						// Covers nine holes inclusive: start 1 gives 1–9, start 10 gives 10–18.
-						var endIndex = startIndex + endOffset - 1;
+						var endIndex = startIndex + HoleSectionRowCount - 1;
 
 						if (this._scorecard.Club.Course.Marker.IsBack9Course == true)
 						{

@@ -241,7 +241,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // the first row looks up hole 10.
                     if (scorecard.Club.Course.Marker.IsBack9Course.HasValue && scorecard.Club.Course.Marker.IsBack9Course.Value)
                     {
-                        holeIndex += 9;
+                        holeIndex += HoleSectionRowCount;
                     }
                     Scorecard.ScoreEntryRec.HoleScoreRec? hole = player.Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
 
@@ -364,8 +364,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     // course, so 1..9 becomes 10..18.
                     if (scorecard.Club.Course.Marker.IsBack9Course.HasValue && scorecard.Club.Course.Marker.IsBack9Course.Value)
                     {
-                        startIndex += 9;
-                        endIndex += 9;
+                        startIndex += HoleSectionRowCount;
+                        endIndex += HoleSectionRowCount;
                     }
 
                     var holes = player.Holes.Where(h => h.HoleIndex >= startIndex && h.HoleIndex <= endIndex).ToList();
@@ -375,7 +375,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
                     // The front or back label is shown only when the player has more than nine
                     // holes. With nine holes or fewer, the label is cleared.
-                    scoreSumHolder.HoleTextView.Text = player.Holes.Count() > 9
+                    scoreSumHolder.HoleTextView.Text = player.Holes.Count() > HoleSectionRowCount
                         ? context.GetString(startIndex == 1
                             ? Resource.String.front9
                             : Resource.String.back9)
@@ -902,7 +902,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             // The same back-nine shift as in binding, so the event carries the real hole index.
             if (_scorecard!.Club.Course.Marker.IsBack9Course == true)
-                holeIndex += 9;
+                holeIndex += HoleSectionRowCount;
 
             ItemClicked?.Invoke(this, new ItemClickedEventArgs(holeIndex));
         }

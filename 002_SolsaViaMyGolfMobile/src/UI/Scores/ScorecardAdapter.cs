@@ -98,8 +98,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
             {
                 // Each score block has one row per hole, one sum row per full nine and one date
                 // row. For example, 18 holes gives 18 + 2 + 1 = 21 rows.
-                curActualCount += curActualCount / 9;
-                curAdjustedCount += curAdjustedCount / 9;
+                curActualCount += curActualCount / HoleSectionRowCount;
+                curAdjustedCount += curAdjustedCount / HoleSectionRowCount;
                 // A score with no holes adds no block at all, not even its date row.
                 curActualCount = curActualCount is 0 ? 0 : curActualCount + 1;
                 curAdjustedCount = curAdjustedCount is 0 ? 0 : curAdjustedCount + 1;
@@ -285,7 +285,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
 
                     // Out/In labels are shown only for rounds longer than nine holes. The first
                     // nine is "out" and every later nine is "in".
-                    holder_.HoleTextView.Text = scoreItem.Holes.Count > 9 ? context.GetString(startIndex == 0 ? Resource.String.score_hole_table_out : Resource.String.score_hole_table_in) : null;
+                    holder_.HoleTextView.Text = scoreItem.Holes.Count > HoleSectionRowCount ? context.GetString(startIndex == 0 ? Resource.String.score_hole_table_out : Resource.String.score_hole_table_in) : null;
 
                     // Gross is hidden for the whole nine if any hole in it is unplayed while
                     // adjusted scores are hidden.
@@ -503,7 +503,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
                 position--;
                 // Size of the actual score's block: holes plus sum rows plus its date row,
                 // matching GetItemCountInSection. This requires _score to be set.
-                int actualCount = _score.Holes.Count + (_score.Holes.Count / 9) + 1;
+                int actualCount = _score.Holes.Count + (_score.Holes.Count / HoleSectionRowCount) + 1;
                 bool isActual = position < actualCount;
                 var curScore = isActual ? _score : _parentScore;
                 // Rows in the parent block are re-based so that its date row is at i == 0.
