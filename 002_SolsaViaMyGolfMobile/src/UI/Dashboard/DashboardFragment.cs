@@ -103,7 +103,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             public async Task FriendAsync()
             {
-                var userId = (int) Activity.Intent.GetIntExtra("solsavia.userId", 0);
+                var userId = Activity.Intent.GetIntExtra("solsavia.userId", 0);
 
                 (ParentFragment as DashboardFragment)?.OnFriendTaskStarting();
 
@@ -186,7 +186,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 try
                 {
                     var screenDensity = (int) ParentFragment.Activity.Resources.DisplayMetrics.DensityDpi;
-                    var userId = (int) Activity.Intent.GetIntExtra("solsavia.userId", 0);
+                    var userId = Activity.Intent.GetIntExtra("solsavia.userId", 0);
 
                     Profile = await Task.Run(() => userId == 0
                         ? MyGolfService.GetPlayerProfileAsync(screenDensity, playerProfileTaskCancellation.Token)
@@ -253,7 +253,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 {
                     // With no "solsavia.userId" extra, the signed-in user's "passportId" claim is
                     // the default. Then int.Parse throws if the claim value is not numeric.
-                    var userId = (int) Activity.Intent.GetIntExtra("solsavia.userId",
+                    var userId = Activity.Intent.GetIntExtra("solsavia.userId",
                         int.Parse(SecurityManager.User.FindFirst("passportId").Value));
 
                     var count = Scores?.Count;
@@ -265,8 +265,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                         1;
 
                     _scoresTask = Task.Run(() => MyGolfService.GetScoresAsync(userId, PageIndex, PageSize,
-                        (int?) ParentFragment?._selectedFacilityType?.FacilityTypeId, ParentFragment?._selectedNumberOfHoles,
-                        (bool)(ParentFragment?._casualScoresOnly ?? false), forceRefresh,
+                        ParentFragment?._selectedFacilityType?.FacilityTypeId, ParentFragment?._selectedNumberOfHoles,
+                        ParentFragment?._casualScoresOnly ?? false, forceRefresh,
                         scoresTaskCancellation.Token));
 
                     var response = await _scoresTask;
@@ -361,17 +361,17 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
                 try
                 {
-                    var userId = (int) Activity.Intent.GetIntExtra("solsavia.userId", 0);
+                    var userId = Activity.Intent.GetIntExtra("solsavia.userId", 0);
 
                     // A userId of 0 means the extra is absent, and null is passed so the service
                     // works from the signed-in user rather than a player id.
                     _topScoresTask = Task.Run(() => userId != 0
-                        ? MyGolfService.GetTopScoresAsync(userId, (int?) ParentFragment?._selectedFacilityType?.FacilityTypeId,
+                        ? MyGolfService.GetTopScoresAsync(userId, ParentFragment?._selectedFacilityType?.FacilityTypeId,
                             ParentFragment?._selectedNumberOfHoles,
                             ParentFragment?._casualScoresOnly ?? false, forceRefresh, topScoresTaskCancellation.Token)
-                        : MyGolfService.GetTopScoresAsync(null, (int?) ParentFragment?._selectedFacilityType?.FacilityTypeId,
+                        : MyGolfService.GetTopScoresAsync(null, ParentFragment?._selectedFacilityType?.FacilityTypeId,
                             ParentFragment?._selectedNumberOfHoles,
-                            (bool)(ParentFragment?._casualScoresOnly ?? false), forceRefresh, topScoresTaskCancellation.Token));
+                            ParentFragment?._casualScoresOnly ?? false, forceRefresh, topScoresTaskCancellation.Token));
 
                     var response = await _topScoresTask;
                     TopScores = response.topScores;
@@ -904,7 +904,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 await StartRequestingLocationUpdates();
             }
 
-            var userId = (int)Activity.Intent.GetIntExtra("solsavia.userId", 0);
+            var userId = Activity.Intent.GetIntExtra("solsavia.userId", 0);
             var analytics = ((App) ((Activity) Activity).Application).ComponentContext.Resolve<IMobileAnalytics>();
             analytics.LogScreenView(userId == 0 ? "dashboard" : "profile_view", "DashboardFragment");
         }
@@ -1233,7 +1233,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
         private async void OnBookingUpdateResult(Intent data)
         {
-            Snackbar.Make(View, data.GetIntExtra("solsavia.message", 0), 0)
+            Snackbar.Make(View, data.GetIntExtra("solsavia.message", 0), Snackbar.LengthLong)
                 .Show();
 
             await _workerFragment.GetBookingsAsync();
@@ -1533,7 +1533,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             if (ex is ApiServiceException)
             {
-                _errorSnackbar = Snackbar.Make(View, ex.Message, 0);
+                _errorSnackbar = Snackbar.Make(View, ex.Message, Snackbar.LengthLong);
                 _errorSnackbar.Show();
                 return;
             }
@@ -1551,7 +1551,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     ? Resource.String.dashboard_unfriend_error
                     : Resource.String.dashboard_add_friend_error;
 
-            _errorSnackbar = Snackbar.Make(View, errorResourceId, -1);
+            _errorSnackbar = Snackbar.Make(View, errorResourceId, Snackbar.LengthShort);
             _errorSnackbar.Show();
         }
 
@@ -1573,7 +1573,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             var friendMessage = GetString(friendResource,
                 _workerFragment.Profile?.Name);
 
-            _friendSnackbar = Snackbar.Make(View, friendMessage, 0);
+            _friendSnackbar = Snackbar.Make(View, friendMessage, Snackbar.LengthLong);
             _friendSnackbar.Show();
         }
 
@@ -1702,7 +1702,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 ? messageResId
                 : Resource.String.error_cannot_load_scores;
 
-            _errorSnackbar = Snackbar.Make(View, resource, -1);
+            _errorSnackbar = Snackbar.Make(View, resource, Snackbar.LengthShort);
             _errorSnackbar.Show();
         }
 
@@ -1741,7 +1741,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 ? messageResId
                 : Resource.String.error_cannot_load_top_scores;
 
-            _errorSnackbar = Snackbar.Make(View, resource, -1);
+            _errorSnackbar = Snackbar.Make(View, resource, Snackbar.LengthShort);
             _errorSnackbar.Show();
         }
         
@@ -1781,7 +1781,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
             // be refreshed with the latest friendship info.
             _workerFragment.Profile.FriendshipStatus = null;
 
-            _friendSnackbar = Snackbar.Make(View, message, -1);
+            _friendSnackbar = Snackbar.Make(View, message, Snackbar.LengthShort);
             _friendSnackbar.Show();
 
             CreateAdapterIfNeeded().SetFriendshipStatus(_workerFragment.Profile.FriendshipStatus);
@@ -1819,7 +1819,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 return;
             }
 
-            _errorSnackbar = Snackbar.Make(View, Resource.String.cannot_load_bookings, -1);
+            _errorSnackbar = Snackbar.Make(View, Resource.String.cannot_load_bookings, Snackbar.LengthShort);
             _errorSnackbar.Show();
         }
 
@@ -1839,7 +1839,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 ? Resource.String.error_general
                 : Resource.String.network_unavailable;
 
-            _errorSnackbar = Snackbar.Make(View, messageResId, 0)
+            _errorSnackbar = Snackbar.Make(View, messageResId, Snackbar.LengthLong)
                 .SetAction(Resource.String.button_retry, ActionForRetry)
                 .SetActionTextColor(ContextCompat.GetColor(
                     Context, Resource.Color.cream_color));
@@ -1855,7 +1855,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
 
             if (ex is ApiServiceException)
             {
-                _errorSnackbar = Snackbar.Make(View, ex.Message, 0);
+                _errorSnackbar = Snackbar.Make(View, ex.Message, Snackbar.LengthLong);
                 _errorSnackbar.Show();
                 return;
             }
@@ -1868,7 +1868,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 ? messageResId
                 : Resource.String.dashboard_friend_action_error;
 
-            _errorSnackbar = Snackbar.Make(View, resource, -1);
+            _errorSnackbar = Snackbar.Make(View, resource, Snackbar.LengthShort);
             _errorSnackbar.Show();
         }
     }

@@ -651,15 +651,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Friends
                 else //scorecard mode only
                 {
                     Attester attester = new Attester();
-                    // For a foreign player the passport id is 0 and the result Id is cast to int
-                    // as the member id. For a home-country player the Id is the passport id, and a
-                    // missing member id becomes 0.
+                    // For a foreign player the passport id is 0 and the result Id is the member id.
+                    // For a home-country player the Id is the passport id, and a missing member id
+                    // becomes 0.
                     if (_selectedCountry.Code != BaseApp.Profile.CountryCode)
                     {
                         attester = new Attester
                         {
                             PassportId = 0,
-                            MemberOrNonAffiliateId = (int)e.Result.Id,
+                            MemberOrNonAffiliateId = e.Result.Id,
                             Name = e.Result.Name,
                             IsInternationalGolfer = e.Result.IsInternationalGolfer
                         };

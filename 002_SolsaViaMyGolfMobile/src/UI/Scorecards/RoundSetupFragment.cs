@@ -136,7 +136,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             base.OnActivityCreated(savedInstanceState);
             Activity.SetTitle(Resource.String.setup_round_title);
 
-            if ((int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.Lollipop)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 EnterTransition = new Slide(GravityFlags.End);
                 ExitTransition = new Slide(GravityFlags.Start);

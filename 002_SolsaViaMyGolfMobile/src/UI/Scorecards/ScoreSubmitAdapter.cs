@@ -125,12 +125,12 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards {
                         fileStream.CopyTo(memoryStream);
                         var base64 = Convert.ToBase64String(memoryStream.ToArray());
                         // A player without an id is reported as -1.
-                        OnSigatureStrokeCompleted(player.MemberOrNonAffiliateId.GetValueOrDefault(-1), (int)scoreEntry.ScoreEntryStageId, base64);
+                        OnSigatureStrokeCompleted(player.MemberOrNonAffiliateId.GetValueOrDefault(-1), scoreEntry.ScoreEntryStageId, base64);
                     }
                 };
                 playerViewHolder.SignaturePadView.Cleared += (s, e) => {
                     // The clear notice carries a null image; the event flag is set to true.
-                    OnSignatureCleared(player.MemberOrNonAffiliateId.GetValueOrDefault(-1), (int)scoreEntry.ScoreEntryStageId, null);
+                    OnSignatureCleared(player.MemberOrNonAffiliateId.GetValueOrDefault(-1), scoreEntry.ScoreEntryStageId, null);
                 };
                 playerViewHolder.SignaturePadView.CaptionText = context.GetString(Resource.String.playerSignatureTextPad,scoreEntry.PlayerName);
 

@@ -559,7 +559,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             int adjustedGross = (isWHSRatedCourse == true && hole != null) ? hole.GetAdjustedGrossForHole() : actualGross.GetValueOrDefault();
 
             if (hole != null)
-                SetTextColorForScore(textView, context, hole.Par.Value, actualGross == null ? null : (int?)actualGross, adjustedGross, hole.IsPickup ?? false);
+                SetTextColorForScore(textView, context, hole.Par.Value, actualGross, adjustedGross, hole.IsPickup ?? false);
         }
 
         /// <summary>
