@@ -975,7 +975,7 @@ namespace SolsaVia.Services.Rest
         }
 
         /// <summary>
-        /// #366 - Check eligibility prior to the round
+        /// Check eligibility prior to the round
         /// </summary>
         public async Task<IList<PlayerEligibility>> CheckEligibility(int scorecardId, int[] memberIds, int? competitionId, CancellationToken cancellationToken)
         {
@@ -1020,7 +1020,7 @@ namespace SolsaVia.Services.Rest
         }
 
         /// <summary>
-        /// #383 - Team players
+        /// Team players
         /// </summary>
         public async Task<Team> TeamPlayers(int scorecardId, int[] memberIds, int competitionId, string teamName, CancellationToken cancellationToken)
         {
@@ -1068,7 +1068,7 @@ namespace SolsaVia.Services.Rest
         }
 
         /// <summary>
-        /// #383 - Team players
+        /// Disbands a team
         /// </summary>
         public async Task<bool> DisbandTeam(int scorecardId, int competitionId, int teamEntryId, CancellationToken cancellationToken)
         {
@@ -1112,7 +1112,7 @@ namespace SolsaVia.Services.Rest
         }
 
         /// <summary>
-        /// #399 -  Local Rules
+        /// Local Rules
         /// </summary>
         public async Task<LocalRules> GetLocalRules(int clubId, CancellationToken cancellationToken)
         {
