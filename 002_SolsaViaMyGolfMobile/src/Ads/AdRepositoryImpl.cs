@@ -74,8 +74,6 @@ namespace SolsaVia.MyGolf.Mobile.Ads
 
                 var consentInformation = UserMessagingPlatform.GetConsentInformation(_context);
 
-                var status = consentInformation.ConsentStatus;
-
                 // The update runs asynchronously, so the form is loaded and shown later from the
                 // callback rather than when this method returns.
                 consentInformation.RequestConsentInfoUpdate(

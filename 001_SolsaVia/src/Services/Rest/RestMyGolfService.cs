@@ -646,7 +646,6 @@ namespace SolsaVia.Services.Rest
                 using (response)
                 {
                     var result = await GetResult(response).ConfigureAwait(false);
-                    var courses = new List<Course>();
 
                     try
                     {

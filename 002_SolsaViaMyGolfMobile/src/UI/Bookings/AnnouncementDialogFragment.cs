@@ -34,7 +34,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
 
             var dialog = builder.Create();
-            Java.Lang.Object charList = this.Resources.GetStringArray(Resource.Array.positions_array);
 
             _primaryText = viewMessage.FindViewById<TextView>(Resource.Id.primaryText);
             _primaryText.Text = "To operate safely within public health guidelines, we require you to check-in and register your details upon arrival on-site at a golf club.\n\nThis conforms with the guidelines set by government in response to COVID-19. Keep safe, stay healthy.";

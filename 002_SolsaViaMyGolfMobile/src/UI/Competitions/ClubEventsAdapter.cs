@@ -100,7 +100,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             // Header, progress and event decisions rely on this count, which includes the header
             // row.
             var sectionRows = GetItemCountInSection(section);
-            var positionInAdapter = GetGlobalPosition(section, positionInSection);
             
             if (positionInSection == 0)
             {

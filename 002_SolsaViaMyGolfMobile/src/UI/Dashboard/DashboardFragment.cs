@@ -256,7 +256,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                     var userId = Activity.Intent.GetIntExtra("solsavia.userId",
                         int.Parse(SecurityManager.User.FindFirst("passportId").Value));
 
-                    var count = Scores?.Count;
                     // Paging: reload, or no more pages, restarts at page 1; otherwise the index
                     // advances. Example: after page 2 with CanLoadMoreScores true, a non-reload
                     // call asks for page 3 of PageSize (30) rows.

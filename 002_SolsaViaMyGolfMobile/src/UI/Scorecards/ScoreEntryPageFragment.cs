@@ -410,7 +410,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
         private void OnViewScorecardCompletedResult(Intent data)
         {
-            var scorecardId = data.GetIntExtra("solsavia.scorecardId", 0);
             if (data.GetBooleanExtra("solsavia.navigateToScoreEntry", false))
             {
                 int holeIndex = data.GetIntExtra("solsavia.holeIndex", 1);

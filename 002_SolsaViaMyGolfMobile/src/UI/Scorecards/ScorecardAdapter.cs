@@ -163,7 +163,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 						viewHolder.HoleTextView.Text = playerScoreForHole.Alias;
 						viewHolder.ParTextView.Text = parForHolePlayer1.ToString();
 
-						var maxScore = ScorecardUtils.GetMaxScoreForHole(playerScoreForHole);
 						this.SetTextColorForScore(viewHolder.GrossTextView, context, playerScoreForHole, false);
 
 						// With one player, the second score cell is cleared so that a recycled row
@@ -187,8 +186,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 							{
 								var playerTwoScoreForHole =
 									playerTwoScoreEntryRec.Holes.FirstOrDefault(h => h.HoleIndex == holeIndex);
-								
-								maxScore = ScorecardUtils.GetMaxScoreForHole(playerTwoScoreForHole);
 								
 								SetTextColorForScore(viewHolder.GrossTextView2, context, playerTwoScoreForHole, false);
 							}

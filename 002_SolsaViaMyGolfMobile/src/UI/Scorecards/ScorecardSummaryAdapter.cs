@@ -200,7 +200,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
                     holeHolder.HoleTextView.Text = hole?.Alias;
                     holeHolder.ParTextView.Text = hole?.Par.ToString();
 
-                    var maxScoreForHole = hole.GetMaxScoreForHole();
                     SetTextColorForScore(holeHolder.GrossTextView, context, hole, isPrimaryPlayer: false, isWHSRatedCourse: _scorecard.IsWHSRatedCourse);
                     holeHolder.PuttsTextView.Text = holeStats.Putts?.ToString();
 
