@@ -306,8 +306,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
             else if (viewType == ViewType.FooterItem)
             {
                 // Error messages are keyed by the 1-based slot number.
-                var globalPosition = section + 1;
-                var hasErrorMessage = _errorMessages?.ContainsKey(globalPosition) ?? false;
+                var slotNumber = section + 1;
+                var hasErrorMessage = _errorMessages?.ContainsKey(slotNumber) ?? false;
 
                 var viewHolder = (FooterViewHolder) holder;
                 // Hidden entirely, not just blanked, when the slot has no message.
@@ -315,7 +315,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings
 
                 if (hasErrorMessage)
                 {
-                    viewHolder.FooterText.Text = _errorMessages[globalPosition];
+                    viewHolder.FooterText.Text = _errorMessages[slotNumber];
                 }
             }
             else if (viewType == ViewType.HeaderItem)

@@ -85,25 +85,25 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scores
             // Both scores may be absent before SetScore runs; then each count is 0 and both
             // sections report no rows.
             int curActualCount = _score?.Holes?.Count ?? default;
-            int curAdjustedCount = _parentScore?.Holes?.Count ?? default;
+            int curParentCount = _parentScore?.Holes?.Count ?? default;
 
             if (section == 1)
             {
                 // The comment section exists only when section 0 has hole rows. Its single extra
                 // row is the comment header, which holds the input box, so an empty comment list
                 // still gives one row.
-                return curActualCount + curAdjustedCount is 0 ? 0 : (_comments?.Count ?? 0) + 1;
+                return curActualCount + curParentCount is 0 ? 0 : (_comments?.Count ?? 0) + 1;
             }
             else
             {
                 // Each score block has one row per hole, one sum row per full nine and one date
                 // row. For example, 18 holes gives 18 + 2 + 1 = 21 rows.
                 curActualCount += curActualCount / HoleSectionRowCount;
-                curAdjustedCount += curAdjustedCount / HoleSectionRowCount;
+                curParentCount += curParentCount / HoleSectionRowCount;
                 // A score with no holes adds no block at all, not even its date row.
                 curActualCount = curActualCount is 0 ? 0 : curActualCount + 1;
-                curAdjustedCount = curAdjustedCount is 0 ? 0 : curAdjustedCount + 1;
-                int sumActual = curActualCount + curAdjustedCount;
+                curParentCount = curParentCount is 0 ? 0 : curParentCount + 1;
+                int sumActual = curActualCount + curParentCount;
 
                 // The 2 extra rows are the grid header and footer. With 18 holes and no parent
                 // score: 21 + 2 = 23 rows.

@@ -565,11 +565,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Bookings.Clubs
 
                 // True when the selected date is today or earlier in UTC terms; only then can an
                 // unattended club take a payment directly.
-                var now = DateTime.UtcNow >= _date;
+                var isSelectedDateReached = DateTime.UtcNow >= _date;
 
                 // Clubs that have unattended payment and no tee booking go straight to payment for
                 // the current day. Every other club opens the timeslots screen.
-                if (club.HasUFP && !club.HasTBP && now)
+                if (club.HasUFP && !club.HasTBP && isSelectedDateReached)
                 {
                     NavigateToGreenFeePaymentDetails(club, club?.CourseId, false, false);
                     return;
