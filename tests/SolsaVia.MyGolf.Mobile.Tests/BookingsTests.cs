@@ -15,12 +15,13 @@ namespace SolsaVia.MyGolf.Mobile.Tests
     {
         private const string GoodCard = "Holder=A+Payer&CardNumber=4242424242424242&Expiry=12/30&Cvc=123";
 
-        /// <summary>Signs in and opens the clubs tab, past the check-in notice.</summary>
+        /// <summary>Signs in and opens the clubs tab, past the check-in notice, on tomorrow: today's tee times run out as the day goes on.</summary>
         private static Phone Clubs(string user, string manifest = null)
         {
             var phone = AppFixture.SignIn(user, manifestPath: manifest);
             phone.Execute("menu navigation_bookings");
             phone.Execute("tap continueButton");
+            phone.Execute("row dayRecyclerView 1");
             return phone;
         }
 
@@ -115,9 +116,11 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("text_location (TextView) \"North Wales\"", region);
             Assert.DoesNotContain("Cardiff Bay Golf Club", region.Substring(0, region.IndexOf("Pay a green fee")));
 
+            // Today again: a club that takes green fees but no bookings goes straight to paying
+            // today's green fee.
+            phone.Execute("row dayRecyclerView 0");
             phone.Execute("menu itemSearch");
             phone.Execute("type searchEditText pembroke");
-            // A club that takes green fees but no bookings goes straight to paying today's green fee.
             Assert.Contains("[SecondaryActivity] Pay a green fee", phone.Execute("row recyclerView 1"));
         }
 
