@@ -66,15 +66,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 if (_workerFragment.ClubEvents != null)
                 {
-                    _workerFragment.ClubEvents = _workerFragment.ClubEvents.Select(c =>
-                    {
-                        if (c.AllowRegistration)
-                        {
-                            c.DisableSelect = false;
-                        }
-
-                        return c;
-                    }).ToList();
+                    AllowSelectingEveryRegistrableEvent();
                 }
 
                 adapter.NotifyDataSetChanged();
@@ -228,18 +220,23 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
             {
                 // Nothing is left selected for this date, so every registrable event becomes
                 // selectable again.
-                _workerFragment.ClubEvents = _workerFragment.ClubEvents.Select(c =>
-                {
-                    if (c.AllowRegistration)
-                    {
-                        c.DisableSelect = false;
-                    }
-
-                    return c;
-                }).ToList();
+                AllowSelectingEveryRegistrableEvent();
             }
 
             adapter.NotifyDataSetChanged();
+        }
+
+        private void AllowSelectingEveryRegistrableEvent()
+        {
+            _workerFragment.ClubEvents = _workerFragment.ClubEvents.Select(c =>
+            {
+                if (c.AllowRegistration)
+                {
+                    c.DisableSelect = false;
+                }
+
+                return c;
+            }).ToList();
         }
 
 

@@ -1266,14 +1266,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
         private async Task OnNumberOfHolesResult(Intent data)
         {
             var numberOfHoles = data.GetIntExtra("solsavia.selected.numberOfHoles", 0);
-            // A result of 0 clears the holes filter and reloads the scores.
-            if (numberOfHoles == 0)
-            {
-                _selectedNumberOfHoles = null;
-                await OnScoreFiltersUpdated();
-                return;
-            }
-            _selectedNumberOfHoles = numberOfHoles;
+            // A result of 0 clears the holes filter.
+            _selectedNumberOfHoles = numberOfHoles == 0 ? null : numberOfHoles;
             await OnScoreFiltersUpdated();
         }
 
