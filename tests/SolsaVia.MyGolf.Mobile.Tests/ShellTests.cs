@@ -147,7 +147,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("text_profile_handicap (TextView) \"Handicap index 12.4\"", screen);
             Assert.Contains("text_profile_club (TextView) \"Cardiff Bay Golf Club\"", screen);
             Assert.Contains("text_total_scores (TextView) \"Scores: 6\"", screen);
-            Assert.Matches("row 8:\\s+date_textView \\(TextView\\) \"4 Nov \\d{4} Bay Course\"\\s+score_textView \\(ScoreTextView\\) \"88\"", screen);
+            Assert.Matches($"row 8:\\s+date_textView \\(TextView\\) \"{DateTime.Today.AddDays(-40).ToString("d MMM yyyy", System.Globalization.CultureInfo.InvariantCulture)} Bay Course\"\\s+score_textView \\(ScoreTextView\\) \"88\"", screen);
         }
 
         [Fact]
@@ -160,7 +160,7 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             screen = phone.Execute("row list_options 0");
             Assert.Contains("button_filter_holes (Button) \"9 holes\"", screen);
             Assert.Contains("text_total_scores (TextView) \"Scores: 1\"", screen);
-            Assert.Contains("date_textView (TextView) \"24 Nov", screen);
+            Assert.Contains($"date_textView (TextView) \"{DateTime.Today.AddDays(-20).ToString("d MMM", System.Globalization.CultureInfo.InvariantCulture)} ", screen);
             // The holes on offer are still those of all the member's scores.
             Assert.Contains("\"18 Holes\"", phone.Execute("tap-row dashboard_recycler_view 1 button_filter_holes"));
             phone.Execute("back");
