@@ -123,7 +123,10 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             SelectEvent(phone, phone.Execute("menu navigation_competitions"), "Spring Medal");
             phone.Execute("menu registerEvents");
 
-            var screen = phone.Execute("tap payButton");
+            // Save checks the tee time as Pay does, so the registration is not sent without one.
+            var screen = phone.Execute("menu menu_save");
+            Assert.Contains("snackbar: Please choose a tee time first.", screen);
+            screen = phone.Execute("tap payButton");
             Assert.Contains("snackbar: Please choose a tee time first.", screen);
             phone.Execute("tap teeTimeCardView");
             phone.Execute("row recyclerView 2");

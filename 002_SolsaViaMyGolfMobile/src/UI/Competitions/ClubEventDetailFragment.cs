@@ -545,6 +545,13 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         {
             if (item.ItemId == Resource.Id.menu_save)
             {
+                // Save is checked as Pay is, so a missing tee time or zone only shows a message.
+                if (CanSubmit() == false)
+                {
+                    ShowNotification(_validationMessage);
+                    return true;
+                }
+
                 Activity?.RunOnUiThread(async () => {
                     await _workerFragment!.RegistrationApplyChanges();
                 });
@@ -1178,7 +1185,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                             {
                                 CompetitionId = Booking!.CompetitionId,
                                 CompetitionRoundId = Booking!.CompetitionRoundId,
-                                Entries = Booking.Entries.Select(ce => ce.Clone()),
+                                Entries = Booking.Entries.Select(ce => ce.Clone()).ToList(),
                                 CompetitionZoneId = CompetitionZone?.CompetitionZoneId
                             }
                         };
