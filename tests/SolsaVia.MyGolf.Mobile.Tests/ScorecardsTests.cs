@@ -382,6 +382,20 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("snackbar: The scorecard was deleted.", screen);
             Assert.DoesNotContain("\"7106\"", screen);
             Assert.DoesNotContain("\"7106\"", Scorecards("bryn").Execute("screen"));
+
+            // A card with no attester moves to the top: the row it leaves, reused for the card
+            // below it, shows that card's reminder again.
+            var card = Store.All("Scorecards").First(c => c.I("Id") == 7004).Copy().AsObject();
+            card["Id"] = Store.NextId(Store.All("Scorecards"), "Id");
+            card["DatePlayed"] = Store.Date(DateTime.Today.AddDays(-10));
+            card.Remove("AttesterName");
+            card.Remove("AttesterPassportId");
+            Store.Add("Scorecards", card);
+            phone = Scorecards("bryn");
+            card["DatePlayed"] = Store.Date(DateTime.Now);
+            phone.Execute("menu navigation_dashboard");
+            Assert.Contains("Send a reminder to Dylan Hughes", phone.Execute("menu navigation_scorecards"));
+            Store.A("Scorecards").Remove(card);
         }
 
         [Fact]
@@ -399,6 +413,10 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.DoesNotContain("Red (Bay Course)", screen);
             screen = phone.Execute("tap location9");
             Assert.DoesNotContain("(Marsh Nine)", screen);
+            Assert.Contains("No markers were found", screen);
+            // A course chosen then keeps to the nine holes too.
+            screen = phone.Execute("row courseSpinner 1");
+            Assert.DoesNotContain("White (Bay Course)", screen);
             Assert.Contains("No markers were found", screen);
         }
     }

@@ -616,6 +616,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             var course = Courses[e.Position];
             _courseId = course.CourseId;
             await _workerFragment.LoadMarkersAsync();
+            // The holes choice applies to the course's markers too.
+            _workerFragment.LoadFilteredMarkers();
         }
 
         private void OnLoadMarkersTaskCompleted()

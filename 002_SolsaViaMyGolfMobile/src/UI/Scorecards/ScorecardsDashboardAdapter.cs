@@ -258,11 +258,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 					spannable.SetSpan(new MaterialIconsTypefaceSpan(context), start, 1, SpanTypes.ExclusiveExclusive);
 					submittedScorecardViewHolder.SendReminderButton.SetText(spannable, TextView.BufferType.Spannable);
 					submittedScorecardViewHolder.SendReminderButton.SetTextColor(new Color(ContextCompat.GetColor(context, Resource.Color.bluish_green)));
+					submittedScorecardViewHolder.SendReminderButton.Visibility = ViewStates.Visible;
 				}
 				else
 				{
-					// Visibility is set only in this branch. The editable branch leaves whatever
-					// visibility the recycled holder had before.
+					// Without an attester there is no one to wait for, so the button is hidden.
 					submittedScorecardViewHolder.SendReminderButton.Text = context.GetString(Resource.String.awaiting_approval_from, submittedScorecard.AttesterName);
 					submittedScorecardViewHolder.SendReminderButton.SetTextColor(new Color(ContextCompat.GetColor(context, Resource.Color.orangish)));
 					submittedScorecardViewHolder.SendReminderButton.Visibility = string.IsNullOrEmpty(submittedScorecard.AttesterName) ? ViewStates.Gone : ViewStates.Visible;
