@@ -173,8 +173,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         public void SetQuery(string query)
         {
             // Blank input clears clubs, places and query together so the counts fall back to the
-            // no-query layout. Non-blank input only stores the query and does not refresh; the
-            // list changes on the next SetResults or SetPlaces.
+            // no-query layout. Non-blank input stores the query and refreshes, since the counts
+            // now follow the results of the query.
             if (string.IsNullOrWhiteSpace(query))
             {
                 _Clubs = null;
@@ -185,6 +185,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
             else
             {
                 _query = query;
+                NotifyDataSetChanged();
             }
         }
 
