@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -77,8 +78,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
         private async Task LoadCompetitionList()
         {
             await _workerFragment.GetCompetitionsAsync(reload: true);
-            // The adapter receives the worker's list instance, so later appends change the list
-            // the adapter is showing.
+            // The adapter receives the worker's list instance; a later page makes a new list,
+            // which the adapter gets on the UI thread.
             _adapter.SetResults(_workerFragment.Competitions);
         }
 
@@ -191,15 +192,16 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                     if (response.Results != null)
                     {
                         // A reload, an empty list or a page index past TotalCount / pageSize + 1
-                        // replaces the list. Otherwise the new page is appended. TotalCount here
-                        // is still the value from the previous response.
+                        // replaces the list. Otherwise the new page is appended to a copy, as the
+                        // adapter still shows the old list. TotalCount here is still the value
+                        // from the previous response.
                         if (Competitions == null || reload || TotalCount / pageSize + 1 < pageIndex)
                         {
                             Competitions = response.Results;      
                         }
                         else
                         {
-                            ((List<ListCompetitionsResponse.CompetitionRec>)Competitions).AddRange(response.Results);
+                            Competitions = Competitions.Concat(response.Results).ToList();
                         }
                     }
 

@@ -151,11 +151,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Notifications
                     if (notificationsResponse != null)
                     {
                         // A reload or first load replaces the list. Otherwise the new page is
-                        // appended in place, which expects the list to be a List<Message>.
+                        // appended to a copy, as the adapter still shows the old list.
                         if (Notifications == null || reload)
                             Notifications = notificationsResponse;
                         else // Append
-                            ((List<Message>)Notifications).AddRange(notificationsResponse);
+                            Notifications = Notifications.Concat(notificationsResponse).ToList();
                     }
 
                     // Friend requests and the more-pages flag are replaced on every page, not
