@@ -647,6 +647,10 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard
                 ChildFragmentManager.BeginTransaction().Add(_workerFragment, WorkerTag).Commit();
             }
 
+            // A booking dialog that the framework recreated gets its handler again.
+            _manageBookingDialog = FragmentManager?.FindFragmentByTag(ManageBookingDialogKey) as ManageBookingDialogFragment;
+            _manageBookingDialog?.SetHandler(ManageBookingDialogHandler);
+
             // Restores the friend flag from saved state. OnActivityCreated sets it from the intent
             // only on a fresh start.
             _isFriend = savedInstanceState?.GetBoolean(IsFriendKey, false) ?? false;

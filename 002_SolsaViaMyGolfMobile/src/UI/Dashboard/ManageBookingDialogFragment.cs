@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 using SolsaVia.Core.Entities.Competitions;
 using System;
+using Newtonsoft.Json;
 
 namespace SolsaVia.MyGolf.Mobile.UI.Dashboard {
     /// <summary>
@@ -12,13 +13,15 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard {
     /// set by SetHandler.
     /// </summary>
     public class ManageBookingDialogFragment : BaseDialogFragment {
-        private readonly EventRegistrationRec _eventRegistration;
+        private const string EventRegistrationKey = "solsavia.eventRegistration";
+        private EventRegistrationRec _eventRegistration;
         private Button _createScorecardButton;
         private Button _registrationDetailsButton;
         private TextView _createScorecardMessageTextView;
         private Action<ManageBookingEventArgs> _handler;
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState) {
+            _eventRegistration = JsonConvert.DeserializeObject<EventRegistrationRec>(Arguments.GetString(EventRegistrationKey));
             var view = View.Inflate(Context, Resource.Layout.dialog_fragment_manage_booking, null);
 
             _createScorecardButton = view.FindViewById<Button>(Resource.Id.dialogFragmentManageBookingCreateScorecard);
@@ -43,11 +46,19 @@ namespace SolsaVia.MyGolf.Mobile.UI.Dashboard {
         }
 
         /// <summary>
-        /// The registration arrives only through this constructor, so a framework recreation of the
-        /// dialog does not get it back.
+        /// The framework recreates the dialog through this constructor; the registration comes
+        /// back from the arguments.
+        /// </summary>
+        public ManageBookingDialogFragment() {
+        }
+
+        /// <summary>
+        /// The registration is kept in the arguments, so a framework recreation of the dialog gets
+        /// it back.
         /// </summary>
         public ManageBookingDialogFragment(EventRegistrationRec eventRegistration) {
-            _eventRegistration = eventRegistration;
+            Arguments = new Bundle();
+            Arguments.PutString(EventRegistrationKey, JsonConvert.SerializeObject(eventRegistration));
         }
 
         /// <summary>

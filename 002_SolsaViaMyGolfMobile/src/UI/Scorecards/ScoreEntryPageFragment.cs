@@ -778,6 +778,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
             private IList<SaveScoreResponse.HoleScoreDiscrepancyRec> _scoreDiscrepancies;
             private Bundle _bundle;
 
+            // The fragment manager recreates a restored worker through this constructor.
+            public WorkerFragment()
+            {
+            }
+
             public WorkerFragment(Bundle savedInstanceState)
             {
                 _bundle = savedInstanceState;

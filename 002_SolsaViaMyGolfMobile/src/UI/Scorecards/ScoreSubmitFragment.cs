@@ -638,6 +638,11 @@ namespace SolsaVia.MyGolf.Mobile.UI.Scorecards
 
             Bundle _bundle;
             
+            // The fragment manager recreates a restored worker through this constructor.
+            public WorkerFragment()
+            {
+            }
+
             public WorkerFragment(Bundle savedInstanceState)
             {
                 _bundle = savedInstanceState;
