@@ -130,6 +130,9 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             Assert.Contains("snackbar: Please choose a tee time first.", screen);
             phone.Execute("tap teeTimeCardView");
             phone.Execute("row recyclerView 2");
+            // The fee shown for one tee time, another is chosen: the registration takes that one.
+            phone.Execute("tap payButton");
+            phone.Execute("back");
             phone.Execute("tap teeTimeCardView");
             screen = phone.Execute("row recyclerView 4");
             Assert.Contains("textViewBookTeeTime (TextView) \"Tee off at 10:00\"", screen);

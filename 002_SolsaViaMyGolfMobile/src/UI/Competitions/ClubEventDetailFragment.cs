@@ -1155,8 +1155,8 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
 
                 try
                 {
-                    // A Booking built earlier, by the detail load or a previous apply, is reused.
-                    // Its Entries is the shared Players list.
+                    // A Booking built earlier, by the detail load or a previous apply, is reused
+                    // with the tee time chosen now. Its Entries is the shared Players list.
                     if(Booking == null) {
                         Booking = new EventRegistration()
                         {
@@ -1167,6 +1167,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                             TimeSlotId = TimeSlot?.Id
                         };
                     }
+                    Booking.TimeSlotId = TimeSlot?.Id;
 
                     // When the activity passed several events, one registration is built per
                     // event, each with its own cloned copy of the players. Otherwise a single
