@@ -545,17 +545,9 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
         {
             if (item.ItemId == Resource.Id.menu_save)
             {
-                // Save is checked as Pay is, so a missing tee time or zone only shows a message.
-                if (CanSubmit() == false)
-                {
-                    ShowNotification(_validationMessage);
-                    return true;
-                }
-
-                Activity?.RunOnUiThread(async () => {
-                    await _workerFragment!.RegistrationApplyChanges();
-                });
-                
+                // Save is checked and sent as Pay is, so a missing tee time or zone only shows a
+                // message.
+                OnPayClicked(item, EventArgs.Empty);
                 return true;
             }
 
@@ -1163,8 +1155,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                             RegistrationId = RegistrationDetail?.RegistrationId,
                             CompetitionId = ParentFragment!.CompetitionId,
                             CompetitionRoundId = ParentFragment!.CompetitionRoundId,
-                            Entries = Players,
-                            TimeSlotId = TimeSlot?.Id
+                            Entries = Players
                         };
                     }
                     Booking.TimeSlotId = TimeSlot?.Id;
