@@ -201,6 +201,12 @@ namespace SolsaVia.MyGolf.Mobile.Tests
             screen = phone.Execute("tap payButton");
             Assert.Contains("player (TextView) \"Dylan Hughes\"", screen);
             Assert.Contains("totalFeeText (TextView) \"£ 30\"", screen);
+            // A completion the server refuses (the card was taken off meanwhile) is reported, and Pay can be tapped again.
+            var card = Store.Member(me)["Card"].DeepClone();
+            Store.Member(me)["Card"] = null;
+            Assert.Contains("snackbar: Something went wrong. Please try again later.", phone.Execute("row paymentMethodList 0"));
+            Store.Member(me)["Card"] = card;
+            phone.Execute("tap payButton");
             phone.Execute("row paymentMethodList 0");
 
             var registration = Registration(competitionId, me);

@@ -1090,8 +1090,6 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                         => CompetitionService.CompleteRegistrationAsync(Booking!, paymentUri, signature, payByAccount, completeBookingTaskCancellation.Token));
                 }
                 catch (TaskCanceledException) {
-                    // Every failure path returns with no message to the user; only the progress
-                    // bar is reset in finally.
                     return;
                 }
                 catch (UnauthorizedAccessException)
@@ -1103,12 +1101,14 @@ namespace SolsaVia.MyGolf.Mobile.UI.Competitions
                         });
                     return;
                 }
-                catch (ServiceUnreachableException)
+                catch (ServiceUnreachableException ex)
                 {
+                    ParentFragment?.OnWorkerTaskError(ex);
                     return;
                 }
                 catch (Exception)
                 {
+                    ParentFragment?.OnWorkerTaskError(Context!.GetString(Resource.String.error_unknown));
                     return;
                 }
                 finally
