@@ -174,7 +174,7 @@ namespace SolsaVia.MyGolf.Mobile.UI.Clubs
         {
             // Blank input clears clubs, places and query together so the counts fall back to the
             // no-query layout. Non-blank input stores the query and refreshes, since the counts
-            // now follow the results of the query.
+            // follow the results of the query.
             if (string.IsNullOrWhiteSpace(query))
             {
                 _Clubs = null;
